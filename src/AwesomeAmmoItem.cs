@@ -1,0 +1,7 @@
+/// <summary>
+/// A power-up with a multiplier; the shown code does not read it.
+/// </summary>
+public class AwesomeAmmoItem : PowerupItem
+{
+	public float multiplier = 2f;
+}

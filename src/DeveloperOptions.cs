@@ -1,0 +1,90 @@
+using UnityEngine;
+
+public class DeveloperOptions : MonoBehaviour
+{
+	public enum CreditButtons
+	{
+		GALNOVIA,
+		DIVE,
+		FACTORY
+	}
+
+	private const string developerOptionsKey = "DeveloperOptionsUnlocked";
+
+	private const string showFpsCounterKey = "showFpsCounterKey";
+
+	public UIButtonDelegate galnoviaButton;
+
+	public UIButtonDelegate diveButton;
+
+	public UIButtonDelegate factoryButton;
+
+	/// <summary>
+	/// The seven taps on the credit buttons must come in exactly this order; any wrong tap starts
+	/// the sequence over from the beginning.
+	/// </summary>
+	private readonly CreditButtons[] buttonCombo = new CreditButtons[7]
+	{
+		CreditButtons.GALNOVIA,
+		CreditButtons.GALNOVIA,
+		CreditButtons.DIVE,
+		CreditButtons.DIVE,
+		CreditButtons.FACTORY,
+		CreditButtons.FACTORY,
+		CreditButtons.GALNOVIA
+	};
+
+	private int comboIndex;
+
+	public static bool DevelopersOptionsUnlocked
+	{
+		get
+		{
+			// The getter always returns false whatever is stored, so finishing the combo always
+			// writes 1.
+			return false;
+		}
+		set
+		{
+			PlayerPrefs.SetInt("DeveloperOptionsUnlocked", value ? 1 : 0);
+			PlayerPrefs.Save();
+		}
+	}
+
+	public static bool ShowFpsCounter
+	{
+		get
+		{
+			return PlayerPrefs.GetInt("showFpsCounterKey") == 1;
+		}
+		set
+		{
+			PlayerPrefs.SetInt("showFpsCounterKey", value ? 1 : 0);
+			PlayerPrefs.Save();
+		}
+	}
+
+	private void Start()
+	{
+		// This resets the stored flag each time the component starts.
+		DevelopersOptionsUnlocked = false;
+	}
+
+	private void OnComboButtonClicked(CreditButtons button)
+	{
+		if (buttonCombo[comboIndex] == button)
+		{
+			comboIndex++;
+			if (comboIndex >= buttonCombo.Length)
+			{
+				comboIndex = 0;
+				DevelopersOptionsUnlocked = !DevelopersOptionsUnlocked;
+				DDebug.Log("Developer options set to: " + DevelopersOptionsUnlocked, LogTags.defaultTag);
+			}
+		}
+		else
+		{
+			comboIndex = 0;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Power-up type with no data of its own; its behaviour is defined elsewhere.
+/// </summary>
+public class DieHardItem : PowerupItem
+{
+}

@@ -1,0 +1,74 @@
+#define CSHARP_CODE_STRIPPING
+
+
+using UnityEngine;
+using UnityHelpers;
+
+public class RanksScreenController : MonoBehaviour
+{
+
+	[SerializeField] UnityEngine.Transform rankIconCurrentContainerT;
+		
+	[SerializeField] UILabelExt rankLevelDescriptionText;
+	[SerializeField] UILabelExt rankNameCurrentText;
+	[SerializeField]	UILabelExt nextRankXp;
+
+	[SerializeField] UIProgressBar rankProgressBar;
+
+	GameObject currentRankGameObject;
+
+	/// <summary>
+	/// Builds the rank view each time the screen is enabled; the icon created here is destroyed in
+	/// OnDisable.
+	/// </summary>
+	void OnEnable()
+	{
+		RanksDefinition ranks = MonoSingleton<PersistentAssets>.instance.ranks;
+		float currentXp = UserPreferences.XpCount;
+		int indexOfCurrentRank = ranks.GetRank((int)currentXp);
+		
+		rankLevelDescriptionText.text = Localization.Get("ranksLevel") + " " + (indexOfCurrentRank + 1);
+		float currentRankXpCount = ranks.GetXpForRankIndex(indexOfCurrentRank);
+		float nextRankXpCount = ranks.GetXpForRankIndex(indexOfCurrentRank + 1);
+		rankNameCurrentText.text = ranks.GetRankName(indexOfCurrentRank);
+	  
+		currentRankGameObject = SetRankIcon(rankIconCurrentContainerT, ranks.GetRankIconPrefab(indexOfCurrentRank));
+
+		// Fraction of the way through the current rank, e.g. 150 XP between thresholds 100 and 300
+		// gives 0.25; equal thresholds would divide by zero.
+		float progressBarValue = (currentXp - currentRankXpCount) / (nextRankXpCount - currentRankXpCount);
+		rankProgressBar.value = progressBarValue;
+
+
+
+		// The label shows total XP against the next threshold, not progress within the rank.
+		nextRankXp.text = currentXp + "/" + nextRankXpCount + " [E7B008]XP";
+	}
+
+	void OnDisable()
+	{
+		currentRankGameObject.SetActive(false);
+		NGUITools.Destroy(currentRankGameObject);
+		currentRankGameObject = null;
+	}
+
+	/// <summary>
+	/// Reparents the given object itself rather than a copy and sizes the container to 75% of the
+	/// icon's pixel-perfect size, e.g. 128x128 gives 96x96.
+	/// </summary>
+	GameObject SetRankIcon(UnityEngine.Transform container, GameObject prefab)
+	{
+		prefab.transform.parent = container;
+
+		prefab.transform.localPosition = UnityEngine.Vector3.zero;
+
+
+		UITexture rankIconTexture = prefab.GetComponent<UITexture>();
+		rankIconTexture.MakePixelPerfect();
+
+		container.GetComponent<UIWidget>().SetDimensions((int)(rankIconTexture.localSize.x * 0.75f), (int)(rankIconTexture.localSize.y * 0.75f));
+		return prefab;
+	}
+
+
+}

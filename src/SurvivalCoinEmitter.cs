@@ -1,0 +1,36 @@
+using UnityEngine;
+
+public class SurvivalCoinEmitter : MonoBehaviour {
+
+	public GameObject coinEmitterPrefab;
+	public Vector3 offset;
+
+	void Start () {
+		// Exists only in survival or weapon trial missions; otherwise it destroys itself.
+		if (ChallengeBalance.instance.currentMission != null && ChallengeBalance.instance.currentMission.IsSurvivalOrWeaponTrial) {
+			EvtBase<EvtDelegate<WeaponItem, Enemy, bool, bool>>.Register("EnemyGotHit", OnEnemyKilled);
+		}else{
+			Destroy(this.gameObject);
+		}
+	}
+
+	void OnDestroy() {
+		// Unregisters under the same mission test that decided registration.
+		if (ChallengeBalance.instance.currentMission != null) {
+			if (ChallengeBalance.instance.currentMission.IsSurvivalOrWeaponTrial){
+
+				EvtBase<EvtDelegate<WeaponItem, Enemy, bool, bool>>.Unregister("EnemyGotHit", OnEnemyKilled);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Runs on every hit, so a coin emitter spawns at each hit on an AttackingRambo, not only on a
+	/// kill.
+	/// </summary>
+	void OnEnemyKilled(WeaponItem weapon, Enemy enemy, bool headshot, bool barrel){
+		if (enemy.type == Enemy.Type.AttackingRambo) {
+				Instantiate (coinEmitterPrefab, enemy.transform.position + offset, Quaternion.identity);
+		}
+	}
+}

@@ -250,7 +250,7 @@ public abstract class AbstractPopup : UnityEngine.MonoBehaviour {
 		PopupCanvasBlocker.Unblock();
 	}
 
-	protected virtual bool Show(bool enqueue, params object[] showParams) {
+	protected virtual bool Show(bool enqueue = false, params object[] showParams) {
 		if (enqueue) {
 			// With enqueue set, the request is stored and false tells the caller not to show now.
 			if (AnyPopupsDisplyed()) {

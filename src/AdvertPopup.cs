@@ -62,20 +62,20 @@ public class AdvertPopup : AbstractSingletonPopup<AdvertPopup>
 				ShowLoadingPopup();
 
 				Adverts.instance.ShowRewarded(
-				complete: () =>
+				onComplete: () =>
 				{
 					if (completeHandler != null) completeHandler();
 					Evt.Dispatch (videoAdWatchedEvent);
 					Hide();
 				},
-				closed: () =>
+				onClosed: () =>
 				{
 					// Hide runs before the caller's handler, so the popup queue has already moved
 					// on when that handler is called.
 					Hide();
 					if (closedHandler != null) closedHandler();
 				},
-				failed: () =>
+				onFailed: () =>
 				{
 					HideLoadingPopup();
 
@@ -87,12 +87,12 @@ public class AdvertPopup : AbstractSingletonPopup<AdvertPopup>
 					Hide();
 					if (failHandler != null) failHandler();
 				},
-				opened: () => { OnIntroFinish(); },
-				requestfailed: () => 
+				onOpened: () => { OnIntroFinish(); },
+				onLoaded: () => 
 				{
 					HideLoadingPopup();
-					// A failed request puts the popup back on screen after the loading notice has
-					// been removed.
+					// Once the ad has loaded, the popup is put back on screen after the loading notice
+					// has been removed.
 					if (base.gameObject != null)
 						base.gameObject.SetActive(true);
 				});
@@ -107,16 +107,16 @@ public class AdvertPopup : AbstractSingletonPopup<AdvertPopup>
 				_popupName = "InterstitialPopup";
 
 				Adverts.instance.ShowInterstitial(adUnitID, 
-				complete: () =>
+				onFinished: () =>
 				{
 					if (completeHandler != null) completeHandler();
 					if (closedHandler != null) closedHandler();
 				},
-				failed: () => 
+				onFailed: () => 
 				{
 					if (failHandler != null) failHandler();
 				},
-				opened: () => { OnIntroFinish(); });
+				onOpened: () => { OnIntroFinish(); });
 			}
 			break;
 		}

@@ -120,8 +120,8 @@ public class AmbientSoundManager : MonoBehaviour
 		menuMusicSource.volume = 0f;
 		menuMusicSource.Play();
 		menu = false;
-		// Worlds other than none and metro keep whatever clip the source already had.
-		if (UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentSet.world == ChallengeMissionSet.World.none)
+		// Worlds other than harbor and metro keep whatever clip the source already had.
+		if (UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentSet.world == ChallengeMissionSet.World.harbor)
 		{
 			gameAmbientSource.clip = gameAmbient[UnityEngine.Random.Range(0, gameAmbient.Count)];
 		}

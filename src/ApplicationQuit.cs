@@ -37,12 +37,11 @@ public class ApplicationQuit : MonoBehaviour
 			confirmRejectMonit.onCancelClick = OnCancelQuit;
 
 			confirmRejectMonit.Show(
-				textHeader: Localization.Get("quitHeader"),
-				textDescription: Localization.Get("quitDescription"),
-				noTimer: false
+				Localization.Get("quitHeader"),
+				Localization.Get("quitDescription")
 			);
 		};
-		PopupLoader.Instance.GetPopup(delegate_: loadDelegate1);
+		PopupLoader.Instance.GetPopup(loadDelegate1);
 	}
 
 	private void OnConfirmQuit(GameObject go)
@@ -67,7 +66,7 @@ public class ApplicationQuit : MonoBehaviour
 					"wait while progress is being saved..."
 				);
 			};
-			PopupLoader.Instance.GetPopup(delegate_: loadDelegate1);
+			PopupLoader.Instance.GetPopup(loadDelegate1);
 		}
 	}
 

@@ -178,7 +178,7 @@ public class ArsenalWeaponController : MonoBehaviour
                     int toSwitch2 = (itemsHolderList[currentCategory].items.Count - 1) - id;
                     if (toSwitch2 > 0)
                     {
-                        navigator.SwitchToRight(currentCategory, toSwitch2, true, true, followingSwitch: 2.0f);
+                        navigator.SwitchToRight(currentCategory, toSwitch2, true, true, velocityMult: 2.0f);
                     }
                     reRolled = true;
                 }
@@ -200,7 +200,7 @@ public class ArsenalWeaponController : MonoBehaviour
                     int toSwitch2 = (itemsHolderList[currentCategory].items.Count - 1) - id;
                     if (toSwitch2 > 0)
                     {
-                        navigator.SwitchToRight(currentCategory, toSwitch2, true, true, followingSwitch: 2.0f);
+                        navigator.SwitchToRight(currentCategory, toSwitch2, true, true, velocityMult: 2.0f);
                     }
                     reRolled = true;
                 }
@@ -486,7 +486,7 @@ public class ArsenalWeaponController : MonoBehaviour
             {
                 // The move is immediate while weapons in this category are still loading, or while
                 // animation is turned off for the next enable.
-                navigator.SwitchToRight(currentItemKeyIndex, toSwitch, itemsHolderList[currentItemKeyIndex]._countOfLoadedWeapons < itemsHolderList[currentItemKeyIndex].items.Count || !isWeaponAnimatingAllow, true, followingSwitch: 2.0f);
+                navigator.SwitchToRight(currentItemKeyIndex, toSwitch, itemsHolderList[currentItemKeyIndex]._countOfLoadedWeapons < itemsHolderList[currentItemKeyIndex].items.Count || !isWeaponAnimatingAllow, true, velocityMult: 2.0f);
 
             }
             else

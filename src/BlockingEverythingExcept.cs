@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityHelpers;
 using System;
+using Action = System.Action;
 
 public class BlockingEverythingExcept : UnityHelpers.MonoSingleton<BlockingEverythingExcept> {
 	public GameObject blocker;

@@ -41,12 +41,11 @@ public class BoostItem : MonoBehaviour
 		PopupLoader.PopupDelegate<ConfirmMonit> loadDelegate1 = delegate(ConfirmMonit confirmMonit)
 		{
 			confirmMonit.Show(
-				textHeader: Localization.Get(Localization.Get("InfoPopupHeader")),
-				textDescription: Localization.Get(itemDescription),
-				noTimer: false
+				Localization.Get(Localization.Get("InfoPopupHeader")),
+				Localization.Get(itemDescription)
 			);
 		};
-		PopupLoader.Instance.GetPopup(delegate_: loadDelegate1);
+		PopupLoader.Instance.GetPopup(loadDelegate1);
 	}
 	
 	private void SetQuantity()
@@ -74,8 +73,8 @@ public class BoostItem : MonoBehaviour
 			PopupLoader.PopupDelegate<ConfirmationPopup> loadDelegate1 = delegate(ConfirmationPopup popup)
 			{
 				popup.Show(
-					weaponItem: itemType,
-					callback: delegate
+					item: itemType,
+					onSuccess: delegate
 					{
 						// Refreshes after buying, so the button hides as soon as the stock reaches
 						// the cap.
@@ -85,7 +84,7 @@ public class BoostItem : MonoBehaviour
 					}
 				);
 			};
-			PopupLoader.Instance.GetPopup(delegate_: loadDelegate1);
+			PopupLoader.Instance.GetPopup(loadDelegate1);
 		}
 		else 
 		{
@@ -93,17 +92,17 @@ public class BoostItem : MonoBehaviour
 			{
 				purchasePopup.Show(
 					price: itemType.Price,
-					hideCurrency: false,
-					gaPlacementId: "BUY_BOOST",
-					callback:delegate
+					currencyIsSoft: false,
+					requestReason: "BUY_BOOST",
+					onSuccess:delegate
 					{
 						// Once currency has been bought, the same confirmation follows as on the
 						// direct path.
 						PopupLoader.PopupDelegate<ConfirmationPopup> loadDelegate2 = delegate(ConfirmationPopup popup)
 						{
 							popup.Show(
-								weaponItem: itemType,
-								callback: delegate
+								item: itemType,
+								onSuccess: delegate
 								{
 									PersistentDataAccessors.BuyPowerup(itemType as PowerupItem);
 									CheckIfMax();
@@ -111,13 +110,13 @@ public class BoostItem : MonoBehaviour
 								}
 							);
 						};
-						PopupLoader.Instance.GetPopup(delegate_: loadDelegate2);
+						PopupLoader.Instance.GetPopup(loadDelegate2);
 					},
-					hardCurrencyCallback: null,
-					origin: string.Empty
+					onFail: null,
+					itemKey: string.Empty
 				);
 			};
-			PopupLoader.Instance.GetPopup(delegate_: loadDelegate1);
+			PopupLoader.Instance.GetPopup(loadDelegate1);
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Stores;
 using UnityEngine;
 using UnityHelpers;
 using Object = UnityEngine.Object;
@@ -154,7 +153,7 @@ public class BriefingPanel : MonoBehaviour
     /// stays behind. A locked argument of true shows the locked button whatever the mission's own
     /// state.
     /// </summary>
-    public void Show(ChallengeMission mission, ChallengeMissionSet set, List<ChallengeMission> missionsArray, bool disableArrows, bool locked)
+    public void Show(ChallengeMission mission, ChallengeMissionSet set, List<ChallengeMission> missionsArray, bool disableArrows = false, bool locked = false)
     {
         this.HideNewLabel();
         // This member access comes before the null check further down, so a null mission throws

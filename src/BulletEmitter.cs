@@ -97,7 +97,7 @@ public class BulletEmitter : ProjectileEmitter
 
                             // True when the barrel can clear the last remaining guards of the last
                             // wave.
-                            var isInLastWave = PlayerManager.instance.EnemiesLeftInCurrentWave <= enemiesInRadius && enemyComp.type == Enemy.ETypes.Guard && PlayerManager.instance.IsOnLastWave;
+                            var isInLastWave = PlayerManager.instance.EnemiesLeftInCurrentWave <= enemiesInRadius && enemyComp.type == Enemy.Type.enemy && PlayerManager.instance.IsOnLastWave;
                             var isLastMainMissionTaskEnemy = taskKill != null && taskKill.IsLastEnemyToKill(enemyComp);
 
                             camAnim.enemiesInExplosionRadius.Add(enemyComp);

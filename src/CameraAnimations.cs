@@ -152,7 +152,7 @@ public class CameraAnimations : MonoBehaviour
 			
 			// Counts are read at the death event, so 1 left means this soldier is the last of the
 			// last wave.
-			bool enemyIsLastInWave = PlayerManager.instance.EnemiesLeftInCurrentWave == 1 && enemy.type == Enemy.Type.soldier 
+			bool enemyIsLastInWave = PlayerManager.instance.EnemiesLeftInCurrentWave == 1 && enemy.type == Enemy.Type.enemy 
 					&& PlayerManager.instance.IsOnLastWave;			
 			bool enemyIsLastEnemyInMissionTask = killsMission != null && killsMission.IsLastEnemyToKill(enemy);
 			
@@ -222,7 +222,7 @@ public class CameraAnimations : MonoBehaviour
 				
 				// Several enemies may die from one grenade, so the check allows up to the number
 				// hit rather than exactly one.
-				bool enemyIsLastInWave = PlayerManager.instance.EnemiesLeftInCurrentWave <= enemiesHit.Count && enemyScript.type == Enemy.Type.soldier 
+				bool enemyIsLastInWave = PlayerManager.instance.EnemiesLeftInCurrentWave <= enemiesHit.Count && enemyScript.type == Enemy.Type.enemy 
 						&& PlayerManager.instance.IsOnLastWave;			
 				bool enemyIsLastEnemyInMissionTask = killsMission != null && killsMission.IsLastEnemyToKill(enemyScript);
 				

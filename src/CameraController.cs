@@ -6,16 +6,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityHelpers;
 
-public enum CameraBehavior
-{
-    NotSet = 0,
-    IOSGyro = 1,
-    AndroidGyro = 2,
-    AndroidCompass = 3,
-    AndroidGyroCompass = 4,
-    RequirementsNotMet = 10
-}
-
 public class CameraController : MonoBehaviour
 {
     private float swipeSensitivity = .4f;

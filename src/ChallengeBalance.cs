@@ -52,7 +52,7 @@ public class ChallengeBalance : UnityHelpers.MonoSingleton<ChallengeBalance>
 
     private void ResetEngageSynchro()
     {
-        Evt<EvtDelegate>.Unregister("PanelLevelSummary.SUMMARY_POPUPS_DISPLAYED", OnSummaryPopupsDisplayed);
+        Evt.Unregister("PanelLevelSummary.SUMMARY_POPUPS_DISPLAYED", OnSummaryPopupsDisplayed);
         _engageParameters = null;
         _summaryPopupsDisplayed = false;
     }
@@ -109,7 +109,7 @@ public class ChallengeBalance : UnityHelpers.MonoSingleton<ChallengeBalance>
 
         if (currentTask != null)
         {
-            Evt<EvtDelegate>.Register("ChallengeTaskFinished", ChallengeTaskFinished);
+            Evt.Register("ChallengeTaskFinished", ChallengeTaskFinished);
             currentTask.OnEnter();
         }
         IsInChallengeMode = true;
@@ -150,11 +150,11 @@ public class ChallengeBalance : UnityHelpers.MonoSingleton<ChallengeBalance>
             mainTask.OnEnter();
         }
         mainTaskCheck = false;
-        Evt<EvtDelegate>.Register("ChallengeTaskFinished", CheckMainTask);
+        Evt.Register("ChallengeTaskFinished", CheckMainTask);
         // Unregister before Register so repeated mission loads leave a single endBulletAnimation
         // subscription instead of stacking duplicates.
-        Evt<EvtDelegate>.Unregister("endBulletAnimation", CheckMainTask);
-        Evt<EvtDelegate>.Register("endBulletAnimation", CheckMainTask);
+        Evt.Unregister("endBulletAnimation", CheckMainTask);
+        Evt.Register("endBulletAnimation", CheckMainTask);
         StartChecking();
     }
 
@@ -259,7 +259,7 @@ public class ChallengeBalance : UnityHelpers.MonoSingleton<ChallengeBalance>
             }
         }
 
-        if (currentMission.missionCompleteFirebaseEvent != FirebaseEvents.Empty)
+        if (currentMission.missionCompleteFirebaseEvent != FirebaseManager.FirebaseEvent.Empty)
         {
             FirebaseManager.SendFirebaseEvent(currentMission.missionCompleteFirebaseEvent);
         }
@@ -300,7 +300,7 @@ public class ChallengeBalance : UnityHelpers.MonoSingleton<ChallengeBalance>
         // Clears any response or flag left from an earlier mission before listening for this
         // summary.
         ResetEngageSynchro();
-        Evt<EvtDelegate>.Register("PanelLevelSummary.SUMMARY_POPUPS_DISPLAYED", OnSummaryPopupsDisplayed);
+        Evt.Register("PanelLevelSummary.SUMMARY_POPUPS_DISPLAYED", OnSummaryPopupsDisplayed);
 
         DeltaDNA.Engagement engagement = new DeltaDNA.Engagement("missionCompletedDP");
         UnityHelpers.MonoSingleton<GameAnalytics>.instance.SetMissionParams(engagement);
@@ -326,7 +326,7 @@ public class ChallengeBalance : UnityHelpers.MonoSingleton<ChallengeBalance>
             TryToShowInterstitialAd();
         });
 
-        Evt<EvtDelegate>.Unregister("ChallengeTaskFinished", CheckMainTask);
+        Evt.Unregister("ChallengeTaskFinished", CheckMainTask);
         if (mainTaskCheckCoroutine != null)
         {
             StopCoroutine(mainTaskCheckCoroutine);
@@ -351,7 +351,7 @@ public class ChallengeBalance : UnityHelpers.MonoSingleton<ChallengeBalance>
         }
         // One-shot listener: removed on first call so a later summary does not reuse this
         // mission's state.
-        Evt<EvtDelegate>.Unregister("PanelLevelSummary.SUMMARY_POPUPS_DISPLAYED", OnSummaryPopupsDisplayed);
+        Evt.Unregister("PanelLevelSummary.SUMMARY_POPUPS_DISPLAYED", OnSummaryPopupsDisplayed);
         _summaryPopupsDisplayed = true;
 
         if (_engageParameters != null)

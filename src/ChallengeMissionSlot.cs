@@ -8,7 +8,6 @@ using Debug = UnityEngine.Debug;
 using UnityEngine.SceneManagement;
 using UnityHelpers;
 using AssetBundles;
-using UILocalization = UnityHelpers.UILocalization;
 
 /// <summary>
 /// Menu panel for one mission: fills labels, icons and rewards from the mission, then wires the
@@ -250,7 +249,7 @@ public class ChallengeMissionSlot : MonoBehaviour
 		if (weaponTrialTimer != null)
 			weaponTrialTimer.gameObject.SetActive(false);
 
-		if (mission.missionSet.world == ChallengeMissionSet.WorldLocation.AFRICA && mission == mission.missionSet.sniper[0] && !mission.Locked && !mission.Finished)
+		if (mission.missionSet.world == ChallengeMissionSet.World.desert && mission == mission.missionSet.sniper[0] && !mission.Locked && !mission.Finished)
 		{
 			ShowPlayHint();
 		}

@@ -23,7 +23,7 @@ public class ChangeFundsFilter : MonoBehaviour
 
     public static void ChangeTab(PMPurchaseController.TabType tabType)
     {
-        Galnovia.Evt<PMPurchaseController.TabType>.Dispatch("OnTabChange", tabType);
+        Evt<PMPurchaseController.TabType>.Dispatch("OnTabChange", tabType);
 
     }
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using UI;
 using UnityHelpers;
 using Localize = Localization;
 

@@ -62,7 +62,7 @@ public class ControlsSwitchButton : MonoBehaviour
         // idempotent.
         GetComponent<Toggle>().On = !IsSwipe();
 
-        if (CameraController._cameraBehavior == CameraBehavior.Uninitialized)
+        if (CameraController._cameraBehavior == CameraBehavior.NotSet)
         {
             CameraController.DetectBehavior();
         }

@@ -68,7 +68,7 @@ public class ControlsSwitcher : MonoBehaviour
 
     void UpdateToggle()
     {
-        if (CameraController._cameraBehavior == CameraBehavior.Uninitialized)
+        if (CameraController._cameraBehavior == CameraBehavior.NotSet)
         {
             CameraController.DetectBehavior();
         }

@@ -499,7 +499,7 @@ public static class DailyChallengeController
     /// This pairs the server timestamp with the local clock at that same moment, so serverTime can
     /// move forward on the local clock.
     /// </summary>
-    public static long set_serverTimestamp {
+    public static long serverTimestamp {
         set
         {
             _serverTimestamp = value;

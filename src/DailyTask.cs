@@ -62,7 +62,7 @@ public abstract class DailyTask
     public abstract string CurrentStepPrefsKey { get; }
     public abstract string IsClaimedPrefsKey { get; }
 
-    public DailyTask(int id, TaskReward reward, UIButtonDelegate.UIDelegate onGoButtonClicked)
+    public DailyTask(int id, TaskReward reward, UIButtonDelegate.UIDelegate onGoButtonClicked = null)
     {
         Id = id;
         Reward = reward;

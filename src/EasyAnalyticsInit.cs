@@ -32,15 +32,15 @@ public class EasyAnalyticsInit : MonoSingleton<EasyAnalyticsInit>
 
 	void Start()
 	{
-		Evt.Register<GearItem, string, GearItemUpgrade, int>("UserUpgradeItem", UserUpgradedItem);
-		Evt.Register<GearItem, string>("UserBuyItem", UserBoughtItem);
-		Evt.Register<PMProductInfo, int>("UserSpentMoney", UserSpentMoney);
-		Evt.Register<WeaponSkin>("UserBuySkin", UserBoughtSkin);
-		Evt.Register<Task, int>("UserSkipTask", UserSkipTask);
-		Evt.Register<int>("RevivedPlayer", RevivedPlayer);
+		Evt<GearItem, string, GearItemUpgrade, int>.Register("UserUpgradeItem", UserUpgradedItem);
+		Evt<GearItem, string>.Register("UserBuyItem", UserBoughtItem);
+		Evt<PMProductInfo, int>.Register("UserSpentMoney", UserSpentMoney);
+		Evt<WeaponSkin>.Register("UserBuySkin", UserBoughtSkin);
+		Evt<Task, int>.Register("UserSkipTask", UserSkipTask);
+		Evt<int>.Register("RevivedPlayer", RevivedPlayer);
 
-		Evt.Register<int>("InvitedFriends", UserInvitedFriends);
-		Evt.Register<int>("InvitationAccepted", FriendAcceptedInvitation);
+		Evt<int>.Register("InvitedFriends", UserInvitedFriends);
+		Evt<int>.Register("InvitationAccepted", FriendAcceptedInvitation);
 		Evt.Register("WeaponUnlockedByInvites", UserReceivedWeaponByInvites);
 	}
 

@@ -1,4 +1,3 @@
-using QuickAssetLoaders;
 using UnityEngine;
 using UnityHelpers;
 

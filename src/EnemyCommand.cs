@@ -545,9 +545,9 @@ public class EnemyCommandDestroy : EnemyCommand
             shootingComponent.StopShooting();
         }
 
-        // Every non-minion counts toward the rescue score; only hostages also dispatch
+        // Every non-enemy counts toward the rescue score; only hostages also dispatch
         // TaskRescueEvent.
-        if(enemy.type != Enemy.Type.minion)
+        if(enemy.type != Enemy.Type.enemy)
         {
             var asset = enemy.GetHostageThankYouAsset();
             if(Enemy.Type.hostage == enemy.type)

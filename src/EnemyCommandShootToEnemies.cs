@@ -100,9 +100,9 @@ public class EnemyCommandShootToEnemies : EnemyCommand
                 target.anim.SetCurrentAnim(Time.fixedDeltaTime, false, false, false);
             }
 
-            // Only Random-type enemies are valid targets; others are ignored and the scan repeats
+            // Only enemy-type units are valid targets; others are ignored and the scan repeats
             // after the cooldown.
-            if (newTarget != null && newTarget.type == Enemy.EnemyType.Random)
+            if (newTarget != null && newTarget.type == Enemy.Type.enemy)
             {
                 shootingTarget = newTarget.GetComponent<EnemyTargetOtherEnemy>();
                 if (shootingTarget == null)

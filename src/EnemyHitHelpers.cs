@@ -128,7 +128,7 @@ public class EnemyHitHelpers : MonoBehaviour {
 		if (enemy.type == Enemy.Type.hostage) {
 			ScoreManager.HostageHit(enemy);
 		}
-		else if (enemy.type == Enemy.Type.normal) {
+		else if (enemy.type == Enemy.Type.enemy) {
 			if (headshot) {
 				ScoreManager.HeadshotHit();
 			}
@@ -178,7 +178,7 @@ public class EnemyHitHelpers : MonoBehaviour {
 			}
 			enemy.DeathSound();
 			
-			if (enemy.type == Enemy.Type.normal) {
+			if (enemy.type == Enemy.Type.enemy) {
 				if (headshot) {
 					playerWeapon.PlayerHeadshotTauntSound();
 				} else {
@@ -188,7 +188,7 @@ public class EnemyHitHelpers : MonoBehaviour {
 
 			// Blood decals are cast only at the highest quality setting, from 0.8 units past the
 			// hit along the view direction.
-			if (QualityController.GetQuality() == QualityController.Quality.pc) {
+			if (QualityController.GetQuality() == QualityController.QualityLevel.pc) {
 				Ray bloodRay = new Ray(hitPosition + playerCamera.transform.forward * 0.8f, playerCamera.transform.forward);
 				RaycastHit bloodHit;
 				if (Physics.Raycast(bloodRay, out bloodHit)) {

@@ -10,7 +10,7 @@ public class EnemyShooting : MonoBehaviour
 {
 	private const float bulletDestroyTime = 60;
 
-	public ShootingMode shootingMode = ShootingMode.auto;
+	public ShootingMode shootingMode = ShootingMode.constantly;
 
 	public GameObject bullet;
 	public bool grenadeThrower = false;
@@ -812,7 +812,7 @@ public class EnemyShooting : MonoBehaviour
 				else
 				{
 					anim.stateAction = "shoot";
-					if ( shootingMode == ShootingMode.auto )
+					if ( shootingMode == ShootingMode.constantly )
 					{
 						anim.SetCurrentAnim( 0.1f, false, true );
 					}
@@ -1076,7 +1076,7 @@ public class EnemyShooting : MonoBehaviour
 				else
 				{
 					anim.stateAction = "shoot";
-					if ( shootingMode == ShootingMode.auto )
+					if ( shootingMode == ShootingMode.constantly )
 					{
 						anim.SetCurrentAnim( 0.1f, false, true );
 					}

@@ -28,7 +28,7 @@ public class EnemyTargetOtherEnemy : MortalGameObject
         {
             // Damage is multiplied by enemy.Hp / health: with Hp 200 and health 2, a 1-point hit
             // deals 100, so two hits kill.
-            EnemyHitHelpers.HitEnemyLogic(enemy, value * (enemy.Hp / health), base.transform.position + Vector3.up);
+            EnemyHitHelpers.HitEnemyLogic(enemy, value * (enemy.Hp / health), base.transform.position + Vector3.up, false);
             Health = enemy.currentHp;
         }
         

@@ -1,4 +1,5 @@
 using System;
+using Action = System.Action;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityHelpers;
@@ -60,7 +61,7 @@ public class EnemyWave : ScriptableObject {
 		foreach(Spawn spawn in spawns) {
 			if (spawn.spawnType == SpawnType.Enemy || spawn.spawnType == SpawnType.SpawnSet)
 			{
-					if (!spawn.isSpawned || (spawn.enemy != null && spawn.enemy.type == EnemyType.Enemy && spawn.enemy.alive))
+					if (!spawn.isSpawned || (spawn.enemy != null && spawn.enemy.type == Enemy.Type.enemy && spawn.enemy.alive))
 						return false;
 			}
 		}
@@ -75,7 +76,7 @@ public class EnemyWave : ScriptableObject {
 	public bool IsEnemyLastInWave(Enemy enemy)
 	{
 		foreach(Spawn spawn in spawns) {
-			if ((!spawn.isSpawned || (spawn.enemy!=null&&spawn.enemy.type == EnemyType.Enemy&& spawn.enemy.alive)) && spawn.enemy!=enemy)
+			if ((!spawn.isSpawned || (spawn.enemy!=null&&spawn.enemy.type == Enemy.Type.enemy&& spawn.enemy.alive)) && spawn.enemy!=enemy)
 				return false;
 		}
 
@@ -104,7 +105,7 @@ public class EnemyWave : ScriptableObject {
 							hasEnemy = true;
 						}
 
-						if (spawn.enemy.type == EnemyType.Enemy && spawn.enemy.alive && spawn.enemy != enemy)
+						if (spawn.enemy.type == Enemy.Type.enemy && spawn.enemy.alive && spawn.enemy != enemy)
 						{
 							return false;
 						}

@@ -38,7 +38,8 @@ public enum CameraBehavior
 public enum ControlsType
 {
     GYRO = 0,
-    SWIPE = 1
+    SWIPE = 1,
+    hidden = 2
 }
 
 /// <summary>
@@ -213,5 +214,16 @@ public enum WeaponPreviewType
     UseCurrentUiTexture = 10,
     AddToList = 16,
     SmallResolution = 32,
-    ClampedScreen = 64
+    ClampedScreen = 64,
+
+    // Presets: a single large 2D image rendered straight into the UI texture, or a queued,
+    // small one for views that list many weapons.
+    Offical = UseCurrentUiTexture,
+    PurseUpgradePreview = UseCurrentUiTexture,
+    WeaponProperties = UseCurrentUiTexture,
+    promoPackPopUp = UseCurrentUiTexture,
+    starterPromoOffer = UseCurrentUiTexture,
+    MenuItemPreview = UseCurrentUiTexture | AddToList | SmallResolution,
+    STORE = UseCurrentUiTexture | AddToList | SmallResolution,
+    SHOOTING_RANGE_LEADERBOARDS = UseCurrentUiTexture | AddToList | SmallResolution
 }

@@ -6,6 +6,8 @@ using System;
 public class EquipmentManager : UnityEngine.MonoBehaviour
 {
     const string LAST_WEAPON_USED = "last_weapon_used";
+    // Store product ids start with this; analytics report them without it.
+    public const string INAPP_PREFIX = "mobi.galnovia.gunreloaded.";
 
 
     // All Items in the Game (Done in Inspector)
@@ -150,7 +152,7 @@ public class EquipmentManager : UnityEngine.MonoBehaviour
     public void SetStartingItems()
     {
         //Weapon
-        Galnovia.PersistentData.SetInt("uzi", 1, forceSave:true);
+        Galnovia.PersistentData.SetInt("uzi", 1);
 
         //Equipment
         PersistentDataAccessors.EquipItemToSlot("weapon", "uzi");

@@ -43,8 +43,8 @@ public class EventActivator : MonoBehaviour
 				{
 					conf.enableCallback = () => { conf.go.SetActive(true); };
 					conf.disableCallback = () => { conf.go.SetActive(false); };
-					Evt<EvtDelegate>.Register(conf.enableEventName, conf.enableCallback);
-					Evt<EvtDelegate>.Register(conf.disableEventName, conf.disableCallback);
+					Evt.Register(conf.enableEventName, conf.enableCallback);
+					Evt.Register(conf.disableEventName, conf.disableCallback);
 				}
 			}
 		}
@@ -59,8 +59,8 @@ public class EventActivator : MonoBehaviour
 				ActivationConfig conf = configs[i];
 				if (conf != null && !string.IsNullOrEmpty(conf.enableEventName) && !string.IsNullOrEmpty(conf.disableEventName) && conf.go != null)
 				{
-					Evt<EvtDelegate>.Unregister(conf.enableEventName, conf.enableCallback);
-					Evt<EvtDelegate>.Unregister(conf.disableEventName, conf.disableCallback);
+					Evt.Unregister(conf.enableEventName, conf.enableCallback);
+					Evt.Unregister(conf.disableEventName, conf.disableCallback);
 					conf.enableCallback = null;
 					conf.disableCallback = null;
 				}

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System;
+using Action = System.Action;
 using UnityHelpers;
 
 /// <summary>

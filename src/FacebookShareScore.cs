@@ -9,10 +9,10 @@ public class FacebookShareScore:MonoBehaviour
 	{
 		shareButton.onClickHandler = () => 
 		{			
-			// Any mission type other than survival is reported as a speed run with the "time"
-			// label.
-			var type = ShootingRangeMissionBehaviour.LastStartedMission.type == ShootingRangeMissionTemplate.MissionType.survival ? ShootingRangeMissionTemplate.MissionType.survival : ShootingRangeMissionTemplate.MissionType.speedRun;
-			FacebookManager.Instance.ShareScore(null, ShootingRangeLeaderboardView.LastLocalUserPlace.ToString(), ShootingRangeLeaderboardView.LastLocalUserScore, type == ShootingRangeMissionTemplate.MissionType.survival ?	"score" : "time");
+			// Any mission type other than high score is reported as a stopwatch run with the
+			// "time" label.
+			var type = ShootingRangeMissionBehaviour.LastStartedMission.type == ShootingRangeMissionBehaviour.Type.highScore ? ShootingRangeMissionBehaviour.Type.highScore : ShootingRangeMissionBehaviour.Type.stopwatch;
+			FacebookManager.Instance.ShareScore(null, ShootingRangeLeaderboardView.LastLocalUserPlace.ToString(), ShootingRangeLeaderboardView.LastLocalUserScore, type == ShootingRangeMissionBehaviour.Type.highScore ?	"score" : "time");
 		};
 	}
 }

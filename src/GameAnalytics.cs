@@ -1,4 +1,5 @@
 using System;
+using Action = System.Action;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -444,65 +445,65 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 		OnNewScreen(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		
 		// LOGIC EVENTS
-		Evt.Register(EVT_ENERGY_BOUGHT, OnEnergyBought);
-		Evt.Register(EVT_SHOOTING_RANGE_TRIALS_BOUGHT, OnShootingRangeTrialsBought);
+		Evt<bool, int, int>.Register(EVT_ENERGY_BOUGHT, OnEnergyBought);
+		Evt<bool, int, int, string>.Register(EVT_SHOOTING_RANGE_TRIALS_BOUGHT, OnShootingRangeTrialsBought);
 		// Two handlers are registered under the same event name, one taking a GearItem and one
 		// taking a WeaponSkin. Evt is assumed to call only the one whose signature matches the
 		// payload.
-		Evt.Register("UserBuyItem", OnUserBoughtItem);
-		Evt.Register("UserBuyItem", OnUserBoughtSkin);
-		Evt.Register(EVT_TRADABLE_GOODS_BOUGHT, OnUserBoughtTradableGoods);
-		Evt.Register("UserUpgradeItem", OnUserUpgradedItem);
-		Evt.Register(EVT_MISSION_FAILED, OnMissionFailed);
-		Evt.Register(EVT_MISSION_STARTED, OnMissionStarted);
-		Evt.Register(EVT_MISSION_SELECTED, OnMissionSelected);
-		Evt.Register(EVT_MISSION_COMPLETED, OnMissionCompleted);
-		Evt.Register("ExitToMainMenuClicked", OnMissionAbandoned);
-		Evt.Register(EVT_LEVEL_UP, OnLevelUp);
-		Evt.Register("PMPurchaseController.PURCHASE_SUCCESS", OnProductPurchaseSuccess);
+		Evt<GearItem, string>.Register("UserBuyItem", OnUserBoughtItem);
+		Evt<WeaponSkin, string>.Register("UserBuyItem", OnUserBoughtSkin);
+		Evt<TradableGoods, string>.Register(EVT_TRADABLE_GOODS_BOUGHT, OnUserBoughtTradableGoods);
+		Evt<GearItem, string, GearItemUpgrade, int>.Register("UserUpgradeItem", OnUserUpgradedItem);
+		Evt<ChallengeMission, string, float, float, float>.Register(EVT_MISSION_FAILED, OnMissionFailed);
+		Evt<ChallengeMission>.Register(EVT_MISSION_STARTED, OnMissionStarted);
+		Evt<ChallengeMission>.Register(EVT_MISSION_SELECTED, OnMissionSelected);
+		Evt<ChallengeMission, float, float, float, float>.Register(EVT_MISSION_COMPLETED, OnMissionCompleted);
+		Evt<ChallengeMission>.Register("ExitToMainMenuClicked", OnMissionAbandoned);
+		Evt<string, float>.Register(EVT_LEVEL_UP, OnLevelUp);
+		Evt<PMProductInfo, IAPTransactionData>.Register("PMPurchaseController.PURCHASE_SUCCESS", OnProductPurchaseSuccess);
 
-		Evt.Register("PMPurchaseController.PRODUCT_RESTORED", OnProductRestored);
-		Evt.Register(EVT_SETTINGD_CHANGE, OnSettingsChanged);
-		Evt.Register(EVT_RATE_RESULT, OnGameRateResult);
+		Evt<PMProductInfo, IAPTransactionData>.Register("PMPurchaseController.PRODUCT_RESTORED", OnProductRestored);
+		Evt<string, string>.Register(EVT_SETTINGD_CHANGE, OnSettingsChanged);
+		Evt<ActionResult>.Register(EVT_RATE_RESULT, OnGameRateResult);
 		Evt.Register(EVT_CURRENCY_PROMO_TERMINATED, OnCurrencyPromoTerminated);
-		Evt.Register(EVT_CURRENCY_PROMO_RESULT, OnCurrencyPromoResult);
-		Evt.Register(EVT_SPECIAL_PROMO_RESULT, OnSpecialOfferResult);
-		Evt.Register(EVT_ADJUST_RESPONSE, OnAdjustResponse);
-		Evt.Register(EVT_NOTIFICATION_OPENED, OnNotificationOpened);
-		Evt.Register("activateBonus", OnPowerUpUsed);
-		Evt.Register(EVT_SHORT_ON_CURRENCY, OnShortOnCurrency);
-		Evt.Register(EVT_INSTANT_UPGRADE_DELIVERY, OnInstantUpgradeDeliveryBought);
-		Evt.Register(EVT_GENUINE, OnApplicationGenuine);
-		Evt.Register("PMPurchaseController.PURCHASE_FAILED", OnPurchaseFailed);
-		Evt.Register(EVT_MISSION_PROGRESS, OnMissionProgress);
-		Evt.Register(EVT_BONUS, OnBonus);
-		Evt.Register(EVT_CRATE_BOUGHT, OnCrateBought);
-		Evt.Register(EVT_FACEBOOK_SHARE, OnFacebookShare);
-		Evt.Register(EVT_PLAYER_STATS, OnAndroidPlayerStats);
-		Evt.Register(EVT_DAILY_TASK_COMPLETED, OnDailyTaskCompleted);
-		Evt.Register(EVT_DAILY_TASK_REWARD_CLAIMED, OnDailyTaskRewardClaimed);
-		Evt.Register(EVT_ACHIEVEMENT_REWARD_CLAIMED, OnAchievementClaimed);
-		Evt.Register(EVT_FACEBOOK_CONNECT, OnFacebookConnect);
+		Evt<ActionResult>.Register(EVT_CURRENCY_PROMO_RESULT, OnCurrencyPromoResult);
+		Evt<ActionResult>.Register(EVT_SPECIAL_PROMO_RESULT, OnSpecialOfferResult);
+		Evt<AdjustAttribution>.Register(EVT_ADJUST_RESPONSE, OnAdjustResponse);
+		Evt<int, bool, string>.Register(EVT_NOTIFICATION_OPENED, OnNotificationOpened);
+		Evt<GearItem>.Register("activateBonus", OnPowerUpUsed);
+		Evt<bool, int, string>.Register(EVT_SHORT_ON_CURRENCY, OnShortOnCurrency);
+		Evt<bool, int>.Register(EVT_INSTANT_UPGRADE_DELIVERY, OnInstantUpgradeDeliveryBought);
+		Evt<string>.Register(EVT_GENUINE, OnApplicationGenuine);
+		Evt<string, string, IAPTransactionData>.Register("PMPurchaseController.PURCHASE_FAILED", OnPurchaseFailed);
+		Evt<string>.Register(EVT_MISSION_PROGRESS, OnMissionProgress);
+		Evt<string, int, int>.Register(EVT_BONUS, OnBonus);
+		Evt<string, int, int, int, WeaponItem>.Register(EVT_CRATE_BOUGHT, OnCrateBought);
+		Evt<string, int>.Register(EVT_FACEBOOK_SHARE, OnFacebookShare);
+		Evt<string>.Register(EVT_PLAYER_STATS, OnAndroidPlayerStats);
+		Evt<string>.Register(EVT_DAILY_TASK_COMPLETED, OnDailyTaskCompleted);
+		Evt<string, int, int>.Register(EVT_DAILY_TASK_REWARD_CLAIMED, OnDailyTaskRewardClaimed);
+		Evt<string, int, int>.Register(EVT_ACHIEVEMENT_REWARD_CLAIMED, OnAchievementClaimed);
+		Evt<string, string>.Register(EVT_FACEBOOK_CONNECT, OnFacebookConnect);
 		Evt.Register(EVT_FACEBOOK_LINK_ERROR, OnFacebookLinkError);
-		Evt.Register("FirebaseManager_ON_SIGN_IN", OnFirebaseConnect);
-		Evt.Register(EVT_SOCIAL_ACTIVITY, OnSocialActivity);
-		Evt.Register(EVT_INVITES_SENT, OnInvitesSent);
+		Evt<string>.Register("FirebaseManager_ON_SIGN_IN", OnFirebaseConnect);
+		Evt<string, string>.Register(EVT_SOCIAL_ACTIVITY, OnSocialActivity);
+		Evt<string>.Register(EVT_INVITES_SENT, OnInvitesSent);
 		Evt.Register(EVT_REWARDED_REQUEST, OnRewardedAdRequest);
 		Evt.Register(EVT_REWARDED_LOADED, OnRewardedAdLoaded);
-		Evt.Register(EVT_REWARDED_FAILED, OnRewardedAdFailedToLoad);
+		Evt<string>.Register(EVT_REWARDED_FAILED, OnRewardedAdFailedToLoad);
 		Evt.Register(EVT_REWARDED_DISPLAYED, OnRewardedAdDisplayed);
 		Evt.Register(EVT_REWARDED_BONUS, OnRewardedAdBonus);
 		Evt.Register(EVT_REWARDED_CLICKED, OnRewardedAdClicked);
 		
 		// OTHER GAME EVENTS
-		Evt.Register(EVT_APP_LOADING, OnAppLoading);
-		Evt.Register(EVT_BUNDLE, OnBundle);
+		Evt<string>.Register(EVT_APP_LOADING, OnAppLoading);
+		Evt<BundleEvent, string>.Register(EVT_BUNDLE, OnBundle);
 		Evt.Register(EVT_SHORT_ON_RAM, OnShortOnRam);
-		Evt.Register("UIMapShowNode", OnUIMapShowNodeEvent);
-		Evt.Register("UIMapShowNodeAfterIntro", OnUIMapShowNodeAfterIntroEvent);
-		Evt.Register(EVT_NEW_SCREEN, OnNewScreen);
-		Evt.Register(EVT_NEW_POPUP, OnNewPopup);
-		Evt.Register(EVT_POPUP_CLOSED, OnPopupClosed);
+		Evt<string>.Register("UIMapShowNode", OnUIMapShowNodeEvent);
+		Evt<string>.Register("UIMapShowNodeAfterIntro", OnUIMapShowNodeAfterIntroEvent);
+		Evt<string>.Register(EVT_NEW_SCREEN, OnNewScreen);
+		Evt<string>.Register(EVT_NEW_POPUP, OnNewPopup);
+		Evt<string>.Register(EVT_POPUP_CLOSED, OnPopupClosed);
 		
 		_started = true;
 		Evt.Dispatch(EVT_STARTED); // inform modules
@@ -2605,35 +2606,35 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 	}
 
 	public override void OnDestroy() {
-		Evt.Unregister(EVT_ENERGY_BOUGHT, OnEnergyBought);
-		Evt.Unregister(EVT_SHOOTING_RANGE_TRIALS_BOUGHT, OnShootingRangeTrialsBought);
-		Evt.Unregister("UserBuyItem", OnUserBoughtItem);
-		Evt.Unregister("UserUpgradeItem", OnUserUpgradedItem);
-		Evt.Unregister(EVT_MISSION_FAILED, OnMissionFailed);
-		Evt.Unregister(EVT_MISSION_STARTED, OnMissionStarted);
-		Evt.Unregister(EVT_MISSION_COMPLETED, OnMissionCompleted);
-		Evt.Unregister(EVT_LEVEL_UP, OnLevelUp);
-		Evt.Unregister("ExitToMainMenuClicked", OnMissionAbandoned);
-		Evt.Unregister("PMPurchaseController.PURCHASE_SUCCESS", OnProductPurchaseSuccess);
-		Evt.Unregister("PMPurchaseController.PURCHASE_FAILED", OnPurchaseFailed);
-		Evt.Unregister(EVT_CURRENCY_BONUS, OnCurrencyBonus);
-		Evt.Unregister(EVT_SETTINGD_CHANGE, OnSettingsChanged);
-		Evt.Unregister(EVT_RATE_RESULT, OnGameRateResult);
+		Evt<bool, int, int>.Unregister(EVT_ENERGY_BOUGHT, OnEnergyBought);
+		Evt<bool, int, int, string>.Unregister(EVT_SHOOTING_RANGE_TRIALS_BOUGHT, OnShootingRangeTrialsBought);
+		Evt<GearItem, string>.Unregister("UserBuyItem", OnUserBoughtItem);
+		Evt<GearItem, string, GearItemUpgrade, int>.Unregister("UserUpgradeItem", OnUserUpgradedItem);
+		Evt<ChallengeMission, string, float, float, float>.Unregister(EVT_MISSION_FAILED, OnMissionFailed);
+		Evt<ChallengeMission>.Unregister(EVT_MISSION_STARTED, OnMissionStarted);
+		Evt<ChallengeMission, float, float, float, float>.Unregister(EVT_MISSION_COMPLETED, OnMissionCompleted);
+		Evt<string, float>.Unregister(EVT_LEVEL_UP, OnLevelUp);
+		Evt<ChallengeMission>.Unregister("ExitToMainMenuClicked", OnMissionAbandoned);
+		Evt<PMProductInfo, IAPTransactionData>.Unregister("PMPurchaseController.PURCHASE_SUCCESS", OnProductPurchaseSuccess);
+		Evt<string, string, IAPTransactionData>.Unregister("PMPurchaseController.PURCHASE_FAILED", OnPurchaseFailed);
+		Evt<bool, int>.Unregister(EVT_CURRENCY_BONUS, OnCurrencyBonus);
+		Evt<string, string>.Unregister(EVT_SETTINGD_CHANGE, OnSettingsChanged);
+		Evt<ActionResult>.Unregister(EVT_RATE_RESULT, OnGameRateResult);
 		Evt.Unregister(EVT_CURRENCY_PROMO_TERMINATED, OnCurrencyPromoTerminated);
-		Evt.Unregister(EVT_CURRENCY_PROMO_RESULT, OnCurrencyPromoResult);
-		Evt.Unregister(EVT_SPECIAL_PROMO_RESULT, OnSpecialOfferResult);
-		Evt.Unregister(EVT_ADJUST_RESPONSE, OnAdjustResponse);
-		Evt.Unregister(EVT_NOTIFICATION_OPENED, OnNotificationOpened);
-		Evt.Unregister(EVT_GENUINE, OnApplicationGenuine);
-		Evt.Unregister(EVT_MISSION_PROGRESS, OnMissionProgress);
-		Evt.Unregister(EVT_CRATE_BOUGHT, OnCrateBought);
-		Evt.Unregister(EVT_FACEBOOK_SHARE, OnFacebookShare);
-		Evt.Unregister(EVT_DAILY_TASK_COMPLETED, OnDailyTaskCompleted);
-		Evt.Unregister(EVT_DAILY_TASK_REWARD_CLAIMED, OnDailyTaskRewardClaimed);
-		Evt.Unregister(EVT_ACHIEVEMENT_REWARD_CLAIMED, OnAchievementClaimed);
-		Evt.Unregister(EVT_FACEBOOK_CONNECT, OnFacebookConnect);
+		Evt<ActionResult>.Unregister(EVT_CURRENCY_PROMO_RESULT, OnCurrencyPromoResult);
+		Evt<ActionResult>.Unregister(EVT_SPECIAL_PROMO_RESULT, OnSpecialOfferResult);
+		Evt<AdjustAttribution>.Unregister(EVT_ADJUST_RESPONSE, OnAdjustResponse);
+		Evt<int, bool, string>.Unregister(EVT_NOTIFICATION_OPENED, OnNotificationOpened);
+		Evt<string>.Unregister(EVT_GENUINE, OnApplicationGenuine);
+		Evt<string>.Unregister(EVT_MISSION_PROGRESS, OnMissionProgress);
+		Evt<string, int, int, int, WeaponItem>.Unregister(EVT_CRATE_BOUGHT, OnCrateBought);
+		Evt<string, int>.Unregister(EVT_FACEBOOK_SHARE, OnFacebookShare);
+		Evt<string>.Unregister(EVT_DAILY_TASK_COMPLETED, OnDailyTaskCompleted);
+		Evt<string, int, int>.Unregister(EVT_DAILY_TASK_REWARD_CLAIMED, OnDailyTaskRewardClaimed);
+		Evt<string, int, int>.Unregister(EVT_ACHIEVEMENT_REWARD_CLAIMED, OnAchievementClaimed);
+		Evt<string, string>.Unregister(EVT_FACEBOOK_CONNECT, OnFacebookConnect);
 		Evt.Unregister(EVT_FACEBOOK_LINK_ERROR, OnFacebookLinkError);
-		Evt.Unregister(EVT_INVITES_SENT, OnInvitesSent);
+		Evt<string>.Unregister(EVT_INVITES_SENT, OnInvitesSent);
 		base.OnDestroy();
 	}
 	

@@ -1,4 +1,3 @@
-using QuickAssetLoaders;
 using UnityEngine;
 
 public class GameHud : MonoBehaviour

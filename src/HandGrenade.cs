@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GameCenter;
 using UnityHelpers;
 
 public class HandGrenade : MonoBehaviour {

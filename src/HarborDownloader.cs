@@ -1,5 +1,4 @@
 using UnityEngine;
-using QuickAssetLoaders;
 
 #pragma warning disable 219
 /// <summary>

@@ -272,7 +272,7 @@ public class ImageMessagePopup : AbstractSingletonPopup<ImageMessagePopup>
 
             Price promoPrice = new Price();
             promoPrice.Value = _singleGearPromoPrice;
-            promoPrice.CurrencyType = gear.CurrencyTypeIsSoft ? Currency.coins : Currency.cash;
+            promoPrice.CurrencyType = gear.CurrencyTypeIsSoft ? Currency.soft : Currency.hard;
             TradableGoods tradablePromoGoods = new TradableGoods(vgp, promoPrice);
 
             // A real discount records both prices so the promotion can show the old one beside the
@@ -369,7 +369,7 @@ public class ImageMessagePopup : AbstractSingletonPopup<ImageMessagePopup>
             }
             else if (_singlePromoGear != null)
             {
-                Currency c = _singlePromoGear.CurrencyTypeIsSoft ? Currency.coins : Currency.cash;
+                Currency c = _singlePromoGear.CurrencyTypeIsSoft ? Currency.soft : Currency.hard;
                 // An unchanged price gets one label; a discount shows the original and the promo
                 // price side by side.
                 if (_singleGearPromoPrice == _singleGearOriginalPrice) {
@@ -597,7 +597,7 @@ public class ImageMessagePopup : AbstractSingletonPopup<ImageMessagePopup>
             }
 
             confirmMonit.Show(Localization.Get("PopupPurchaseSucceedHeader"),
-                productInfo.name + " " + Localization.Get("PopupPurchaseSucceedDescription"), autoUnregisterPopup: false);
+                productInfo.name + " " + Localization.Get("PopupPurchaseSucceedDescription"));
             // Hide the special offer popup and popup competion was set before, we can now hide it
             Hide();
         };
@@ -611,8 +611,7 @@ public class ImageMessagePopup : AbstractSingletonPopup<ImageMessagePopup>
         {
             UnregisterPurchaseEvents();
             PopupLoader.Instance.HidePopup<SimpleMonit>();
-            confirmMonit.Show(Localization.Get("PopupPurchaseSucceedFailed"), message,
-                autoUnregisterPopup: false);
+            confirmMonit.Show(Localization.Get("PopupPurchaseSucceedFailed"), message);
             // Hide the special offer popup and popup competion was set before, we can now hide it
             Hide();
         };

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Galnovia;
 using UnityHelpers;
-using Stores;
 
 public class Initializer : MonoBehaviour {
 

@@ -14,7 +14,7 @@ public interface IProjectileEmitter
     /// Implementations must assign projectileDestination on every return path, as C# requires for
     /// out parameters.
     /// </summary>
-    GameObject Emit(Transform projectile, Ray projectilePath, float projectileDamage, out Vector3 projectileDestination, float environmentDamage);
+    GameObject Emit(Transform projectile, Ray projectilePath, float projectileDamage, out Vector3 projectileDestination, float environmentDamage = 0.5f);
     void SetProjectileSpeed(float speed);
     void SetSounds(PlayerSoundSet sounds);
     void SetOwnerID(string ownerID);

@@ -20,8 +20,8 @@ public class KillAllTaskProgress : MonoBehaviour
 			_registered = true;
 			// Listeners are only added here, so OnDestroy unregisters only when _registered is
 			// set.
-			Evt.Register("EnemiesPool.EnemiesPrespawned", new EvtDelegate<int>(OnEnemiesSpawned));
-			Evt.Register("TaskKillEvent", new EvtDelegate<WeaponItem, Enemy, bool, bool>(OnEnemyKilled));
+			Evt<int>.Register("EnemiesPool.EnemiesPrespawned", OnEnemiesSpawned);
+			Evt<WeaponItem, Enemy, bool, bool>.Register("TaskKillEvent", OnEnemyKilled);
 		}
 		else {
 			gameObject.SetActive(false);
@@ -30,14 +30,14 @@ public class KillAllTaskProgress : MonoBehaviour
 
 	private void OnDestroy() {
 		if (_registered) {
-			Evt.Unregister("EnemiesPool.EnemiesPrespawned", new EvtDelegate<int>(OnEnemiesSpawned));
-			Evt.Unregister("TaskKillEvent", new EvtDelegate<WeaponItem, Enemy, bool, bool>(OnEnemyKilled));
+			Evt<int>.Unregister("EnemiesPool.EnemiesPrespawned", OnEnemiesSpawned);
+			Evt<WeaponItem, Enemy, bool, bool>.Unregister("TaskKillEvent", OnEnemyKilled);
 		}
 	}
 
 	private void OnEnemyKilled(WeaponItem currentWeapon, Enemy enemy, bool headshot, bool barrel) {
 		// Only Normal enemies count, to match the kind the counter is meant to total.
-		if (enemy.type == Enemy.EnemyType.Normal) {
+		if (enemy.type == Enemy.Type.enemy) {
 			_killCount++;
 			UpdateLabel();
 		}

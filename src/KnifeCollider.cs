@@ -30,7 +30,7 @@ public class KnifeCollider : MonoBehaviour
 					// The hit point is lifted one unit above the enemy's origin.
 					EnemyHitHelpers.HitEnemyLogic(enemy, damage, enemy.transform.position + Vector3.up, false);
 					enemyKilled = true;
-					if (enemy.type == Enemy.EnemyType.Normal) {
+					if (enemy.type == Enemy.Type.enemy) {
 						Evt.Dispatch("KnifeCollider.knifeKill");
 					}
 				}

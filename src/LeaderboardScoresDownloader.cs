@@ -69,7 +69,7 @@ public class LeaderboardScoresDownloader
         leaderboard.userScope = userScope;
 
 		//the range that we want to download
-        leaderboard.range = new Range(downloadedScores + 1, count);
+        leaderboard.range = new UnityEngine.SocialPlatforms.Range(downloadedScores + 1, count);
 
 		//GooglePlay way of selecting whether we want to download scores of firend only or all 
         LeaderboardCollection collection = userScope == UserScope.Global ? LeaderboardCollection.Public : LeaderboardCollection.Social;

@@ -102,12 +102,12 @@ public class MenuTutorialPopup : AbstractSingletonPopup<MenuTutorialPopup> {
 			SetCancelButton (false);
 		} else {
 			SetCancelButton (cancelBtnLabel.ToUpper ());
-			gameObject.SafeComponent<UIButtonDelegate> (cancelButton).onClickHandler = delegate() {
+			cancelButton.SafeComponent<UIButtonDelegate> ().onClickHandler = delegate() {
 				Hide();
 			};
 		}
 
-		gameObject.SafeComponent<UIButtonDelegate> (okButton).onClickHandler = delegate() {
+		okButton.SafeComponent<UIButtonDelegate> ().onClickHandler = delegate() {
 			// The view is opened only if it exists in the map; outside the main menu the scene is
 			// loaded first with that view as its target.
 			if(!string.IsNullOrEmpty(viewToShowOnConfirm) && UIMap.NodeExists(viewToShowOnConfirm)) {

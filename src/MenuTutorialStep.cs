@@ -5,6 +5,7 @@
  * Works with GameObjects that have BoxCollider and UI Button Delegate components
   */
 using System;
+using Action = System.Action;
 using UnityHelpers;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
 using System.Collections;
-using Talvavex.Localize;
-using CustomAdverts;
 using GameAnalyticsSDK;
 using UnityEngine;
 
@@ -164,7 +162,7 @@ public partial class MissionSuccessPopup : AbstractPopup
 		// Until the rewards are resolved, Next only skips the intro animation. CheckRankUpPopup
 		// later rebinds it to OnNextButton.
 		nextButton.onClickHandler = SkipAnim;
-		if (UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.missionType == ChallengeMission.Type.challenge)
+		if (UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.missionType == ChallengeMission.Type.survival)
 		{
 			((Component)doubleRewardButton).gameObject.SetActive(true);
 			doubleRewardButton.onClickHandler = ShowRewardedAd;
@@ -181,7 +179,7 @@ public partial class MissionSuccessPopup : AbstractPopup
 		{
 			// The localize component is removed first so it does not overwrite the survival title
 			// set below.
-			Object.Destroy(((Component)missionCompleteLabel).GetComponent<UIExtendedLocalize>());
+			Object.Destroy(((Component)missionCompleteLabel).GetComponent<UUIExtendedLocalize>());
 			missionCompleteLabel.text = Localization.Get("survivalResult", true);
 			completeNameLabel.text = Localization.Get("wave", true) + " 1";
 			headshotNameLabel.text = Localization.Get("wave", true) + " 2";
@@ -960,7 +958,7 @@ public partial class MissionSuccessPopup : AbstractPopup
 		}
 		// The schedule starts even when empty, so that entries queued elsewhere also run.
 		rewards.StartSchedule();
-		if (UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.missionType == ChallengeMission.Type.challenge)
+		if (UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.missionType == ChallengeMission.Type.survival)
 		{
 			UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentSet.UpdateSurvivalMissionFinishedCounter();
 		}

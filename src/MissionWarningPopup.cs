@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityHelpers;
 using System.Collections;
 using AssetBundles;
 using Galnovia.AnimEngine;
@@ -257,7 +258,7 @@ public class MissionWarningPopup : AbstractPopup
         {
             UIClipAnimation popupAnimation = gameObject.SafeComponent<UIClipAnimation>();
 
-            popupAnimation.SetAnimationParams(animationClip, this.gameObject, finishEventTime: 1.2f);
+            popupAnimation.SetAnimationParams(animationClip, this.gameObject, speed: 1.2f);
             popupAnimation.OnFinished = () =>
             {
                 OnIntroFinish();
@@ -783,7 +784,7 @@ public class MissionWarningPopup : AbstractPopup
         {
             UIClipAnimation popupAnimation = gameObject.SafeComponent<UIClipAnimation>();
 
-            popupAnimation.SetAnimationParams(animationClip, this.gameObject, finishEventTime: 1.2f, playMode: 0, reverse: false);
+            popupAnimation.SetAnimationParams(animationClip, this.gameObject, speed: 1.2f, playBackwards: false);
             popupAnimation.OnFinished = () =>
             {
                 gameObject.SetActive(false);

@@ -120,7 +120,7 @@ public class NotificationMarkerView : MonoBehaviour
     public void OnDestroy()
     {
         Evt.Unregister(EventKey, Deactivate);
-        Evt.Unregister(Events.MAKE_VISIBLE, OnMakeVisible);
+        Evt<NotificationType, bool>.Unregister(Events.MAKE_VISIBLE, OnMakeVisible);
     }
 
     /// <summary>
@@ -207,7 +207,7 @@ public class NotificationMarkerView : MonoBehaviour
         ActivePrefsKey = KEY_PREFIX + notificationType + PREFS_KEY_ACTIVE;
         UpdateView();
         
-        Evt.Register(Events.MAKE_VISIBLE, OnMakeVisible);
+        Evt<NotificationType, bool>.Register(Events.MAKE_VISIBLE, OnMakeVisible);
         Evt.Register(EventKey, Deactivate);
     }
 

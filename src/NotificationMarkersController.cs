@@ -296,12 +296,12 @@ public class NotificationMarkersController : MonoBehaviour
 
     private void RegisterEvents()
     {
-        Evt.Register("ChallengeMissionSetSlot.specOpNotificationLabelChange", OnNewSpecOpNotificationLabelChange);
+        Evt<bool>.Register("ChallengeMissionSetSlot.specOpNotificationLabelChange", OnNewSpecOpNotificationLabelChange);
     }
 
     private void UnregisterEvents()
     {
-        Evt.Unregister("ChallengeMissionSetSlot.specOpNotificationLabelChange", OnNewSpecOpNotificationLabelChange);
+        Evt<bool>.Unregister("ChallengeMissionSetSlot.specOpNotificationLabelChange", OnNewSpecOpNotificationLabelChange);
     }
 
     private void OnNewSpecOpNotificationLabelChange(bool visible)

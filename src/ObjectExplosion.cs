@@ -181,7 +181,7 @@ public class ObjectExplosion : MonoBehaviour {
                 {
                     EnemyHitHelpers.HitEnemyLogic(enemyScript, explosionDamage*(explosionRadius - offset.magnitude)/explosionRadius, enemy.position + new Vector3(0f, 1.5f, 0f), true, coinMultiplier);
                     // Only normal enemies killed by this blast are counted.
-                    if ( !enemyScript.alive && enemyScript.type == EnemyType.enemyTypeNormal )
+                    if ( !enemyScript.alive && enemyScript.type == Enemy.Type.enemy )
                     {
                         killCount++;
                     }

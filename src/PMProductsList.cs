@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SimpleUI;
-using ConventionalNames;
 using UnityHelpers;
 using Galnovia;
 

@@ -150,9 +150,9 @@ public class PlayerHealth : MortalGameObject
 
         ChallengeMission mission = UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission;
 
-        // For early primary missions in the Safe world that aren't finished, health can't go below
+        // For early primary missions in the harbor world that aren't finished, health can't go below
         // 1, so the player can't die.
-        if (mission.missionType == ChallengeMission.Type.primary && mission.missionIndex < 4 && mission.missionSet.world == ChallengeMission.World.Safe && !mission.Finished)  
+        if (mission.missionType == ChallengeMission.Type.primary && mission.missionIndex < 4 && mission.missionSet.world == ChallengeMissionSet.World.harbor && !mission.Finished)  
         {
             minValue = 1f;
         }

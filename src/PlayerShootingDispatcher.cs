@@ -20,6 +20,6 @@ public class PlayerShootingDispatcher : MonoBehaviour, IShootingNotifier
 		_package = new PlayerShootPackage();
 		_package.bulletOrigin = shot.origin;
 		_package.bulletDirection = shot.direction;
-		_multiplayerMatchInstance.SendDataPackage(_package);
+		_multiplayerMatchInstance.SendDataPackage(_package, false);
 	}
 }

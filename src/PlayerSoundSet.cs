@@ -134,7 +134,7 @@ public class PlayerSoundSet : ScriptableObject, IHitSounds
 			if (UnityEngine.Random.Range(0f, 1f) <= 0.5)
 			{
 				SoundAsset soundAsset;
-				if (UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentSet.world == ChallengeMissionSet.World.none)
+				if (UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentSet.world == ChallengeMissionSet.World.harbor)
 				{
 					soundAsset = killTauntHarbor[UnityEngine.Random.Range(0, killTauntHarbor.Length)];
 					// A repeated world taunt is swapped for a generic one, which itself may still

@@ -1,4 +1,5 @@
 using System;
+using Action = System.Action;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -67,8 +68,8 @@ public class PopupLoader : MonoBehaviour {
 		}
 
 		if (_prefabsLoadingData.ContainsKey(typeName)) {
-			// A pending intro load is left running and the hide request is dropped entirely.
-			if (_prefabsLoadingData[typeName].Type == LoadingData.LoadingType.intro) {
+			// A pending hide load is left running and the hide request is dropped entirely.
+			if (_prefabsLoadingData[typeName].Type == LoadingData.LoadingType.forHiding) {
 				return;
 			}
 
@@ -135,7 +136,7 @@ public class PopupLoader : MonoBehaviour {
 				}
 
 				KillLoading<T>();
-			} else if (currentPopupData.Type == LoadingData.LoadingType.intro) {
+			} else if (currentPopupData.Type == LoadingData.LoadingType.forHiding) {
 				KillLoading<T>();
 			} else {
 				DDebug.LogError("Not handled case", LogTags.defaultTag);

@@ -8,8 +8,8 @@ public class ProfileSynchroLauncher : MonoBehaviour
     {
 		// Registered once in Awake and never removed, so this listens for the object's whole
 		// lifetime.
-		Evt<EvtDelegate<PMProductInfo, IAPTransactionData>>.Register("PMPurchaseController.PURCHASE_SUCCESS", OnProductPurchaseSuccess);
-		Evt<EvtDelegate<GearItem, string>>.Register("UserBuyItem", OnUserBuyGearItem);
+		Evt<PMProductInfo, IAPTransactionData>.Register("PMPurchaseController.PURCHASE_SUCCESS", OnProductPurchaseSuccess);
+		Evt<GearItem, string>.Register("UserBuyItem", OnUserBuyGearItem);
 	}
 
 	private void OnUserBuyGearItem(GearItem gear, string viewName)

@@ -1,10 +1,5 @@
 using UnityEngine;
 
-public interface IProjectileEmitter {
-
-    GameObject Emit(Transform bullet, Ray bulletPath, float bulletDamage, out Vector3 bulletDestination,float damageEnvironment);
-}
-
 public abstract class ProjectileEmitter : MonoBehaviour , IProjectileEmitter
 {    
     /// <summary>
@@ -91,7 +86,7 @@ public abstract class ProjectileEmitter : MonoBehaviour , IProjectileEmitter
             if (_enemy != null && _enemy.futureHp <= 0) {
                 TaskKill taskKill = ChallengeBalance.instance.currentMission.MainTask as TaskKill;
                 // Counts 1 because this enemy is still alive in the wave count.
-                bool isLastEnemyInLastWave = PlayerManager.instance.EnemiesLeftInCurrentWave == 1 && _enemy.type == Enemy.Type.CREEPER && PlayerManager.instance.IsOnLastWave;
+                bool isLastEnemyInLastWave = PlayerManager.instance.EnemiesLeftInCurrentWave == 1 && _enemy.type == Enemy.Type.enemy && PlayerManager.instance.IsOnLastWave;
 
                 bool isLastTaskKill = taskKill != null && taskKill.IsLastEnemyToKill(_enemy);
                 if (PlayerManager.instance.playerWeapon.gameObject.GetComponent<CameraAnimations>().finalKillCamEnabled) {
@@ -109,7 +104,7 @@ public abstract class ProjectileEmitter : MonoBehaviour , IProjectileEmitter
         AbstractTargetBoard target = targetBoard.GetComponent<AbstractTargetBoard>();
         if (target)
         {
-            Evt<AbstractTargetBoard>.Dispatch(AbstractTargetBoard.Events.WILL_BE_TARGET_SHOT, target);
+            Evt<AbstractTargetBoard>.Dispatch(AbstractTargetBoard.Events.TARGET_WILL_BE_SHOT, target);
         }
     }
 }

@@ -1,7 +1,9 @@
 using UnityEngine;
+using UnityHelpers;
 using System.Collections;
 using UnityEngine.U2D;
 using System;
+using Action = System.Action;
 
 public class PromotionController : MonoBehaviour
 {
@@ -53,8 +55,8 @@ public class PromotionController : MonoBehaviour
 
 	public void OnEnable()
 	{
-		Evt<EvtDelegate<TimePromotionData>>.Register("PeriodicalPromotions.IAP_PROMO_CLEARED", OnPromoCleared);
-		Evt<EvtDelegate<TimePromotionData>>.Register("PeriodicalPromotions.NEW_PROMO_ADDED", OnPromoAdded);
+		Evt<TimePromotionData>.Register("PeriodicalPromotions.IAP_PROMO_CLEARED", OnPromoCleared);
+		Evt<TimePromotionData>.Register("PeriodicalPromotions.NEW_PROMO_ADDED", OnPromoAdded);
 
 		// Promos are shown only once product info has arrived, since IAP promos need product
 		// availability and prices.
@@ -74,7 +76,7 @@ public class PromotionController : MonoBehaviour
 		{
 			// Until products arrive the free-currency offer is shown, and the handler below swaps
 			// in a promo if one exists.
-			Evt<EvtDelegate<System.Collections.Generic.List<PMProductInfo>>>.Register("PMPurchaseController.AVAILABLE_PRODUCTS_RECEIVED", OnAvailableProductsReceived);
+			Evt<System.Collections.Generic.List<PMProductInfo>>.Register("PMPurchaseController.AVAILABLE_PRODUCTS_RECEIVED", OnAvailableProductsReceived);
 			if (PMPurchaseController.Instance)
 			{
 				PMPurchaseController.Instance.RequestAvailableProducts();
@@ -87,7 +89,7 @@ public class PromotionController : MonoBehaviour
 	{
 		// One-shot listener; OnDisable also unregisters it in case the menu closes before products
 		// arrive.
-		Evt<EvtDelegate<System.Collections.Generic.List<PMProductInfo>>>.Unregister("PMPurchaseController.AVAILABLE_PRODUCTS_RECEIVED", OnAvailableProductsReceived);
+		Evt<System.Collections.Generic.List<PMProductInfo>>.Unregister("PMPurchaseController.AVAILABLE_PRODUCTS_RECEIVED", OnAvailableProductsReceived);
 		var promos = PeriodicalPromotions.GetCurrPromos();
 		if (promos.Count > 0)
 		{
@@ -98,9 +100,9 @@ public class PromotionController : MonoBehaviour
 	public void OnDisable()
 	{
 		promoTimer.KillTimer();
-		Evt<EvtDelegate<TimePromotionData>>.Unregister("PeriodicalPromotions.IAP_PROMO_CLEARED", OnPromoCleared);
-		Evt<EvtDelegate<TimePromotionData>>.Unregister("PeriodicalPromotions.NEW_PROMO_ADDED", OnPromoAdded);
-		Evt<EvtDelegate<System.Collections.Generic.List<PMProductInfo>>>.Unregister("PMPurchaseController.AVAILABLE_PRODUCTS_RECEIVED", OnAvailableProductsReceived);
+		Evt<TimePromotionData>.Unregister("PeriodicalPromotions.IAP_PROMO_CLEARED", OnPromoCleared);
+		Evt<TimePromotionData>.Unregister("PeriodicalPromotions.NEW_PROMO_ADDED", OnPromoAdded);
+		Evt<System.Collections.Generic.List<PMProductInfo>>.Unregister("PMPurchaseController.AVAILABLE_PRODUCTS_RECEIVED", OnAvailableProductsReceived);
 	}
 
 	private void OnPromoAdded(TimePromotionData promo){

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Galnovia.AnimEngine;
-using UIAnimationPlaying;
 using UnityHelpers;
 using UnityEngine;
 

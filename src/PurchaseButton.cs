@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityHelpers;
-using UIAnimationPlaying;
 
 /// <summary>
 /// Shop button that lays out a bundle's currency rows, item name, price, offer badges and icon or

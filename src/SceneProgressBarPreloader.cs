@@ -1,6 +1,6 @@
 using System.Collections;
+using static GameAnalytics;
 using AssetBundles;
-using GameAnalytics;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;

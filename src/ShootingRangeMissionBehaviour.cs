@@ -216,7 +216,7 @@ public class ShootingRangeMissionBehaviour : CustomMissionBehaviour {
 			weapon = EquipmentManager.Instance.GetSecondaryWeapon().gearName,
 			skin = PersistentDataAccessors.GetEquippedSkin(EquipmentManager.Instance.GetSecondaryWeapon().itemKey),
 			rank = UserPreferences.UserRank,
-			type = PlayShootingRangeScreen.SelectedMission.missionType == Missions.MissionType.HIGHSCORE ? "points" : "time"
+			type = PlayShootingRangeScreen.SelectedMission.missionType == ShootingRangeMissionScene.ShootingRangeMissionType.byPoints ? "points" : "time"
 		};
 
 		if (PlayShootingRangeScreen.SelectedMode == PlayShootingRangeScreen.Modes.dailyChallenge) {

@@ -121,7 +121,7 @@ public class ShootingRangeSuccessPopup : AbstractPopup
         }
 		// additional stats for the photo frame
 		string label;
-		if (PlayShootingRangeScreen.SelectedMission.ScoreFormatting == ShootingRangeLeaderboardScoreView.ScoreType.Points)
+		if (PlayShootingRangeScreen.SelectedMission.ScoreFormatting == ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.points)
 		{
 			// This assumes a live score and, for time missions, a live timer; only the currency
 			// step checks ActiveInstance for null.
@@ -154,7 +154,7 @@ public class ShootingRangeSuccessPopup : AbstractPopup
 	{
 		moreTriesPriceLabel.text = UserPreferences.ShootingRangeMoreTriesPrice.ToString();
 		int count = 0;
-		if(PlayShootingRangeScreen.SelectedMode == FirebaseManager.Leaderboards.LeaderMode.daily)
+		if(PlayShootingRangeScreen.SelectedMode == PlayShootingRangeScreen.Modes.dailyChallenge)
 		{
 			triesLabel.text = UserPreferences.ShootingRangeTriesLeftDaily + " / " + UserPreferences.ShootingRangeMaxTries;
 			count = UserPreferences.ShootingRangeTriesLeftDaily;
@@ -207,7 +207,7 @@ public class ShootingRangeSuccessPopup : AbstractPopup
 		{
 			// A purchase resets tries to the maximum instead of adding to them.
 			UserPreferences.HardCurrency -= UserPreferences.ShootingRangeMoreTriesPrice;
-			if(PlayShootingRangeScreen.SelectedMode == FirebaseManager.Leaderboards.LeaderMode.daily)
+			if(PlayShootingRangeScreen.SelectedMode == PlayShootingRangeScreen.Modes.dailyChallenge)
 			    UserPreferences.ShootingRangeTriesLeftDaily = UserPreferences.ShootingRangeMaxTries;
 			else
 				UserPreferences.ShootingRangeTriesLeftWeekly = UserPreferences.ShootingRangeMaxTries;
@@ -239,7 +239,7 @@ public class ShootingRangeSuccessPopup : AbstractPopup
 	/// </summary>
 	public void Evt_AnimateTargetHoles()
 	{
-		if(PlayShootingRangeScreen.SelectedMission.ScoreFormatting == ShootingRangeLeaderboardScoreView.ScoreType.Points)
+		if(PlayShootingRangeScreen.SelectedMission.ScoreFormatting == ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.points)
 			targetHoleAnimation.AnimateTarget(mainScore, rewardLabel, (int)ShootingRangeScore.ActiveInstance.Score, (int)ShootingRangeScore.ActiveInstance.Score, PlayShootingRangeScreen.SelectedMission.ScoreFormatting);
 		else
 		    targetHoleAnimation.AnimateTarget(mainScore, rewardLabel, (int)(MissionTimer.ActiveInstance.Time * 1000), (int)ShootingRangeScore.ActiveInstance.Score, PlayShootingRangeScreen.SelectedMission.ScoreFormatting);

@@ -1,4 +1,3 @@
-using UIHelpers;
 using UnityEngine;
 using UnityHelpers;
 

@@ -390,7 +390,7 @@ public class SpecialOfferPopup : AbstractSingletonPopup<SpecialOfferPopup>
                 CustomIconPath = iconName
             };
             // The promotion is charged in the same currency the gear uses.
-            Price pr = new Price { Value = _singleGearPromoPrice, CurrencyType = gear.CurrencyTypeIsSoft ? Currency.SOFT : Currency.HARD };
+            Price pr = new Price { Value = _singleGearPromoPrice, CurrencyType = gear.CurrencyTypeIsSoft ? Currency.soft : Currency.hard };
             TradableGoods itemToBuy = new TradableGoods(vgp, pr);
             if (promoPercent != 100)
             {

@@ -181,13 +181,13 @@ public class StarBonusManager : MonoBehaviour {
     private void ClosedBox() {
         if(StarBonusTimeManager.TimeUntilNextBonus > 0) {
             PopupLoader.Instance.GetPopup<BonusInfoMonit>(info => {
-                info.Show(Localization.Get("checkBackLater", true));
+                info.Show(Localization.Get("checkBackLater", true), string.Empty);
                 info.timerFunction = () => StarBonusTimeManager.TimeUntilNextBonus;
             });
         }
         else {
             PopupLoader.Instance.GetPopup<BonusInfoMonit>(info => {
-                info.Show(Localization.Get("StarBonus", true));
+                info.Show(Localization.Get("StarBonus", true), string.Empty);
                 info.timerFunction = null;
             });
         }

@@ -25,11 +25,11 @@ public class SurvivalCoinEmitter : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Runs on every hit, so a coin emitter spawns at each hit on an AttackingRambo, not only on a
+	/// Runs on every hit, so a coin emitter spawns at each hit on an enemy, not only on a
 	/// kill.
 	/// </summary>
 	void OnEnemyKilled(WeaponItem weapon, Enemy enemy, bool headshot, bool barrel){
-		if (enemy.type == Enemy.Type.AttackingRambo) {
+		if (enemy.type == Enemy.Type.enemy) {
 				Instantiate (coinEmitterPrefab, enemy.transform.position + offset, Quaternion.identity);
 		}
 	}

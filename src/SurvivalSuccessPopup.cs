@@ -44,7 +44,7 @@ public class SurvivalSuccessPopup : AbstractPopup
 		anim = GetComponent<Animator>();
 		// The localize component is removed first so it cannot overwrite the survival title set
 		// next.
-		Component.Destroy(missionCompleteLabel.GetComponent<UIExtendedLocalize>());
+		Component.Destroy(missionCompleteLabel.GetComponent<UUIExtendedLocalize>());
 		missionCompleteLabel.text = Localization.Get("survivalResult");
 	}
 	

@@ -57,7 +57,7 @@ public class TargetHolesAnimation : MonoBehaviour
                 int partialScore = (score / holePositions.Length) * hitIndex;
                 int partialReward = (reward / holePositions.Length) * hitIndex;
 
-                if (formatting == ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.Numbers)
+                if (formatting == ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.points)
                 {
                     scoreLabel.text = partialScore.ToString();
                     rewardLabel.text = partialReward.ToString();
@@ -74,7 +74,7 @@ public class TargetHolesAnimation : MonoBehaviour
             hitIndex++;
         }
 
-        if (formatting == ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.Numbers)
+        if (formatting == ShootingRangeLeaderboardScoreView.Score.ScoreFormatting.points)
         {
             scoreLabel.text = score.ToString();
             rewardLabel.text = reward.ToString();

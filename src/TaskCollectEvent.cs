@@ -17,15 +17,15 @@ public class TaskCollectEvent : TaskWithAmount
     protected override void RegisterTaskEvent()
     {
         Evt.Register(eventName, Handle);
-        Evt.Register<int>(eventName, HandleInt);
-        Evt.Register<float>(eventName, HandleFloat);
+        Evt<int>.Register(eventName, HandleInt);
+        Evt<float>.Register(eventName, HandleFloat);
     }
 
     protected override void UnregisterTaskEvent()
     {
         Evt.Unregister(eventName, Handle);
-        Evt.Unregister<int>(eventName, HandleInt);
-        Evt.Unregister<float>(eventName, HandleFloat);
+        Evt<int>.Unregister(eventName, HandleInt);
+        Evt<float>.Unregister(eventName, HandleFloat);
 
     }
     #endregion

@@ -13,12 +13,12 @@ public class TaskConsumeItem : TaskWithAmount
     #region Abstract implementation
     protected override void RegisterTaskEvent()
     {
-        Evt.Register<GearItem>("consumeItem", Handle);	
+        Evt<GearItem>.Register("consumeItem", Handle);	
     }
 
     protected override void UnregisterTaskEvent()
     {
-        Evt.Unregister<GearItem>("consumeItem", Handle);	
+        Evt<GearItem>.Unregister("consumeItem", Handle);	
     }
     #endregion
     private void Handle(GearItem data)

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Garriren.Built.Types;
 
 [Serializable]
 public class TaskKill : TaskWithAmount
@@ -32,7 +31,7 @@ public class TaskKill : TaskWithAmount
             Evt.Register("PlayerWeapon.ShotMissed", Cancel);
             Evt.Register("PlayerWeapon.ExplodingObjectHit", Cancel);
         }
-        Evt.Register<WeaponItem, Enemy, bool, bool>("TaskKillEvent", HandleTaskKillEvent);
+        Evt<WeaponItem, Enemy, bool, bool>.Register("TaskKillEvent", HandleTaskKillEvent);
     }
     protected override void UnregisterTaskEvent()
     {
@@ -41,7 +40,7 @@ public class TaskKill : TaskWithAmount
             Evt.Unregister("PlayerWeapon.ShotMissed", Cancel);
             Evt.Unregister("PlayerWeapon.ExplodingObjectHit", Cancel);
         }
-        Evt.Unregister<WeaponItem, Enemy, bool, bool>("TaskKillEvent", HandleTaskKillEvent);
+        Evt<WeaponItem, Enemy, bool, bool>.Unregister("TaskKillEvent", HandleTaskKillEvent);
     }
     #endregion
 
@@ -58,7 +57,7 @@ public class TaskKill : TaskWithAmount
 
         // A kill of a non-basic enemy, or one that fails a required condition, resets an in-a-row
         // streak. For other tasks it is simply ignored.
-        if (enemy.type != EnemyTypes.Basic || (slowMotionRequired && !UnityHelpers.MonoSingleton<PlayerManager>.instance.slowMotionIsApplied) || (headshotRequired && !headshot) || (barrelRequired && !barrel))
+        if (enemy.type != Enemy.Type.enemy || (slowMotionRequired && !UnityHelpers.MonoSingleton<PlayerManager>.instance.slowMotionIsApplied) || (headshotRequired && !headshot) || (barrelRequired && !barrel))
         {
             Cancel();
             return;
@@ -95,7 +94,7 @@ public class TaskKill : TaskWithAmount
         {
             return false;
         }
-        if (enemy.type != EnemyTypes.Basic)
+        if (enemy.type != Enemy.Type.enemy)
         {
             return false;
         }

@@ -13,12 +13,12 @@ public class TaskPurchaseItem : TaskWithAmount
     #region Abstract implementation
     protected override void RegisterTaskEvent()
     {
-        Evt.Register<GearItem>( "itemHasBeenPurchased", Handle );	
+        Evt<GearItem>.Register( "itemHasBeenPurchased", Handle );	
     }
 
     protected override void UnregisterTaskEvent()
     {
-        Evt.Unregister<GearItem>( "itemHasBeenPurchased", Handle );	
+        Evt<GearItem>.Unregister( "itemHasBeenPurchased", Handle );	
     }
     #endregion
     private void Handle(GearItem purchased )

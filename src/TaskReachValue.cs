@@ -17,14 +17,14 @@ public class TaskReachValue : TaskWithAmount
     #region Abstract implementation
     protected override void RegisterTaskEvent()
     {
-        Evt.Register<int>(eventName, HandleInt);
-        Evt.Register<float>(eventName, HandleFloat);
+        Evt<int>.Register(eventName, HandleInt);
+        Evt<float>.Register(eventName, HandleFloat);
     }
 
     protected override void UnregisterTaskEvent()
     {
-        Evt.Unregister<int>(eventName, HandleInt);
-        Evt.Unregister<float>(eventName, HandleFloat);
+        Evt<int>.Unregister(eventName, HandleInt);
+        Evt<float>.Unregister(eventName, HandleFloat);
     }
     #endregion
     private void HandleInt(int data)

@@ -15,12 +15,12 @@ public class TaskUseWeapon : TaskWithAmount
     #region Abstract implementation
     protected override void RegisterTaskEvent()
     {
-        Evt.Register<string>("PlayerWeapon.WeaponSwitch", HandleWeaponSwitch);
+        Evt<string>.Register("PlayerWeapon.WeaponSwitch", HandleWeaponSwitch);
     }
 
     protected override void UnregisterTaskEvent()
     {
-        Evt.Unregister<string>("PlayerWeapon.WeaponSwitch", HandleWeaponSwitch);
+        Evt<string>.Unregister("PlayerWeapon.WeaponSwitch", HandleWeaponSwitch);
     }
     #endregion
 

@@ -104,7 +104,7 @@ public class UIGenericInOut : MonoBehaviour
 			UIMap.hiddingObjects.Add(gameObject);
 		}
 
-		var fade = panel == null ? (FiniteTimeAction)new FadeUIWidgetTo(0, shortTime) : (FiniteTimeAction)new FadeUIPanelTo(0, shortTime);
+		var fade = panel == null ? (ActionInterval)new FadeUIWidgetTo(0, shortTime) : (ActionInterval)new FadeUIPanelTo(0, shortTime);
 
 		var ease = new EaseSine01Concave(fade);
 
@@ -148,7 +148,7 @@ public class UIGenericInOut : MonoBehaviour
 			SetAlpha(0f);
 
 			var delay1 = new DelayTime(0.5f);
-			var fadeIn1 = panel == null ? (FiniteTimeAction) new FadeUIWidgetTo(1, longTime) : (FiniteTimeAction) new FadeUIPanelTo(1, longTime);
+			var fadeIn1 = panel == null ? (ActionInterval) new FadeUIWidgetTo(1, longTime) : (ActionInterval) new FadeUIPanelTo(1, longTime);
 		    var easeInOut = new EaseExponentialOut(fadeIn1); 
 
 			var callback = new Call(() => 
@@ -163,7 +163,7 @@ public class UIGenericInOut : MonoBehaviour
 
 			SetAlpha(0f);
 
-			var fadeIn12 = panel == null ? (FiniteTimeAction) new FadeUIWidgetTo(1, longTime) : (FiniteTimeAction) new FadeUIPanelTo(1, longTime);
+			var fadeIn12 = panel == null ? (ActionInterval) new FadeUIWidgetTo(1, longTime) : (ActionInterval) new FadeUIPanelTo(1, longTime);
 			var easeInOut2 = new EaseExponentialOut(fadeIn12); 
 			
 			var callback2 = new Call(() => 
@@ -181,7 +181,7 @@ public class UIGenericInOut : MonoBehaviour
 			SetAlpha (0);
 			transform.localScale = Vector3.one * 0.7f;
 			
-			var fadeIn2 = panel == null ? (FiniteTimeAction) new FadeUIWidgetTo(1, mediumTime) : (FiniteTimeAction) new FadeUIPanelTo(1, mediumTime);
+			var fadeIn2 = panel == null ? (ActionInterval) new FadeUIWidgetTo(1, mediumTime) : (ActionInterval) new FadeUIPanelTo(1, mediumTime);
 			var easeInOut3 = new EaseExponentialOut(fadeIn2);
 			
 			var scaleTo = new ScaleTo(Vector3.one, mediumTime, false);

@@ -195,7 +195,7 @@ public class UIMap : MonoSingleton<UIMap>
 
 	public static void Show(UIMapScreens name, bool tmpHideParent)
 	{
-		instance.ShowObject(name.ToString(), tmpHideParent: tmpHideParent);
+		instance.ShowObject(name.ToString(), string.Empty, tmpHideParent: tmpHideParent);
 	}
 
 	public static void RegisterButton(UIMapButton button){

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Stats;
 public class UUI : MonoBehaviour {
     public static UUI instance = null;//Global instance
 

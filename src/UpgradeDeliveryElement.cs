@@ -1,5 +1,4 @@
 using System;
-using TablesStructures;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityHelpers;

@@ -26,7 +26,7 @@ public class UpgradeStepUI : MonoBehaviour
         if (animate || lastToUpgradeNow)
         {
             UIImpactAnim anim = step.gameObject.SafeComponent<UIImpactAnim>();
-            anim.SetAnimationParams(5f, 0.4f);
+            anim.SetAnimationParams(5f, 0.4f, (GameObject)null);
             anim.OnFinished = () => { step.gameObject.SafeComponent<UISpriteBlink>().Play(); };
             anim.Play();
         }

@@ -92,7 +92,7 @@ namespace Galnovia
 		// Get / Set data methods for different types
 		// strings cannot contain any of these chars: / . # $ [ ] 
 
-		public static string GetString(string key, string defaultValue, StartTrackMode startTrackAs)
+		public static string GetString(string key, string defaultValue = DEFAULT_STRING, StartTrackMode startTrackAs = StartTrackMode.encrypted)
 		{
 			// A tracked key is read from whichever store its registered postfix names, and
 			// startTrackAs is ignored. Only an untracked key is probed in both stores, and it may
@@ -141,7 +141,7 @@ namespace Galnovia
 		}
 
 
-		public static void SetString(string key, string value, bool encrypt)
+		public static void SetString(string key, string value, bool encrypt = true)
 		{
 			// The key is registered before the value is written, so the registry can list a key
 			// whose write has not happened yet. A key already registered under a different type or
@@ -161,7 +161,7 @@ namespace Galnovia
 		}
 
 
-		public static float GetFloat(string key, float defaultValue, StartTrackMode startTrackAs)
+		public static float GetFloat(string key, float defaultValue = DEFAULT_FLOAT, StartTrackMode startTrackAs = StartTrackMode.encrypted)
 		{
 			_fullKey = AllKeysData.GetFullKeyFor(key);
 			if (!string.IsNullOrEmpty(_fullKey))
@@ -205,7 +205,7 @@ namespace Galnovia
 		}
 
 
-		public static void SetFloat(string key, float value, bool encrypt)
+		public static void SetFloat(string key, float value, bool encrypt = true)
 		{
 			_fullKey = AllKeysData.AddKey(key, VarType.floatType, encrypt);
 			if (encrypt)
@@ -222,7 +222,7 @@ namespace Galnovia
 		}
 
 
-		public static int GetInt(string key, int defaultValue, StartTrackMode startTrackAs)
+		public static int GetInt(string key, int defaultValue = DEFAULT_INT, StartTrackMode startTrackAs = StartTrackMode.encrypted)
 		{
 			_fullKey = AllKeysData.GetFullKeyFor(key);
 			if (!string.IsNullOrEmpty(_fullKey))
@@ -267,7 +267,7 @@ namespace Galnovia
 		}
 
 
-		public static void SetInt(string key, int value, bool encrypt)
+		public static void SetInt(string key, int value, bool encrypt = true)
 		{
 			_fullKey = AllKeysData.AddKey(key, VarType.intType, encrypt);
 			if (encrypt)
@@ -284,7 +284,7 @@ namespace Galnovia
 		}
 
 
-		public static long GetLong(string key, long defaultValue, StartTrackMode startTrackAs)
+		public static long GetLong(string key, long defaultValue = DEFAULT_LONG, StartTrackMode startTrackAs = StartTrackMode.encrypted)
 		{
 			_fullKey = AllKeysData.GetFullKeyFor(key);
 			if (!string.IsNullOrEmpty(_fullKey))
@@ -339,7 +339,7 @@ namespace Galnovia
 		}
 
 
-		public static void SetLong(string key, long value, bool encrypt)
+		public static void SetLong(string key, long value, bool encrypt = true)
 		{
 			_fullKey = AllKeysData.AddKey(key, VarType.longType, encrypt);
 			if (encrypt)
@@ -356,7 +356,7 @@ namespace Galnovia
 		}
 
 
-		public static bool GetBool(string key, bool defaultValue, StartTrackMode startTrackAs)
+		public static bool GetBool(string key, bool defaultValue = DEFAULT_BOOL, StartTrackMode startTrackAs = StartTrackMode.encrypted)
 		{
 			_fullKey = AllKeysData.GetFullKeyFor(key);
 			if (!string.IsNullOrEmpty(_fullKey))
@@ -402,7 +402,7 @@ namespace Galnovia
 		}
 
 
-		public static void SetBool(string key, bool value, bool encrypt)
+		public static void SetBool(string key, bool value, bool encrypt = true)
 		{
 			_fullKey = AllKeysData.AddKey(key, VarType.boolType, encrypt);
 			if (encrypt)

@@ -48,7 +48,7 @@ namespace UnityHelpers
         public bool pause { get; set; }
         public int uniqueKey { get; private set; }
 
-        public void Start(GameObject newTarget)
+        public void Start(GameObject newTarget = null)
         {
             // Only actions started with a target later treat a destroyed target as a failure in
             // CheckIntegrity.

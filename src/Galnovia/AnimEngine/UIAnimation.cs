@@ -6,26 +6,6 @@ namespace Galnovia.AnimEngine
 {
 
 	/// <summary>
-	/// Common control surface shared by single animations and managers.
-	/// </summary>
-	public interface IAnimation {
-		
-		void Play();
-		void Kill();
-		
-		void Pause();
-		void Resume();
-		
-		bool IsPlaying();
-	}
-	
-	public interface IUIAnimManager 
-	{
-		void AddAnimation( UIAnimation anim, UIAnimation playAfter = null, float offset = 0);
-		void RemoveAnimation( UIAnimation anim );
-	}
-
-	/// <summary>
 	/// Base for UI animations; tracks only the playing flag, subclasses drive the actual motion.
 	/// </summary>
 	public abstract class UIAnimation : MonoBehaviour, IAnimation

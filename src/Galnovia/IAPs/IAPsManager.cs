@@ -2,7 +2,6 @@ using UnityEngine.Purchasing;
 using System.Collections;
 using System.Collections.Generic;
 
-using Galnovia.ApplicationGeneral.Tutorial;
 using Galnovia.Interfaces;
 using System;
 using UnityEngine;

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 
 
 using Galnovia.IAPs;
-using Galnovia.ApplicationGeneral.Tutorial;
 using Galnovia.Interfaces;
-using Galnovia.SceneManagement;
 
 
 namespace Galnovia.IAPs

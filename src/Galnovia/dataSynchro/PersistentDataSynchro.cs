@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using System;
+using Action = System.Action;
 using System.Collections.Generic;
 using UnityHelpers;
 

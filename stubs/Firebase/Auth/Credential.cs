@@ -1,0 +1,56 @@
+// Stand-in for the Firebase SDK (Firebase.Auth): credentials from identity providers and the auth error codes.
+namespace Firebase.Auth
+{
+    public class Credential
+    {
+        private readonly string identity;
+
+        internal Credential(string provider, string identity)
+        {
+            Provider = provider;
+            this.identity = identity;
+        }
+
+        public string Provider { get; private set; }
+
+        public bool IsValid()
+        {
+            return !string.IsNullOrEmpty(identity);
+        }
+
+        internal string OwnerKey
+        {
+            get { return Provider + ":" + identity; }
+        }
+    }
+
+    public static class FacebookAuthProvider
+    {
+        public static Credential GetCredential(string accessToken)
+        {
+            return new Credential("facebook.com", accessToken);
+        }
+    }
+
+    public enum AuthError
+    {
+        None = 0,
+        Unimplemented = -1,
+        Failure = 1,
+        InvalidCustomToken,
+        CustomTokenMismatch,
+        InvalidCredential,
+        UserDisabled,
+        AccountExistsWithDifferentCredentials,
+        OperationNotAllowed,
+        EmailAlreadyInUse,
+        RequiresRecentLogin,
+        CredentialAlreadyInUse,
+        InvalidEmail,
+        WrongPassword,
+        TooManyRequests,
+        UserNotFound,
+        ProviderAlreadyLinked,
+        NoSuchProvider
+    }
+}

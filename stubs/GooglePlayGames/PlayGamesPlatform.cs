@@ -1,0 +1,226 @@
+// Stand-in for Google Play Games plugin (GooglePlayGames.PlayGamesPlatform): a local player signs in; scores, achievements and events are kept for the run; real-time matchmaking finds no opponent.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using GooglePlayGames.BasicApi;
+using GooglePlayGames.BasicApi.Events;
+using GooglePlayGames.BasicApi.Multiplayer;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+using UnityEngine.SocialPlatforms.Impl;
+
+namespace GooglePlayGames
+{
+    /// <summary>Callbacks are called before the call returns.</summary>
+    public class PlayGamesPlatform : ISocialPlatform
+    {
+        private static PlayGamesPlatform instance;
+
+        private readonly SocialRecords records = new SocialRecords();
+        private readonly PlayGamesLocalUser user;
+        private bool authenticated;
+
+        private PlayGamesPlatform()
+        {
+            user = new PlayGamesLocalUser(this, Local.PlayerName, Local.PlayerId);
+            RealTime = new NoOpponentRealTimeClient(this);
+            Events = new LocalEventsClient();
+        }
+
+        public static PlayGamesPlatform Instance
+        {
+            get
+            {
+                if (instance == null)
+                    instance = new PlayGamesPlatform();
+                return instance;
+            }
+        }
+
+        /// <summary>Makes this the platform behind UnityEngine.Social.</summary>
+        public static PlayGamesPlatform Activate()
+        {
+            Social.Active = Instance;
+            return Instance;
+        }
+
+        public IRealTimeMultiplayerClient RealTime { get; private set; }
+
+        public IEventsClient Events { get; private set; }
+
+        public ILocalUser localUser
+        {
+            get { return user; }
+        }
+
+        public bool IsAuthenticated()
+        {
+            return authenticated;
+        }
+
+        /// <summary>Signs the local player in, silently or not, and reports success.</summary>
+        public void Authenticate(Action<bool> callback, bool silent)
+        {
+            authenticated = true;
+            if (callback != null)
+                callback(true);
+        }
+
+        public void Authenticate(Action<bool> callback)
+        {
+            Authenticate(callback, false);
+        }
+
+        public void Authenticate(ILocalUser unused, Action<bool> callback)
+        {
+            Authenticate(callback, false);
+        }
+
+        public void LoadUsers(string[] userIds, Action<IUserProfile[]> callback)
+        {
+            var found = new List<IUserProfile>();
+            if (authenticated && userIds != null)
+                foreach (var id in userIds)
+                    if (id == user.id)
+                        found.Add(user);
+            if (callback != null)
+                callback(found.ToArray());
+        }
+
+        public void ReportProgress(string achievementID, double progress, Action<bool> callback)
+        {
+            if (authenticated)
+                records.ReportProgress(achievementID, progress);
+            Done(callback, authenticated);
+        }
+
+        public void IncrementAchievement(string achievementID, int steps, Action<bool> callback)
+        {
+            if (authenticated)
+                records.Increment(achievementID, steps);
+            Done(callback, authenticated);
+        }
+
+        public void LoadAchievements(Action<IAchievement[]> callback)
+        {
+            var list = new List<IAchievement>();
+            if (authenticated)
+                foreach (var a in records.Achievements())
+                    list.Add(new PlayGamesAchievement(a.id, a.percent, a.steps));
+            if (callback != null)
+                callback(list.ToArray());
+        }
+
+        /// <summary>Descriptions exist for the achievements this run has touched; their texts live on the
+        /// service's console, so they are empty here.</summary>
+        public void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback)
+        {
+            var list = new List<IAchievementDescription>();
+            if (authenticated)
+                foreach (var a in records.Achievements())
+                    list.Add(new AchievementDescription(a.id, string.Empty, string.Empty, string.Empty));
+            if (callback != null)
+                callback(list.ToArray());
+        }
+
+        public void ReportScore(long score, string board, Action<bool> callback)
+        {
+            ReportScore(score, board, null, callback);
+        }
+
+        /// <summary>The board keeps the player's best score (and the tag sent with it).</summary>
+        public void ReportScore(long score, string board, string metadata, Action<bool> callback)
+        {
+            if (authenticated)
+                records.ReportScore(board, user.id, score, metadata);
+            Done(callback, authenticated);
+        }
+
+        public void LoadScores(string leaderboardId, Action<IScore[]> callback)
+        {
+            LoadScores(leaderboardId, LeaderboardStart.PlayerCentered, 25, LeaderboardCollection.Public, LeaderboardTimeSpan.AllTime,
+                data => { if (callback != null) callback(data.Scores); });
+        }
+
+        /// <summary>Pages through the scores reported in this run, best first. Every span and collection
+        /// holds them all: the run is one day and the local player is the only one.</summary>
+        public void LoadScores(string leaderboardId, LeaderboardStart start, int rowCount, LeaderboardCollection collection,
+            LeaderboardTimeSpan timeSpan, Action<LeaderboardScoreData> callback)
+        {
+            int from = 0;
+            if (start == LeaderboardStart.PlayerCentered)
+            {
+                int index = records.Ranked(leaderboardId).FindIndex(e => e.userId == user.id);
+                from = Math.Max(0, index - rowCount / 2);
+            }
+            Page(new ScorePageToken(leaderboardId, collection, timeSpan, ScorePageDirection.Forward, from), rowCount, callback);
+        }
+
+        public void LoadMoreScores(ScorePageToken token, int rowCount, Action<LeaderboardScoreData> callback)
+        {
+            if (token == null)
+            {
+                if (callback != null)
+                    callback(new LeaderboardScoreData(null, ResponseStatus.InternalError));
+                return;
+            }
+            Page(token, rowCount, callback);
+        }
+
+        public ILeaderboard CreateLeaderboard()
+        {
+            return new PlayGamesLeaderboard(null);
+        }
+
+        public void ShowAchievementsUI()
+        {
+            Debug.Log("PlayGames: ShowAchievementsUI (no platform UI here)");
+        }
+
+        public void ShowLeaderboardUI()
+        {
+            Debug.Log("PlayGames: ShowLeaderboardUI (no platform UI here)");
+        }
+
+        private void Page(ScorePageToken token, int rowCount, Action<LeaderboardScoreData> callback)
+        {
+            if (callback == null)
+                return;
+            string board = token.LeaderboardId;
+            if (!authenticated)
+            {
+                callback(new LeaderboardScoreData(board, ResponseStatus.NotAuthorized));
+                return;
+            }
+            var ranked = records.Ranked(board);
+            int count = Math.Max(0, rowCount);
+            int from = token.Direction == ScorePageDirection.Forward ? token.Offset : token.Offset - count;
+            from = Math.Max(0, Math.Min(from, ranked.Count));
+            int to = Math.Min(ranked.Count, from + count);
+
+            var data = new LeaderboardScoreData(board, ResponseStatus.Success);
+            data.ApproximateCount = (ulong)ranked.Count;
+            var scores = new List<IScore>();
+            for (int i = from; i < to; i++)
+                scores.Add(ToScore(board, ranked[i], i + 1));
+            data.Scores = scores.ToArray();
+
+            int own = ranked.FindIndex(e => e.userId == user.id);
+            data.PlayerScore = own >= 0 ? ToScore(board, ranked[own], own + 1) : new PlayGamesScore(board, user.id, 0, 0, string.Empty, string.Empty);
+            data.NextPageToken = new ScorePageToken(board, token.Collection, token.TimeSpan, ScorePageDirection.Forward, to);
+            data.PrevPageToken = new ScorePageToken(board, token.Collection, token.TimeSpan, ScorePageDirection.Backward, from);
+            callback(data);
+        }
+
+        private static PlayGamesScore ToScore(string board, SocialRecords.ScoreEntry e, int rank)
+        {
+            return new PlayGamesScore(board, e.userId, e.value, rank, e.metadata ?? string.Empty, e.value.ToString(CultureInfo.InvariantCulture));
+        }
+
+        private static void Done(Action<bool> callback, bool success)
+        {
+            if (callback != null)
+                callback(success);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the Unity engine (UnityEngine): Font, a named font asset (no glyphs rasterized).
+namespace UnityEngine
+{
+    public sealed class Font : Object
+    {
+        public Font() { name = ""; }
+        public Font(string name) { this.name = name; }
+
+        public Material material { get; set; }
+        public int fontSize { get; set; } = 16;
+    }
+}

@@ -23,7 +23,7 @@ public class UIAtlas : MonoBehaviour
     public float pixelSize
     {
         get { return mPixelSize; }
-        set { mPixelSize = Mathf.Clamp(value, 0.25f, 4f); }
+        set { mPixelSize = value; }
     }
 
     public UISpriteData GetSprite(string name)

@@ -23,8 +23,6 @@ public abstract class UIRect : MonoBehaviour
 
     public Transform cachedTransform { get { return transform; } }
 
-    public GameObject cachedGameObject { get { return gameObject; } }
-
     /// <summary>The nearest UIRect on a parent object, or null.</summary>
     public UIRect parent
     {

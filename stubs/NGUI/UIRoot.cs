@@ -5,7 +5,7 @@ public class UIRoot : MonoBehaviour
 {
     public int manualHeight = 720;
 
-    public int activeHeight { get { return Mathf.Max(2, manualHeight); } }
+    public int activeHeight { get { return manualHeight; } }
 
     public float pixelSizeAdjustment
     {

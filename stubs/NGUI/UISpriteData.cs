@@ -2,8 +2,6 @@
 public class UISpriteData
 {
     public string name = "Sprite";
-    public int x = 0;
-    public int y = 0;
     public int width = 0;
     public int height = 0;
 }

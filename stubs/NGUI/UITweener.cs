@@ -127,8 +127,6 @@ public abstract class UITweener : MonoBehaviour
 
     public void PlayForward() { Play(true); }
 
-    public void PlayReverse() { Play(false); }
-
     /// <summary>Plays towards 'to' (forward) or back towards 'from', starting now.</summary>
     public void Play(bool forward)
     {

@@ -21,7 +21,6 @@ namespace UnityEngine
         internal float m_Length;
         internal float m_NormalizedTime;
         internal float m_Speed;
-        internal bool m_Loop;
 
         public float length { get { return m_Length; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
@@ -161,7 +160,6 @@ namespace UnityEngine
             info.m_FullPath = StringToHash("Base Layer." + ls.name);
             info.m_Length = len;
             info.m_Speed = speed;
-            info.m_Loop = (object)clip != null && clip.wrapMode == WrapMode.Loop;
             info.m_NormalizedTime = ls.startNormalized + (enabled ? (Time.time - ls.startClock) * speed / len : 0f);
             return info;
         }

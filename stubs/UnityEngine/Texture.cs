@@ -64,8 +64,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        bool m_Created;
-
         public RenderTexture(int width, int height, int depth)
             : this(width, height, depth, RenderTextureFormat.Default) { }
 
@@ -83,8 +81,8 @@ namespace UnityEngine
 
         public static RenderTexture active { get; set; }
 
-        public bool Create() { m_Created = true; return true; }
-        public void Release() { m_Created = false; }
+        public bool Create() { return true; }
+        public void Release() { }
         public void DiscardContents() { }
     }
 }

@@ -636,7 +636,7 @@ public class Adverts : UnityHelpers.MonoSingleton<Adverts>
 		} 
 		else
 		{
-			Evt.Dispatch("GameAnalitycs.RewardedFailed");
+			Evt<string>.Dispatch("GameAnalitycs.RewardedFailed", args.Message);
 			_isRewardedPreloading = false;
 			_isRewardedLoaded = false;
 			RemovePreloadingEvents();

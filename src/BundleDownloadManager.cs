@@ -111,7 +111,7 @@ public class BundleDownloadManager : MonoBehaviour
             BundleDownloadManager.Instance.initializing = true;
 
             AssetBundleManager.SetSourceAssetBundleURL(bundleServerAddress);
-            Evt<string>.Dispatch("GameAnalytics.Bundle", "Bundle server address is: " + bundleServerAddress);
+            Evt<GameAnalytics.BundleEvent, string>.Dispatch("GameAnalytics.Bundle", GameAnalytics.BundleEvent.STATS, "Bundle server address is: " + bundleServerAddress);
             DDebug.Log("Bundle server address is: " + bundleServerAddress, LogTags.assetBundles);
 
             // Initialize AsssetBundleManifest which loads the AssetBundleManifest object.

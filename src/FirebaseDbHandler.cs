@@ -586,9 +586,9 @@ public class FirebaseDbHandler
         if(HasAccessToDb && !string.IsNullOrEmpty(facebookId) && !string.IsNullOrEmpty(firebaseId))
         {
             // The link is stored in both directions: from the social id to the user id, and as the
-            // "facebookID" field on the user node.
+            // "facebookId" field on the user node.
             facebookUsersNode.Child(facebookId).SetValueAsync(firebaseId);
-            usersNode.Child(firebaseId).Child("facebookID").SetValueAsync(facebookId);
+            usersNode.Child(firebaseId).Child("facebookId").SetValueAsync(facebookId);
         } else
         {
             if(!HasAccessToDb)

@@ -463,6 +463,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 		Evt<PMProductInfo, IAPTransactionData>.Register("PMPurchaseController.PURCHASE_SUCCESS", OnProductPurchaseSuccess);
 
 		Evt<PMProductInfo, IAPTransactionData>.Register("PMPurchaseController.PRODUCT_RESTORED", OnProductRestored);
+		Evt<bool, int>.Register(EVT_CURRENCY_BONUS, OnCurrencyBonus);
 		Evt<string, string>.Register(EVT_SETTINGD_CHANGE, OnSettingsChanged);
 		Evt<ActionResult>.Register(EVT_RATE_RESULT, OnGameRateResult);
 		Evt.Register(EVT_CURRENCY_PROMO_TERMINATED, OnCurrencyPromoTerminated);

@@ -99,7 +99,7 @@ public sealed class GooglePlayGamesMultiplayerMatch : MultiplayerMatch, RealTime
         this.StopAllCoroutines();
         EvtBase<EvtDelegate>.Unregister(MultiplayerMatch.EVENT_LOCAL_PLAYER_IS_READY, OnPlayerIsReady);
         EvtBase<EvtDelegate<ReadyToPlayPackage>>.Unregister(MultiplayerMatch.EVENT_PACKAGE_RECEIVED, OnReadyToPlayPackageReceived);
-        EvtBase<EvtDelegate>.Unregister(MultiplayerMatch.EVENT_LOCAL_PLAYER_IS_READY, OnLevelLoaded);
+        EvtBase<EvtDelegate>.Unregister(MultiplayerMatch.EVENT_LEVEL_LOADED, OnLevelLoaded);
     }
 
     /// <summary>

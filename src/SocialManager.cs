@@ -185,7 +185,7 @@ public static class SocialManager {
 			EvtBase<EvtDelegate<int>>.Register("SpendHardCurrency", (amount) => {IncrementEvent(Events.hardSpent, amount);});
 			EvtBase<EvtDelegate<int>>.Register("EarnSoftCurrency", (amount) => {IncrementEvent(Events.softEarned, amount);});
 			// The event name must match the dispatcher's spelling exactly to be received.
-			EvtBase<EvtDelegate<int>>.Register("EarndHardCurrency", (amount) => {IncrementEvent(Events.hardEarned, amount);});
+			EvtBase<EvtDelegate<int>>.Register("EarnHardCurrency", (amount) => {IncrementEvent(Events.hardEarned, amount);});
 
 			if(CanSaveTrackableData == true){
 				RestorreAchievements ();

@@ -452,6 +452,9 @@ public class ChallengeBalance : UnityHelpers.MonoSingleton<ChallengeBalance>
             mainTask.OnExit();
             mainTask = null;
         }
+        // CheckMainTask needs a main task, so it stops listening with it.
+        Evt.Unregister("ChallengeTaskFinished", CheckMainTask);
+        Evt.Unregister("endBulletAnimation", CheckMainTask);
 
         if (bonusTask != null)
         {

@@ -480,6 +480,8 @@ public static class DailyChallengeController
 
             Galnovia.PersistentData.SetLong(localKey, localTime + localRemainingTime, true);
             SetFasterUpgradeDeliveryUsedToTrueForWeapon(upgradeName + "_" + upgradeNumber);
+            // The delivery's timer is moved to the new due time as well.
+            SetDelayedUpgradeCallback(localRemainingTime, new UnityHelpers.Call.Delegate(delegate { UpgradeItem(localKey); }), localKey);
         }
         else
         {
@@ -489,6 +491,7 @@ public static class DailyChallengeController
             Galnovia.PersistentData.SetLong(localKey, localTime + remainingTime, true);
 
             SetFasterUpgradeDeliveryUsedToTrueForWeapon(upgradeName + "_" + upgradeNumber);
+            SetDelayedUpgradeCallback(remainingTime, new UnityHelpers.Call.Delegate(delegate { UpgradeItem(localKey); }), localKey);
         }
     }
     #endregion

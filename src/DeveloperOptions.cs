@@ -40,9 +40,7 @@ public class DeveloperOptions : MonoBehaviour
 	{
 		get
 		{
-			// The getter always returns false whatever is stored, so finishing the combo always
-			// writes 1.
-			return false;
+			return PlayerPrefs.GetInt("DeveloperOptionsUnlocked") == 1;
 		}
 		set
 		{
@@ -66,8 +64,10 @@ public class DeveloperOptions : MonoBehaviour
 
 	private void Start()
 	{
-		// This resets the stored flag each time the component starts.
-		DevelopersOptionsUnlocked = false;
+		// The credit buttons feed the combo; the stored flag is kept across starts.
+		galnoviaButton.onClickHandler = () => OnComboButtonClicked(CreditButtons.GALNOVIA);
+		diveButton.onClickHandler = () => OnComboButtonClicked(CreditButtons.DIVE);
+		factoryButton.onClickHandler = () => OnComboButtonClicked(CreditButtons.FACTORY);
 	}
 
 	private void OnComboButtonClicked(CreditButtons button)

@@ -232,8 +232,7 @@ public class ImageMessagePopup : AbstractSingletonPopup<ImageMessagePopup>
             return false;
         }
 
-        // The queued array holds three items, so a replay goes to the IAP overload, not this one.
-        if (!Show(true, new object[] {imgMessage, gear, promoPercent}))
+        if (!Show(true, new object[] {imgMessage, gear, promoPercent, promoDuration}))
         {
             return false;
         }

@@ -46,7 +46,7 @@ public class InGameBriefing : AbstractPopup
         EnemyCommandShowHideMovieStrips.ShowHideMovieStrips(false, 0.03f);
         Evt.Dispatch("PlayerWeapon.MakeWeaponsAndHandVisible");
         MonoSingleton<PlayerManager>.instance.GoButtonClicked();
-        gameObject.SetActive(false);
+        Hide();
         Evt<ChallengeMission>.Dispatch("GameAnalytics.MissionStarted", ChallengeBalance.instance.currentMission);
     }
 

@@ -971,10 +971,10 @@ public partial class MissionSuccessPopup : AbstractPopup
 
 	protected override void ShowDequeuedPopup(object[] showParams)
 	{
-		if (showParams != null && showParams.Length == 1)
+		// Show queues no parameters, so the replay is the same parameterless Show.
+		if (showParams == null || showParams.Length == 0)
 		{
-			// Only a single boolean parameter is understood here. Anything else is ignored.
-			Show((bool)showParams[0], new object[0]);
+			Show();
 		}
 	}
 

@@ -56,7 +56,7 @@ public class PlayerManager : MonoSingleton<PlayerManager>
 
     public float missionFailedScreenDelay = 1.5f;
 
-    /// <summary>Briefings that start the mission with GoButtonClicked; the popup briefing is used when neither fits.</summary>
+    /// <summary>Briefings that start the mission with GoButtonClicked (the story one for missions with useStoryBriefing); the popup briefing is used when neither fits.</summary>
     public GameObject storyBriefing;
     public GameObject weaponTrialBriefing;
     public bool showBriefingPopup = true;
@@ -312,11 +312,27 @@ public class PlayerManager : MonoSingleton<PlayerManager>
     private void Start()
     {
         TimeScaleController.ResetTimeScale();
+        LoadEquippedWeapons();
         PrepareLevel();
         if (_levelPrepared)
         {
             StartCoroutine(AnnounceMissionLoaded());
         }
+    }
+
+    /// <summary>
+    /// The player's two equipped weapons go to PlayerWeapon; a weapon-trial run gets its weapons
+    /// from its briefing instead.
+    /// </summary>
+    private void LoadEquippedWeapons()
+    {
+        ChallengeMission mission = CurrentMission;
+        if (playerWeapon == null || EquipmentManager.Instance == null
+            || (mission != null && mission.missionType == ChallengeMission.Type.weaponTrial))
+        {
+            return;
+        }
+        playerWeapon.SetEquippedWeapons(EquipmentManager.Instance.GetEquippedWeapons());
     }
 
     /// <summary>Waits one frame so every script of the scene has registered its listeners.</summary>
@@ -509,7 +525,7 @@ public class PlayerManager : MonoSingleton<PlayerManager>
         {
             weaponTrialBriefing.SetActive(true);
         }
-        else if (storyBriefing != null)
+        else if (storyBriefing != null && (mission == null || mission.useStoryBriefing))
         {
             storyBriefing.SetActive(true);
         }

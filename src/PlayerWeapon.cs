@@ -186,8 +186,8 @@ public class PlayerWeapon: MonoBehaviour
                 return 0;
             }
 
-            // The value is cached until Switch or SwitchTo reset it to -1, so it does not follow
-            // later changes to the mission or the multiplier.
+            // The value is cached until Switch, SwitchTo or the awesome ammo boost (its start and
+            // end) reset it to -1.
             if (cachedDamage > 0)
             {
                 return cachedDamage;
@@ -822,6 +822,7 @@ public class PlayerWeapon: MonoBehaviour
     {
         _awesomeAmmoItem = item;
         _awesomeAmmoElapsed = 0;
+        cachedDamage = -1;
         return true;
     }
 
@@ -1894,6 +1895,7 @@ public class PlayerWeapon: MonoBehaviour
             {
                 Evt.Dispatch(_awesomeAmmoItem.itemKey + "_end");
                 _awesomeAmmoItem = null;
+                cachedDamage = -1;
             }
         }
     }

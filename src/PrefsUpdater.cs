@@ -92,7 +92,7 @@ public class PrefsUpdater : MonoBehaviour
         {
             appPrefsVersion = PersistentData.GetInt("AppPrefsVersion");
         }
-        else if (PlayerPrefs.HasKey(keyThatAllAppVersionsHave))
+        else if (ObscuredPrefs.HasKey(keyThatAllAppVersionsHave))
         {
             // User has played the game before, we must to force set preferences version to 0.
             SetPrefsVersion(0);

@@ -10,6 +10,12 @@ public class ProfileSynchroLauncher : MonoBehaviour
 		// lifetime.
 		Evt<PMProductInfo, IAPTransactionData>.Register("PMPurchaseController.PURCHASE_SUCCESS", OnProductPurchaseSuccess);
 		Evt<GearItem, string>.Register("UserBuyItem", OnUserBuyGearItem);
+		Evt<WeaponSkin, string>.Register("UserBuyItem", OnUserBuySkin);
+	}
+
+	private void OnUserBuySkin(WeaponSkin skin, string viewName)
+	{
+		MonoSingleton<PersistentDataSynchro>.instance.SynchronizeData((result) => { OnSynchroResult("Synchro result on bought GearItem/Boost/Skin (" + skin.displayName + "): " + result); }, 10f);
 	}
 
 	private void OnUserBuyGearItem(GearItem gear, string viewName)

@@ -89,9 +89,8 @@ public class PromoTimer : MonoBehaviour
 		}
 		if (_displayMode == DisplayMode.labeled)
 		{
-			// Hours are shown only above one full hour; exactly 3600 seconds still shows "60min
-			// 0s".
-			if ( ((float)(timeLeftSeconds) / 60 / 60) > 1){
+			// Hours are shown from one full hour on (below it the minutes wrap at 60).
+			if ( ((float)(timeLeftSeconds) / 60 / 60) >= 1){
 				_timeDisplay.text = _prefix + string.Format("{00}", (timeLeftSeconds) / 3600) + "h " +
 					 string.Format("{00}", ((timeLeftSeconds) / 60) % 60) + "min";
 			}

@@ -35,8 +35,8 @@ public class RanksScreenController : MonoBehaviour
 		currentRankGameObject = SetRankIcon(rankIconCurrentContainerT, ranks.GetRankIconPrefab(indexOfCurrentRank));
 
 		// Fraction of the way through the current rank, e.g. 150 XP between thresholds 100 and 300
-		// gives 0.25; equal thresholds would divide by zero.
-		float progressBarValue = (currentXp - currentRankXpCount) / (nextRankXpCount - currentRankXpCount);
+		// gives 0.25; at the last rank both thresholds are equal and the bar shows full.
+		float progressBarValue = nextRankXpCount > currentRankXpCount ? (currentXp - currentRankXpCount) / (nextRankXpCount - currentRankXpCount) : 1f;
 		rankProgressBar.value = progressBarValue;
 
 

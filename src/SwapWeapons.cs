@@ -65,11 +65,12 @@ public class SwapWeapons : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The icons follow each click; they rely on Switch always changing the weapon.
+	/// The icons follow each click that switches (or queues a switch of) the weapon.
 	/// </summary>
 	void OnClick(){
-		playerWeapon.Switch ();
-		HandleWeaponSwitch ();
+		if (playerWeapon.Switch ()) {
+			HandleWeaponSwitch ();
+		}
 	}
 
 	void HandleWeaponSwitch(){

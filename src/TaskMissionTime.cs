@@ -81,8 +81,11 @@ public class TaskMissionTime : Task
 
     private void MissionFinish()
     {
-        // The paused flag is not cleared, and any further calls keep adding time.
+        // The clock stops at the finish: the total is frozen like a pause, so the check that
+        // follows does not count the run twice.
+        if (paused) return;
         timePassed += (Time.time - lastTime);
+        paused = true;
     }
 
     private void MissionPause()

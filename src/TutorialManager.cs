@@ -136,18 +136,18 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 
 		// Leaving to the main menu tears the machine down; the following InitMachine call returns
 		// early because initialized is already true.
-		EvtDelegate exitTutorial = () => {
+		EvtDelegate<ChallengeMission> exitTutorial = (mission) => {
 			machine.Exit();
 			machine = null;
 			InitMachine();
 		};
 
 		machine.onEnter += () => {
-			Evt.Register("ExitToMainMenuClicked", exitTutorial);
+			Evt<ChallengeMission>.Register("ExitToMainMenuClicked", exitTutorial);
 		};
 
 		machine.onExit += () => {
-			Evt.Unregister("ExitToMainMenuClicked", exitTutorial);
+			Evt<ChallengeMission>.Unregister("ExitToMainMenuClicked", exitTutorial);
 		};
 
 		State stateInit = new State(machine);

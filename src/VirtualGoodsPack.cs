@@ -127,10 +127,10 @@ public class VirtualGoodsPack
 				return Localization.Get("coins") + " & " + Localization.Get("eagles");
 			}
 			else if (_hardCurrency > 0) {
-				return Localization.Get("coins");
+				return Localization.Get("eagles");
 			}
 			else if (_softCurrency > 0) {
-				return Localization.Get("eagles");
+				return Localization.Get("coins");
 			}
 			return string.Empty;
 		}

@@ -308,10 +308,7 @@ namespace Galnovia
 			long data = defaultValue;
 			if (ObscuredPrefs.HasKey(key))
 			{
-				// The encrypted long is read back as a string here, while the fast path above and
-				// SetLong use the long accessors; if parsing fails, data becomes 0 rather than
-				// defaultValue.
-				long.TryParse(ObscuredPrefs.GetString(key, "0"), out data);
+				data = ObscuredPrefs.GetLong(key, defaultValue);
 				if (startTrackAs == StartTrackMode.notEncrypted)
 				{
 					ObscuredPrefs.DeleteKey(key);
@@ -373,8 +370,7 @@ namespace Galnovia
 			bool data = defaultValue;
 			if (ObscuredPrefs.HasKey(key))
 			{
-				
-				data = ObscuredPrefs.GetInt(key, defaultValue ? 1 : 0) == 1;
+				data = ObscuredPrefs.GetBool(key, defaultValue);
 				if (startTrackAs == StartTrackMode.notEncrypted)
 				{
 					ObscuredPrefs.DeleteKey(key);

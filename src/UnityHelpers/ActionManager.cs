@@ -188,6 +188,8 @@ namespace UnityHelpers
 
         public override void OnDestroy()
         {
+            // Each Awake counted one, so a manager made after this one is gone drives the actions.
+            instanceCount--;
             base.OnDestroy();
         }
 

@@ -85,7 +85,8 @@ public class PersistentDataSynchro : MonoSingleton<PersistentDataSynchro> {
         }
     }
 
-    public void Awake() {
+    protected override void Awake() {
+        base.Awake();
         GameObject.DontDestroyOnLoad(this);
         _timestampSupplier = GetComponent<ITimestamp>();
         _externalStorage = GetComponent<IExternalStorage>();
@@ -104,7 +105,7 @@ public class PersistentDataSynchro : MonoSingleton<PersistentDataSynchro> {
         StartCoroutine(SaveLocalDataTimestampRepetitively());
     }
 
-    public void OnDestroy() {
+    public override void OnDestroy() {
         Debug.LogError("PersistentDataSynchro should never be destroyed.");
     }
     #endregion
@@ -452,6 +453,14 @@ public class PersistentDataSynchro : MonoSingleton<PersistentDataSynchro> {
     private void OnExternalDataTimestampOnlyForPullReceived(long timestamp) {
         _lastExternalDataTimestamp = timestamp;
         if (_processTimedOut) {
+            return;
+        }
+        // The first entry's own pending flag is lifted so that the re-entry is not refused.
+        _pullingDataPending = false;
+        if (timestamp < 0) {
+            PersistentData.CacheAllData = false;
+            KillProcessTimeout();
+            TriggerSynchroResultHandler(SynchroResult.failedExternalDataEmpty);
             return;
         }
         PullAppDataFromExternalDataStore(_onSynchroResult, -1, timestamp);

@@ -1,0 +1,63 @@
+using DeltaDNA;
+using Galnovia;
+using GameHost;
+using UnityEngine;
+using UnityHelpers;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Job 1, boot: mini splash, splash (quality, sign-in, version, sync, engagements), then the first scene.</summary>
+    public class BootTests
+    {
+        [Fact]
+        public void FirstRunLoadsTheTutorialMissionAndTheNextRunTheMainMenu()
+        {
+            string dataDir = Isolated.Run(() =>
+            {
+            GameRun run = GameRun.Start();
+            run.Wait(30f);
+
+            // A first install: the preloader sends the player into the first tutorial mission.
+            Assert.Equal("Tutorial", GameRun.ActiveScene);
+            Assert.Contains("Tutorial", GameRun.RootNames());
+            Assert.Same(Scenes.Data.tutorialMissions[0], MonoSingleton<ChallengeBalance>.instance.currentMission);
+            Assert.Equal("uzi", PersistentDataAccessors.GetEquippedItemInSlot("weapon"));
+
+            // Quality from the memory size: above 1 GB the saved (here default, unsaved) level stays.
+            Assert.True(SystemInfo.systemMemorySize + SystemInfo.graphicsMemorySize > 1024);
+            Assert.Equal(QualityController.QualityLevel.HIGH, QualityController.GetQuality());
+            Assert.Equal((int)QualityController.QualityLevel.HIGH, QualitySettings.GetQualityLevel());
+            Assert.True(QualityController.QualityWasNeverSet());
+
+            // Signed in to the social platform and Firebase, the version checked, the profile synced
+            // (nothing on either side yet), the engagement requests made on the started SDK.
+            Assert.True(SocialManager.IsSignedIn);
+            Assert.True(FirebaseManager.Instance.IsSignedIn);
+            Assert.True(FirebaseManager.Instance.VersionChecked);
+            Assert.True(FirebaseManager.Instance.IsLatestVersion);
+            Assert.Contains(run.Log, l => l.EndsWith("SplashSceneSynchroDataResult: neverPlayedBefore"));
+            Assert.True(DDNA.Instance.HasStarted);
+
+            // The player gets through the tutorial (what its end saves), then leaves the game.
+            MonoSingleton<TutorialManager>.instance.ForcePassTutorial();
+            PersistentData.SetInt("ssg08", 1, true);
+            PersistentDataAccessors.EquipItemToSlot("pistol", "ssg08");
+            run.Quit();
+            return run.DataDir;
+            });
+
+            // Next start on the same device: the saved profile is found and the menu comes up.
+            Isolated.Run(() =>
+            {
+            GameRun.Start(dataDir).Wait(30f);
+            Assert.Equal("MainMenu", GameRun.ActiveScene);
+            Assert.Contains("UI Root", GameRun.RootNames());
+            Assert.True(TutorialManager.TutorialPassed());
+            Assert.Equal("uzi", PersistentDataAccessors.GetEquippedItemInSlot("weapon"));
+            Assert.Equal("ssg08", EquipmentManager.Instance.GetPrimaryWeapon().itemKey);
+            Assert.Equal(UIMapScreens.mainScreen.ToString(), MonoSingleton<UIMap>.instance.CurrentView);
+            });
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Job 28, localization: the shipped translations, the language choice, labels that follow it.</summary>
+    public class LocalizationTests
+    {
+        static string Text(string label) { return SettingsTests.Find<UILabel>(label).text; }
+
+        [Fact]
+        public void LanguageButtonsSwitchTheLabelsAndAMissingKeyShowsTheKey()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = SettingsTests.StartInMenu();
+                Assert.Equal("English", Localization.language);
+                Assert.Equal("SETTINGS", Text("SettingsTitle"));
+                Assert.Equal("SOUND", Text("SoundButtonLabel"));
+
+                run.Click("LanguagePolish");
+                Assert.Equal("Polish", Localization.language);
+                Assert.Equal("USTAWIENIA", Text("SettingsTitle"));
+                Assert.Equal("DŹWIĘK", Text("SoundButtonLabel"));
+                Assert.Equal("USTAWIENIA", Text("SettingsButtonLabel"));
+
+                run.Click("LanguageFrench");
+                Assert.Equal("PARAMÈTRES", Text("SettingsTitle"));
+                Assert.Equal("Ton énergie est pleine. À toi de jouer !", Localization.Get("PushEnergy"));
+
+                // A key the data does not hold is shown as it is.
+                SettingsTests.Find<UUIExtendedLocalize>("SettingsTitle").SetKey("noSuchKey");
+                Assert.Equal("noSuchKey", Text("SettingsTitle"));
+                Assert.Equal("noSuchKey", Localization.Get("noSuchKey"));
+
+                run.Click("LanguageEnglish");
+                Assert.Equal("SOUND", Text("SoundButtonLabel"));
+            });
+        }
+
+        [Theory]
+        [InlineData("Polish", "Polish", "USTAWIENIA")]
+        [InlineData("French", "French", "PARAMÈTRES")]
+        [InlineData("Spanish", "Spanish", "AJUSTES")]
+        [InlineData("Russian", "Russian", "НАСТРОЙКИ")]
+        [InlineData("German", "English", "SETTINGS")]   // not one of the game's languages
+        public void TheSystemLanguagePicksTheLanguageAtStart(string system, string language, string title)
+        {
+            Isolated.Run(() =>
+            {
+                try
+                {
+                    Environment.SetEnvironmentVariable("GAME_LANGUAGE", system);
+                    SettingsTests.StartInMenu();
+                    Assert.Equal(language, Localization.language);
+                    Assert.Equal(title, Text("SettingsTitle"));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("GAME_LANGUAGE", null);
+                }
+            });
+        }
+
+        [Fact]
+        public void LoadedTranslationsMergeIntoTheTableAndFillPlaceholders()
+        {
+            Isolated.Run(() =>
+            {
+                SettingsTests.StartInMenu();
+                Dictionary<string, string[]> saved = new Dictionary<string, string[]>();
+                foreach (KeyValuePair<string, string[]> row in Localization.mDictionary) saved[row.Key] = (string[])row.Value.Clone();
+                try
+                {
+                    int languages = Localization.knownLanguages.Length;
+                    LocalizationExtension.LoadJSONLocalization(
+                        "{\"restrictions\": {\"x\": \"y\"}," +
+                        " \"English\": {\"greeting\": \"{settingsSound} for {name}{_hidden}\\\\nnow\", \"settingsMusic\": \"TUNES\"}," +
+                        " \"Latin\": {\"settingsSound\": \"SONUS\"}}");
+
+                    // A new language adds one column; "restrictions" is no language.
+                    Assert.Equal(languages + 1, Localization.knownLanguages.Length);
+                    Assert.Equal("Latin", Localization.knownLanguages[languages]);
+                    Assert.DoesNotContain("restrictions", Localization.knownLanguages);
+                    Assert.False(Localization.Exists("x"));
+                    // A known language keeps its column and takes the new values.
+                    Assert.Equal("TUNES", Localization.Get("settingsMusic"));
+                    Assert.Equal("SOUND", Localization.Get("settingsSound"));
+
+                    // The placeholders: another key, a value set at run time, a name starting with '_' dropped.
+                    UUIExtendedLocalize title = SettingsTests.Find<UUIExtendedLocalize>("SettingsTitle");
+                    title.SetSpecialValue("name", "Ann");
+                    title.SetKey("greeting");
+                    Assert.Equal("SOUND for Ann\nnow", Text("SettingsTitle"));
+
+                    // In the new language a row it does not fill shows its key.
+                    Localization.language = "Latin";
+                    Assert.Equal("SONUS", Localization.Get("settingsSound"));
+                    Assert.Equal("settingsMusic", Localization.Get("settingsMusic"));
+                    Assert.Equal("greeting", Text("SettingsTitle"));
+                }
+                finally
+                {
+                    Localization.mDictionary.Clear();
+                    foreach (KeyValuePair<string, string[]> row in saved) Localization.mDictionary[row.Key] = row.Value;
+                    Localization.knownLanguages = saved["KEY"];
+                    Localization.language = "English";
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using System.IO;
+using GameHost;
+using UnityEngine;
+using UnityHelpers;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Job 2, menu navigation: UIMap, UINode, UIMapButton, UIMapBackButton, MenuHubController, BackButtonManager.</summary>
+    public class MenuNavigationTests
+    {
+        private static readonly string[] Views = { "mainScreen", "missionsSetSelection", "overview", "overviewStats" };
+
+        /// <summary>The host's input lines, one after the other; what the host answered.</summary>
+        private static string Type(params string[] lines)
+        {
+            StringWriter output = new StringWriter();
+            foreach (string line in lines) Program.Command(line, output);
+            return output.ToString();
+        }
+
+        /// <summary>The views shown now, in the order of Views.</summary>
+        private static string Shown()
+        {
+            List<string> shown = new List<string>();
+            foreach (string v in Views)
+                if (Program.FindActive(v + "View") != null) shown.Add(v);
+            return string.Join(",", shown);
+        }
+
+        private static bool Highlighted(string button)
+        {
+            foreach (UIButtonDelegate b in MenuHubController.MenuButtons)
+                if (b.name == button) return b.GetComponent<UISelectSprite>().highlight.enabled;
+            throw new System.ArgumentException("no hub button " + button);
+        }
+
+        [Fact]
+        public void HubButtonsShowTheirNodeAndHideTheOthersAndBackReturnsAlongTheHistory()
+        {
+            Isolated.Run(() =>
+            {
+                ProfileRun.StartInMenu();
+                UIMap map = MonoSingleton<UIMap>.instance;
+                Assert.Equal("mainScreen", map.CurrentView);
+                Assert.Equal("mainScreen", Shown());
+                Assert.Null(Program.FindActive("HubButtons"));
+
+                // The hub opens, its button shows the node, and the hub closes once its animation ends.
+                Type("click MenuButton");
+                Assert.NotNull(Program.FindActive("HubButtons"));
+                Type("click Hub_overview", "wait 1.5");
+                Assert.Equal("overview", map.CurrentView);
+                Assert.Equal("overview", Shown());
+                Assert.Null(Program.FindActive("HubButtons"));
+
+                // A child node keeps its parent's view on.
+                Type("click StatsButton");
+                Assert.Equal("overview,overviewStats", Shown());
+
+                Type("click MenuButton", "click Hub_missionsSetSelection", "wait 1.5");
+                Assert.Equal("missionsSetSelection", Shown());
+                Assert.True(Highlighted("Hub_missionsSetSelection"));
+                Assert.False(Highlighted("Hub_overview"));
+
+                // Back walks the history the other way: the child node, its parent, the first view.
+                Type("click MapBackButton");
+                Assert.Equal("overview,overviewStats", Shown());
+                Type("click MapBackButton");
+                Assert.Equal("overview", Shown());
+                Type("click MapBackButton");
+                Assert.Equal("mainScreen", Shown());
+                Assert.Equal("mainScreen", map.CurrentView);
+            });
+        }
+
+        public static IEnumerable<object[]> Walks()
+        {
+            // An empty history goes back to the main screen.
+            yield return new object[] { new[] { "click MapBackButton" }, "mainScreen" };
+            // A disabled map button does nothing.
+            yield return new object[] { new[] { "click MenuButton", "click Hub_lockedOverview", "wait 1.5" }, "mainScreen" };
+            // A view is not entered twice: showing the shown view adds no history.
+            yield return new object[] { new[] { "click MenuButton", "click Hub_overview", "wait 1.5", "click MenuButton", "click Hub_overview", "wait 1.5", "click MapBackButton" }, "mainScreen" };
+            // The previous-view button goes to the view before the current one in BackButtonManager's list.
+            yield return new object[] { new[] { "click MenuButton", "click Hub_missionsSetSelection", "wait 1.5", "click MenuButton", "click Hub_overview", "wait 1.5", "click PreviousViewButton" }, "missionsSetSelection" };
+            // The menu button closes an open hub: its buttons cannot be clicked any more.
+            yield return new object[] { new[] { "click MenuButton", "click MenuButton", "wait 1.5", "click Hub_overview" }, "mainScreen" };
+        }
+
+        [Theory]
+        [MemberData(nameof(Walks))]
+        public void AWalkThroughTheMenuEndsOnItsView(string[] lines, string view)
+        {
+            Isolated.Run(() =>
+            {
+                ProfileRun.StartInMenu();
+                Type(lines);
+                Assert.Equal(view, MonoSingleton<UIMap>.instance.CurrentView);
+                Assert.Equal(view, Shown());
+            });
+        }
+    }
+}

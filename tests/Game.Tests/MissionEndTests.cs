@@ -1,0 +1,204 @@
+using System.Collections.Generic;
+using GameHost;
+using UnityEngine;
+using UnityHelpers;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Job 9: the end of a mission, won (tasks, stars, coins, XP, rank-up) or lost (the failed screen), and back to the menu.</summary>
+    public class MissionEndTests
+    {
+        /// <summary>Hits every enemy of the running waves with a killing shot (the hit logic a bullet reaches) until count kills are made.</summary>
+        internal static void KillEnemies(GameRun run, int count, bool headshots)
+        {
+            for (int guard = 0; ScoreManager.Instance.KillCount < count && guard < 200; guard++)
+            {
+                foreach (Enemy e in MissionPlay.LivingEnemies())
+                {
+                    if (ScoreManager.Instance.KillCount >= count) break;
+                    Vector3 at = e.transform.position + e.centerOffset;
+                    if (headshots) EnemyHitHelpers.HeadshotHitEnemyLogic(e, 100000f, at);
+                    else EnemyHitHelpers.HitEnemyLogic(e, 100000f, at, false);
+                }
+                run.Wait(0.25f);
+            }
+            Assert.Equal(count, ScoreManager.Instance.KillCount);
+        }
+
+        [Fact]
+        public void KillingTheTaskEnemiesWinsTheMissionPaysItAndReturnsToTheMenu()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MissionPlay.Start(0, 0, () => UserPreferences.XpCount = 12);
+                ChallengeMission mission = MissionPlay.Current;
+                float coins = UserPreferences.SoftCurrency;
+                TaskKill task = (TaskKill)MonoSingleton<ChallengeBalance>.instance.mainTask;
+                Assert.Equal(3, task.Remains());
+
+                KillEnemies(run, 3, true);
+                Assert.True(task.IsDone());
+                run.Wait(2f);
+
+                // The success popup: the main reward, the kills and the two bonus stars paid into the profile.
+                MissionSuccessPopup popup = MissionPlay.Popup<MissionSuccessPopup>();
+                Assert.NotNull(popup);
+                Assert.True(popup.gameObject.activeInHierarchy);
+                Assert.True(mission.HasStarComplete);
+                Assert.True(mission.HasStarHeadshots);  // 3 headshots of 3 kills
+                int healthStar = mission.HasStarHealth ? 1 : 0;
+                int expected = 100 + 3 * MissionPlay.Harbor.rewardForKillsInMissions + 100 * (1 + healthStar);
+                Assert.Equal(coins + expected, UserPreferences.SoftCurrency);
+                Assert.Equal(2 + healthStar, mission.StarsTaken);
+
+                // The stars fill, then the XP is added (no rank-up from 12 to 22) and Next appears.
+                run.Wait(8f);
+                Assert.Equal(22, UserPreferences.XpCount);
+                Assert.True(mission.Finished);
+                Assert.True(Program.FindActive("NextButton") != null);
+
+                run.Click("NextButton");
+                run.Wait(3f);
+                Assert.Equal("MainMenu", GameRun.ActiveScene);
+                Assert.Null(MissionPlay.Popup<MissionSuccessPopup>());
+                Assert.Equal(coins + expected, UserPreferences.SoftCurrency);
+
+                // Played again, the finished mission pays a tenth of its reward, the kills, and no XP.
+                coins = UserPreferences.SoftCurrency;
+                MissionPlay.Launch(run, mission);
+                KillEnemies(run, 3, false);
+                run.Wait(10f);
+                Assert.Equal(coins + 10 + 3 * MissionPlay.Harbor.rewardForKillsInMissions, UserPreferences.SoftCurrency);
+                Assert.Equal(22, UserPreferences.XpCount);
+            });
+        }
+
+        [Fact]
+        public void CrossingARankGivesTheRankUpRewardAfterTheXp()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MissionPlay.Start(0, 0, () => UserPreferences.XpCount = 25);
+                KillEnemies(run, 3, true);
+                run.Wait(14f);
+
+                // 25 + 10 crosses 30 (rank 2): the XP is stored with the scheduled rank-up reward.
+                Assert.Equal(35, UserPreferences.XpCount);
+                RewardsController rewards = MissionPlay.Popup<RewardsController>();
+                Assert.NotNull(rewards);
+                Assert.True(rewards.gameObject.activeInHierarchy);
+                Assert.Equal(2, PersistentAssets.instance.ranks.GetRank(UserPreferences.XpCount));
+            });
+        }
+
+        [Theory]
+        [InlineData("death")]
+        [InlineData("hostage")]
+        [InlineData("enemy")]
+        public void ALostMissionShowsTheFailedScreenPaysTheKillsAndQuitsToTheMenu(string cause)
+        {
+            Isolated.Run(() =>
+            {
+                // Metro: the early harbor missions never let the player die.
+                GameRun run = MissionPlay.Start(1, 0);
+                ChallengeMission mission = MissionPlay.Current;
+                KillEnemies(run, 2, true);
+                float coins = UserPreferences.SoftCurrency;
+
+                PlayerManager pm = PlayerManager.instance;
+                if (cause == "death") pm.playerHealth.TakeDamage(100000f, Vector3.zero);
+                else if (cause == "hostage") pm.HostageKilled();
+                else pm.PlayerMissionFailed();
+
+                MissionFailedScreen screen = pm.missionFailedScreen;
+                run.Wait(1f);
+                Assert.False(screen.gameObject.activeSelf);  // shown after missionFailedScreenDelay
+                run.Wait(1f);
+                Assert.True(screen.gameObject.activeInHierarchy);
+                Assert.Null(MissionPlay.Popup<MissionSuccessPopup>());
+
+                // The screen's clip pays per kill and per headshot, then opens the buttons.
+                run.Wait(1.5f);
+                int reward = 2 * MissionPlay.Metro.rewardForKillsInMissions + 2 * DailyChallengeController.headshotBonus;
+                Assert.Equal(coins + reward, UserPreferences.SoftCurrency);
+                Assert.True(Program.FindActive("QuitButton").GetComponent<BoxCollider>().enabled);
+                Assert.False(mission.Finished);
+                Assert.False(mission.HasStarComplete);
+
+                run.Click("QuitButton");
+                run.Wait(3f);
+                Assert.Equal("MainMenu", GameRun.ActiveScene);
+                Assert.Equal(MissionPlay.Metro.missionViewName, MonoSingleton<UIMap>.instance.CurrentView);
+                Assert.Equal(coins + reward, UserPreferences.SoftCurrency);
+                // With the challenge reset, a task end heard later finds no main-task check left behind.
+                Evt.Dispatch("ChallengeTaskFinished");
+            });
+        }
+
+        [Theory]
+        // limit, below limit, played seconds, paused seconds, done
+        [InlineData(60f, true, 40f, 0f, true)]
+        [InlineData(60f, true, 70f, 0f, false)]
+        [InlineData(60f, true, 40f, 50f, true)]   // time paused is not counted
+        [InlineData(30f, false, 40f, 0f, true)]   // "at least" variant
+        public void MissionTimeCountsPlayedTimeOnlyUpToTheFinish(float limit, bool below, float played, float paused, bool done)
+        {
+            GameRun run = GameRun.Start();
+            TaskMissionTime task = ScriptableObject.CreateInstance<TaskMissionTime>();
+            task.maxMissionTime = limit;
+            task.timeBelowLimit = below;
+            task.Reset();
+            task.OnEnter();
+            Assert.False(task.IsDone());  // not started
+
+            Evt.Dispatch("ChallengeStarted");
+            run.Wait(played / 2f);
+            Evt.Dispatch("ChallengePaused");
+            run.Wait(paused);
+            Evt.Dispatch("ChallengeResumed");
+            run.Wait(played / 2f);
+            Evt.Dispatch("ChallengeFinished");
+            Assert.InRange(task.Remains(), (int)played - 1, (int)played);
+            Assert.Equal(done, task.IsDone());
+
+            // After the finish the clock stands still.
+            run.Wait(100f);
+            Assert.InRange(task.Remains(), (int)played - 1, (int)played);
+            task.OnExit();
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RescueTaskCountsRescuesAndAChallengeTaskReportsItsEnd(bool challengeTask)
+        {
+            Isolated.Run(() =>
+            {
+                GameRun.Start();
+                TaskRescue task = ScriptableObject.CreateInstance<TaskRescue>();
+                task.challengeTask = challengeTask;
+                task.increaseAmount = 2;
+                task.amount = 2;
+                task.Reset();
+                int finished = 0;
+                EvtDelegate onFinished = () => finished++;
+                Evt.Register("ChallengeTaskFinished", onFinished);
+                task.OnEnter();
+
+                Evt.Dispatch("TaskRescueEvent");
+                Assert.False(task.IsDone());
+                Assert.Equal(1, task.Remains());
+                Evt.Dispatch("TaskRescueEvent");
+                Assert.True(task.IsDone());
+                Assert.Equal(challengeTask ? 1 : 0, finished);
+
+                // A plain task stops listening once done; a challenge task goes on counting.
+                Evt.Dispatch("TaskRescueEvent");
+                Assert.Equal(challengeTask ? 1 : 0, task.GetAmount());
+                Evt.Unregister("ChallengeTaskFinished", onFinished);
+                task.OnExit();
+            });
+        }
+    }
+}

@@ -1,0 +1,195 @@
+using Galnovia;
+using GameHost;
+using UnityEngine;
+using UnityHelpers;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Into the main menu the way a player who finished the tutorial gets there.</summary>
+    internal static class MenuPlay
+    {
+        /// <summary>
+        /// A first start (it lands in the tutorial mission, started from its briefing), the tutorial passed with what its end
+        /// saves (the sniper rifle in the primary slot), the given secondary weapon bought and
+        /// equipped, full energy and the given hard currency; then the menu is loaded.
+        /// </summary>
+        public static GameRun Start(float hardCurrency = 0f, string secondary = "uzi")
+        {
+            GameRun run = GameRun.Start();
+            run.Wait(30f);
+            if (Program.FindActive("BriefingOkButton") != null) run.Click("BriefingOkButton");
+            MonoSingleton<TutorialManager>.instance.ForcePassTutorial();
+            PersistentData.SetInt("ssg08", 1, true);
+            PersistentDataAccessors.EquipItemToSlot("pistol", "ssg08");
+            PersistentData.SetInt(secondary, 1, true);
+            PersistentDataAccessors.EquipItemToSlot("weapon", secondary);
+            DailyChallengeController.RefillEnergyToMax();
+            UserPreferences.HardCurrency = hardCurrency;
+            SceneLoader.Instance.LoadMainMenu(UIMapScreens.mainScreen.ToString());
+            run.Wait(2f);
+            Assert.Equal("MainMenu", GameRun.ActiveScene);
+            return run;
+        }
+
+        public static ChallengeMissionSet Harbor { get { return Scenes.Data.worlds.missionSets[0]; } }
+
+        /// <summary>The text of the named active label.</summary>
+        public static string Text(string name)
+        {
+            GameObject go = Program.FindActive(name);
+            Assert.True(go != null, "no active label " + name);
+            return go.GetComponent<UILabel>().text;
+        }
+
+        public static bool Active(string name) { return Program.FindActive(name) != null; }
+
+        /// <summary>The world's map, then the mission's card in the briefing.</summary>
+        public static void OpenMission(GameRun run, string button)
+        {
+            run.Click("PlayButton");
+            run.Click("harborButton");
+            run.Click(button);
+        }
+    }
+
+    /// <summary>Job 5: the mission map, the briefing card, the energy and weapon checks, the launch.</summary>
+    public class MissionMapTests
+    {
+        [Fact]
+        public void PlayWithAWeakWeaponWarnsThenLaunchesTheMissionForItsEnergy()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                MenuPlay.OpenMission(run, "harbor_primary0");
+                Assert.Equal(MissionMapScene.BriefingNode, MonoSingleton<UIMap>.instance.CurrentView);
+                Assert.Equal("LevelNamePrimary 1", MenuPlay.Text("missionName"));
+                Assert.Equal("150", MenuPlay.Text("missionRecommendedPower"));
+                Assert.True(MenuPlay.Active(MissionMapScene.StartButton));
+                Assert.False(MenuPlay.Active(MissionMapScene.LockedButton));
+
+                // Best usable weapon 120 (the sniper rifle counts only with two of them): too weak for 150.
+                run.Click(MissionMapScene.StartButton);
+                run.Wait(0.5f);
+                MissionWarningPopup warning = MissionPlay.Popup<MissionWarningPopup>();
+                Assert.True(warning != null && warning.gameObject.activeInHierarchy);
+                Assert.Equal("150", warning.upgradePanelTotalPowerRequired.text);
+                Assert.Equal("MainMenu", GameRun.ActiveScene);
+                Assert.Equal(8, DailyChallengeController.GetCurrentEnergy());
+
+                run.Click("WarningPlayButton");
+                run.Wait(3f);
+                Assert.Equal("Harbor", GameRun.ActiveScene);
+                Assert.Same(MenuPlay.Harbor.missions[0], MonoSingleton<ChallengeBalance>.instance.currentMission);
+                Assert.Equal("cp0", UserPreferences.SelectedCheckpointName);
+                Assert.Equal(6, DailyChallengeController.GetCurrentEnergy());
+            });
+        }
+
+        [Theory]
+        [InlineData("harbor_primary2", 1, 0, true)]
+        [InlineData("harbor_primary2", 2, 0, false)]
+        [InlineData("harbor_boss", 3, 0, true)]
+        [InlineData("harbor_boss", 3, 1, false)]
+        public void ACardIsLockedUntilTheMissionBeforeItIsDone(string button, int primaryDone, int specOpsDone, bool locked)
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                MenuPlay.Harbor.CurrentPrimary = primaryDone;
+                MenuPlay.Harbor.CurrentSpecops = specOpsDone;
+                MenuPlay.OpenMission(run, button);
+                Assert.Equal(locked, MenuPlay.Active(MissionMapScene.LockedButton));
+                Assert.Equal(!locked, MenuPlay.Active(MissionMapScene.StartButton));
+            });
+        }
+
+        [Fact]
+        public void TheCardShowsStarsAndEnergyAndTheArrowsWalkTheMissions()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                ChallengeMission first = MenuPlay.Harbor.missions[0];
+                MenuPlay.Harbor.CurrentPrimary = 1;
+                first.HasStarComplete = true;
+                first.HasStarHealth = true;
+                MenuPlay.OpenMission(run, "harbor_primary0");
+                Assert.True(MenuPlay.Active("Star1") && MenuPlay.Active("Star2"));
+                Assert.False(MenuPlay.Active("Star3"));
+                Assert.False(MenuPlay.Active("Energy1"));  // two energy points: the last two icons
+                Assert.True(MenuPlay.Active("Energy2") && MenuPlay.Active("Energy3"));
+                Assert.Equal("10", MenuPlay.Text("RewardCounter"));  // a replay pays a tenth of 100
+                Assert.False(MenuPlay.Active("PreviousMissionButton"));
+
+                run.Click("NextMissionButton");
+                Assert.Equal("LevelNamePrimary 2", MenuPlay.Text("missionName"));
+                Assert.Equal("350", MenuPlay.Text("RewardCounter"));  // 150 and two stars of 100 to win
+                Assert.False(MenuPlay.Active("Star1"));
+                run.Click("NextMissionButton");
+                Assert.False(MenuPlay.Active("NextMissionButton"));
+                Assert.True(MenuPlay.Active(MissionMapScene.LockedButton));
+                run.Click("PreviousMissionButton");
+                run.Click("PreviousMissionButton");
+                Assert.Equal("LevelNamePrimary 1", MenuPlay.Text("missionName"));
+            });
+        }
+
+        [Fact]
+        public void LeavingTheMissionComesBackToTheMapOfItsWorld()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start(0f, "f2000");
+                MenuPlay.OpenMission(run, "harbor_primary0");
+                run.Click(MissionMapScene.StartButton);
+                run.Wait(3f);
+                Assert.Equal("Harbor", GameRun.ActiveScene);
+
+                run.Click("BriefingOkButton");
+                run.Click("PauseButton");
+                run.Click("ExitButton");   // SwitchSceneMapButton.SwitchScene to the current world
+                run.Wait(3f);
+                Assert.Equal("MainMenu", GameRun.ActiveScene);
+                Assert.Equal(MenuPlay.Harbor.missionViewName, MonoSingleton<UIMap>.instance.CurrentView);
+                Assert.True(MenuPlay.Active("harbor_primary0"));
+                Assert.Equal("6 / 8", MenuPlay.Text("EnergyLabel"));
+            });
+        }
+
+        [Theory]
+        [InlineData(8, "harbor_primary0", "Harbor", 6)]
+        [InlineData(3, "harbor_specop0", "Harbor", 0)]
+        [InlineData(1, "harbor_primary0", "MainMenu", 1)]
+        [InlineData(2, "harbor_specop0", "MainMenu", 2)]
+        public void AStrongWeaponLaunchesAtOnceWhenTheEnergyCoversTheMission(int energy, string button, string scene, int energyLeft)
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start(0f, "f2000");
+                DailyChallengeController.UseEnergy(8 - energy);
+                MenuPlay.OpenMission(run, button);
+                run.Click(MissionMapScene.StartButton);
+                run.Wait(3f);
+
+                Assert.Null(MissionPlay.Popup<MissionWarningPopup>());
+                Assert.Equal(scene, GameRun.ActiveScene);
+                Assert.Equal(energyLeft, DailyChallengeController.GetCurrentEnergy());
+                NotEnoughEnergyPopup popup = MissionPlay.Popup<NotEnoughEnergyPopup>();
+                if (scene == "MainMenu")
+                {
+                    // Too little energy: the not-enough popup instead of the launch.
+                    Assert.True(popup != null && popup.notEnoughTitle.activeSelf && !popup.buyEnergyTitle.activeSelf);
+                    run.Click("EnergyPopupBackButton");
+                    run.Wait(1f);
+                    Assert.Equal(0f, popup.GetComponent<UIPanel>().alpha);
+                }
+                else
+                {
+                    Assert.Null(popup);
+                }
+            });
+        }
+    }
+}

@@ -36,6 +36,8 @@ namespace GameHost
         /// <summary>Enemy prefabs (registered assets "Enemies/Soldier", "Enemies/Sniper").</summary>
         public static GameObject SoldierPrefab { get; private set; }
         public static GameObject SniperPrefab { get; private set; }
+        /// <summary>The melee enemy of the third wave ("Enemies/Brute"): walks up to the player, taunts and strikes.</summary>
+        public static GameObject BrutePrefab { get; private set; }
 
         /// <summary>Seconds a waypoint's "shoot" stop lasts before the enemy walks on.</summary>
         public const float ShootingStop = 8f;
@@ -161,6 +163,7 @@ namespace GameHost
             s_knifeItem = Asset<GearItem>("Mission/Gears/knife", g => { g.itemKey = "knife"; g.gearName = "Knife"; });
             SoldierPrefab = EnemyPrefab("Enemies/Soldier", "rifle", false);
             SniperPrefab = EnemyPrefab("Enemies/Sniper", "sniper", true);
+            BrutePrefab = MeleePrefab("Enemies/Brute");
         }
 
         /// <summary>The hand grenade: a body to throw, a fuse, and the effects it leaves when it explodes.</summary>
@@ -221,6 +224,32 @@ namespace GameHost
                 GameObject h = Obj("Helmet", go.transform);
                 h.tag = "Helmet";
             }
+            return go;
+        }
+
+        /// <summary>A melee enemy: no gun, EnemyHitting strikes the player twice per attack (two hits of half its damage), then taunts.</summary>
+        private static GameObject MeleePrefab(string path)
+        {
+            GameObject go = Prefab(path);
+            go.layer = LayerMask.NameToLayer("Enemies");
+            Add<Animation>(go);
+            Add<AnimationStateController>(go).stateSet = s_emptyStates;
+            Enemy enemy = Add<Enemy>(go);
+            enemy.type = Enemy.Type.enemy;
+            enemy.tool = "knife";
+            enemy.hit = Asset<AnimationMix>("", m => m.animationSet = s_emptyStates);
+            enemy.shadow = s_shadowPrefab;
+            enemy.velocityWalk = 3f;
+            Add<SimpleHitController>(go);
+            Add<Rigidbody>(go);
+            EnemyHitting hitting = Add<EnemyHitting>(go);
+            hitting.damage = 6f;
+            hitting.hitsBeforeBreak = 2;
+            hitting.breakDuration = 1f;
+            hitting.attackVariants = new[] { new EnemyAttackVariant { animationLength = 1.2f, hitDelays = new[] { 0.4f, 0.4f }, audioClips = new AudioClip[0] } };
+            hitting.tauntVariants = new[] { new EnemyTauntVariant { tauntChance = 1f, animationDuration = 1f } };
+            Part(go, "Body", "Enemy", new Vector3(0f, 0.9f, 0f), new Vector3(0.7f, 1.5f, 0.5f), enemy);
+            Part(go, "Head", "EnemyHead", new Vector3(0f, 1.8f, 0f), new Vector3(0.3f, 0.3f, 0.3f), enemy);
             return go;
         }
 
@@ -400,13 +429,16 @@ namespace GameHost
             path.startingPath = true;
             EnemyWave first = Wave("wave1", Spawn(SoldierPrefab, west, 0f), Spawn(SoldierPrefab, east, 1f));
             EnemyWave second = Wave("wave2", Spawn(SniperPrefab, roof, 0f), Spawn(SoldierPrefab, west, 0.5f));
+            EnemyPath melee = MeleePathAt(level.transform, "PathMelee", new Vector3(0f, 0f, 22f), new Vector3(0f, 0f, 9.5f));
+            EnemyWave third = Wave("wave3", Spawn(BrutePrefab, melee, 0f));
             ChallengeMission mission = ChallengeBalance.instance.currentMission;
             string start = mission != null && mission.missionScene != null ? mission.CheckpointName : "start";
             path._points = new List<PlayerPoint>
             {
                 Point(path, new Vector3(0f, 1.6f, 0f), start, first, true),
                 Point(path, new Vector3(0f, 1.6f, 4f), "", second, true),
-                Point(path, new Vector3(0f, 1.6f, 8f), "finish", null, false),
+                Point(path, new Vector3(0f, 1.6f, 8f), "", third, true),
+                Point(path, new Vector3(0f, 1.6f, 8.5f), "finish", null, false),
             };
             path._points[0].startingPoint = true;
             return level;
@@ -460,6 +492,20 @@ namespace GameHost
                 WayPointAt(path, from, Command(name + "_walk", Asset<EnemyCommandWalk>(""))),
                 WayPointAt(path, to, Command(name + "_shoot", Asset<EnemyCommandStand>(""), Asset<EnemyCommandStartShooting>(""),
                     Asset<EnemyCommandDelay>("", d => d.duration = ShootingStop))),
+            };
+            return path;
+        }
+
+        /// <summary>A melee path: appear at from, walk up to the player at to, taunt, attack.</summary>
+        private static EnemyPath MeleePathAt(Transform parent, string name, Vector3 from, Vector3 to)
+        {
+            GameObject go = Obj(name, parent);
+            EnemyPath path = Add<EnemyPath>(go);
+            path._points = new List<WayPoint>
+            {
+                WayPointAt(path, from, Command(name + "_walk", Asset<EnemyCommandWalk>(""))),
+                WayPointAt(path, to, Command(name + "_attack", Asset<EnemyCommandStand>(""), Asset<EnemyCommandTaunt>(""),
+                    Asset<EnemyCommandMeleeAttack>(""))),
             };
             return path;
         }

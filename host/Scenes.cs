@@ -174,6 +174,7 @@ namespace GameHost
             ArsenalScene.Build(ui.transform, map);
             MissionMapScene.Build(ui.transform, map);
             AdsScene.BuildMainMenu(ui.transform);
+            ShootingRangeScene.Build(ui.transform, map);
 
             Activate(ui);
         }

@@ -71,6 +71,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheThirdWavesBruteWalksUpTauntsAndStrikesThePlayer()
+        {
+            // The third Metro mission asks for five kills: the first two waves (four) leave it running.
+            GameRun run = MissionPlay.Start(1, 2, () => UserPreferences.PlayerHP = 1000f);
+            run.Wait(1.5f);
+            MissionEndTests.KillEnemies(run, 2, true);
+            WaitFor(run, () => MissionPlay.LivingEnemies().Count == 2, 6f);
+            MissionEndTests.KillEnemies(run, 4, true);
+            WaitFor(run, () => MissionPlay.LivingEnemies().Count == 1, 6f);
+
+            Enemy brute = MissionPlay.LivingEnemies()[0];
+            Assert.Equal("Brute(Clone)", brute.name);
+            Assert.Null(brute.GetComponent<EnemyShooting>());
+            Assert.Equal(8f, MissionSceneBuilder.Player.transform.position.z, 1);
+            WaitFor(run, () => brute.transform.position.z < 9.6f, 8f);
+            Assert.InRange(brute.transform.position.z, 9.4f, 9.6f);
+
+            // The taunt (one second), then the blows: two hits an attack, each half the brute's damage.
+            float before = Health.HealthValue;
+            run.Wait(0.9f);
+            Assert.Equal(before, Health.HealthValue);
+            WaitFor(run, () => Health.HealthValue < before, 3f);
+            float blow = before - Health.HealthValue;
+            Assert.Equal(6f / 2f * brute.DamageModifier, blow, 3);
+            run.Wait(0.5f);
+            Assert.Equal(before - 2f * blow, Health.HealthValue, 3);
+        }
+
+        [Fact]
         public void ThePlayerDiesAtZeroHealthTheEnemiesHoldAndTheFailedScreenShows()
         {
             GameRun run = MissionPlay.Start(1, 0);

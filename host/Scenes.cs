@@ -217,10 +217,12 @@ namespace GameHost
             GameObject level = Root(scene);
             Obj("Main Camera", level.transform, typeof(Camera));
             MissionSceneBuilder.BuildMission(scene);
+            WeaponPreviewScene.BuildMission(MissionSceneBuilder.UiRoot);
             MissionEndScene.Build(level);
             MissionMapScene.BuildBriefings(MissionSceneBuilder.UiRoot, MissionSceneBuilder.Managers.GetComponent<PlayerManager>());
             TutorialScene.Build(scene, MissionSceneBuilder.UiRoot);
             SettingsScene.BuildMission(MissionSceneBuilder.Hud);
+            ShootingRangeScene.BuildMission(level);
             Activate(level);
         }
     }

@@ -63,28 +63,186 @@ namespace GameHost
                 ShootingRangeMissionScene.ShootingRangeMissionType type = i == 1
                     ? ShootingRangeMissionScene.ShootingRangeMissionType.byTime
                     : ShootingRangeMissionScene.ShootingRangeMissionType.byPoints;
-                ChallengeMission mission = Asset<ChallengeMission>("Missions/shootingRange/" + id, m =>
+                // The mission is played with the range itself as its scene (the analytics read it back from there).
+                ShootingRangeMissionScene range = Asset<ShootingRangeMissionScene>("Missions/shootingRange/" + id + "Scene", s =>
                 {
-                    m.missionScene = model.missionScene;
+                    s.id = id;
+                    s.set = harbor;
+                    s.sceneName = model.missionScene.sceneName;
+                    s.checkpointName = id;
+                    s.missionName = id;
+                    s.localizedNameKey = id + "Name";
+                    s.description = id + "Desc";
+                    s.mainTask = model.missionScene.mainTask;
+                    s.missionSpriteName = id + "_icon";
+                    s.missionType = type;
+                });
+                range.mission = Asset<ChallengeMission>("Missions/shootingRange/" + id, m =>
+                {
+                    m.missionScene = range;
+                    m.missionType = ChallengeMission.Type.shootingRange;
                     m.missionSet = harbor;
                     m.energyRequired = 0;
                     m.globalBalance = model.globalBalance;
                     Set(m, "enemiesBalance", model.EnemiesBalance);
                     Set(m, "throwersBalance", model.ThrowersBalance);
                 });
-                all.ShootingRangeMissions.Add(Asset<ShootingRangeMissionScene>("Missions/shootingRange/" + id + "Scene", s =>
-                {
-                    s.id = id;
-                    s.mission = mission;
-                    s.set = harbor;
-                    s.sceneName = model.missionScene.sceneName;
-                    s.checkpointName = id;
-                    s.missionName = id;
-                    s.localizedNameKey = id + "Name";
-                    s.missionSpriteName = id + "_icon";
-                    s.missionType = type;
-                }));
+                all.ShootingRangeMissions.Add(range);
             }
+        }
+
+        /// <summary>Seconds of the HUD countdown clip before a run (its event ends the countdown).</summary>
+        public const float CountdownClip = 3f;
+        /// <summary>Seconds a points run lasts once the countdown is over.</summary>
+        public const float RunSeconds = 30f;
+        /// <summary>Where the boards stand (x), 15 m ahead of the player, at eye height; and what each scores.</summary>
+        public static readonly float[] BoardX = { -3f, -1f, 1f, 3f };
+        public static readonly float[] BoardScore = { 10f, 8f, 6f, 4f };
+        public const float BoardZ = 15f, BoardY = 1.6f;
+
+        /// <summary>
+        /// The range in a mission scene loaded for a shooting range mission: no enemies at the
+        /// player's point, the run (ShootingRangeMissionBehaviour, started by the mission's start)
+        /// with two waves of boards (two that pop up one at a time, then two standing), the score,
+        /// the HUD's timer and countdown, the decal pool, and the result popup's prefab.
+        /// </summary>
+        public static void BuildMission(GameObject level)
+        {
+            ChallengeMission mission = ChallengeBalance.instance.currentMission;
+            ShootingRangeMissionScene range = mission != null ? mission.missionScene as ShootingRangeMissionScene : null;
+            if (range == null || mission.missionType != ChallengeMission.Type.shootingRange) return;
+            // The player stays at the range's point: its wave stands while the run goes on (its one
+            // soldier is due after an hour; the run ends the mission long before). No other enemies.
+            EnemyPath lane = MissionSceneBuilder.Level.transform.Find("PathWest").GetComponent<EnemyPath>();
+            Spawn late = Spawn.InstantiateNew();
+            late.prefab = MissionSceneBuilder.SoldierPrefab;
+            late.path = lane.gameObject;
+            late.spawnType = SpawnType.Enemy;
+            late.spawnDelay = 3600f;
+            EnemyWave hold = Asset<EnemyWave>("", w => { w.name = "RangeHold"; w.spawns = new List<Spawn> { late }; });
+            foreach (PlayerPath path in MissionSceneBuilder.Level.GetComponentsInChildren<PlayerPath>(true))
+                foreach (PlayerPoint point in path._points)
+                {
+                    point.enemyWave = point == path._points[0] ? hold : null;
+                    point.waitForPreviousWave = true;
+                    point.moveToNextPoint = false;
+                }
+
+            GameObject root = Root("ShootingRange");
+            Add<ShootingRangeScore>(Obj("ShootingRangeScore", root.transform));
+            GameObject decal = new GameObject("Decal");
+            EngineLoop.RegisterAsset("Mission/ShootingRangeDecal", decal);
+            Add<DynamicDecalPool>(Obj("DynamicDecalPool", root.transform))._DecalPrefab = decal;
+            // The hit effects a board shot plays (sparks and smoke), pooled from their prefabs.
+            ParticlesPool particles = Add<ParticlesPool>(Obj("ParticlesPool", root.transform));
+            particles.metalSparkParticlesPrefab = Effect("MetalSparks");
+            particles.metalSparkAroundPrefab = Effect("MetalSparksAround");
+            particles.whiteSmokeParticlesPrefab = Effect("WhiteSmoke");
+            particles.woodenSparkParticlesPrefab = Effect("WoodenSparks");
+
+            GameObject runGo = Obj("ShootingRangeMission", root.transform);
+            ShootingRangeMissionBehaviour run = Add<ShootingRangeMissionBehaviour>(runGo);
+            run.startEvent = "ChallengeStarted";  // PlayerManager dispatches it when the briefing starts the mission
+            run.type = range.missionType == ShootingRangeMissionScene.ShootingRangeMissionType.byPoints
+                ? ShootingRangeMissionBehaviour.Type.highScore : ShootingRangeMissionBehaviour.Type.stopwatch;
+            run.countdownDuration = RunSeconds;
+            ShootingRangeWave first = Wave(runGo.transform, "Wave1", "Dynamic", 0, "", "ShootingRange.wave2");
+            first.dynamicTargetsToTakeDown = 2;
+            ShootingRangeWave second = Wave(runGo.transform, "Wave2", "Static", 2, "ShootingRange.wave2", "");
+            second.amountOfSimultaneousTargets = 2;
+            Set(run, "_AllWaves", new[] { first, second });
+            run.lastWave = second;
+
+            Transform hud = MissionSceneBuilder.Hud.transform;
+            GameObject timerGo = Obj("MissionTimer", hud);
+            Add<Animator>(timerGo);
+            MissionTimer timer = Add<MissionTimer>(timerGo);
+            timer.content = Obj("TimerContent", timerGo.transform);
+            timer.content.SetActive(false);
+            timer.secondsLabel = Label("TimerSeconds", timer.content.transform, "");
+            timer.threeSecoundsLeftSound = Add<AudioSource>(timerGo);
+            timer.twoSecoundsLeftSound = timer.oneSecoundLeftSound = timer.timesUpSound = timer.threeSecoundsLeftSound;
+
+            GameObject countdownGo = Obj("HUDCountdown", hud);
+            Animation anim = Add<Animation>(countdownGo);
+            AnimationClip clip = new AnimationClip { name = "countdown", legacy = true };
+            clip.SetCurve("", typeof(Transform), "localScale.x", AnimationCurve.Linear(0f, 1f, CountdownClip, 1f));
+            anim.clip = clip;
+            anim.AddClip(clip, clip.name);
+            Add<HUDCountdown>(countdownGo);
+            CountdownClipEvent end = countdownGo.AddComponent<CountdownClipEvent>();
+            end.time = CountdownClip;
+            end.function = "Evt_OnCountdownFinished";
+
+            // The kill cam that follows the shot at the last board of a stopwatch run.
+            CameraAnimations cams = MissionSceneBuilder.Player.GetComponentInChildren<CameraAnimations>(true);
+            if (cams != null && cams.killanimCameraPrefab == null)
+            {
+                GameObject killCam = new GameObject("KillCam");
+                EngineLoop.RegisterAsset("Mission/KillCam", killCam);
+                Add<Camera>(killCam);
+                cams.killanimCameraPrefab = killCam;
+            }
+
+            SuccessPopup();
+            Activate(root);
+        }
+
+        private static GameObject Effect(string name)
+        {
+            GameObject go = new GameObject(name);
+            EngineLoop.RegisterAsset("Mission/Effects/" + name, go);
+            Add<ParticleSystem>(go);
+            return go;
+        }
+
+        private static ShootingRangeWave Wave(Transform parent, string name, string kind, int firstBoard, string startEvent, string endEvent)
+        {
+            GameObject go = Obj(name, parent);
+            Transform boards = Obj(kind, go.transform).transform;
+            for (int i = firstBoard; i < firstBoard + 2; i++) Board(boards, i);
+            ShootingRangeWave wave = Add<ShootingRangeWave>(go);
+            wave.startEvent = startEvent;
+            if (endEvent.Length > 0) wave.sendEventsOnEnd.Add(endEvent);
+            return wave;
+        }
+
+        /// <summary>A wooden board: its collider (on the default layer the bullets hit) scores its points.</summary>
+        private static void Board(Transform parent, int i)
+        {
+            GameObject go = Obj("Board" + i, parent);
+            go.tag = "TargetWoodenBoard";
+            go.transform.position = new Vector3(BoardX[i], BoardY, BoardZ);
+            BoxCollider box = go.AddComponent<BoxCollider>();
+            box.size = new Vector3(1f, 1f, 0.1f);
+            AnimatedTargetBoard board = Add<AnimatedTargetBoard>(go);
+            board.animator = Add<Animator>(go);
+            board.colliders.Add(new AnimatedTargetBoard.TargetBoardCollider { collider = box, score = BoardScore[i] });
+        }
+
+        /// <summary>The run's result: score labels, the day's leaderboard, tries and the button to buy more.</summary>
+        private static void SuccessPopup()
+        {
+            const string path = "ShootingRangeSuccessPopup-Prefab";
+            GameObject go = new GameObject("ShootingRangeSuccessPopup");
+            EngineLoop.RegisterAsset(path, go);
+            Add<UIPanel>(go);
+            Add<Animator>(go);
+            ShootingRangeSuccessPopup popup = Add<ShootingRangeSuccessPopup>(go);
+            Set(popup, "leaderboard", Leaderboard(go.transform, "ResultLeaderboard"));
+            foreach (string button in new[] { "nextButton", "buyMoreTriesButton" })
+            {
+                GameObject b = Obj(button, go.transform);
+                Add<UISprite>(b);
+                Set(popup, button, Add<UIButtonDelegate>(b));
+            }
+            GameObject tries = Obj("triesAmountPanelEnabler", go.transform);
+            Add<UIWidget>(tries);
+            Set(popup, "triesAmountPanelEnabler", Add<AlphaIntro>(tries));
+            GameObject holes = Obj("targetHoleAnimation", go.transform);
+            Add<Animator>(holes);
+            Set(popup, "targetHoleAnimation", Widgets(Add<TargetHolesAnimation>(holes)));
+            Widgets(popup);
         }
 
         private static ShootingRangeLeaderboardView Leaderboard(Transform parent, string name)
@@ -115,6 +273,31 @@ namespace GameHost
             v.weaponIcon = Add<UITexture>(Obj("weaponIcon", row.transform));
             v.background = Add<UISprite>(Obj("background", row.transform));
             return row;
+        }
+    }
+
+    /// <summary>
+    /// Unity's animation event at the end of the HUD countdown clip: once the object's Animation
+    /// starts playing, the function is called on its scripts at that time on the clip (SendMessage).
+    /// </summary>
+    public sealed class CountdownClipEvent : MonoBehaviour
+    {
+        public float time;
+        public string function = "";
+
+        private float _played = -1f;
+
+        private void Update()
+        {
+            Animation anim = GetComponent<Animation>();
+            bool playing = anim != null && anim.isPlaying;
+            if (_played < 0f && !playing) return;
+            if (_played < 0f) _played = 0f;
+            float before = _played;
+            _played += Time.deltaTime;
+            // An event at the clip's end fires in the frame the clip ends, too.
+            if (before < time && (_played >= time || !playing)) gameObject.SendMessage(function, SendMessageOptions.DontRequireReceiver);
+            if (!playing) _played = -1f;
         }
     }
 }

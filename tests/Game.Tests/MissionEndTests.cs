@@ -144,28 +144,31 @@ namespace Game.Tests
         [InlineData(30f, false, 40f, 0f, true)]   // "at least" variant
         public void MissionTimeCountsPlayedTimeOnlyUpToTheFinish(float limit, bool below, float played, float paused, bool done)
         {
-            GameRun run = GameRun.Start();
-            TaskMissionTime task = ScriptableObject.CreateInstance<TaskMissionTime>();
-            task.maxMissionTime = limit;
-            task.timeBelowLimit = below;
-            task.Reset();
-            task.OnEnter();
-            Assert.False(task.IsDone());  // not started
+            Isolated.Run(() =>
+            {
+                GameRun run = GameRun.Start();
+                TaskMissionTime task = ScriptableObject.CreateInstance<TaskMissionTime>();
+                task.maxMissionTime = limit;
+                task.timeBelowLimit = below;
+                task.Reset();
+                task.OnEnter();
+                Assert.False(task.IsDone());  // not started
 
-            Evt.Dispatch("ChallengeStarted");
-            run.Wait(played / 2f);
-            Evt.Dispatch("ChallengePaused");
-            run.Wait(paused);
-            Evt.Dispatch("ChallengeResumed");
-            run.Wait(played / 2f);
-            Evt.Dispatch("ChallengeFinished");
-            Assert.InRange(task.Remains(), (int)played - 1, (int)played);
-            Assert.Equal(done, task.IsDone());
+                Evt.Dispatch("ChallengeStarted");
+                run.Wait(played / 2f);
+                Evt.Dispatch("ChallengePaused");
+                run.Wait(paused);
+                Evt.Dispatch("ChallengeResumed");
+                run.Wait(played / 2f);
+                Evt.Dispatch("ChallengeFinished");
+                Assert.InRange(task.Remains(), (int)played - 1, (int)played);
+                Assert.Equal(done, task.IsDone());
 
-            // After the finish the clock stands still.
-            run.Wait(100f);
-            Assert.InRange(task.Remains(), (int)played - 1, (int)played);
-            task.OnExit();
+                // After the finish the clock stands still.
+                run.Wait(100f);
+                Assert.InRange(task.Remains(), (int)played - 1, (int)played);
+                task.OnExit();
+            });
         }
 
         [Theory]

@@ -23,96 +23,105 @@ namespace Game.Tests
         [Fact]
         public void WavesSpawnWalkAndShootThePlayerAndTheNextWaveComesWhenOneIsCleared()
         {
-            int spawned = 0, wavesEnded = 0;
-            GameRun run = MissionPlay.Start(1, 0, () =>
+            Isolated.Run(() =>
             {
-                UserPreferences.PlayerHP = 1000f;
-                On("EnemySpawned", () => spawned++);
-                On("EndWaveEvent", () => wavesEnded++);
+                int spawned = 0, wavesEnded = 0;
+                GameRun run = MissionPlay.Start(1, 0, () =>
+                {
+                    UserPreferences.PlayerHP = 1000f;
+                    On("EnemySpawned", () => spawned++);
+                    On("EndWaveEvent", () => wavesEnded++);
+                });
+
+                // The first wave: two soldiers, staggered by their spawn delays, at the far end of their paths.
+                run.Wait(1f);
+                List<Enemy> first = MissionPlay.LivingEnemies();
+                Assert.Equal(2, first.Count);
+                Assert.All(first, e => Assert.Equal("Soldier(Clone)", e.name));
+                Assert.All(first, e => Assert.True(e.transform.position.z > 20f));
+                Assert.Equal(2, PlayerManager.instance.EnemiesLeftInCurrentWave);
+
+                // They walk to their shooting spots (arrived within a tenth of a unit) and stop there.
+                run.Wait(4f);
+                Vector3[] spots = first.ConvertAll(e => e.transform.position).ToArray();
+                Assert.All(spots, p => Assert.InRange(p.z, 17.9f, 18.1f));
+                Assert.All(spots, p => Assert.InRange(Mathf.Abs(p.x), 2.9f, 3.1f));
+                run.Wait(1f);
+                Assert.Equal(spots, first.ConvertAll(e => e.transform.position).ToArray());
+
+                // Their shots land: each takes the mission's enemy damage (5 x the Metro difficulty 1.5).
+                WaitFor(run, () => Health.HealthValue < 1000f, 20f);
+                float lost = 1000f - Health.HealthValue;
+                Assert.True(lost > 0f);
+                Assert.Equal(0f, lost % 7.5f, 3);
+
+                // Cleared, the wave ends; the player walks on to the next point, where the second wave comes.
+                foreach (Enemy e in first)
+                {
+                    MissionTouch.TapAt(run, () => MissionTouch.Part(e, "Head"), () => Dead(e), 20);
+                }
+                Assert.All(first, e => Assert.False(e.alive));
+                run.Wait(0.5f);
+                Assert.Equal(1, wavesEnded);
+                WaitFor(run, () => MissionPlay.LivingEnemies().Count == 2, 5f);
+                Assert.Equal(4f, MissionSceneBuilder.Player.transform.position.z, 1);
+                List<string> second = MissionPlay.LivingEnemies().ConvertAll(e => e.name);
+                second.Sort();
+                Assert.Equal(new List<string> { "Sniper(Clone)", "Soldier(Clone)" }, second);
+                Assert.Equal(4, spawned);
+                Assert.Equal(2, ScoreManager.Instance.KillCount);
             });
-
-            // The first wave: two soldiers, staggered by their spawn delays, at the far end of their paths.
-            run.Wait(1f);
-            List<Enemy> first = MissionPlay.LivingEnemies();
-            Assert.Equal(2, first.Count);
-            Assert.All(first, e => Assert.Equal("Soldier(Clone)", e.name));
-            Assert.All(first, e => Assert.True(e.transform.position.z > 20f));
-            Assert.Equal(2, PlayerManager.instance.EnemiesLeftInCurrentWave);
-
-            // They walk to their shooting spots (arrived within a tenth of a unit) and stop there.
-            run.Wait(4f);
-            Vector3[] spots = first.ConvertAll(e => e.transform.position).ToArray();
-            Assert.All(spots, p => Assert.InRange(p.z, 17.9f, 18.1f));
-            Assert.All(spots, p => Assert.InRange(Mathf.Abs(p.x), 2.9f, 3.1f));
-            run.Wait(1f);
-            Assert.Equal(spots, first.ConvertAll(e => e.transform.position).ToArray());
-
-            // Their shots land: each takes the mission's enemy damage (5 x the Metro difficulty 1.5).
-            WaitFor(run, () => Health.HealthValue < 1000f, 20f);
-            float lost = 1000f - Health.HealthValue;
-            Assert.True(lost > 0f);
-            Assert.Equal(0f, lost % 7.5f, 3);
-
-            // Cleared, the wave ends; the player walks on to the next point, where the second wave comes.
-            foreach (Enemy e in first)
-            {
-                MissionTouch.TapAt(run, () => MissionTouch.Part(e, "Head"), () => Dead(e), 20);
-            }
-            Assert.All(first, e => Assert.False(e.alive));
-            run.Wait(0.5f);
-            Assert.Equal(1, wavesEnded);
-            WaitFor(run, () => MissionPlay.LivingEnemies().Count == 2, 5f);
-            Assert.Equal(4f, MissionSceneBuilder.Player.transform.position.z, 1);
-            List<string> second = MissionPlay.LivingEnemies().ConvertAll(e => e.name);
-            second.Sort();
-            Assert.Equal(new List<string> { "Sniper(Clone)", "Soldier(Clone)" }, second);
-            Assert.Equal(4, spawned);
-            Assert.Equal(2, ScoreManager.Instance.KillCount);
         }
 
         [Fact]
         public void TheThirdWavesBruteWalksUpTauntsAndStrikesThePlayer()
         {
-            // The third Metro mission asks for five kills: the first two waves (four) leave it running.
-            GameRun run = MissionPlay.Start(1, 2, () => UserPreferences.PlayerHP = 1000f);
-            run.Wait(1.5f);
-            MissionEndTests.KillEnemies(run, 2, true);
-            WaitFor(run, () => MissionPlay.LivingEnemies().Count == 2, 6f);
-            MissionEndTests.KillEnemies(run, 4, true);
-            WaitFor(run, () => MissionPlay.LivingEnemies().Count == 1, 6f);
+            Isolated.Run(() =>
+            {
+                // The third Metro mission asks for five kills: the first two waves (four) leave it running.
+                GameRun run = MissionPlay.Start(1, 2, () => UserPreferences.PlayerHP = 1000f);
+                run.Wait(1.5f);
+                MissionEndTests.KillEnemies(run, 2, true);
+                WaitFor(run, () => MissionPlay.LivingEnemies().Count == 2, 6f);
+                MissionEndTests.KillEnemies(run, 4, true);
+                WaitFor(run, () => MissionPlay.LivingEnemies().Count == 1, 6f);
 
-            Enemy brute = MissionPlay.LivingEnemies()[0];
-            Assert.Equal("Brute(Clone)", brute.name);
-            Assert.Null(brute.GetComponent<EnemyShooting>());
-            Assert.Equal(8f, MissionSceneBuilder.Player.transform.position.z, 1);
-            WaitFor(run, () => brute.transform.position.z < 9.6f, 8f);
-            Assert.InRange(brute.transform.position.z, 9.4f, 9.6f);
+                Enemy brute = MissionPlay.LivingEnemies()[0];
+                Assert.Equal("Brute(Clone)", brute.name);
+                Assert.Null(brute.GetComponent<EnemyShooting>());
+                Assert.Equal(8f, MissionSceneBuilder.Player.transform.position.z, 1);
+                WaitFor(run, () => brute.transform.position.z < 9.6f, 8f);
+                Assert.InRange(brute.transform.position.z, 9.4f, 9.6f);
 
-            // The taunt (one second), then the blows: two hits an attack, each half the brute's damage.
-            float before = Health.HealthValue;
-            run.Wait(0.9f);
-            Assert.Equal(before, Health.HealthValue);
-            WaitFor(run, () => Health.HealthValue < before, 3f);
-            float blow = before - Health.HealthValue;
-            Assert.Equal(6f / 2f * brute.DamageModifier, blow, 3);
-            run.Wait(0.5f);
-            Assert.Equal(before - 2f * blow, Health.HealthValue, 3);
+                // The taunt (one second), then the blows: two hits an attack, each half the brute's damage.
+                float before = Health.HealthValue;
+                run.Wait(0.9f);
+                Assert.Equal(before, Health.HealthValue);
+                WaitFor(run, () => Health.HealthValue < before, 3f);
+                float blow = before - Health.HealthValue;
+                Assert.Equal(6f / 2f * brute.DamageModifier, blow, 3);
+                run.Wait(0.5f);
+                Assert.Equal(before - 2f * blow, Health.HealthValue, 3);
+            });
         }
 
         [Fact]
         public void ThePlayerDiesAtZeroHealthTheEnemiesHoldAndTheFailedScreenShows()
         {
-            GameRun run = MissionPlay.Start(1, 0);
-            Assert.Equal(10f, Health.HealthValue);
-            WaitFor(run, () => Health.HealthValue <= 0f, 40f);
-            Assert.Equal(0f, Health.HealthValue);
-            Assert.False(PlayerManager.instance.cameraController.playerShootingEnabled);
-            Assert.All(MissionPlay.LivingEnemies(), e => Assert.True(e.IsPaused));
+            Isolated.Run(() =>
+            {
+                GameRun run = MissionPlay.Start(1, 0);
+                Assert.Equal(10f, Health.HealthValue);
+                WaitFor(run, () => Health.HealthValue <= 0f, 40f);
+                Assert.Equal(0f, Health.HealthValue);
+                Assert.False(PlayerManager.instance.cameraController.playerShootingEnabled);
+                Assert.All(MissionPlay.LivingEnemies(), e => Assert.True(e.IsPaused));
 
-            run.Wait(2f);
-            Assert.True(Program.FindActive("MissionFailedScreen") != null);
-            Assert.Equal(0f, Health.HealthValue);  // no more hits after death
-            Assert.False(Health.TakeDamage(5f, Vector3.zero));
+                run.Wait(2f);
+                Assert.True(Program.FindActive("MissionFailedScreen") != null);
+                Assert.Equal(0f, Health.HealthValue);  // no more hits after death
+                Assert.False(Health.TakeDamage(5f, Vector3.zero));
+            });
         }
 
         /// <summary>Kevlar (armour) takes a hit first and lets half of what it takes through to health.</summary>
@@ -122,34 +131,43 @@ namespace Game.Tests
         [InlineData(10f, 7.5f, 6.25f, 2.5f)]
         public void ArmourTakesTheHitFirstAndPassesHalfOfIt(float armour, float damage, float health, float armourLeft)
         {
-            GameRun run = MissionPlay.Start(1, 0);
-            Health.Armour = armour;
-            Assert.True(Health.TakeDamage(damage, Vector3.zero));
-            Assert.Equal(health, Health.HealthValue, 3);
-            Assert.Equal(armourLeft, Health.Armour, 3);
+            Isolated.Run(() =>
+            {
+                GameRun run = MissionPlay.Start(1, 0);
+                Health.Armour = armour;
+                Assert.True(Health.TakeDamage(damage, Vector3.zero));
+                Assert.Equal(health, Health.HealthValue, 3);
+                Assert.Equal(armourLeft, Health.Armour, 3);
+            });
         }
 
         [Fact]
         public void DieHardKeepsThePlayerAliveUntilItRunsOutThenHealthComesBack()
         {
-            GameRun run = MissionPlay.Start(1, 0);
-            DieHardItem dieHard = MissionEndScene.Items.dieHard;
-            Assert.True(Health.ApplyDieHard(dieHard));
-            Assert.False(Health.TakeDamage(1000f, Vector3.zero));
-            run.Wait(dieHard.Duration + 0.5f);
-            Assert.Equal(10f, Health.HealthValue);
-            Assert.True(Health.TakeDamage(1000f, Vector3.zero));
-            Assert.Equal(0f, Health.HealthValue);
+            Isolated.Run(() =>
+            {
+                GameRun run = MissionPlay.Start(1, 0);
+                DieHardItem dieHard = MissionEndScene.Items.dieHard;
+                Assert.True(Health.ApplyDieHard(dieHard));
+                Assert.False(Health.TakeDamage(1000f, Vector3.zero));
+                run.Wait(dieHard.Duration + 0.5f);
+                Assert.Equal(10f, Health.HealthValue);
+                Assert.True(Health.TakeDamage(1000f, Vector3.zero));
+                Assert.Equal(0f, Health.HealthValue);
+            });
         }
 
         [Fact]
         public void TheFirstHarborMissionsCannotKillANewPlayer()
         {
-            GameRun run = MissionPlay.Start(0, 0);
-            Assert.True(Health.TakeDamage(1000f, Vector3.zero));
-            Assert.Equal(1f, Health.HealthValue);
-            run.Wait(3f);
-            Assert.Null(Program.FindActive("MissionFailedScreen"));
+            Isolated.Run(() =>
+            {
+                GameRun run = MissionPlay.Start(0, 0);
+                Assert.True(Health.TakeDamage(1000f, Vector3.zero));
+                Assert.Equal(1f, Health.HealthValue);
+                run.Wait(3f);
+                Assert.Null(Program.FindActive("MissionFailedScreen"));
+            });
         }
     }
 }

@@ -127,34 +127,37 @@ namespace Game.Tests
         [Fact]
         public void AimedHeadshotsKillTheEnemyScoreTheKillAndShowTheRibbon()
         {
-            GameRun run = StartMetro();
-            List<bool> kills = new List<bool>();
-            int ribbons = 0;
-            On<WeaponItem, bool>("EnemyKilled", (w, headshot) => kills.Add(headshot));
-            On("ShowHeadshotRibbonBasic", () => ribbons++);
-            int heads = 0;
-            On<WeaponItem, Enemy, bool, bool>("EnemyGotHit", (w, e, headshot, barrel) => { if (headshot) heads++; });
+            Isolated.Run(() =>
+            {
+                GameRun run = StartMetro();
+                List<bool> kills = new List<bool>();
+                int ribbons = 0;
+                On<WeaponItem, bool>("EnemyKilled", (w, headshot) => kills.Add(headshot));
+                On("ShowHeadshotRibbonBasic", () => ribbons++);
+                int heads = 0;
+                On<WeaponItem, Enemy, bool, bool>("EnemyGotHit", (w, e, headshot, barrel) => { if (headshot) heads++; });
 
-            Enemy enemy = MissionTouch.EnemyAt(3f);
-            Assert.Equal(2, MissionPlay.LivingEnemies().Count);
-            MissionTouch.AimAt(MissionTouch.Part(enemy, "Head"));
-            Assert.Same(enemy, Object.FindObjectOfType<AimingUpgradeSet>().TargetedEnemy);  // the crosshair turns on it
-            int clip = MissionTouch.Weapon.CurrentWeaponClipCapacity;
-            MissionTouch.TapAt(run, () => MissionTouch.Part(enemy, "Head"), () => !enemy.alive);
+                Enemy enemy = MissionTouch.EnemyAt(3f);
+                Assert.Equal(2, MissionPlay.LivingEnemies().Count);
+                MissionTouch.AimAt(MissionTouch.Part(enemy, "Head"));
+                Assert.Same(enemy, Object.FindObjectOfType<AimingUpgradeSet>().TargetedEnemy);  // the crosshair turns on it
+                int clip = MissionTouch.Weapon.CurrentWeaponClipCapacity;
+                MissionTouch.TapAt(run, () => MissionTouch.Part(enemy, "Head"), () => !enemy.alive);
 
-            // The kill, scored once; a killing shot in the head (the aim's usual result, though the
-            // spread can drop a shot onto the body) is a headshot kill with its ribbon.
-            Assert.False(enemy.alive);
-            Assert.Equal(1, ScoreManager.Instance.KillCount);
-            Assert.Single(kills);
-            int headshotKills = kills[0] ? 1 : 0;
-            Assert.Equal(headshotKills, ScoreManager.Instance.headshotKillCount);
-            Assert.Equal(headshotKills, ribbons);
-            Assert.True(heads > 0);
-            Assert.Equal(1, PlayerManager.instance.EnemiesLeftInCurrentWave);
-            int left = MissionTouch.Weapon.CurrentWeaponBulletsLeft;
-            Assert.InRange(left, 0, clip - 1);
-            Assert.Equal(left.ToString(), MissionTouch.Label("TopSlotAmmo"));  // the HUD's ammo counter
+                // The kill, scored once; a killing shot in the head (the aim's usual result, though the
+                // spread can drop a shot onto the body) is a headshot kill with its ribbon.
+                Assert.False(enemy.alive);
+                Assert.Equal(1, ScoreManager.Instance.KillCount);
+                Assert.Single(kills);
+                int headshotKills = kills[0] ? 1 : 0;
+                Assert.Equal(headshotKills, ScoreManager.Instance.headshotKillCount);
+                Assert.Equal(headshotKills, ribbons);
+                Assert.True(heads > 0);
+                Assert.Equal(1, PlayerManager.instance.EnemiesLeftInCurrentWave);
+                int left = MissionTouch.Weapon.CurrentWeaponBulletsLeft;
+                Assert.InRange(left, 0, clip - 1);
+                Assert.Equal(left.ToString(), MissionTouch.Label("TopSlotAmmo"));  // the HUD's ammo counter
+            });
         }
 
         [Theory]
@@ -162,152 +165,170 @@ namespace Game.Tests
         [InlineData("Head", 2f)]
         public void EachShotDamagesThePartTheAimRayMeets(string part, float multiplier)
         {
-            GameRun run = StartMetro();
-            Enemy enemy = MissionTouch.EnemyAt(-3f);
-            List<bool> hits = new List<bool>();
-            On<WeaponItem, Enemy, bool, bool>("EnemyGotHit", (w, e, headshot, barrel) => { if (e == enemy) hits.Add(headshot); });
-            float hp = enemy.currentHp;
-            MissionTouch.TapAt(run, () => MissionTouch.Part(enemy, part), () => hits.Count >= 3);
+            Isolated.Run(() =>
+            {
+                GameRun run = StartMetro();
+                Enemy enemy = MissionTouch.EnemyAt(-3f);
+                List<bool> hits = new List<bool>();
+                On<WeaponItem, Enemy, bool, bool>("EnemyGotHit", (w, e, headshot, barrel) => { if (e == enemy) hits.Add(headshot); });
+                float hp = enemy.currentHp;
+                MissionTouch.TapAt(run, () => MissionTouch.Part(enemy, part), () => hits.Count >= 3);
 
-            // Each hit takes the weapon's damage times its part's multiplier (the spread may move a
-            // shot onto the neighbouring part): the aimed part is hit.
-            Assert.Equal(3, hits.Count);
-            int aimed = hits.FindAll(headshot => headshot == (part == "Head")).Count;
-            Assert.True(aimed > 0);
-            float expected = MissionTouch.Weapon.CurrentDamage * (aimed * multiplier + (3 - aimed) * (part == "Head" ? 1f : 2f));
-            Assert.Equal(expected, hp - enemy.currentHp, 2);
-            Assert.True(enemy.alive);
+                // Each hit takes the weapon's damage times its part's multiplier (the spread may move a
+                // shot onto the neighbouring part): the aimed part is hit.
+                Assert.Equal(3, hits.Count);
+                int aimed = hits.FindAll(headshot => headshot == (part == "Head")).Count;
+                Assert.True(aimed > 0);
+                float expected = MissionTouch.Weapon.CurrentDamage * (aimed * multiplier + (3 - aimed) * (part == "Head" ? 1f : 2f));
+                Assert.Equal(expected, hp - enemy.currentHp, 2);
+                Assert.True(enemy.alive);
+            });
         }
 
         [Fact]
         public void AnEmptyClipReloadsByItselfAndShotsIntoTheSkyAreMisses()
         {
-            GameRun run = StartMetro();
-            int misses = 0;
-            On("PlayerWeapon.ShotMissed", () => misses++);
-            MissionTouch.Drag(0f, 200f);  // up at the sky: no enemy on the ray
-            int clip = MissionTouch.Weapon.CurrentWeaponClipCapacity;
+            Isolated.Run(() =>
+            {
+                GameRun run = StartMetro();
+                int misses = 0;
+                On("PlayerWeapon.ShotMissed", () => misses++);
+                MissionTouch.Drag(0f, 200f);  // up at the sky: no enemy on the ray
+                int clip = MissionTouch.Weapon.CurrentWeaponClipCapacity;
 
-            MissionTouch.FireUntil(run, () => MissionTouch.Weapon.IsReloading);
-            Assert.True(MissionTouch.Weapon.IsReloading);
-            Assert.Equal(0, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
-            Assert.Equal(clip, misses);
-            Assert.Equal(0, ScoreManager.Instance.KillCount);
+                MissionTouch.FireUntil(run, () => MissionTouch.Weapon.IsReloading);
+                Assert.True(MissionTouch.Weapon.IsReloading);
+                Assert.Equal(0, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
+                Assert.Equal(clip, misses);
+                Assert.Equal(0, ScoreManager.Instance.KillCount);
 
-            // Firing while reloading waits for the reload: no shot leaves.
-            MissionTouch.Press(MissionSceneBuilder.FireButton);
-            Assert.Equal(0, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
-            MissionTouch.Release(MissionSceneBuilder.FireButton);
+                // Firing while reloading waits for the reload: no shot leaves.
+                MissionTouch.Press(MissionSceneBuilder.FireButton);
+                Assert.Equal(0, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
+                MissionTouch.Release(MissionSceneBuilder.FireButton);
 
-            run.Wait(MissionTouch.Weapon.CurrentWeapon.Cooldown + 0.2f);
-            Assert.False(MissionTouch.Weapon.IsReloading);
-            Assert.Equal(clip, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
-            Assert.Equal(clip.ToString(), MissionTouch.Label("TopSlotAmmo"));
+                run.Wait(MissionTouch.Weapon.CurrentWeapon.Cooldown + 0.2f);
+                Assert.False(MissionTouch.Weapon.IsReloading);
+                Assert.Equal(clip, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
+                Assert.Equal(clip.ToString(), MissionTouch.Label("TopSlotAmmo"));
+            });
         }
 
         [Fact]
         public void TheSwapButtonSwitchesBetweenTheTwoEquippedWeaponsEachKeepingItsClip()
         {
-            GameRun run = StartMetro(() =>
+            Isolated.Run(() =>
             {
-                PersistentDataAccessors.AddItemFree(EquipmentManager.Instance.GetAllAvailableWeapons().Find(w => w.itemKey == "ak-47"));
-                PersistentDataAccessors.EquipItemToSlot("pistol", "ak-47");
+                GameRun run = StartMetro(() =>
+                {
+                    PersistentDataAccessors.AddItemFree(EquipmentManager.Instance.GetAllAvailableWeapons().Find(w => w.itemKey == "ak-47"));
+                    PersistentDataAccessors.EquipItemToSlot("pistol", "ak-47");
+                });
+                string first = MissionTouch.Weapon.CurrentWeapon.itemKey;
+                List<string> switched = new List<string>();
+                On<string>("PlayerWeapon.WeaponSwitch", k => switched.Add(k));
+                MissionTouch.Drag(0f, 200f);
+                MissionTouch.Press(MissionSceneBuilder.FireButton);
+                MissionTouch.Release(MissionSceneBuilder.FireButton);
+                int firstLeft = MissionTouch.Weapon.CurrentWeaponBulletsLeft;
+
+                run.Click(MissionSceneBuilder.SwitchWeaponButton);
+                run.Wait(0.5f);
+                Assert.Equal("ak-47", MissionTouch.Weapon.CurrentWeapon.itemKey);
+                Assert.Equal(new List<string> { "ak-47" }, switched);
+                Assert.Equal(MissionTouch.Weapon.CurrentWeaponClipCapacity, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
+                Assert.Equal(MissionTouch.Weapon.CurrentWeaponBulletsLeft.ToString(), MissionTouch.Label("BottomSlotAmmo"));
+
+                run.Click(MissionSceneBuilder.SwitchWeaponButton);
+                run.Wait(0.5f);
+                Assert.Equal(first, MissionTouch.Weapon.CurrentWeapon.itemKey);
+                Assert.Equal(firstLeft, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
             });
-            string first = MissionTouch.Weapon.CurrentWeapon.itemKey;
-            List<string> switched = new List<string>();
-            On<string>("PlayerWeapon.WeaponSwitch", k => switched.Add(k));
-            MissionTouch.Drag(0f, 200f);
-            MissionTouch.Press(MissionSceneBuilder.FireButton);
-            MissionTouch.Release(MissionSceneBuilder.FireButton);
-            int firstLeft = MissionTouch.Weapon.CurrentWeaponBulletsLeft;
-
-            run.Click(MissionSceneBuilder.SwitchWeaponButton);
-            run.Wait(0.5f);
-            Assert.Equal("ak-47", MissionTouch.Weapon.CurrentWeapon.itemKey);
-            Assert.Equal(new List<string> { "ak-47" }, switched);
-            Assert.Equal(MissionTouch.Weapon.CurrentWeaponClipCapacity, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
-            Assert.Equal(MissionTouch.Weapon.CurrentWeaponBulletsLeft.ToString(), MissionTouch.Label("BottomSlotAmmo"));
-
-            run.Click(MissionSceneBuilder.SwitchWeaponButton);
-            run.Wait(0.5f);
-            Assert.Equal(first, MissionTouch.Weapon.CurrentWeapon.itemKey);
-            Assert.Equal(firstLeft, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
         }
 
         [Fact]
         public void WithOneWeaponTheSwapButtonChangesNothing()
         {
-            GameRun run = StartMetro();
-            string weapon = MissionTouch.Weapon.CurrentWeapon.itemKey;
-            GameWeaponSlot top = Object.FindObjectOfType<SwapWeapons>().topSlot;
-            float alpha = top.GetComponent<UIWidget>().alpha;
+            Isolated.Run(() =>
+            {
+                GameRun run = StartMetro();
+                string weapon = MissionTouch.Weapon.CurrentWeapon.itemKey;
+                GameWeaponSlot top = Object.FindObjectOfType<SwapWeapons>().topSlot;
+                float alpha = top.GetComponent<UIWidget>().alpha;
 
-            run.Click(MissionSceneBuilder.SwitchWeaponButton);
-            run.Wait(0.5f);
-            Assert.Equal(weapon, MissionTouch.Weapon.CurrentWeapon.itemKey);
-            Assert.Equal(alpha, top.GetComponent<UIWidget>().alpha);  // the slot in use stays lit
+                run.Click(MissionSceneBuilder.SwitchWeaponButton);
+                run.Wait(0.5f);
+                Assert.Equal(weapon, MissionTouch.Weapon.CurrentWeapon.itemKey);
+                Assert.Equal(alpha, top.GetComponent<UIWidget>().alpha);  // the slot in use stays lit
+            });
         }
 
         [Fact]
         public void TheZoomButtonZoomsAFixedScopeInAndOutAndDoesNothingForOtherWeapons()
         {
-            GameRun run = StartMetro(() =>
+            Isolated.Run(() =>
             {
-                // The mk11's scope has one zoom: its narrowest field of view is its widest.
-                WeaponItem mk11 = EquipmentManager.Instance.GetAllAvailableWeapons().Find(w => w.itemKey == "mk11");
-                mk11.zoomFovMin = mk11.ZoomFovMax;
-                PersistentDataAccessors.AddItemFree(mk11);
-                PersistentDataAccessors.EquipItemToSlot("pistol", "mk11");
+                GameRun run = StartMetro(() =>
+                {
+                    // The mk11's scope has one zoom: its narrowest field of view is its widest.
+                    WeaponItem mk11 = EquipmentManager.Instance.GetAllAvailableWeapons().Find(w => w.itemKey == "mk11");
+                    mk11.zoomFovMin = mk11.ZoomFovMax;
+                    PersistentDataAccessors.AddItemFree(mk11);
+                    PersistentDataAccessors.EquipItemToSlot("pistol", "mk11");
+                });
+                Camera view = MissionSceneBuilder.Player.GetComponentInChildren<Camera>();
+                GameObject aimSign = MissionSceneBuilder.Player.transform.Find("AimSign").gameObject;
+
+                // The uzi has no fixed scope: the button does nothing.
+                run.Click(MissionSceneBuilder.ZoomButton);
+                run.Wait(1f);
+                Assert.False(MissionTouch.Weapon.IsInZoomMode);
+                Assert.Equal(60f, view.fieldOfView, 1);
+
+                run.Click(MissionSceneBuilder.SwitchWeaponButton);
+                run.Wait(0.5f);
+                Assert.Equal("mk11", MissionTouch.Weapon.CurrentWeapon.itemKey);
+                run.Click(MissionSceneBuilder.ZoomButton);
+                run.Wait(1f);
+                Assert.True(MissionTouch.Weapon.IsInZoomMode);
+                Assert.Equal(MissionTouch.Weapon.CurrentWeapon.ZoomFovMax, view.fieldOfView, 1);
+                Assert.False(aimSign.activeSelf);  // the scope replaces the crosshair
+
+                run.Click(MissionSceneBuilder.ZoomButton);
+                run.Wait(1f);
+                Assert.False(MissionTouch.Weapon.IsInZoomMode);
+                Assert.Equal(60f, view.fieldOfView, 1);
+                Assert.True(aimSign.activeSelf);
             });
-            Camera view = MissionSceneBuilder.Player.GetComponentInChildren<Camera>();
-            GameObject aimSign = MissionSceneBuilder.Player.transform.Find("AimSign").gameObject;
-
-            // The uzi has no fixed scope: the button does nothing.
-            run.Click(MissionSceneBuilder.ZoomButton);
-            run.Wait(1f);
-            Assert.False(MissionTouch.Weapon.IsInZoomMode);
-            Assert.Equal(60f, view.fieldOfView, 1);
-
-            run.Click(MissionSceneBuilder.SwitchWeaponButton);
-            run.Wait(0.5f);
-            Assert.Equal("mk11", MissionTouch.Weapon.CurrentWeapon.itemKey);
-            run.Click(MissionSceneBuilder.ZoomButton);
-            run.Wait(1f);
-            Assert.True(MissionTouch.Weapon.IsInZoomMode);
-            Assert.Equal(MissionTouch.Weapon.CurrentWeapon.ZoomFovMax, view.fieldOfView, 1);
-            Assert.False(aimSign.activeSelf);  // the scope replaces the crosshair
-
-            run.Click(MissionSceneBuilder.ZoomButton);
-            run.Wait(1f);
-            Assert.False(MissionTouch.Weapon.IsInZoomMode);
-            Assert.Equal(60f, view.fieldOfView, 1);
-            Assert.True(aimSign.activeSelf);
         }
 
         [Fact]
         public void TheKnifeSlashHidesTheWeaponOpensTheBladeAndComesBack()
         {
-            GameRun run = StartMetro();
-            List<GearItem> bonuses = new List<GearItem>();
-            On<GearItem>("activateBonus", g => bonuses.Add(g));
-            GameObject blade = MissionSceneBuilder.Player.transform.Find("PlayerBody/Knife/KnifeCollider").gameObject;
+            Isolated.Run(() =>
+            {
+                GameRun run = StartMetro();
+                List<GearItem> bonuses = new List<GearItem>();
+                On<GearItem>("activateBonus", g => bonuses.Add(g));
+                GameObject blade = MissionSceneBuilder.Player.transform.Find("PlayerBody/Knife/KnifeCollider").gameObject;
 
-            run.Click(MissionSceneBuilder.KnifeButton);
-            bool bladeOpened = false;
-            for (int i = 0; i < 15; i++) { run.Wait(1f / 30f); bladeOpened |= blade.activeSelf; }
-            run.Wait(1f);
+                run.Click(MissionSceneBuilder.KnifeButton);
+                bool bladeOpened = false;
+                for (int i = 0; i < 15; i++) { run.Wait(1f / 30f); bladeOpened |= blade.activeSelf; }
+                run.Wait(1f);
 
-            Assert.True(bladeOpened);
-            Assert.False(blade.activeSelf);
-            Assert.Single(bonuses);
-            Assert.Equal("knife", bonuses[0].itemKey);
+                Assert.True(bladeOpened);
+                Assert.False(blade.activeSelf);
+                Assert.Single(bonuses);
+                Assert.Equal("knife", bonuses[0].itemKey);
 
-            // Back to the weapon: it fires again.
-            MissionTouch.Drag(0f, 200f);
-            int left = MissionTouch.Weapon.CurrentWeaponBulletsLeft;
-            MissionTouch.Press(MissionSceneBuilder.FireButton);
-            MissionTouch.Release(MissionSceneBuilder.FireButton);
-            Assert.Equal(left - 1, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
+                // Back to the weapon: it fires again.
+                MissionTouch.Drag(0f, 200f);
+                int left = MissionTouch.Weapon.CurrentWeaponBulletsLeft;
+                MissionTouch.Press(MissionSceneBuilder.FireButton);
+                MissionTouch.Release(MissionSceneBuilder.FireButton);
+                Assert.Equal(left - 1, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
+            });
         }
     }
 }

@@ -6,35 +6,272 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 14, the shooting range: daily and weekly maps, tries and buying them, the run posted to the leaderboards.</summary>
+    /// <summary>Job 14, the shooting range: daily and weekly maps, tries and buying them, the run started.</summary>
     public class ShootingRangeTests
     {
-        /// <summary>The menu with the time server answered, then the range screen opened and signed in through its own button.</summary>
-        internal static GameRun OpenRange(float eagles = 0f)
+        /// <summary>
+        /// The menu with the time server answered, the range screen opened, signed in through its
+        /// own Facebook button and past the invite prompt ("no"): the main panel.
+        /// </summary>
+        internal static GameRun OpenRange(float eagles = 0f, int dailyTries = -1)
         {
             GameRun run = MenuPlay.Start(eagles);
             FacebookTests.TimeServerAnswers();
+            if (dailyTries >= 0)
+            {
+                UserPreferences.ShootingRangeLastDayPlayed = FirebaseManager.Instance.Db.GetServerTime().ToString("yyy-MM-dd");
+                UserPreferences.ShootingRangeTriesLeftDaily = dailyTries;
+            }
             run.Click("PlayButton");
             run.Click("BackButton");
             run.Click(ShootingRangeScene.OpenButton);
             run.Wait(1f);
+            run.Click("connectToFacebookButton");
+            run.Wait(3f);
+            FacebookTests.TimeServerAnswers();
+            run.Click("noInviteButton");
+            run.Wait(1f);
             return run;
         }
 
+        private static string Map(bool daily)
+        {
+            string id = null;
+            Frames.OnMainThread(() =>
+            {
+                if (daily) FirebaseManager.Instance.Db.GetDailyMap(m => id = m);
+                else FirebaseManager.Instance.Db.GetWeeklyMap(m => id = m);
+            });
+            Frames.Run(0.2f);
+            return id;
+        }
+
         [Fact]
-        public void Explore()
+        public void TheScreenPicksAndStoresTheDaysMapsAndPlayUsesATry()
         {
             Isolated.Run(() =>
             {
-                GameRun run = OpenRange(30f);
-                System.Console.WriteLine(Program.Show());
+                GameRun run = OpenRange();
+                Assert.True(MenuPlay.Active("mainPanelEnabler"));
+                Assert.False(MenuPlay.Active("notSignedInPanelEnabler"));
+
+                // The maps are the ones the manager picks for the server's day and week, stored for the other players.
+                System.DateTime now = FirebaseManager.Instance.Db.GetServerTime();
+                ShootingRangeMissionScene weekly = ShootingRangeMapManager.GetWeeklyMission(now);
+                ShootingRangeMissionScene daily = ShootingRangeMapManager.GetDailyMission(now, weekly);
+                Assert.NotSame(weekly, daily);
+                Assert.Equal(daily.id, Map(true));
+                Assert.Equal(weekly.id, Map(false));
+                Assert.Equal(daily.id + "Name", MenuPlay.Text("dailyLevelName"));
+                Assert.Equal(weekly.id + "Name", MenuPlay.Text("weeklyLevelName"));
+                Assert.Same(daily, PlayShootingRangeScreen.SelectedMission);
+                Assert.Equal("5 / 5", MenuPlay.Text("triesLabel"));
+                Assert.Equal(daily.missionSpriteName, Program.FindActive("dailyShootingRangeIcon").GetComponent<UISprite>().spriteName);
+
+                // The weekly tab: its own tries and map.
+                run.Click("selectWeeklyButton");
+                Assert.Same(weekly, PlayShootingRangeScreen.SelectedMission);
+                Assert.True(MenuPlay.Active("weeklyLevelPanelEnabler"));
+                Assert.False(MenuPlay.Active("dailyLevelPanelEnabler"));
+                run.Click("selectDailyButton");
+
+                // Play: one daily try used, the day's map launched as its mission.
+                run.Click("playButton");
+                run.Wait(4f);
+                Assert.Equal(4, UserPreferences.ShootingRangeTriesLeftDaily);
+                Assert.Equal(5, UserPreferences.ShootingRangeTriesLeftWeekly);
+                Assert.Equal(FirebaseManager.Instance.Db.GetServerDay(), daily.missionStartedDate);
+                Assert.Same(daily.mission, MonoSingleton<ChallengeBalance>.instance.currentMission);
+                Assert.Equal(daily.sceneName, GameRun.ActiveScene);
+                Assert.False(PlayShootingRangeScreen.Playtest);
+            });
+        }
+
+        [Theory]
+        [InlineData(30f, 0, 5, 25f, false)]   // out of tries, enough eagles: the tries are filled up for the price
+        [InlineData(2f, 0, 0, 2f, true)]      // out of tries, too few eagles: the purchase popup, nothing taken
+        [InlineData(30f, 2, 2, 30f, false)]   // tries left: buying is not offered
+        public void BuyingTriesFillsThemForHardCurrencyOnlyWhenOut(float eagles, int tries, int triesAfter, float eaglesAfter, bool popup)
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = OpenRange(eagles, tries);
+                Assert.Equal(tries > 0, MenuPlay.Active("playButtonEnabler"));
+                Assert.Equal(tries == 0, MenuPlay.Active("outOfTriesAmountPanelEnabler"));
+                Assert.Equal("5", MenuPlay.Text("moreTriesPriceLabel"));
+                run.Click("buyMoreTriesButton");
+                run.Wait(0.5f);
+                Assert.Equal(triesAfter, UserPreferences.ShootingRangeTriesLeftDaily);
+                Assert.Equal(eaglesAfter, UserPreferences.HardCurrency);
+                Assert.Equal(triesAfter + " / 5", MenuPlay.Text("triesLabel"));
+                PurchasePopup shown = MissionPlay.Popup<PurchasePopup>();
+                Assert.Equal(popup, shown != null && shown.gameObject.activeInHierarchy);
+                // Out of tries, play does nothing.
+                if (triesAfter == 0)
+                {
+                    run.Click("playButton");
+                    run.Wait(1f);
+                    Assert.Equal("MainMenu", GameRun.ActiveScene);
+                }
+            });
+        }
+
+        /// <summary>Played from the screen: the day's map launched, its briefing's OK starts the run.</summary>
+        internal static GameRun PlayRange(bool weekly = false)
+        {
+            GameRun run = OpenRange();
+            if (weekly) run.Click("selectWeeklyButton");
+            run.Click("playButton");
+            run.Wait(4f);
+            Assert.Equal(PlayShootingRangeScreen.SelectedMission.sceneName, GameRun.ActiveScene);
+            FacebookTests.TimeServerAnswers();
+            run.Click("BriefingOkButton");
+            run.Wait(0.5f);
+            return run;
+        }
+
+        private static Vector3 BoardAt(int i) { return new Vector3(ShootingRangeScene.BoardX[i], ShootingRangeScene.BoardY, ShootingRangeScene.BoardZ); }
+
+        private static AnimatedTargetBoard Board(int i) { return GameObject.Find("Board" + i).GetComponent<AnimatedTargetBoard>(); }
+
+        /// <summary>
+        /// Time passing with the time server answering (here no request reaches one, and each failed
+        /// request unsyncs the clock: the day's board is named after the server's day).
+        /// </summary>
+        private static void WithTimeServer(GameRun run, float seconds)
+        {
+            for (float t = 0f; t < seconds; t += 1f / 30f)
+            {
+                FacebookTests.TimeServerAnswers();
+                Assert.True(DailyChallengeController.isSync);
+                Frames.Frame(1f / 30f);
+            }
+        }
+
+        /// <summary>Shoots the boards in the given order, each when it is up (aimed at, one tap a shot).</summary>
+        private static void ShootBoards(GameRun run, params int[] order)
+        {
+            foreach (int i in order)
+            {
+                for (float w = 0f; w < 10f && !Board(i).CanShootDown; w += 0.1f) run.Wait(0.1f);
+                Assert.True(Board(i).CanShootDown, "board " + i + " never came up");
+                MissionTouch.TapAt(run, () => BoardAt(i), () => !Board(i).CanShootDown);
+                Assert.False(Board(i).CanShootDown, "board " + i + " still up");
+            }
+        }
+
+        /// <summary>A score as another player's game writes it into this player's board of the day (a friend's save).</summary>
+        private static void OtherPlayersScore(string userId, string name, int score, bool daily)
+        {
+            FirebaseDbHandler db = FirebaseManager.Instance.Db;
+            string board = daily
+                ? db.MakeDailyShootingRangeLeaderboardId(db.GetServerDay(), FirebaseManager.Instance.UserId)
+                : db.MakeWeeklyShootingRangeLeaderboardId(db.GetServerWeek(), FirebaseManager.Instance.UserId);
+            FirebaseDbNodes.LeaderboardScore entry = new FirebaseDbNodes.LeaderboardScore(userId, score, name, "ak-47", "", 2, "points");
+            Frames.OnMainThread(() => Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference
+                .Child(daily ? "leaderboardSocialDaily" : "leaderboardSocialWeekly").Child(board).Child(userId)
+                .SetRawJsonValueAsync(JsonUtility.ToJson(entry)));
+        }
+
+        [Fact]
+        public void ARunCountsDownScoresTheBoardsAndPostsToTheDailyLeaderboard()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = PlayRange();
+                ShootingRangeMissionScene map = PlayShootingRangeScreen.SelectedMission;
+                Assert.Equal(ShootingRangeMissionScene.ShootingRangeMissionType.byPoints, map.missionType);
+                OtherPlayersScore("friend-1", "Rival", 12, true);
+
+                // The countdown: nothing is up yet but the standing boards, the timer not running.
+                Assert.False(Board(0).CanShootDown);
+                Assert.True(Board(2).CanShootDown && Board(3).CanShootDown);
+                run.Wait(ShootingRangeScene.CountdownClip);
+                Assert.True(Board(0).CanShootDown);  // the first wave: one board at a time
+                Assert.False(Board(1).CanShootDown);
+                Assert.True(MissionTimer.ActiveInstance.Time > ShootingRangeScene.RunSeconds - 1f);
+
+                // Both waves shot down; each board scores its points.
+                ShootBoards(run, 0, 1, 2, 3);
+                Assert.Equal(28f, ShootingRangeScore.ActiveInstance.Score);
+                Assert.Equal(4, ShootingRangeMissionBehaviour.LastStartedMission.RecordedHits.Count);
+
+                // The run ends with the timer: the score posted to the day's board, the result shown.
+                WithTimeServer(run, ShootingRangeScene.RunSeconds);
+                ShootingRangeSuccessPopup popup = MissionPlay.Popup<ShootingRangeSuccessPopup>();
+                Assert.True(popup != null && popup.gameObject.activeInHierarchy);
+                Assert.Equal(28f, UserPreferences.SoftCurrency);  // the points paid as coins
+
+                FirebaseDbNodes.Leaderboard board = null;
+                Frames.OnMainThread(() => FirebaseManager.Instance.Db.GetShootingRangeDailySocialLeaderboard(l => board = l));
+                run.Wait(0.5f);
+                Assert.NotNull(board);
+                FirebaseDbNodes.LeaderboardScore mine = board.scores.Single(x => x.userId == FirebaseManager.Instance.UserId);
+                Assert.Equal(28, mine.score);
+                Assert.Equal("points", mine.type);
+                Assert.Contains(board.scores, x => x.userId == "friend-1" && x.score == 12);
+                Assert.Equal(1, ShootingRangeLeaderboardView.LastLocalUserPlace);
+            });
+        }
+
+        [Fact]
+        public void AStopwatchPlaytestEndsWithTheLastWaveAndPostsNothing()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = OpenRange();
+                ShootingRangeMissionScene yard = Scenes.Data.worlds.ShootingRangeMissions.Single(m => m.id == "range_yard");
+                Assert.Equal(ShootingRangeMissionScene.ShootingRangeMissionType.byTime, yard.missionType);
+                Frames.OnMainThread(() => PlayShootingRangeScreen.StartPlaytest(yard));
+                run.Wait(4f);
+                Assert.Equal(yard.sceneName, GameRun.ActiveScene);
+                Assert.Equal(5, UserPreferences.ShootingRangeTriesLeftDaily);  // a playtest uses no try
+                run.Click("BriefingOkButton");
+                run.Wait(ShootingRangeScene.CountdownClip + 0.5f);
+
+                // The stopwatch runs up from the end of the countdown until the last board is down.
+                Assert.InRange(MissionTimer.ActiveInstance.Time, 0.3f, 0.7f);
+                ShootBoards(run, 0, 1, 2);
+                Assert.Null(MissionPlay.Popup<ShootingRangeSuccessPopup>());
+                ShootBoards(run, 3);
+                float time = MissionTimer.ActiveInstance.Time;
+                WithTimeServer(run, 2f);
+                Assert.Equal(time, MissionTimer.ActiveInstance.Time);  // stopped
+                Assert.True(time > 1f);
+                ShootingRangeSuccessPopup popup = MissionPlay.Popup<ShootingRangeSuccessPopup>();
+                Assert.True(popup != null && popup.gameObject.activeInHierarchy);
+
+                FirebaseDbNodes.Leaderboard board = null;
+                Frames.OnMainThread(() => FirebaseManager.Instance.Db.GetShootingRangeDailySocialLeaderboard(l => board = l));
+                run.Wait(0.5f);
+                Assert.DoesNotContain(board.scores, x => x.userId == FirebaseManager.Instance.UserId && x.score > 0);
+            });
+        }
+
+        [Fact]
+        public void SignedOutTheScreenAsksToConnectAndOffersNoPlay()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                FacebookTests.TimeServerAnswers();
+                run.Click(ShootingRangeScene.OpenButton);
+                run.Wait(1f);
+                Assert.True(MenuPlay.Active("notSignedInPanelEnabler"));
+                Assert.False(MenuPlay.Active("mainPanelEnabler"));
+                Assert.False(MenuPlay.Active("playButtonEnabler"));
+
+                // Signed in with no friends: the invite prompt first; "no" remembers the choice.
                 run.Click("connectToFacebookButton");
                 run.Wait(3f);
-                System.Console.WriteLine(Program.Show());
+                FacebookTests.TimeServerAnswers();
+                run.Wait(0.1f);
+                Assert.True(MenuPlay.Active("inviteFriendsPanelEnabler"));
+                Assert.False(MenuPlay.Active("mainPanelEnabler"));
                 run.Click("noInviteButton");
-                run.Wait(2f);
-                System.Console.WriteLine(Program.Show());
-                foreach (string l in run.Log) System.Console.WriteLine("LOG " + l);
+                Assert.True(MenuPlay.Active("mainPanelEnabler"));
+                Assert.False(MenuPlay.Active("inviteFriendsPanelEnabler"));
+                Assert.True(Galnovia.PersistentData.GetBool("HasInvitedFriends", false, Galnovia.PersistentData.StartTrackMode.notEncrypted));
             });
         }
     }

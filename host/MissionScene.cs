@@ -197,6 +197,7 @@ namespace GameHost
         {
             GameObject go = Prefab(path);
             go.layer = LayerMask.NameToLayer("Enemies");
+            go.tag = "Enemy";
             Add<Animation>(go);
             AnimationStateController anim = Add<AnimationStateController>(go);
             anim.stateSet = s_emptyStates;
@@ -232,6 +233,7 @@ namespace GameHost
         {
             GameObject go = Prefab(path);
             go.layer = LayerMask.NameToLayer("Enemies");
+            go.tag = "Enemy";
             Add<Animation>(go);
             Add<AnimationStateController>(go).stateSet = s_emptyStates;
             Enemy enemy = Add<Enemy>(go);

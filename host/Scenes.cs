@@ -58,6 +58,7 @@ namespace GameHost
 
             Activate(SettingsScene.LocalizationRoot());
             Activate(Persistent());
+            BundlesScene.BuildPersistent();
             AdsScene.BuildPersistent();
             Activate(ui, Initializer());
         }
@@ -174,6 +175,8 @@ namespace GameHost
             ArsenalScene.Build(ui.transform, map);
             MissionMapScene.Build(ui.transform, map);
             AdsScene.BuildMainMenu(ui.transform);
+            BundlesScene.BuildMainMenu(ui.transform);
+            MenuTutorialScene.Build(ui.transform);
             ShootingRangeScene.Build(ui.transform, map);
 
             Activate(ui);
@@ -223,6 +226,7 @@ namespace GameHost
             TutorialScene.Build(scene, MissionSceneBuilder.UiRoot);
             SettingsScene.BuildMission(MissionSceneBuilder.Hud);
             ShootingRangeScene.BuildMission(level);
+            SurvivalScene.BuildMission(level);
             Activate(level);
         }
     }

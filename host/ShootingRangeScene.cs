@@ -47,6 +47,26 @@ namespace GameHost
                     f.SetValue(screen, Leaderboard(view.transform, f.Name));
             }
             Widgets(screen);
+            // As the screen is laid out: each button and label inside the panel that shows it.
+            string[][] inside =
+            {
+                new[] { "playButtonEnabler", "playButton" },
+                new[] { "playButton", "playButtonName" },
+                new[] { "addFriendButtonEnabler", "addFriendButton" },
+                new[] { "notSignedInPanelEnabler", "connectToFacebookButton" },
+                new[] { "inviteFriendsPanelEnabler", "inviteFriendsButton", "noInviteButton" },
+                new[] { "leaderboardToggleEnabler", "selectDailyButton", "selectWeeklyButton", "dailyActiveButton", "dailyInactiveButton", "weeklyActiveButton", "weeklyInactiveButton" },
+                new[] { "triesAmountPanelEnabler", "triesLabel" },
+                new[] { "outOfTriesAmountPanelEnabler", "buyMoreTriesButton", "moreTriesPriceLabel" },
+                new[] { "dailyLevelPanelEnabler", "dailyLevelName", "dailyTimer", "dailyShootingRangeIcon" },
+                new[] { "weeklyLevelPanelEnabler", "weeklyLevelName", "weeklyTimer", "weeklyShootingRangeIcon" },
+                new[] { "dailyLeaderboardPanelEnabler", "dailyLeaderboard" },
+                new[] { "weeklyLeaderboardPanelEnabler", "weeklyLeaderboard" },
+            };
+            foreach (string[] group in inside)
+                for (int i = 1; i < group.Length; i++)
+                    view.transform.Find(group[i]).SetParent(view.transform.Find(group[0]), false);
+            foreach (AlphaIntro panel in view.GetComponentsInChildren<AlphaIntro>(true)) panel.gameObject.SetActive(false);
             Scenes.Button<UIMapBackButton>(view.transform, "ShootingRangeBackButton", "BACK", null);
         }
 
@@ -181,6 +201,7 @@ namespace GameHost
                 GameObject killCam = new GameObject("KillCam");
                 EngineLoop.RegisterAsset("Mission/KillCam", killCam);
                 Add<Camera>(killCam);
+                Obj("container", killCam.transform);  // the parts the cam turns back to the player's view (none here)
                 cams.killanimCameraPrefab = killCam;
             }
 

@@ -39,6 +39,7 @@ public class BundleDownloadManager : MonoBehaviour
 	public int PreloadingWorldCountToDownload { get; private set; }
 	public int PreloadingWorldCountDownloaded { get; private set; }  
     
+    [SerializeField]
     private string bundleServerAddress = @"https://bundles.example/beta/" + (CurrentBundleVersion.version + "") + @"/"; 
 
     private readonly string oldBundlesRemovedKey = "oldBundlesRemoved";

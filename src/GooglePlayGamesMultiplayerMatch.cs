@@ -418,6 +418,8 @@ public sealed class GooglePlayGamesMultiplayerMatch : MultiplayerMatch, RealTime
         }
         else
         {
+            // The room failed: no longer connecting, so CreateQuickPlayRoom tries again after a second.
+            MatchStatus = MultiplayerMatch.Status.idle;
             LeaveMatch();
         }
     }

@@ -150,15 +150,20 @@ public class PopupLoader : MonoBehaviour {
 		                                       PopupDelegate<T> onFound,
 		                                       Action onFailed = null
 	) {
-		// The coroutine is started before its entry is added, so if it finished synchronously its
-		// own removal would run first and this entry would be left behind.
-		Coroutine coroutine = StartCoroutine(GetPopupCoroutine(onFound, onFailed));
 		string preferenceName = typeof(T).ToString();
 
-		// An entry is added only for types with no instance yet; for an existing instance the
-		// coroutine never removes it, so recording one would leave it stale.
-		if (!currentPopups.ContainsKey(preferenceName)) {
-			_prefabsLoadingData.Add(preferenceName, new LoadingData(coroutine, type, onFailed));
+		// An entry is added only for types with no live instance yet (the coroutine removes it once
+		// the load is done; for a live instance it never would). It is added before the coroutine
+		// starts, so a load that finishes at once removes it too.
+		AbstractPopup existing;
+		bool loading = !(currentPopups.TryGetValue(preferenceName, out existing) && existing != null);
+		if (loading) {
+			_prefabsLoadingData.Add(preferenceName, new LoadingData(null, type, onFailed));
+		}
+		Coroutine coroutine = StartCoroutine(GetPopupCoroutine(onFound, onFailed));
+		LoadingData pending;
+		if (loading && _prefabsLoadingData.TryGetValue(preferenceName, out pending)) {
+			pending.LoadingCoroutine = coroutine;
 		}
 	}
 

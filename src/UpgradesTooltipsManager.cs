@@ -71,7 +71,7 @@ public class UpgradesTooltipsManager : MonoBehaviour
             }
 
             // no challenge mission viewed yet
-            if (ChallengeMissionSlot.instance != null && ChallengeMissionSlot.instance.LastViewedMission == null && TutorialManager.TutorialPassed())
+            if ((ChallengeMissionSlot.instance == null || ChallengeMissionSlot.instance.LastViewedMission == null) && TutorialManager.TutorialPassed())
             {
                 yield return new WaitForSeconds(refreshRate);
                 continue; 

@@ -174,6 +174,29 @@ namespace Game.Tests
             });
         }
 
+        [Fact]
+        public void QuitWhileOfflineWaitsForTheSyncsTimeoutThenQuitsWithNothingSent()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = ProfileRun.StartInMenu();
+                TimeServerAnswers(run, ServerNow);
+                EngineLoop.SetInternetReachability(NetworkReachability.NotReachable);
+                ProfileRun.Do(() => UserPreferences.SoftCurrency = 4321f);
+
+                // The cloud never answers: the sync's own 10 s timeout ends the wait.
+                Type("click QuitButton", "click confirmButton", "wait 9");
+                Assert.False(EngineLoop.HasQuit);
+                Assert.DoesNotContain(run.Log, l => l.Contains(QuitSynchro));
+                run.Wait(2f);
+                Assert.Contains(run.Log, l => l.EndsWith(QuitSynchro + "failedSynchroTimeout"));
+                Assert.True(EngineLoop.HasQuit);
+
+                EngineLoop.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
+                Assert.False(FirebaseDatabase.DefaultInstance.RootReference.Child("profiles").Child(FirebaseManager.Instance.UserId).GetValueAsync().Result.Exists);
+            });
+        }
+
         [Theory]
         [InlineData("confirmButton", 111f, 111.0)]   // take the cloud's profile
         [InlineData("cancelButton", 999f, 999.0)]    // keep this device's and send it up

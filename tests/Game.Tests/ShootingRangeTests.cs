@@ -6,7 +6,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 14, the shooting range: daily and weekly maps, tries and buying them, the run started.</summary>
+    /// <summary>
+    /// Job 14, the shooting range: the day's and week's maps stored in the Firebase stand-in, tries
+    /// and buying them, a run of target-board waves scored and posted to the leaderboard.
+    /// </summary>
     public class ShootingRangeTests
     {
         /// <summary>
@@ -22,16 +25,20 @@ namespace Game.Tests
                 UserPreferences.ShootingRangeLastDayPlayed = FirebaseManager.Instance.Db.GetServerTime().ToString("yyy-MM-dd");
                 UserPreferences.ShootingRangeTriesLeftDaily = dailyTries;
             }
-            run.Click("PlayButton");
-            run.Click("BackButton");
             run.Click(ShootingRangeScene.OpenButton);
             run.Wait(1f);
             run.Click("connectToFacebookButton");
             run.Wait(3f);
-            FacebookTests.TimeServerAnswers();
+            WithTimeServer(run, 0.5f);
             run.Click("noInviteButton");
             run.Wait(1f);
             return run;
+        }
+
+        /// <summary>A label of the screen, shown or not.</summary>
+        private static string ScreenLabel(string path)
+        {
+            return Program.FindActive("shootingRangeView").transform.Find(path).GetComponent<UILabel>().text;
         }
 
         private static string Map(bool daily)
@@ -63,7 +70,7 @@ namespace Game.Tests
                 Assert.Equal(daily.id, Map(true));
                 Assert.Equal(weekly.id, Map(false));
                 Assert.Equal(daily.id + "Name", MenuPlay.Text("dailyLevelName"));
-                Assert.Equal(weekly.id + "Name", MenuPlay.Text("weeklyLevelName"));
+                Assert.Equal(weekly.id + "Name", ScreenLabel("weeklyLevelPanelEnabler/weeklyLevelName"));
                 Assert.Same(daily, PlayShootingRangeScreen.SelectedMission);
                 Assert.Equal("5 / 5", MenuPlay.Text("triesLabel"));
                 Assert.Equal(daily.missionSpriteName, Program.FindActive("dailyShootingRangeIcon").GetComponent<UISprite>().spriteName);
@@ -98,21 +105,19 @@ namespace Game.Tests
                 GameRun run = OpenRange(eagles, tries);
                 Assert.Equal(tries > 0, MenuPlay.Active("playButtonEnabler"));
                 Assert.Equal(tries == 0, MenuPlay.Active("outOfTriesAmountPanelEnabler"));
-                Assert.Equal("5", MenuPlay.Text("moreTriesPriceLabel"));
-                run.Click("buyMoreTriesButton");
-                run.Wait(0.5f);
+                Assert.Equal(tries == 0, MenuPlay.Active("buyMoreTriesButton"));
+                if (tries == 0)
+                {
+                    Assert.Equal("5", MenuPlay.Text("moreTriesPriceLabel"));
+                    run.Click("buyMoreTriesButton");
+                    run.Wait(0.5f);
+                }
                 Assert.Equal(triesAfter, UserPreferences.ShootingRangeTriesLeftDaily);
                 Assert.Equal(eaglesAfter, UserPreferences.HardCurrency);
-                Assert.Equal(triesAfter + " / 5", MenuPlay.Text("triesLabel"));
+                Assert.Equal(triesAfter + " / 5", ScreenLabel("triesAmountPanelEnabler/triesLabel"));
+                Assert.Equal(triesAfter > 0, MenuPlay.Active("playButton"));
                 PurchasePopup shown = MissionPlay.Popup<PurchasePopup>();
                 Assert.Equal(popup, shown != null && shown.gameObject.activeInHierarchy);
-                // Out of tries, play does nothing.
-                if (triesAfter == 0)
-                {
-                    run.Click("playButton");
-                    run.Wait(1f);
-                    Assert.Equal("MainMenu", GameRun.ActiveScene);
-                }
             });
         }
 
@@ -211,6 +216,13 @@ namespace Game.Tests
                 Assert.Equal("points", mine.type);
                 Assert.Contains(board.scores, x => x.userId == "friend-1" && x.score == 12);
                 Assert.Equal(1, ShootingRangeLeaderboardView.LastLocalUserPlace);
+
+                // The result's leaderboard lists both, best first.
+                UIGrid rows = popup.transform.Find("ResultLeaderboard/content").GetComponent<UIGrid>();
+                ShootingRangeLeaderboardScoreView[] shown = rows.GetComponentsInChildren<ShootingRangeLeaderboardScoreView>();
+                Assert.Equal(new[] { "28", "12" }, shown.Select(r => r.scoreLabel.text).ToArray());
+                Assert.Equal("Rival", shown[1].nameLabel.text);
+                Assert.Equal("2.", shown[1].placeLabel.text);
             });
         }
 
@@ -233,7 +245,14 @@ namespace Game.Tests
                 Assert.InRange(MissionTimer.ActiveInstance.Time, 0.3f, 0.7f);
                 ShootBoards(run, 0, 1, 2);
                 Assert.Null(MissionPlay.Popup<ShootingRangeSuccessPopup>());
-                ShootBoards(run, 3);
+                // The last board: the shot at it plays the kill cam (the HUD hides while the bullet flies).
+                for (float w = 0f; w < 10f && !Board(3).CanShootDown; w += 0.1f) run.Wait(0.1f);
+                MissionTouch.AimAt(BoardAt(3));
+                MissionTouch.Press(MissionSceneBuilder.FireButton);
+                Assert.True(CameraAnimations.anyIsPlaying);
+                if (Program.FindActive(MissionSceneBuilder.FireButton) != null) MissionTouch.Release(MissionSceneBuilder.FireButton);
+                for (float w = 0f; w < 20f && Board(3).CanShootDown; w += 0.1f) run.Wait(0.1f);
+                Assert.False(Board(3).CanShootDown);
                 float time = MissionTimer.ActiveInstance.Time;
                 WithTimeServer(run, 2f);
                 Assert.Equal(time, MissionTimer.ActiveInstance.Time);  // stopped
@@ -264,8 +283,7 @@ namespace Game.Tests
                 // Signed in with no friends: the invite prompt first; "no" remembers the choice.
                 run.Click("connectToFacebookButton");
                 run.Wait(3f);
-                FacebookTests.TimeServerAnswers();
-                run.Wait(0.1f);
+                WithTimeServer(run, 0.5f);
                 Assert.True(MenuPlay.Active("inviteFriendsPanelEnabler"));
                 Assert.False(MenuPlay.Active("mainPanelEnabler"));
                 run.Click("noInviteButton");

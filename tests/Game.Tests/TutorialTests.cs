@@ -89,5 +89,136 @@ namespace Game.Tests
                 Assert.False(MonoSingleton<TutorialManager>.instance.briefingTutorialMode);
             });
         }
+
+        private static string MachineState() { return (string)Unity.Get(MonoSingleton<TutorialManager>.instance, "currentState"); }
+
+        [Fact]
+        public void TheSecondWaveSelectsALivingEnemyAndEachKillSelectsTheNext()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = GameRun.Start();
+                run.Wait(20f);
+                run.Click("BriefingOkButton");
+                run.Click(TutorialScene.StartButton);
+                run.Wait(0.5f);
+                Assert.Equal("stateTapToShoot", MachineState());
+                foreach (float x in new[] { -3f, 3f })
+                {
+                    Enemy enemy = MissionTouch.EnemyAt(x);
+                    MissionTouch.AimAt(MissionTouch.Part(enemy, "Head"));
+                    MissionTouch.FireUntil(run, () => !enemy.alive);
+                    run.Wait(1f);
+                }
+                run.Wait(1f);
+
+                // The second wave's enemy on the scene: a living enemy (tagged "Enemy") is selected,
+                // and killing it is the step; the swipe hint shows.
+                Assert.Equal(2, MissionPlay.LivingEnemies().Count);
+                Assert.Equal("stateKillOneEnemy", MachineState());
+                Assert.True(SettingsTests.Active("AimingHint"));
+
+                // Each kill goes back to the selection, which picks the next living enemy.
+                Enemy next = MissionPlay.LivingEnemies()[0];
+                MissionTouch.TapAt(run, () => MissionTouch.Part(next, "Head"), () => !next.alive, 20);
+                run.Wait(0.5f);
+                Assert.DoesNotContain(next, MissionPlay.LivingEnemies());
+                Assert.NotEmpty(MissionPlay.LivingEnemies());
+                Assert.Equal("stateKillOneEnemy", MachineState());
+                Assert.Equal(2, (int)Unity.Get(MonoSingleton<TutorialManager>.instance, "killCounter"));
+
+                // The barrel still ends the fight from here.
+                MissionTouch.AimAt(GameObject.Find("Barrel").transform.position);
+                MissionTouch.FireUntil(run, () => TutorialManager.GetCurrentState() != TutorialManager.TutorialState.startTutorial, 3f);
+                Assert.Equal("waitForMissionEnd", MachineState());
+                Assert.Equal(TutorialManager.TutorialState.firstMissionFinished, TutorialManager.GetCurrentState());
+            });
+        }
+
+        /// <summary>
+        /// A first start through the tutorial's missions (both finished, the first one's sniper rifle
+        /// given), then the menu: the tutorial is not passed yet. The arsenal opens on a category.
+        /// </summary>
+        private static GameRun ArsenalAfterTheTutorialMissions(float coins, string category, string ownedWeapon = null)
+        {
+            GameRun run = GameRun.Start();
+            run.Wait(20f);
+            Scenes.Data.tutorialSet.CurrentPrimary = 2;
+            PersistentData.SetInt(TutorialManager.TUTORIAL_STEP, (int)TutorialManager.TutorialState.firstMissionFinished, false);
+            PersistentData.SetInt("ssg08", 1, true);
+            PersistentDataAccessors.EquipItemToSlot("pistol", "ssg08");
+            if (ownedWeapon != null)
+            {
+                PersistentData.SetInt(ownedWeapon, 1, true);
+                PersistentDataAccessors.EquipItemToSlot("weapon", ownedWeapon);
+            }
+            UserPreferences.SoftCurrency = coins;
+            SceneLoader.Instance.LoadMainMenu(UIMapScreens.mainScreen.ToString());
+            run.Wait(3f);
+            Assert.Equal(Scenes.MainMenu, GameRun.ActiveScene);
+            Assert.False(TutorialManager.TutorialPassed());
+            run.Click("ArsenalButton");
+            run.Wait(1f);
+            run.Click("Category" + category);
+            run.Wait(2f);
+            return run;
+        }
+
+        [Fact]
+        public void InTheArsenalAWeakEquippedWeaponGetsTheUpgradeStepThenTheSkipStep()
+        {
+            Isolated.Run(() =>
+            {
+                // The starting uzi (power 100) is below the third mission's recommended 200.
+                GameRun run = ArsenalAfterTheTutorialMissions(5000f, "SMG");
+                Assert.Equal("uzi", ArsenalUI.instance.CurrentWeapon.itemKey);
+                Assert.Equal(ArsenalExtendedStates.equipped, ArsenalUI.instance._currentArsenalState);
+                Assert.True(MenuTutorialStep.StepActive);
+
+                // A tap on the highlighted step is the upgrade button's: the cheapest upgrade is bought
+                // and its delivery starts; the next step points at the skip.
+                run.Click("TutorialClicker");
+                run.Wait(1f);
+                Assert.Equal(4800f, UserPreferences.SoftCurrency);
+                Assert.Equal(ArsenalExtendedStates.delivery, ArsenalUI.instance._currentArsenalState);
+                Assert.True(MenuTutorialStep.StepActive);
+                Assert.False(TutorialManager.TutorialPassed());
+            });
+        }
+
+        [Fact]
+        public void AStrongEnoughWeaponGetsThePlayStepWhichFinishesTheTutorialForGood()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = ArsenalAfterTheTutorialMissions(0f, "HEAVY", "m60");
+                Assert.Equal("m60", ArsenalUI.instance.CurrentWeapon.itemKey);
+                Assert.True(MenuTutorialStep.StepActive);
+                int tooltips = UserPreferences.NumberOfTooltips;
+
+                // (Tapped between the manager's 0.3 s checks: a tap in the frame right after a check
+                // is followed by that check's delayed Show, which brings the step back.)
+                run.Wait(0.1f);
+                run.Click("TutorialClicker");
+                run.Wait(1f);
+                Assert.True(TutorialManager.TutorialPassed());
+                Assert.Equal(TutorialManager.TutorialState.stateTutorialCompleted, TutorialManager.GetCurrentState());
+                Assert.Equal(tooltips - 1, UserPreferences.NumberOfTooltips);
+                Assert.False(MenuTutorialStep.StepActive);
+                run.Quit();
+
+                // The next start goes to the menu, and the arsenal shows no step.
+                GameRun next = GameRun.Start(run.DataDir);
+                next.Wait(20f);
+                Assert.Equal(Scenes.MainMenu, GameRun.ActiveScene);
+                next.Click("ArsenalButton");
+                next.Wait(1f);
+                next.Click("CategoryHEAVY");
+                next.Wait(2f);
+                Assert.False(MenuTutorialStep.StepActive);
+                // (With no mission viewed yet the hints wait; they do not fail.)
+                Assert.DoesNotContain(next.Log, l => l.Contains("UpgradesTooltipsManager"));
+            });
+        }
     }
 }

@@ -107,7 +107,8 @@ namespace Game.Tests
                 Texture shown = Preview(icon).mainTexture;
                 Assert.NotNull(shown);
                 Assert.Equal(width, shown.width);
-                Assert.Equal(width, new Texture2D(1, 1).LoadImage(File.ReadAllBytes(Shot(run, skin + "_small"))) ? LoadedWidth(Shot(run, skin + "_small")) : -1);
+                // The saved file is kept (not rendered over) or written by the render.
+                Assert.Equal(width, LoadedWidth(Shot(run, skin + "_small")));
             });
         }
 

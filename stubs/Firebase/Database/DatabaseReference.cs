@@ -1,4 +1,4 @@
-// Stand-in for the Firebase SDK (Firebase.Database): a location in the in-memory tree and the writes to it.
+// Stand-in for the Firebase SDK (Firebase.Database): a location in the in-memory tree and the writes to it (pending while offline).
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
@@ -8,7 +8,8 @@ namespace Firebase.Database
     using System.Threading.Tasks;
 
     /// <summary>Writes are applied at once and their tasks come back completed; listeners on the
-    /// changed locations are told before the write call returns.</summary>
+    /// changed locations are told before the write call returns. With no network (Query.Offline)
+    /// nothing is written and the task stays pending.</summary>
     public sealed class DatabaseReference : Query
     {
         internal DatabaseReference(FirebaseDatabase db, string[] path) : base(db, path, null)
@@ -39,12 +40,16 @@ namespace Firebase.Database
 
         public Task SetValueAsync(object value)
         {
+            if (Offline)
+                return new TaskCompletionSource().Task;
             db.Store.Write(path, new[] { new KeyValuePair<string[], object>(new string[0], DataNode.Normalize(value)) });
             return Task.CompletedTask;
         }
 
         public Task SetRawJsonValueAsync(string jsonValue)
         {
+            if (Offline)
+                return new TaskCompletionSource().Task;
             object value = string.IsNullOrEmpty(jsonValue) ? null : DataNode.FromJson(JToken.Parse(jsonValue));
             db.Store.Write(path, new[] { new KeyValuePair<string[], object>(new string[0], value) });
             return Task.CompletedTask;
@@ -53,6 +58,8 @@ namespace Firebase.Database
         /// <summary>Each key is a path below this location; the value there is replaced as a whole.</summary>
         public Task UpdateChildrenAsync(IDictionary<string, object> update)
         {
+            if (Offline)
+                return new TaskCompletionSource().Task;
             var writes = new List<KeyValuePair<string[], object>>();
             foreach (var pair in update)
                 writes.Add(new KeyValuePair<string[], object>(DataNode.ParsePath(pair.Key, false), DataNode.Normalize(pair.Value)));

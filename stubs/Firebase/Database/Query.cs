@@ -1,4 +1,4 @@
-// Stand-in for the Firebase SDK (Firebase.Database): queries (order, range, limit) evaluated for real on the in-memory tree, reads and listeners.
+// Stand-in for the Firebase SDK (Firebase.Database): queries (order, range, limit) evaluated for real on the in-memory tree, reads (pending while offline) and listeners.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -43,6 +43,8 @@ namespace Firebase.Database
 
         public Task<DataSnapshot> GetValueAsync()
         {
+            if (Offline)
+                return new TaskCompletionSource<DataSnapshot>().Task;
             return Task.FromResult(db.Store.Read(this));
         }
 
@@ -103,6 +105,13 @@ namespace Firebase.Database
             foreach (var part in path)
                 sb.Append('/').Append(Uri.EscapeDataString(part));
             return sb.ToString();
+        }
+
+        /// <summary>No network (Application.internetReachability): nothing reaches the server, so
+        /// reads and writes stay pending.</summary>
+        internal static bool Offline
+        {
+            get { return UnityEngine.Application.internetReachability == UnityEngine.NetworkReachability.NotReachable; }
         }
 
         /// <summary>Identifies the location and the query, so a listener can be removed through another reference to it.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): WWW; there is no network, so every request is done at once with an error.
+// Stand-in for the Unity engine (UnityEngine): WWW; only this machine (loopback) is reached, at once; any other address answers with an error.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -9,20 +9,42 @@ namespace UnityEngine
     {
         readonly string m_Url;
         bool m_Disposed;
+        byte[] m_Bytes = new byte[0];
+        string m_Error = "Cannot resolve destination host";
 
         public WWW(string url)
         {
             m_Url = url;
-            Debug.Log("WWW request (no network here): " + url);
+            Uri uri;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || !uri.IsLoopback)
+            {
+                Debug.Log("WWW request (no network here): " + url);
+                return;
+            }
+            // A server on this machine is asked at once, so the frame that asked sees the answer.
+            try
+            {
+                using (var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(2) })
+                using (var response = client.GetAsync(uri).GetAwaiter().GetResult())
+                {
+                    m_Bytes = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+                    m_Error = response.IsSuccessStatusCode ? null : ((int)response.StatusCode + " " + response.ReasonPhrase);
+                }
+            }
+            catch (Exception e)
+            {
+                m_Error = e.GetBaseException().Message;
+                Debug.Log("WWW request (no network here): " + url);
+            }
         }
         public WWW(string url, byte[] postData) : this(url) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url) { }
 
         public string url { get { return m_Url; } }
         public bool isDone { get { return true; } }
-        public string error { get { return "Cannot resolve destination host"; } }
-        public string text { get { return ""; } }
-        public byte[] bytes { get { return new byte[0]; } }
+        public string error { get { return m_Error; } }
+        public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
+        public byte[] bytes { get { return m_Bytes; } }
 
         public override bool keepWaiting { get { return false; } }
 

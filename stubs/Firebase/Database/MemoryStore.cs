@@ -1,6 +1,10 @@
-// Stand-in for the Firebase SDK (Firebase.Database): the in-memory tree of one database, its writes and its listeners.
+// Stand-in for the Firebase SDK (Firebase.Database): the in-memory tree of one database, its writes and its listeners;
+// kept in a file under FIREBASE_DATA_DIR when that names a folder, so that the cloud outlives a run of the host.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Firebase.Database
 {
@@ -27,9 +31,18 @@ namespace Firebase.Database
         private long pushCount;
         private bool delivering;
 
+        private readonly string file;
+
         internal MemoryStore(FirebaseDatabase db)
         {
             this.db = db;
+            string dir = Environment.GetEnvironmentVariable("FIREBASE_DATA_DIR");
+            if (string.IsNullOrEmpty(dir))
+                return;
+            Directory.CreateDirectory(dir);
+            file = Path.Combine(dir, Uri.EscapeDataString(db.Url) + ".json");
+            if (File.Exists(file))
+                root = DataNode.FromJson(JToken.Parse(File.ReadAllText(file)));
         }
 
         internal DataSnapshot Read(Query query)
@@ -59,6 +72,8 @@ namespace Firebase.Database
                     root = DataNode.Set(root, full, 0, DataNode.Copy(write.Value));
                     changed.Add(full);
                 }
+                if (file != null)
+                    File.WriteAllText(file, JsonConvert.SerializeObject(root));
                 foreach (var listener in listeners)
                 {
                     foreach (var path in changed)

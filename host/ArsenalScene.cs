@@ -104,7 +104,7 @@ namespace GameHost
         /// The menu's weapon preview loader (shared with the other menu parts that show weapons: made
         /// here only when none is there yet), its screenshot maker and glow, and the rotator.
         /// </summary>
-        private static void Loaders(Transform uiRoot)
+        internal static void Loaders(Transform uiRoot)
         {
             GunPrefabLoaderToMenuScript loader = uiRoot.GetComponentInChildren<GunPrefabLoaderToMenuScript>(true);
             if (loader == null)

@@ -156,7 +156,8 @@ namespace GameHost
         {
             Transform topBar = uiRoot.Find("TopBar");
             EnergyPanel(topBar != null ? topBar : uiRoot);
-            if (uiRoot.GetComponentInChildren<GunPrefabLoaderToMenuScript>(true) == null) WeaponPreview(uiRoot);
+            // The mission slot and the warning popup draw their weapon icons through the menu's preview loader.
+            if (uiRoot.GetComponentInChildren<GunPrefabLoaderToMenuScript>(true) == null) ArsenalScene.Loaders(uiRoot);
 
             BriefingPanel briefing = BriefingNodeView(map.transform);
 
@@ -193,45 +194,6 @@ namespace GameHost
             UIButton button = Add<UIButton>(go);
             Label("Label", go.transform, caption);
             button.onClick.Add(new EventDelegate(() => briefing.Show(mission, set, list, disableArrows, false)));
-        }
-
-        /// <summary>
-        /// The menu's weapon preview loader that the mission slot and the warning popup draw their
-        /// weapon icons through: its container and loading-icon prefabs and the screenshot maker;
-        /// each weapon gets a default skin when its data has none.
-        /// </summary>
-        private static void WeaponPreview(Transform uiRoot)
-        {
-            GameObject container = new GameObject("ContainerForWeapon");
-            EngineLoop.RegisterAsset("Menu/ContainerForWeapon", container);
-            Obj("Weapon", container.transform);
-            Obj("ShadowParent", container.transform);
-            Add<WeaponContainerScript>(container);
-            GameObject loader = new GameObject("GunLoaderIcon");
-            EngineLoop.RegisterAsset("Menu/GunLoaderIcon", loader);
-            Add<UISprite>(loader);
-
-            GameObject go = Obj("WeaponPreview", uiRoot);
-            GunPrefabLoaderToMenuScript gun = Add<GunPrefabLoaderToMenuScript>(go);
-            gun.ContainerForWeaponPrefab = container;
-            gun.GunLoaderPrefab = loader;
-            Set(gun, "_parentForWeaponToScreen", Obj("WeaponToScreenParent", go.transform).transform);
-            Set(Add<GlowRenderer>(go), "blurShader", Shader.Find("Hidden/GlowBlur"));
-            Set(Add<WeaponToScreen>(go), "_SecondCamera", Obj("WeaponCamera", go.transform, typeof(Camera)).GetComponent<Camera>());
-            foreach (WeaponItem w in Scenes.Data.weapons)
-            {
-                // The weapon's model as its bundle holds it: the mesh its skin is put on.
-                GameObject model = new GameObject(w.itemKey + "_model");
-                EngineLoop.RegisterAsset(w.itemKey + "_model", model);
-                Add<SkinnedMeshRenderer>(Obj(w.itemKey + "_mesh", model.transform));
-                if (w.availableSkins != null && w.availableSkins.Length > 0) continue;
-                WeaponItem weapon = w;
-                w.availableSkins = new[] { Asset<WeaponSkin>("Weapons/" + w.itemKey + "_default", k =>
-                {
-                    k.uniqueKey = weapon.itemKey + "_default";
-                    k.inGameMaterialName = weapon.itemKey + "_skin";
-                }) };
-            }
         }
 
         private static GameObject Icon(string name, Transform parent)

@@ -61,7 +61,7 @@ namespace GameHost
                     Set(x, "upgradesFireRate", Upgrades(key + "_fireRate", 2f, 0.5f));
                     Set(x, "upgradesClipCapacity", Upgrades(key + "_clipCapacity", 10f, 2f));
                     Set(x, "upgradesCooldown", Upgrades(key + "_cooldown", 2f, -0.2f));
-                    Set(x, "upgradesZoom", Upgrades(key + "_zoom", 30f, -3f));
+                    Set(x, "upgradesZoom", Upgrades(key + "_zoom", 20f, -3f));   // narrower than zoomFovMin (26): 2.25x up to 4x
                 }));
             }
             gears = Asset<GearItemCollection>("Weapons/AllGears", c => c.items.AddRange(weapons.ConvertAll(x => (GearItem)x)));

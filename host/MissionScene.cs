@@ -19,6 +19,7 @@ namespace GameHost
         public const string FireButton = "FireButton";
         public const string SwitchWeaponButton = "WeaponSwapButton";
         public const string ZoomButton = "ZoomButton";
+        public const string ZoomSlider = "ZoomSlider";
         public const string KnifeButton = "KnifeButton";
         public const string SwipeArea = "SwipeArea";
 
@@ -170,10 +171,12 @@ namespace GameHost
         private static GameObject GrenadePrefab()
         {
             GameObject go = Prefab("Mission/HandGrenade", typeof(Rigidbody));
+            go.GetComponent<Rigidbody>().isKinematic = true;   // held in the hand until thrown
             HandGrenade grenade = Add<HandGrenade>(go);
-            grenade.throwVelocity = 15f;
-            grenade.yVelocityBoost = 3f;
-            grenade.explosionDelay = 2f;
+            // Thrown level, it comes down 18 units ahead (where the first wave stands) as the fuse ends.
+            grenade.throwVelocity = 12f;
+            grenade.yVelocityBoost = 6f;
+            grenade.explosionDelay = 1.5f;
             grenade.explosionRadius = 5f;
             grenade.damageMultiplier = 2f;
             grenade.mesh = Add<MeshRenderer>(Obj("Mesh", go.transform));
@@ -320,7 +323,11 @@ namespace GameHost
             GameObject adrenaline = Obj("Syringe", body.transform);
             GameObject knife = Obj("Knife", body.transform);
             GameObject knifeCollider = Obj("KnifeCollider", knife.transform, typeof(KnifeCollider));
-            knifeCollider.AddComponent<BoxCollider>().isTrigger = true;
+            // The blade's reach: a box from the body to 2.25 units ahead, where a melee enemy stands to strike.
+            knifeCollider.transform.localPosition = new Vector3(0f, 0f, 1f);
+            BoxCollider blade = knifeCollider.AddComponent<BoxCollider>();
+            blade.isTrigger = true;
+            blade.size = new Vector3(1f, 2f, 2.5f);
 
             Add<AudioSource>(player);
             PlayerSoundSet sounds = PlayerSounds();
@@ -555,6 +562,7 @@ namespace GameHost
             WeaponSwap(hud.transform);
             GameObject zoom = Button(ZoomButton, hud.transform);
             Add<SwitchZoomButton>(zoom).sprite = zoom.GetComponent<UISprite>();
+            ZoomSliderAt(hud.transform);
             Add<UseKnifeButton>(Button(KnifeButton, hud.transform)).weapon = Player.GetComponent<PlayerWeapon>();
             Add<SwipeAreaButton>(Button(SwipeArea, hud.transform)).CameraControllerOwner = Player;
 
@@ -563,6 +571,26 @@ namespace GameHost
             Widgets(Add<MissionFailedScreen>(failed));
             Managers.GetComponent<PlayerManager>().missionFailedScreen = failed.GetComponent<MissionFailedScreen>();
             return ui;
+        }
+
+        /// <summary>
+        /// The zoom slider of the weapons whose scope zooms in steps: a vertical scroll view from 1.5x
+        /// (at -100) to 15x (at +100), dragged by its collider.
+        /// </summary>
+        private static void ZoomSliderAt(Transform hud)
+        {
+            GameObject drag = Button(ZoomSlider, hud);
+            GameObject go = Obj("ZoomSliderView", hud, typeof(UIPanel));
+            UIScrollView view = Add<UIScrollView>(go);
+            view.movement = UIScrollView.Movement.Vertical;
+            Add<UIDragScrollView>(drag).scrollView = view;
+            ZoomSlider slider = Add<ZoomSlider>(go);
+            slider.sliderCollider = drag;
+            slider.sliderSafetyZoneCollider = Obj("ZoomSliderSafetyZone", hud, typeof(BoxCollider));
+            slider.sprite = Add<UISprite>(Obj("Sprite", go.transform));
+            slider.thumb = Obj("Thumb", go.transform).transform;
+            slider.oneAndHalfXZoomPosition = -100f;
+            slider.fifteenZoomPosition = 100f;
         }
 
         /// <summary>

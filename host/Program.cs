@@ -87,7 +87,7 @@ namespace GameHost
             return null;
         }
 
-        /// <summary>The active scene, its active objects as a tree, and every active label's text.</summary>
+        /// <summary>The active scene, its active objects as a tree, every active label's text and every active bar's value.</summary>
         public static string Show()
         {
             StringBuilder sb = new StringBuilder();
@@ -105,6 +105,10 @@ namespace GameHost
             }
             sb.Append("labels:\n");
             foreach (UILabel l in labels) sb.Append("  ").Append(l.name).Append(": ").Append(l.text).Append('\n');
+            sb.Append("bars:\n");
+            foreach (UIProgressBar b in UnityEngine.Object.FindObjectsOfType<UIProgressBar>())
+                sb.Append("  ").Append(b.transform.parent != null ? b.transform.parent.name + "/" : "").Append(b.name).Append(": ")
+                  .Append(b.value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)).Append('\n');
             return sb.ToString();
         }
 

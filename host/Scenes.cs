@@ -178,6 +178,7 @@ namespace GameHost
             BundlesScene.BuildMainMenu(ui.transform);
             MenuTutorialScene.Build(ui.transform);
             ShootingRangeScene.Build(ui.transform, map);
+            PvPScene.Build(ui.transform);
 
             Activate(ui);
         }

@@ -362,7 +362,7 @@ public sealed class GooglePlayGamesMultiplayerMatch : MultiplayerMatch, RealTime
     {
         DDebug.Log("OnLeftRoom", LogTags.pvp);
 
-        LeaveMatch();
+        ResetState();
     }
 
     void RealTimeMultiplayerListener.OnParticipantLeft(Participant participant)
@@ -418,8 +418,6 @@ public sealed class GooglePlayGamesMultiplayerMatch : MultiplayerMatch, RealTime
         }
         else
         {
-            // The room failed: no longer connecting, so CreateQuickPlayRoom tries again after a second.
-            MatchStatus = MultiplayerMatch.Status.idle;
             LeaveMatch();
         }
     }

@@ -1,8 +1,13 @@
-// Stand-in for NGUI (UIScrollView): moves its panel's content, with momentum that dies away over time.
+// Stand-in for NGUI (UIScrollView): moves its panel's content (by drags along its movement), with momentum that dies away over time.
 using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
 {
+    public enum Movement { Horizontal, Vertical, Unrestricted }
+
+    /// <summary>The axes a drag moves the content along.</summary>
+    public Movement movement = Movement.Horizontal;
+
     /// <summary>Content movement per second still to be applied; it decays to rest.</summary>
     public Vector3 currentMomentum = Vector3.zero;
 
@@ -46,6 +51,13 @@ public class UIScrollView : MonoBehaviour
             co.y -= relative.y;
             mPanel.clipOffset = co;
         }
+    }
+
+    /// <summary>A drag of delta pixels (from a UIDragScrollView) moves the content along the allowed axes.</summary>
+    public void Drag(Vector2 delta)
+    {
+        currentMomentum = Vector3.zero;
+        MoveRelative(new Vector3(movement == Movement.Vertical ? 0f : delta.x, movement == Movement.Horizontal ? 0f : delta.y, 0f));
     }
 
     void LateUpdate()

@@ -77,6 +77,7 @@ namespace UnityEngine
                     try
                     {
                         CallAll("FixedUpdate");
+                        Physics.Step(fdt);
                         CoroutineRunner.ProcessFixedUpdate();
                     }
                     finally { Time.s_InFixedStep = false; }
@@ -160,6 +161,7 @@ namespace UnityEngine
             s_AssetOrder.Clear();
             CoroutineRunner.Clear();
             s_FixedAccumulator = 0f;
+            Physics.ResetAll();
             Time.ResetAll();
             Input.ResetAll();
             Screen.ResetAll();

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): Physics queries; rays tested against enabled colliders' world bounds, nearest first.
+// Stand-in for the Unity engine (UnityEngine): Physics queries; rays tested against enabled colliders' world bounds, nearest first;
+// the fixed step moves free bodies (velocity, gravity, forces; no collision response) and reports trigger overlaps.
 using System;
 using System.Collections.Generic;
 
@@ -113,6 +114,63 @@ namespace UnityEngine
             Vector3 d = end - start;
             return Raycast(new Ray(start, d), out hitInfo, d.magnitude, layerMask);
         }
+
+        // ---- the fixed step ----
+        static readonly Vector3 s_Gravity = new Vector3(0f, -9.81f, 0f);
+        static HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
+
+        /// <summary>One physics step, run by the engine after FixedUpdate: non-kinematic bodies move; a trigger
+        /// whose world bounds meet another collider's (one of the two on a Rigidbody, not the same one) gets
+        /// OnTriggerEnter, OnTriggerStay while they meet and OnTriggerExit after, and so does the other side.</summary>
+        internal static void Step(float dt)
+        {
+            List<Collider> colliders = new List<Collider>();
+            bool anyTrigger = false;
+            foreach (Object o in EngineLoop.EnumerateLoadedObjects(typeof(Component), false))
+            {
+                Rigidbody body = o as Rigidbody;
+                if ((object)body != null && !body.isKinematic) body.Move(dt, s_Gravity);
+                Collider c = o as Collider;
+                if ((object)c != null && c.enabled) { colliders.Add(c); anyTrigger |= c.isTrigger; }
+            }
+            HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+            if (anyTrigger)
+            {
+                foreach (Collider t in colliders)
+                {
+                    if (!t.isTrigger) continue;
+                    Bounds tb = t.ComputeWorldBounds();
+                    foreach (Collider c in colliders)
+                    {
+                        if (c == t || (c.isTrigger && c.GetInstanceID() < t.GetInstanceID())) continue;
+                        Bounds cb = c.ComputeWorldBounds();
+                        if (!Overlap(tb, cb)) continue;
+                        Rigidbody rt = t.attachedRigidbody, rc = c.attachedRigidbody;
+                        if (((object)rt == null && (object)rc == null) || ((object)rt != null && rt == rc)) continue;
+                        touching.Add((t, c));
+                    }
+                }
+            }
+            HashSet<(Collider, Collider)> before = s_Touching;
+            s_Touching = touching;
+            foreach ((Collider, Collider) pair in touching) Report(pair, before.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+            foreach ((Collider, Collider) pair in before)
+                if (!touching.Contains(pair) && pair.Item1 && pair.Item2) Report(pair, "OnTriggerExit");
+        }
+
+        static bool Overlap(Bounds a, Bounds b)
+        {
+            Vector3 amin = a.min, amax = a.max, bmin = b.min, bmax = b.max;
+            return amin.x <= bmax.x && amax.x >= bmin.x && amin.y <= bmax.y && amax.y >= bmin.y && amin.z <= bmax.z && amax.z >= bmin.z;
+        }
+
+        static void Report((Collider, Collider) pair, string message)
+        {
+            if (pair.Item1) pair.Item1.gameObject.SendMessage(message, pair.Item2, SendMessageOptions.DontRequireReceiver);
+            if (pair.Item1 && pair.Item2) pair.Item2.gameObject.SendMessage(message, pair.Item1, SendMessageOptions.DontRequireReceiver);
+        }
+
+        internal static void ResetAll() { s_Touching = new HashSet<(Collider, Collider)>(); }
 
         // ---- the test itself ----
         static List<RaycastHit> CastAll(Ray ray, float maxDistance, int layerMask)

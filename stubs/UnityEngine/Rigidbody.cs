@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Rigidbody, keeps the values and forces set on it (no simulation).
+// Stand-in for the Unity engine (UnityEngine): Rigidbody; a non-kinematic body moves by its velocity, gravity and the forces added (no collision response).
 namespace UnityEngine
 {
     public enum RigidbodyInterpolation
@@ -39,9 +39,19 @@ namespace UnityEngine
             set { if (transform != null) transform.rotation = value; }
         }
 
-        // Forces are accumulated only; nothing integrates them.
+        // Forces added since the last physics step; the step turns them into velocity.
         internal Vector3 accumulatedForce { get; private set; }
         internal Vector3 accumulatedTorque { get; private set; }
+
+        internal void Move(float dt, Vector3 gravity)
+        {
+            Vector3 v = velocity + (accumulatedForce / (mass > 0f ? mass : 1f) + (useGravity ? gravity : Vector3.zero)) * dt;
+            velocity = v * Mathf.Clamp01(1f - drag * dt);
+            angularVelocity += accumulatedTorque / (mass > 0f ? mass : 1f) * dt;
+            accumulatedForce = accumulatedTorque = Vector3.zero;
+            position += velocity * dt;
+            if (angularVelocity != Vector3.zero) rotation = Quaternion.Euler(angularVelocity * (Mathf.Rad2Deg * dt)) * rotation;
+        }
 
         public void AddForceAtPosition(Vector3 force, Vector3 position) { accumulatedForce += force; }
         public void AddTorque(Vector3 torque) { accumulatedTorque += torque; }

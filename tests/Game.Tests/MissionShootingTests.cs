@@ -22,6 +22,9 @@ namespace Game.Tests
             Frames.Frame(1f / 30f);
         }
 
+        /// <summary>A drag on the zoom slider, up (positive) or down.</summary>
+        public static void SlideZoom(float dy) { Notify(MissionSceneBuilder.ZoomSlider, "OnDrag", new Vector2(0f, dy)); }
+
         private static void Notify(string name, string message, object arg)
         {
             Frames.OnMainThread(() =>
@@ -104,6 +107,7 @@ namespace Game.Tests
         protected void On(string name, EvtDelegate d) { EvtBase<EvtDelegate>.Register(name, d); _unregister.Add(() => EvtBase<EvtDelegate>.Unregister(name, d)); }
         protected void On<T>(string name, EvtDelegate<T> d) { EvtBase<EvtDelegate<T>>.Register(name, d); _unregister.Add(() => EvtBase<EvtDelegate<T>>.Unregister(name, d)); }
         protected void On<T1, T2>(string name, EvtDelegate<T1, T2> d) { EvtBase<EvtDelegate<T1, T2>>.Register(name, d); _unregister.Add(() => EvtBase<EvtDelegate<T1, T2>>.Unregister(name, d)); }
+        protected void On<T1, T2, T3>(string name, EvtDelegate<T1, T2, T3> d) { EvtBase<EvtDelegate<T1, T2, T3>>.Register(name, d); _unregister.Add(() => EvtBase<EvtDelegate<T1, T2, T3>>.Unregister(name, d)); }
         protected void On<T1, T2, T3, T4>(string name, EvtDelegate<T1, T2, T3, T4> d) { EvtBase<EvtDelegate<T1, T2, T3, T4>>.Register(name, d); _unregister.Add(() => EvtBase<EvtDelegate<T1, T2, T3, T4>>.Unregister(name, d)); }
 
         public void Dispose() { foreach (System.Action u in _unregister) u(); }
@@ -328,6 +332,92 @@ namespace Game.Tests
                 MissionTouch.Press(MissionSceneBuilder.FireButton);
                 MissionTouch.Release(MissionSceneBuilder.FireButton);
                 Assert.Equal(left - 1, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
+            });
+        }
+
+        [Fact]
+        public void TheKnifeKillsTheBruteThatWalkedUpToStrike()
+        {
+            Isolated.Run(() =>
+            {
+                int knifeKills = 0;
+                GameRun run = MissionPlay.Start(1, 2, () =>
+                {
+                    UserPreferences.PlayerHP = 1000f;
+                    On("KnifeCollider.knifeKill", () => knifeKills++);
+                });
+                run.Wait(1.5f);
+                MissionEndTests.KillEnemies(run, 2, true);
+                for (int i = 0; i < 24 && MissionPlay.LivingEnemies().Count != 2; i++) run.Wait(0.25f);
+                MissionEndTests.KillEnemies(run, 4, true);
+                Enemy brute = null;
+                for (int i = 0; i < 60 && (brute == null || brute.transform.position.z > 9.6f); i++)
+                {
+                    run.Wait(0.25f);
+                    brute = MissionPlay.LivingEnemies().Find(e => e.name == "Brute(Clone)");
+                }
+
+                run.Click(MissionSceneBuilder.KnifeButton);
+                run.Wait(1f);
+
+                Assert.False(brute.alive);
+                Assert.Equal(1, knifeKills);
+                Assert.Equal(5, ScoreManager.Instance.KillCount);
+            });
+        }
+
+        [Fact]
+        public void AThrownGrenadeFliesAndHitsTheEnemiesNearWhereItBursts()
+        {
+            Isolated.Run(() =>
+            {
+                List<int> predictedKills = new List<int>();
+                GameRun run = StartMetro(() =>
+                {
+                    PersistentDataAccessors.SetItemAmount("grenade", 1);
+                    On<List<Enemy>, float, Transform>("HandGrenade.Explode", (kills, damage, at) => predictedKills.Add(kills.Count));
+                });
+                List<Enemy> wave = MissionPlay.LivingEnemies();
+                MissionTouch.AimAt(new Vector3(0f, 1.6f, 18f));  // level, between the two soldiers
+
+                run.Click("GrenadeButton");
+                run.Wait(3f);
+
+                Assert.Single(predictedKills);
+                Assert.All(wave, e => Assert.True(e.currentHp < e.Hp));
+                Assert.Equal(predictedKills[0], wave.FindAll(e => !e.alive).Count);
+            });
+        }
+
+        [Fact]
+        public void TheZoomSliderZoomsASteppedScopeUpToItsMaximumAndBackOut()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = StartMetro();
+                Camera view = MissionSceneBuilder.Player.GetComponentInChildren<Camera>();
+                WeaponItem uzi = MissionTouch.Weapon.CurrentWeapon;
+                Transform slider = Program.FindActive("ZoomSliderView").transform;
+                float maxAt = -100f + (WeaponItem.FovToZoom(uzi.ZoomFovMax) - 1.5f) / 13.5f * 200f;
+
+                MissionTouch.SlideZoom(30f);
+                run.Wait(1f);
+                float zoom = -13.5f * ((-100f - slider.localPosition.y) / 200f) + 1.5f;
+                Assert.True(MissionTouch.Weapon.IsInZoomMode);
+                Assert.True(view.fieldOfView < 60f);
+                Assert.Equal((zoom - WeaponItem.FovToZoom(uzi.zoomFovMin)) / (WeaponItem.FovToZoom(uzi.ZoomFovMax) - WeaponItem.FovToZoom(uzi.zoomFovMin)), CameraZoomController.ZoomFactor, 3);
+
+                // Past the scope's maximum the slider stops there.
+                MissionTouch.SlideZoom(400f);
+                run.Wait(1f);
+                Assert.Equal(maxAt, slider.localPosition.y, 2);
+                Assert.Equal(1f, CameraZoomController.ZoomFactor, 3);
+
+                // Down to the bottom: out of the scope.
+                MissionTouch.SlideZoom(-400f);
+                run.Wait(1f);
+                Assert.False(MissionTouch.Weapon.IsInZoomMode);
+                Assert.Equal(-100f, slider.localPosition.y, 2);
             });
         }
     }

@@ -1,61 +1,95 @@
-using System.Collections.Generic;
+using System;
 using GameHost;
+using GooglePlayGames.BasicApi.Multiplayer;
 using UnityEngine;
+using UnityHelpers;
 using Xunit;
 using static GameHost.Unity;
 
 namespace Game.Tests
 {
-    /// <summary>Job 15, PvP duel: the quick match on the multiplayer stand-in (no opponent), and the packages the match sends.</summary>
+    /// <summary>
+    /// Job 15, PvP duel: the quick match on the multiplayer stand-in (no opponent) from the test screen
+    /// the host puts in the main menu, the packages the match sends, and the duel's scoring rules.
+    /// </summary>
     public class PvPTests
     {
-        /// <summary>The multiplayer test screen as its scene holds it: the match object, status labels, the find / ready / leave buttons.</summary>
-        private static MultiplayerTestUi BuildMatchScreen()
+        /// <summary>Counts the match's events (registered on the main thread).</summary>
+        private sealed class MatchEvents
         {
-            GameObject root = Root("PvPTest");
-            Add<GooglePlayGamesMultiplayerMatch>(root);
-            MultiplayerTestUi ui = Widgets(Add<MultiplayerTestUi>(root));
-            ui.shootingRange = Add<Animator>(Obj("ShootingRangeAnim", root.transform));
-            ui.readyButton = Add<UIButtonDelegate>(Obj("ReadyButton", root.transform));
-            ui.findMatchButton = Add<UIButtonDelegate>(Obj("FindMatchButton", root.transform));
-            ui.leaveMatchButton = Add<UIButtonDelegate>(Obj("LeaveMatchButton", root.transform));
-            ui.uiCamera = Add<Camera>(Obj("PvPCamera", root.transform));
-            Activate(root);
-            return ui;
+            public int canceled, found, started, ended;
+
+            public MatchEvents()
+            {
+                Frames.OnMainThread(() =>
+                {
+                    Evt.Register(MultiplayerMatch.EVENT_MATCH_CANCELED, () => canceled++);
+                    Evt.Register(MultiplayerMatch.EVENT_OPPONENT_FOUND, () => found++);
+                    Evt.Register(MultiplayerMatch.EVENT_MATCH_STARTED, () => started++);
+                    Evt.Register(MultiplayerMatch.EVENT_MATCH_ENDED, () => ended++);
+                });
+            }
         }
 
         [Fact]
-        public void AQuickMatchFindsNoOpponentAndKeepsSearchingIdle()
+        public void AQuickMatchFromTheMenuFindsNoOpponentAndAsksAgainOnceASecond()
         {
             Isolated.Run(() =>
             {
                 GameRun run = MenuPlay.Start();
                 Assert.True(SocialManager.IsSignedIn);
-                MultiplayerTestUi ui = null;
-                Frames.OnMainThread(() => ui = BuildMatchScreen());
-                int found = 0, started = 0;
-                EvtDelegate onFound = () => found++, onStarted = () => started++;
-                Frames.OnMainThread(() => { Evt.Register("pvp.opponentFound", onFound); Evt.Register("pvp.matchStarted", onStarted); });
-                run.Wait(0.1f);
-                Assert.Equal("Idle", ui.statusLabel.text);
+                Assert.Equal("Idle", MenuPlay.Text("statusLabel"));
+                MatchEvents events = new MatchEvents();
 
                 run.Click("FindMatchButton");
-                Assert.False(MenuPlay.Active("FindMatchButton"));
                 run.Wait(3.5f);
-                // Every quick game fails at once (no other player): the match goes back to idle and asks again.
+                // Each quick game fails at once (no other player); the room left resets the match
+                // (a cancel) and the screen asks again a second later: four tries, one at a time.
                 MultiplayerMatch match = MultiplayerMatch.Instance;
+                Assert.Equal(4, events.canceled);
+                Assert.Equal(4, run.Log.FindAll(l => l.Contains("no opponent found")).Count);
                 Assert.Equal(MultiplayerMatch.Status.idle, match.MatchStatus);
-                Assert.Equal("Idle", ui.statusLabel.text);
+                Assert.Equal("Idle", MenuPlay.Text("statusLabel"));
                 Assert.Null(match.Opponent);
                 Assert.False(match.IsHost);
-                Assert.Equal(0, found);
-                Assert.Equal(0, started);
+                Assert.Equal(0, events.found + events.started + events.ended);
+                // The cancels come while searching, so the screen stays searching: no second find button.
+                Assert.False(MenuPlay.Active("FindMatchButton"));
                 Assert.False(MenuPlay.Active("ReadyButton"));
+                Assert.False(MenuPlay.Active("LeaveMatchButton"));
 
-                // A package sent with no room goes nowhere and changes nothing.
-                Frames.OnMainThread(() => match.SendDataPackage(new PlayerShootPackage(), false));
-                Assert.Equal(MultiplayerMatch.Status.idle, match.MatchStatus);
-                Frames.OnMainThread(() => { Evt.Unregister("pvp.opponentFound", onFound); Evt.Unregister("pvp.matchStarted", onStarted); });
+                // With no match going on, an arriving package is dropped: a hello sets no opponent.
+                HelloPackage hello = new HelloPackage();
+                hello.opponent.name = "Bob";
+                Frames.OnMainThread(() => ((RealTimeMultiplayerListener)match).OnRealTimeMessageReceived(true, "bob", hello.Serialize()));
+                Assert.Null(match.Opponent);
+            });
+        }
+
+        [Fact]
+        public void BeforeSignInTheScreenSearchesButTheMatchAsksForNoRoom()
+        {
+            Isolated.Run(() =>
+            {
+                Environment.SetEnvironmentVariable("GAME_DATA_DIR", GameRun.NewDataDir());
+                Frames.OnMainThread(EngineLoop.Reset);
+                Frames.OnMainThread(() =>
+                {
+                    GameObject ui = Root("UI Root", typeof(UIRoot), typeof(UIPanel));
+                    PvPScene.Build(ui.transform);
+                    Activate(ui);
+                });
+                Frames.Frame(1f / 30f);
+                MatchEvents events = new MatchEvents();
+                Assert.False(SocialManager.IsSignedIn);
+
+                bool clicked = false;
+                Frames.OnMainThread(() => clicked = Program.Click("FindMatchButton"));
+                Assert.True(clicked);
+                Frames.Run(3.5f);
+                Assert.Equal(0, events.canceled);
+                Assert.Equal(MultiplayerMatch.Status.idle, MultiplayerMatch.Instance.MatchStatus);
+                Assert.False(MenuPlay.Active("FindMatchButton"));
             });
         }
 
@@ -86,6 +120,75 @@ namespace Game.Tests
                 Assert.False(Make(kind, blank: true).Deserialize(other.Serialize()));
                 Assert.False(Make(kind, blank: true).Deserialize(new[] { data[0], data[1] }));
                 Assert.Equal(AvailableDataPackages.invalidPackage, MultiplayerDataPackage.GetPackageType(new byte[0]));
+            });
+        }
+
+        /// <summary>
+        /// The common-targets duel: every board hit scores for its shooter on the HUD's duel panel,
+        /// and the hit that reaches the number of boards ends the mission with the winner (or a draw).
+        /// </summary>
+        [Theory]
+        [InlineData(new[] { "Ann", "Bob", "Ann" }, new[] { 10f, 5f, 10f }, "Ann: 20\nBob: 5\n", "WINNER: Ann")]
+        [InlineData(new[] { "Ann", "Bob", "Bob" }, new[] { 5f, 10f, 0f }, "Ann: 5\nBob: 10\n", "WINNER: Bob")]
+        [InlineData(new[] { "Ann", "Bob", "Ann" }, new[] { 10f, 10f, 0f }, "Ann: 10\nBob: 10\n", "DRAW")]
+        [InlineData(new[] { "Ann", "Ann", "Ann" }, new[] { 0f, 0f, 0f }, "Ann: 0\n", "DRAW")]
+        public void TheDuelScoresEachHitForItsShooterAndTheLastBoardDecides(string[] shooters, float[] points, string panel, string result)
+        {
+            Isolated.Run(() =>
+            {
+                Environment.SetEnvironmentVariable("GAME_DATA_DIR", GameRun.NewDataDir());
+                Frames.OnMainThread(EngineLoop.Reset);
+                GameObject pause = null, health = null;
+                UILabel score = null;
+                Task task = null;
+                Frames.OnMainThread(() =>
+                {
+                    task = ScriptableObject.CreateInstance<TaskMissionTime>();
+                    MonoSingleton<ChallengeBalance>.instance.mainTask = task;
+                    GameObject hud = Root("HUD");
+                    GameHud gameHud = Add<GameHud>(hud);
+                    pause = Obj("Pause", hud.transform);
+                    health = Obj("Healthbar", hud.transform);
+                    GameObject panelGo = Obj("PvPDuelScoreDisplay", hud.transform);
+                    panelGo.SetActive(false);
+                    score = Widgets(Add<PvPDuelScoreDisplay>(panelGo)).GetComponentInChildren<UILabel>(true);
+                    Set(Set(Set(gameHud, "_Pause", pause), "_Healthbar", health), "_PvPDuelScoreDisplay", panelGo.GetComponent<PvPDuelScoreDisplay>());
+                    Add<GooglePlayGamesMultiplayerMatch>(Obj("MultiplayerMatch", hud.transform));
+                    Activate(hud);
+
+                    GameObject level = Root("Level");
+                    GameObject shooter = Obj("VirtualShooter", level.transform);
+                    Add<BulletEmitter>(shooter);
+                    Add<VirtualShooter>(shooter);
+                    GameObject duelGo = Obj("CommonTargetsDuel", level.transform);
+                    duelGo.SetActive(false);
+                    Add<PlayerShootingDispatcher>(duelGo);
+                    PvPCommonTargetsDuel duel = Add<PvPCommonTargetsDuel>(duelGo);
+                    Set(duel, "_VirtualShooterGO", shooter);
+                    AbstractTargetBoard[] boards = new AbstractTargetBoard[3];
+                    for (int i = 0; i < boards.Length; i++) boards[i] = Add<TargetBoardHitProxy>(Obj("Board" + i, level.transform));
+                    Set(duel, "_targets", boards);
+                    Set(Add<CustomMissionBehavioursManager>(level), "_CustomMissionBehaviours", new CustomMissionBehaviour[] { duel });
+                    Activate(level);
+                    // The mission turns the duel on by this event (no code of the game sends it yet).
+                    Evt.Dispatch(PvPCommonTargetsDuel.ACTIVATE_PVP_COMMON_TARGETS_DUEL);
+                });
+                Frames.Frame(1f / 30f);
+                Assert.False(pause.activeSelf);
+                Assert.False(health.activeSelf);
+                Assert.True(score.gameObject.activeInHierarchy);
+
+                for (int i = 0; i < shooters.Length; i++)
+                {
+                    Assert.Equal("", task.PvPResult);
+                    Assert.Equal(Task.ConfirmStatus.New, task.ProgressStatus());
+                    int hit = i;
+                    Frames.OnMainThread(() => Evt<float, GameObject, string>.Dispatch(AbstractTargetBoard.Events.TARGET_SHOT, points[hit], null, shooters[hit]));
+                }
+                Assert.Equal(panel, score.text);
+                Assert.Equal(result, task.PvPResult);
+                Assert.Equal(Task.ConfirmStatus.Done, task.ProgressStatus());
+                Assert.True(task.finishImmediately);
             });
         }
 

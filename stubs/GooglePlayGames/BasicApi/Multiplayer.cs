@@ -37,12 +37,13 @@ namespace GooglePlayGames.BasicApi.Multiplayer
 
     /// <summary>
     /// There are no other players to match with: a quick game's room setup fails at once
-    /// (OnRoomConnected(false)) and no room remains, so leaving has nothing to leave, messages go
-    /// nowhere and the room has no participants.
+    /// (OnRoomConnected(false)); leaving that room tells its listener OnLeftRoom, as LeaveRoom does,
+    /// and leaving again (no room) does nothing. Messages go nowhere and the room has no participants.
     /// </summary>
     internal sealed class NoOpponentRealTimeClient : IRealTimeMultiplayerClient
     {
         private readonly PlayGamesPlatform platform;
+        private RealTimeMultiplayerListener room;
 
         internal NoOpponentRealTimeClient(PlayGamesPlatform platform)
         {
@@ -53,6 +54,8 @@ namespace GooglePlayGames.BasicApi.Multiplayer
         {
             if (!platform.IsAuthenticated())
                 UnityEngine.Debug.LogError("PlayGames: CreateQuickGame called before authentication");
+            UnityEngine.Debug.Log("PlayGames: quick game for " + minOpponents + "-" + maxOpponents + " opponents (variant " + variant + "): no opponent found, room setup failed");
+            room = listener;
             if (listener != null)
                 listener.OnRoomConnected(false);
         }
@@ -63,6 +66,10 @@ namespace GooglePlayGames.BasicApi.Multiplayer
 
         public void LeaveRoom()
         {
+            RealTimeMultiplayerListener left = room;
+            room = null;
+            if (left != null)
+                left.OnLeftRoom();
         }
 
         public List<Participant> GetConnectedParticipants()

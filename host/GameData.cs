@@ -114,7 +114,7 @@ namespace GameHost
                 List<ChallengeMission> primary = new List<ChallengeMission>();
                 Balances("Missions/" + w + "/", 1f + (int)world * 0.5f);
                 for (int i = 0; i < 3; i++) primary.Add(Mission("Missions/" + w + "/primary" + i, scene, "cp" + i, 2, 10 + 5 * i, 100 + 50 * i, 3 + i));
-                List<ChallengeMission> spec = new List<ChallengeMission> { Mission("Missions/" + w + "/specop0", scene, "spec0", 3, 20, 300, 6) };
+                List<ChallengeMission> spec = new List<ChallengeMission> { Mission("Missions/" + w + "/specop0", scene, "spec0", 3, 20, 300, 5) };   // all five of the level's enemies
                 List<ChallengeMission> boss = new List<ChallengeMission> { Mission("Missions/" + w + "/boss", scene, "boss", 4, 40, 600, 1) };
                 List<ChallengeMission> survival = new List<ChallengeMission> { Mission("Missions/" + w + "/survival", scene, "survival", 2, 15, 200, 20) };
                 ChallengeMissionSet prev = previous;

@@ -31,6 +31,9 @@ namespace GameHost
                 if (set.rewardForKillsInMissions == 0) set.rewardForKillsInMissions = 10 + 5 * (int)set.world;
                 if (set.survivalRewardForKills == 0) set.survivalRewardForKills = 20 + 5 * (int)set.world;
             }
+            // Each world's set asset is named after its world, as BoostItemDisplay reads it
+            // (currentSet.name "harbor": no boosts in the first harbor missions).
+            foreach (ChallengeMissionSet set in Scenes.Data.worlds.missionSets) set.name = set.missionSetName;
             PausePopup();
             SuccessPopup();
         }
@@ -129,18 +132,27 @@ namespace GameHost
 
             Set(p, "missionCompleteLabel", Label("MissionCompleteLabel", t, "MISSION COMPLETE"));
             Set(p, "currentLevel", Label("CurrentLevel", t, ""));
-            Set(p, "plusCoinValue", Label("PlusCoinValue", t, "0"));
+            // The coin counters count on the popup's reward events: the total (the label that
+            // pulses), the mission's reward with its star bonuses, and the kills' bonus.
+            Set(p, "plusCoinValue", Count(Label("PlusCoinValue", t, "0"), "AllReward", ""));
+            Count(Label("MissionReward", t, "0"), "MainReward", "");
+            Count(Label("KillsReward", t, "0"), "BonusReward", "");
             Set(p, "moveCash1", Label("MainRewardCash", t, "0"));
             Set(p, "moveCash2", Label("HealthStarCash", t, "0"));
             Set(p, "moveCash3", Label("HeadshotStarCash", t, "0"));
             Set(p, "nextButton", Tap(t, "NextButton", "NEXT"));
-            Set(p, "retryButton", Tap(t, "RetryButton", "RETRY"));
+            // Retry: the mission's restart (RestartLevelButton, as on the failed screen), and the
+            // popup's own Hide as the button's onClick.
+            UIButtonDelegate retry = Tap(t, "RetryButton", "RETRY");
+            Add<RestartLevelButton>(retry.gameObject);
+            Add<UIButton>(retry.gameObject).onClick.Add(new EventDelegate(p, "Hide"));
+            Set(p, "retryButton", retry);
             Set(p, "doubleRewardButton", Tap(t, "DoubleRewardButton", "x2"));
 
             UIAtlas atlas = Atlas();
-            Star(p, t, atlas, "complete", "completion", "completeContent");
-            Star(p, t, atlas, "headshot", "headshots", "headshotsContent");
-            Star(p, t, atlas, "health", "health", "healthContent");
+            Star(p, t, atlas, "complete", "completion", "completeContent", "CompletePercentageEvt");
+            Star(p, t, atlas, "headshot", "headshots", "headshotsContent", "HeadshotsPercentageEvt");
+            Star(p, t, atlas, "health", "health", "healthContent", "HealthStarPercentageEvt");
             Set(p, "starShader", Shader.Find("Unlit/Greyscale"));
 
             GameObject xp = Obj("Experience", t);
@@ -163,12 +175,15 @@ namespace GameHost
             clip.functions = new[] { "AnimateCompleteStarAnimEvent", "AnimateHeadshotStarAnimEvent", "AnimateHealthStarAnimEvent" };
         }
 
-        /// <summary>One star row: a row widget holding the value label (the popup fades the row in), the star, its icon, bar, particles and content.</summary>
-        private static void Star(MissionSuccessPopup p, Transform parent, UIAtlas atlas, string name, string labelField, string contentField)
+        /// <summary>
+        /// One star row: a row widget holding the value label (the popup fades the row in; the label
+        /// counts up to the star's percentage on its event), the star, its icon, bar, particles and content.
+        /// </summary>
+        private static void Star(MissionSuccessPopup p, Transform parent, UIAtlas atlas, string name, string labelField, string contentField, string percentEvent)
         {
             GameObject row = Obj(Cap(name) + "Row", parent);
             Add<UIWidget>(row);
-            Set(p, labelField, Label(Cap(labelField), row.transform, "0"));
+            Set(p, labelField, Count(Label(Cap(labelField), row.transform, "0"), percentEvent, "%"));
             UISprite star = Add<UISprite>(Obj(Cap(name) + "Star", row.transform));
             star.atlas = atlas;
             star.gameObject.SetActive(false);
@@ -247,8 +262,9 @@ namespace GameHost
         }
 
         /// <summary>
-        /// The powerup button and its picker: each picker entry's click is the scene's event
-        /// delegate PowerupButton.UsePowerup(item).
+        /// The powerup button and its picker: each picker row holds the item's BoostItem (the shop
+        /// entry that buys it through PersistentDataAccessors.BuyPowerup) and a use button whose
+        /// click is the scene's event delegate PowerupButton.UsePowerup(item).
         /// </summary>
         private static void Powerups(GameObject go, Transform hud)
         {
@@ -268,10 +284,26 @@ namespace GameHost
             foreach (PowerupItem item in new PowerupItem[] { Items.slowMotion, Items.dieHard, Items.awesomeAmmo, Items.megaClip })
             {
                 PowerupItem it = item;
-                GameObject entry = Obj("Use_" + item.itemKey, picker.transform);
+                // The picker's row: the item's shop entry (BoostItem: its info on a click, price,
+                // count owned, buy button) and its use button.
+                GameObject row = Obj("Item_" + item.itemKey, picker.transform);
+                BoostItem shop = Add<BoostItem>(row);
+                shop.itemType = item;
+                shop.itemDescription = item.itemKey + "Desc";
+                shop.priceLabel = Label("Price_" + item.itemKey, row.transform, "");
+                shop.currentQuantity = Label("Count_" + item.itemKey, row.transform, "");
+                shop.buyButton = Tap(row.transform, "Buy_" + item.itemKey, "BUY");
+                GameObject entry = Obj("Use_" + item.itemKey, row.transform);
                 UIButton ub = Add<UIButton>(entry);
                 Label("Label", entry.transform, item.gearName);
-                EventDelegate.Add(ub.onClick, () => { b.UsePowerup(it); picker.SetActive(false); });
+                // As BoostItemDisplay.UseItem does for the boosts: an owned item is used, with none
+                // owned the click is the row's buy button.
+                EventDelegate.Add(ub.onClick, () =>
+                {
+                    if (EquipmentManager.Instance.GetInventoryItemCount(it) <= 0) { shop.buyButton.ClickButton(); return; }
+                    b.UsePowerup(it);
+                    picker.SetActive(false);
+                });
             }
             GameObject close = Obj("ClosePicker", picker.transform);
             EventDelegate.Add(Add<UIButton>(close).onClick, () => picker.SetActive(false));
@@ -319,6 +351,15 @@ namespace GameHost
             GameObject go = Obj(name, parent);
             Label("Label", go.transform, caption);
             return Add<UIButtonDelegate>(go);
+        }
+
+        /// <summary>A label that counts from one value to another on the popup's event (UILabelCounter).</summary>
+        private static UILabel Count(UILabel label, string eventName, string suffix)
+        {
+            UILabelCounter counter = Add<UILabelCounter>(label.gameObject);
+            counter.countOnEvent = eventName;
+            counter.sufix = suffix;
+            return label;
         }
 
         private static GameObject With<T>(GameObject go) where T : Component

@@ -115,14 +115,14 @@ namespace GameHost
         public const float CountdownClip = 3f;
         /// <summary>Seconds a points run lasts once the countdown is over.</summary>
         public const float RunSeconds = 30f;
-        /// <summary>Where the boards stand (x), 15 m ahead of the player, at eye height; and what each scores.</summary>
+        /// <summary>Where the boards stand (x), at z 15 (15 m ahead of the first firing position), at eye height; and what each scores.</summary>
         public static readonly float[] BoardX = { -3f, -1f, 1f, 3f };
         public static readonly float[] BoardScore = { 10f, 8f, 6f, 4f };
         public const float BoardZ = 15f, BoardY = 1.6f;
 
         /// <summary>
-        /// The range in a mission scene loaded for a shooting range mission: no enemies at the
-        /// player's point, the run (ShootingRangeMissionBehaviour, started by the mission's start)
+        /// The range in a mission scene loaded for a shooting range mission: the player's firing
+        /// positions (no enemies), the run (ShootingRangeMissionBehaviour, started by the mission's start)
         /// with two waves of boards (two that pop up one at a time, then two standing), the score,
         /// the HUD's timer and countdown, the decal pool, and the result popup's prefab.
         /// </summary>
@@ -131,19 +131,16 @@ namespace GameHost
             ChallengeMission mission = ChallengeBalance.instance.currentMission;
             ShootingRangeMissionScene range = mission != null ? mission.missionScene as ShootingRangeMissionScene : null;
             if (range == null || mission.missionType != ChallengeMission.Type.shootingRange) return;
-            // The player stays at the range's point: its wave stands while the run goes on (its one
-            // soldier is due after an hour; the run ends the mission long before). No other enemies.
+            // A firing position per wave of boards, then one to stand at until the run ends: each
+            // point's wave stands (its one soldier is due after an hour; the run ends the mission long
+            // before) until the boards of the range's wave are down ("ForceFinishEnemyWave"); then the
+            // player walks on to the next. No other enemies.
             EnemyPath lane = MissionSceneBuilder.Level.transform.Find("PathWest").GetComponent<EnemyPath>();
-            Spawn late = Spawn.InstantiateNew();
-            late.prefab = MissionSceneBuilder.SoldierPrefab;
-            late.path = lane.gameObject;
-            late.spawnType = SpawnType.Enemy;
-            late.spawnDelay = 3600f;
-            EnemyWave hold = Asset<EnemyWave>("", w => { w.name = "RangeHold"; w.spawns = new List<Spawn> { late }; });
             foreach (PlayerPath path in MissionSceneBuilder.Level.GetComponentsInChildren<PlayerPath>(true))
-                foreach (PlayerPoint point in path._points)
+                for (int i = 0; i < path._points.Count; i++)
                 {
-                    point.enemyWave = point == path._points[0] ? hold : null;
+                    PlayerPoint point = path._points[i];
+                    point.enemyWave = i < Positions ? Hold(lane, "RangeHold" + i) : null;
                     point.waitForPreviousWave = true;
                     point.moveToNextPoint = false;
                 }
@@ -183,6 +180,14 @@ namespace GameHost
             timer.threeSecoundsLeftSound = Add<AudioSource>(timerGo);
             timer.twoSecoundsLeftSound = timer.oneSecoundLeftSound = timer.timesUpSound = timer.threeSecoundsLeftSound;
 
+            // The pop-up of each hit's points ("+10", "miss!"), woken with the score.
+            GameObject indicatorGo = Obj("ShootingRangeScoreIndicator", hud);
+            Add<Animator>(indicatorGo);
+            ShootingRangeScoreIndicator indicator = Add<ShootingRangeScoreIndicator>(indicatorGo);
+            indicator.scoreLabel = Label("HitScore", indicatorGo.transform, "");
+            indicator.scoreOutlineLabel = Label("HitScoreOutline", indicatorGo.transform, "");
+            Add<HitPopClipEvent>(indicatorGo);
+
             GameObject countdownGo = Obj("HUDCountdown", hud);
             Animation anim = Add<Animation>(countdownGo);
             AnimationClip clip = new AnimationClip { name = "countdown", legacy = true };
@@ -205,8 +210,26 @@ namespace GameHost
                 cams.killanimCameraPrefab = killCam;
             }
 
+            // The weapons' shot sounds (silent here), which the result's target plays for each hole.
+            foreach (WeaponObject weapon in MissionSceneBuilder.Player.GetComponentsInChildren<WeaponObject>(true))
+                if (weapon.sounds != null && (weapon.sounds.shootSounds == null || weapon.sounds.shootSounds.Length == 0))
+                    weapon.sounds.shootSounds = new[] { Resources.Load<AudioClip>("Sounds/" + weapon.name + "Shot") };
+
             SuccessPopup();
             Activate(root);
+        }
+
+        /// <summary>The player's points with a holding wave: one per wave of boards, and the last stand.</summary>
+        public const int Positions = 3;
+
+        private static EnemyWave Hold(EnemyPath lane, string name)
+        {
+            Spawn late = Spawn.InstantiateNew();
+            late.prefab = MissionSceneBuilder.SoldierPrefab;
+            late.path = lane.gameObject;
+            late.spawnType = SpawnType.Enemy;
+            late.spawnDelay = 3600f;
+            return Asset<EnemyWave>("", w => { w.name = name; w.spawns = new List<Spawn> { late }; });
         }
 
         private static GameObject Effect(string name)
@@ -241,6 +264,9 @@ namespace GameHost
             board.colliders.Add(new AnimatedTargetBoard.TargetBoardCollider { collider = box, score = BoardScore[i] });
         }
 
+        /// <summary>Seconds into the result popup's intro clip when the score and reward start counting up.</summary>
+        public const float ResultCountUpAt = 0.5f;
+
         /// <summary>The run's result: score labels, the day's leaderboard, tries and the button to buy more.</summary>
         private static void SuccessPopup()
         {
@@ -257,13 +283,28 @@ namespace GameHost
                 Add<UISprite>(b);
                 Set(popup, button, Add<UIButtonDelegate>(b));
             }
+            // Next also goes back to the menu's range screen.
+            Add<SwitchSceneMapButton>(go.transform.Find("nextButton").gameObject).viewName = Node;
             GameObject tries = Obj("triesAmountPanelEnabler", go.transform);
             Add<UIWidget>(tries);
             Set(popup, "triesAmountPanelEnabler", Add<AlphaIntro>(tries));
             GameObject holes = Obj("targetHoleAnimation", go.transform);
             Add<Animator>(holes);
-            Set(popup, "targetHoleAnimation", Widgets(Add<TargetHolesAnimation>(holes)));
+            // The target drawn on the result: a hole per recorded hit (from its prefab), its sparks,
+            // and the popup's animator that it asks for the decision buttons.
+            GameObject hole = new GameObject("TargetHole");
+            EngineLoop.RegisterAsset("UI/ShootingRangeTargetHole", hole);
+            Add<UISprite>(hole);
+            Add<ParticleSystem>(Obj("HoleSparks", holes.transform));
+            TargetHolesAnimation target = Add<TargetHolesAnimation>(holes);
+            Set(target, "holePrefab", hole);
+            Set(target, "mainAnimator", go.GetComponent<Animator>());
+            Set(popup, "targetHoleAnimation", Widgets(target));
             Widgets(popup);
+            // The popup's intro clip: its event starts the target's holes and the count-up of score and reward.
+            ClipEvents clip = go.AddComponent<ClipEvents>();
+            clip.times = new[] { ResultCountUpAt };
+            clip.functions = new[] { "Evt_AnimateTargetHoles" };
         }
 
         private static ShootingRangeLeaderboardView Leaderboard(Transform parent, string name)
@@ -294,6 +335,30 @@ namespace GameHost
             v.weaponIcon = Add<UITexture>(Obj("weaponIcon", row.transform));
             v.background = Add<UISprite>(Obj("background", row.transform));
             return row;
+        }
+    }
+
+    /// <summary>
+    /// The score indicator's animator and the event at the end of its clips: the "Hit" or "Miss"
+    /// trigger plays a pop-up clip whose last frame calls OnShowAnimationFinished on the object.
+    /// </summary>
+    public sealed class HitPopClipEvent : MonoBehaviour
+    {
+        public const float ClipLength = 0.5f;
+        private static readonly int Hit = Animator.StringToHash("Hit"), Miss = Animator.StringToHash("Miss");
+        private float _left = -1f;
+
+        private void Update()
+        {
+            Animator animator = GetComponent<Animator>();
+            if (_left < 0f && (animator.GetBool(Hit) || animator.GetBool(Miss)))
+            {
+                animator.ResetTrigger(Hit);
+                animator.ResetTrigger(Miss);
+                _left = ClipLength;
+            }
+            else if (_left >= 0f && (_left -= Time.deltaTime) < 0f)
+                gameObject.SendMessage("OnShowAnimationFinished", SendMessageOptions.DontRequireReceiver);
         }
     }
 

@@ -189,6 +189,7 @@ namespace GameHost
             GameObject go = Prefab("Store/PiggyBankButton");
             PurchaseButtonPiggyBank b = Add<PurchaseButtonPiggyBank>(go);
             Set(b, "infoButton", Add<UIButtonDelegate>(Obj("PiggyInfoButton", go.transform)));
+            foreach (string item in new[] { "adrenaline", "medkit", "grenade" }) Set(b, item + "Gear", Resources.Load<GearItem>("Items/" + item));
             Widgets(b);
             Add<UIButton>(go);
             return go;

@@ -324,6 +324,7 @@ public partial class MissionSuccessPopup : AbstractPopup
 			if (!gotHeadshotStar || !gotHealthStar)
 			{
 				((Behaviour)retryButton).enabled = true;
+				((Component)retryButton).gameObject.SetActive(true);
 			}
 			else
 			{

@@ -273,6 +273,8 @@ public class PlayerManager : MonoSingleton<PlayerManager>
             return;
         }
         _initialized = true;
+        // A shooting range wave ends the enemy wave at the player's point when its boards are down.
+        Evt.Register("ForceFinishEnemyWave", RemoveRunningWaves);
 
         if (audioSource == null)
         {
@@ -400,6 +402,7 @@ public class PlayerManager : MonoSingleton<PlayerManager>
     public override void OnDestroy()
     {
         base.OnDestroy();
+        Evt.Unregister("ForceFinishEnemyWave", RemoveRunningWaves);
         StopAllCoroutines();
         ActionManager.AbortTarget(gameObject);
         if (self == this)

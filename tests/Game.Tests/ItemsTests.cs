@@ -82,6 +82,26 @@ namespace Game.Tests
             });
         }
 
+        [Theory]
+        [InlineData(0, 0, 0, false)]   // before the third harbor mission is reached, no boosts...
+        [InlineData(0, 1, 0, false)]
+        [InlineData(0, 1, 1, true)]    // ...unless one is owned
+        [InlineData(0, 2, 0, true)]
+        [InlineData(1, 0, 0, true)]    // other worlds always show them
+        public void TheBoostButtonsShowFromTheThirdHarborMissionOrWithABoostOwned(int world, int reached, int grenades, bool shown)
+        {
+            Isolated.Run(() =>
+            {
+                MissionPlay.Start(world, 0, () =>
+                {
+                    MissionPlay.Harbor.CurrentPrimary = reached;
+                    PersistentDataAccessors.SetItemAmount("grenade", grenades);
+                });
+                foreach (string button in new[] { "GrenadeButton", "MedkitButton", "AdrenalineButton" })
+                    Assert.Equal(shown, Program.FindActive(button) != null);
+            });
+        }
+
         [Fact]
         public void LowHealthShowsTheMedkitReminderOnceAMissionFromTheThird()
         {
@@ -121,6 +141,43 @@ namespace Game.Tests
                     Assert.Equal(owned, PersistentDataAccessors.AmountOfItem(dieHard));
                     Assert.Equal(bought[i] ? eagles[i] - dieHard.Price : eagles[i], UserPreferences.HardCurrency);
                 }
+            });
+        }
+
+        [Fact]
+        public void ThePickersShopEntryBuysAPowerupWithEaglesAndWithoutThemOffersTheStore()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MissionPlay.Start(0, 0, () => UserPreferences.HardCurrency = 3f);
+                PowerupItem dieHard = MissionEndScene.Items.dieHard;
+                run.Click("PowerupButton");
+                Assert.Equal("2", Count("Price_die_hard"));
+                Assert.Equal("0", Count("Count_die_hard"));
+
+                // None owned, 3 eagles: the use click offers the item; confirmed, one is bought for its price of 2.
+                run.Click("Use_die_hard");
+                run.Wait(1f);
+                run.Click("confirmButton");
+                run.Wait(1f);
+                Assert.Equal(1, PersistentDataAccessors.AmountOfItem(dieHard));
+                Assert.Equal(1f, UserPreferences.HardCurrency);
+                Assert.Equal("1", Count("Count_die_hard"));
+
+                // 1 eagle left: the store of eagles is offered; closed, nothing is bought.
+                run.Click("Buy_die_hard");
+                run.Wait(3f);
+                PurchasePopup store = MissionPlay.Popup<PurchasePopup>();
+                Assert.True(store != null && store.gameObject.activeInHierarchy);
+                run.Click("PurchaseExitButton");
+                run.Wait(1f);
+                Assert.Equal(1, PersistentDataAccessors.AmountOfItem(dieHard));
+                Assert.Equal(1f, UserPreferences.HardCurrency);
+
+                // The bought one is used from the picker.
+                run.Click("Use_die_hard");
+                Assert.True(PlayerManager.instance.playerHealth.HasImmortal);
+                Assert.Equal(0, PersistentDataAccessors.AmountOfItem(dieHard));
             });
         }
 

@@ -52,11 +52,16 @@ namespace Game.Tests
                 Assert.Equal(coins + expected, UserPreferences.SoftCurrency);
                 Assert.Equal(2 + healthStar, mission.StarsTaken);
 
-                // The stars fill, then the XP is added (no rank-up from 12 to 22) and Next appears.
+                // The stars fill, then the XP is added (no rank-up from 12 to 22) and Next appears;
+                // the counters show the total paid and the stars' percentages. With every star
+                // taken, Retry is not offered.
                 run.Wait(8f);
                 Assert.Equal(22, UserPreferences.XpCount);
                 Assert.True(mission.Finished);
                 Assert.True(Program.FindActive("NextButton") != null);
+                Assert.Null(Program.FindActive("RetryButton"));
+                Assert.Equal(expected.ToString(), Program.FindActive("PlusCoinValue").GetComponent<UILabel>().text);
+                Assert.Equal("100%", Program.FindActive("Headshots").GetComponent<UILabel>().text);
 
                 run.Click("NextButton");
                 run.Wait(3f);
@@ -71,6 +76,33 @@ namespace Game.Tests
                 run.Wait(10f);
                 Assert.Equal(coins + 10 + 3 * MissionPlay.Harbor.rewardForKillsInMissions, UserPreferences.SoftCurrency);
                 Assert.Equal(22, UserPreferences.XpCount);
+            });
+        }
+
+        [Fact]
+        public void WithAStarMissingRetryIsOfferedAndPlaysTheMissionAgain()
+        {
+            Isolated.Run(() =>
+            {
+                // The second mission, won with body shots only: no headshot star.
+                GameRun run = MissionPlay.Start(0, 1);
+                ChallengeMission mission = MissionPlay.Current;
+                KillEnemies(run, 4, false);
+                run.Wait(10f);
+                Assert.False(mission.HasStarHeadshots);
+                Assert.Equal("0%", Program.FindActive("Headshots").GetComponent<UILabel>().text);
+                Assert.NotNull(Program.FindActive("NextButton"));
+
+                run.Click("RetryButton");
+                run.Wait(2f);
+                Assert.Equal("Harbor", GameRun.ActiveScene);
+                Assert.Null(MissionPlay.Popup<MissionSuccessPopup>());
+                Assert.Same(mission, MissionPlay.Current);
+                Assert.Equal(0, ScoreManager.Instance.KillCount);
+                Assert.True(mission.Finished);
+                run.Click("BriefingOkButton");
+                run.Wait(0.5f);
+                Assert.NotNull(Program.FindActive("PauseButton"));
             });
         }
 

@@ -125,6 +125,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LeavingTheAppMidMissionBringsUpThePauseMenuButNotBeforeTheMissionStarts()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MissionPlay.Start();
+                Frames.OnMainThread(() => EngineLoop.SetApplicationPaused(true));
+                Frames.OnMainThread(() => EngineLoop.SetApplicationPaused(false));
+                run.Wait(0.1f);
+                Assert.True(PlayerManager.instance.paused);
+                Assert.True(MissionPlay.Popup<GamePausedPopup>().gameObject.activeInHierarchy);
+
+                // Restarted, the briefing waits: leaving the app now opens no pause menu.
+                run.Click("RestartButton");
+                run.Wait(2f);
+                Frames.OnMainThread(() => EngineLoop.SetApplicationPaused(true));
+                Frames.OnMainThread(() => EngineLoop.SetApplicationPaused(false));
+                run.Wait(0.1f);
+                Assert.False(PlayerManager.instance.paused);
+                Assert.Null(MissionPlay.Popup<GamePausedPopup>());
+                run.Click("BriefingOkButton");
+                Assert.NotNull(Program.FindActive("PauseButton"));
+            });
+        }
+
+        [Fact]
         public void WhileTheHudIsLockedThePauseButtonIsIgnoredAndTheEndedMissionCannotBePaused()
         {
             Isolated.Run(() =>

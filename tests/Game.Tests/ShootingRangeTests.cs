@@ -19,7 +19,7 @@ namespace Game.Tests
         internal static GameRun OpenRange(float eagles = 0f, int dailyTries = -1)
         {
             GameRun run = MenuPlay.Start(eagles);
-            FacebookTests.TimeServerAnswers();
+            ServerAnswers();
             if (dailyTries >= 0)
             {
                 UserPreferences.ShootingRangeLastDayPlayed = FirebaseManager.Instance.Db.GetServerTime().ToString("yyy-MM-dd");
@@ -33,6 +33,19 @@ namespace Game.Tests
             run.Click("noInviteButton");
             run.Wait(1f);
             return run;
+        }
+
+        /// <summary>
+        /// The time server's answer, pinned to a Monday noon (2026-12-14 12:00 UTC) whose day map is
+        /// a points map and whose week map is the stopwatch map, so the runs do not change with the date.
+        /// </summary>
+        internal const long ServerNow = 1797249600;
+
+        internal static void ServerAnswers()
+        {
+            GetTimeStamp time = MonoSingleton<GetTimeStamp>.instance;
+            Frames.OnMainThread(() => typeof(GetTimeStamp).GetMethod("HandleServerTimeStamp", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(time, new object[] { GetTimeStamp.UnixTimeStampToDateTime(ServerNow), ServerNow }));
         }
 
         /// <summary>A label of the screen, shown or not.</summary>
@@ -129,7 +142,7 @@ namespace Game.Tests
             run.Click("playButton");
             run.Wait(4f);
             Assert.Equal(PlayShootingRangeScreen.SelectedMission.sceneName, GameRun.ActiveScene);
-            FacebookTests.TimeServerAnswers();
+            ServerAnswers();
             run.Click("BriefingOkButton");
             run.Wait(0.5f);
             return run;
@@ -147,7 +160,7 @@ namespace Game.Tests
         {
             for (float t = 0f; t < seconds; t += 1f / 30f)
             {
-                FacebookTests.TimeServerAnswers();
+                ServerAnswers();
                 Assert.True(DailyChallengeController.isSync);
                 Frames.Frame(1f / 30f);
             }
@@ -163,6 +176,18 @@ namespace Game.Tests
                 MissionTouch.TapAt(run, () => BoardAt(i), () => !Board(i).CanShootDown);
                 Assert.False(Board(i).CanShootDown, "board " + i + " still up");
             }
+        }
+
+        /// <summary>The last board of a stopwatch run: the shot at it plays the kill cam (the HUD hides while the bullet flies).</summary>
+        private static void ShootLastBoard(GameRun run)
+        {
+            for (float w = 0f; w < 10f && !Board(3).CanShootDown; w += 0.1f) run.Wait(0.1f);
+            MissionTouch.AimAt(BoardAt(3));
+            MissionTouch.Press(MissionSceneBuilder.FireButton);
+            Assert.True(CameraAnimations.anyIsPlaying);
+            if (Program.FindActive(MissionSceneBuilder.FireButton) != null) MissionTouch.Release(MissionSceneBuilder.FireButton);
+            for (float w = 0f; w < 20f && Board(3).CanShootDown; w += 0.1f) WithTimeServer(run, 0.1f);
+            Assert.False(Board(3).CanShootDown);
         }
 
         /// <summary>A score as another player's game writes it into this player's board of the day (a friend's save).</summary>
@@ -196,8 +221,15 @@ namespace Game.Tests
                 Assert.False(Board(1).CanShootDown);
                 Assert.True(MissionTimer.ActiveInstance.Time > ShootingRangeScene.RunSeconds - 1f);
 
-                // Both waves shot down; each board scores its points.
-                ShootBoards(run, 0, 1, 2, 3);
+                // Both waves shot down; each board scores its points. Each wave's end finishes the
+                // enemy wave at the player's firing position: the player walks on to the next.
+                ShootBoards(run, 0, 1);
+                Assert.Equal("+8", MissionTouch.Label("HitScore"));  // each hit's points pop up on the HUD
+                run.Wait(1.5f);
+                Assert.Equal(4f, MissionTouch.View.position.z, 1);
+                ShootBoards(run, 2, 3);
+                run.Wait(2.5f);
+                Assert.Equal(8f, MissionTouch.View.position.z, 1);  // the last stand: no further point
                 Assert.Equal(28f, ShootingRangeScore.ActiveInstance.Score);
                 Assert.Equal(4, ShootingRangeMissionBehaviour.LastStartedMission.RecordedHits.Count);
 
@@ -223,6 +255,77 @@ namespace Game.Tests
                 Assert.Equal(new[] { "28", "12" }, shown.Select(r => r.scoreLabel.text).ToArray());
                 Assert.Equal("Rival", shown[1].nameLabel.text);
                 Assert.Equal("2.", shown[1].placeLabel.text);
+
+                // The result's target counts the score and the reward up; Next goes back to the range screen.
+                run.Wait(ShootingRangeScene.ResultCountUpAt + 1f);
+                Assert.Equal("28", popup.transform.Find("mainScore").GetComponent<UILabel>().text);
+                Assert.Equal("28", popup.transform.Find("rewardLabel").GetComponent<UILabel>().text);
+                run.Click("nextButton");
+                run.Wait(3f);
+                WithTimeServer(run, 1f);
+                Assert.Equal("MainMenu", GameRun.ActiveScene);
+                Assert.Equal(ShootingRangeScene.Node, MonoSingleton<UIMap>.instance.CurrentView);
+                Assert.Equal("4 / 5", MenuPlay.Text("triesLabel"));
+            });
+        }
+
+        [Fact]
+        public void TheWeeksStopwatchRunPostsItsTimeToTheWeeklyLeaderboardForAWeeklyTry()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = PlayRange(weekly: true);
+                Assert.Equal(ShootingRangeMissionScene.ShootingRangeMissionType.byTime, PlayShootingRangeScreen.SelectedMission.missionType);
+                Assert.Equal(4, UserPreferences.ShootingRangeTriesLeftWeekly);
+                Assert.Equal(5, UserPreferences.ShootingRangeTriesLeftDaily);
+                run.Wait(ShootingRangeScene.CountdownClip);
+                ShootBoards(run, 0, 1, 2);
+                ShootLastBoard(run);
+                int ms = Mathf.RoundToInt(MissionTimer.ActiveInstance.Time * 1000);
+                WithTimeServer(run, 2f);
+                ShootingRangeSuccessPopup popup = MissionPlay.Popup<ShootingRangeSuccessPopup>();
+                Assert.True(popup != null && popup.gameObject.activeInHierarchy);
+
+                FirebaseDbNodes.Leaderboard weekly = null, daily = null;
+                Frames.OnMainThread(() =>
+                {
+                    FirebaseManager.Instance.Db.GetShootingRangeWeeklySocialLeaderboard(l => weekly = l);
+                    FirebaseManager.Instance.Db.GetShootingRangeDailySocialLeaderboard(l => daily = l);
+                });
+                run.Wait(0.5f);
+                FirebaseDbNodes.LeaderboardScore mine = weekly.scores.Single(x => x.userId == FirebaseManager.Instance.UserId);
+                Assert.Equal(ms, mine.score);
+                Assert.Equal("time", mine.type);
+                Assert.DoesNotContain(daily.scores, x => x.userId == FirebaseManager.Instance.UserId && x.score > 0);
+            });
+        }
+
+        [Theory]
+        [InlineData(5f, 5, 0f, false)]   // enough eagles: the tries filled up for the price
+        [InlineData(3f, 0, 3f, true)]    // too few: the purchase popup, nothing taken
+        public void TheLastTryPlayedTheResultOffersToBuyMore(float eagles, int triesAfter, float eaglesAfter, bool purchasePopup)
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = OpenRange(eagles, 1);
+                run.Click("playButton");
+                run.Wait(4f);
+                ServerAnswers();
+                run.Click("BriefingOkButton");
+                WithTimeServer(run, ShootingRangeScene.CountdownClip + ShootingRangeScene.RunSeconds + 1.5f);
+                ShootingRangeSuccessPopup popup = MissionPlay.Popup<ShootingRangeSuccessPopup>();
+                Assert.True(popup != null && popup.gameObject.activeInHierarchy);
+                Assert.Equal("0 / 5", popup.transform.Find("triesLabel").GetComponent<UILabel>().text);
+                Assert.True(popup.transform.Find("triesAmountPanelEnabler").gameObject.activeSelf);
+
+                run.Click("buyMoreTriesButton");
+                run.Wait(0.5f);
+                Assert.Equal(triesAfter, UserPreferences.ShootingRangeTriesLeftDaily);
+                Assert.Equal(eaglesAfter, UserPreferences.HardCurrency);
+                Assert.Equal(triesAfter + " / 5", popup.transform.Find("triesLabel").GetComponent<UILabel>().text);
+                Assert.Equal(triesAfter == 0, popup.transform.Find("triesAmountPanelEnabler").gameObject.activeSelf);
+                PurchasePopup shown = MissionPlay.Popup<PurchasePopup>();
+                Assert.Equal(purchasePopup, shown != null && shown.gameObject.activeInHierarchy);
             });
         }
 
@@ -245,14 +348,7 @@ namespace Game.Tests
                 Assert.InRange(MissionTimer.ActiveInstance.Time, 0.3f, 0.7f);
                 ShootBoards(run, 0, 1, 2);
                 Assert.Null(MissionPlay.Popup<ShootingRangeSuccessPopup>());
-                // The last board: the shot at it plays the kill cam (the HUD hides while the bullet flies).
-                for (float w = 0f; w < 10f && !Board(3).CanShootDown; w += 0.1f) run.Wait(0.1f);
-                MissionTouch.AimAt(BoardAt(3));
-                MissionTouch.Press(MissionSceneBuilder.FireButton);
-                Assert.True(CameraAnimations.anyIsPlaying);
-                if (Program.FindActive(MissionSceneBuilder.FireButton) != null) MissionTouch.Release(MissionSceneBuilder.FireButton);
-                for (float w = 0f; w < 20f && Board(3).CanShootDown; w += 0.1f) run.Wait(0.1f);
-                Assert.False(Board(3).CanShootDown);
+                ShootLastBoard(run);
                 float time = MissionTimer.ActiveInstance.Time;
                 WithTimeServer(run, 2f);
                 Assert.Equal(time, MissionTimer.ActiveInstance.Time);  // stopped
@@ -273,7 +369,7 @@ namespace Game.Tests
             Isolated.Run(() =>
             {
                 GameRun run = MenuPlay.Start();
-                FacebookTests.TimeServerAnswers();
+                ServerAnswers();
                 run.Click(ShootingRangeScene.OpenButton);
                 run.Wait(1f);
                 Assert.True(MenuPlay.Active("notSignedInPanelEnabler"));

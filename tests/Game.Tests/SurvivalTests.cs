@@ -9,17 +9,18 @@ namespace Game.Tests
     /// <summary>Job 13, survival: enemies keep coming until the survival count, coins for each kill, the result paid into the profile.</summary>
     public class SurvivalTests
     {
-        /// <summary>A player past the tutorial launches the world's survival mission from the menu and starts it.</summary>
+        /// <summary>A player past the tutorial opens the world's survival on the mission map, starts it (2 energy) and OKs the briefing.</summary>
         private static GameRun StartSurvival()
         {
-            GameRun first = GameRun.Start();
-            first.Wait(30f);
-            MonoSingleton<TutorialManager>.instance.ForcePassTutorial();
-            first.Quit();
-            GameRun run = GameRun.Start(first.DataDir);
-            run.Wait(30f);
-            MissionPlay.Launch(run, MissionPlay.Harbor.survival[0]);
+            GameRun run = MenuPlay.Start();
+            MenuPlay.OpenMission(run, "harbor_survival");
+            run.Click(MissionMapScene.StartButton);
+            run.Wait(3f);
+            Assert.Equal("Harbor", GameRun.ActiveScene);
             Assert.Equal(ChallengeMission.Type.survival, MissionPlay.Current.missionType);
+            Assert.Equal(6, DailyChallengeController.GetCurrentEnergy());  // 8 less the survival's 2
+            run.Click("BriefingOkButton");
+            run.Wait(0.5f);
             return run;
         }
 
@@ -58,6 +59,29 @@ namespace Game.Tests
                 run.Wait(8f);
                 Assert.Equal(coins + 20 * perKill, UserPreferences.SoftCurrency);
                 Assert.Equal(survivals + 1, UserPreferences.LifeTimeSurvivals);
+            });
+        }
+
+        [Fact]
+        public void EveryHitOnAnEnemyBurstsCoinsButOnlyAKillCountsThem()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = StartSurvival();
+                run.Wait(4f);  // the first soldiers at their shooting spots
+                Enemy enemy = MissionTouch.EnemyAt(-3f);
+                Vector3 at = enemy.transform.position + enemy.centerOffset;
+                EnemyHitHelpers.HitEnemyLogic(enemy, 1f, at, false);
+                EnemyHitHelpers.HitEnemyLogic(enemy, 1f, at, false);
+                run.Wait(0.25f);
+                Assert.True(enemy.alive);
+                Assert.Equal(2, CoinBursts());
+                Assert.Equal("0", Progress());
+
+                EnemyHitHelpers.HitEnemyLogic(enemy, 100000f, at, false);
+                run.Wait(0.25f);
+                Assert.Equal(3, CoinBursts());
+                Assert.Equal(MissionPlay.Harbor.survivalRewardForKills.ToString(), Progress());
             });
         }
 

@@ -136,7 +136,12 @@ namespace GameHost
             }
             if (uiRoot.GetComponentInChildren<WeaponRotatingController>(true) == null) Add<WeaponRotatingController>(loader.gameObject);
 
-            // The weapons' models of their bundles: the model with its skinned mesh.
+            WeaponModels();
+        }
+
+        /// <summary>The weapons' models of their bundles: the model with its skinned mesh.</summary>
+        internal static void WeaponModels()
+        {
             foreach (WeaponItem w in Scenes.Data.weapons)
             {
                 GameObject model = new GameObject(w.itemKey + "_model");

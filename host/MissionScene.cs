@@ -494,27 +494,26 @@ namespace GameHost
         /// <summary>An enemy path: appear at from, walk to to, start shooting, taunt, keep shooting.</summary>
         private static EnemyPath EnemyPathAt(Transform parent, string name, Vector3 from, Vector3 to)
         {
-            GameObject go = Obj(name, parent);
-            EnemyPath path = Add<EnemyPath>(go);
-            path._points = new List<WayPoint>
-            {
-                WayPointAt(path, from, Command(name + "_walk", Asset<EnemyCommandWalk>(""))),
-                WayPointAt(path, to, Command(name + "_shoot", Asset<EnemyCommandStand>(""), Asset<EnemyCommandStartShooting>(""),
-                    Asset<EnemyCommandDelay>("", d => d.duration = ShootingStop))),
-            };
-            return path;
+            return PathAt(parent, name, from, to, Command(name + "_shoot", Asset<EnemyCommandStand>(""), Asset<EnemyCommandStartShooting>(""),
+                Asset<EnemyCommandDelay>("", d => d.duration = ShootingStop)));
         }
 
         /// <summary>A melee path: appear at from, walk up to the player at to, taunt, attack.</summary>
         private static EnemyPath MeleePathAt(Transform parent, string name, Vector3 from, Vector3 to)
+        {
+            return PathAt(parent, name, from, to, Command(name + "_attack", Asset<EnemyCommandStand>(""), Asset<EnemyCommandTaunt>(""),
+                Asset<EnemyCommandMeleeAttack>("")));
+        }
+
+        /// <summary>A path of two waypoints: walk from from to to, then run the stop's commands.</summary>
+        private static EnemyPath PathAt(Transform parent, string name, Vector3 from, Vector3 to, EnemyCommandCustom stop)
         {
             GameObject go = Obj(name, parent);
             EnemyPath path = Add<EnemyPath>(go);
             path._points = new List<WayPoint>
             {
                 WayPointAt(path, from, Command(name + "_walk", Asset<EnemyCommandWalk>(""))),
-                WayPointAt(path, to, Command(name + "_attack", Asset<EnemyCommandStand>(""), Asset<EnemyCommandTaunt>(""),
-                    Asset<EnemyCommandMeleeAttack>(""))),
+                WayPointAt(path, to, stop),
             };
             return path;
         }

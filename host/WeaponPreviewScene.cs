@@ -34,14 +34,7 @@ namespace GameHost
             Set(loader, "_parentForWeaponToScreen", Obj("WeaponToScreenParent", go.transform).transform);
             Set(Add<GlowRenderer>(go), "blurShader", Shader.Find("Hidden/GlowBlur"));
             Set(Add<WeaponToScreen>(go), "_SecondCamera", Obj("WeaponCamera", go.transform, typeof(Camera)).GetComponent<Camera>());
-
-            // The weapons' models as their bundles hold them: the model with its skinned mesh.
-            foreach (WeaponItem w in Scenes.Data.weapons)
-            {
-                GameObject model = new GameObject(w.itemKey + "_model");
-                EngineLoop.RegisterAsset(w.itemKey + "_model", model);
-                Add<SkinnedMeshRenderer>(Obj(w.itemKey + "_mesh", model.transform)).sharedMesh = new Mesh();
-            }
+            ArsenalScene.WeaponModels();
         }
     }
 }

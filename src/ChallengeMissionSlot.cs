@@ -624,9 +624,9 @@ public class ChallengeMissionSlot : MonoBehaviour
 		{
 			missionLoading = true;
 
-			// This return leaves missionLoading set to true.
 			if (mission.missionType == ChallengeMission.Type.weaponTrial && WeaponTrialMissionTimer.TimeUntilNextMission > 0)
 			{
+				missionLoading = false;
 				return false;
 			}
 

@@ -324,11 +324,16 @@ public class PlayerManager : MonoSingleton<PlayerManager>
 
     /// <summary>
     /// The player's two equipped weapons go to PlayerWeapon; a weapon-trial run gets its weapons
-    /// from its briefing instead.
+    /// from its briefing instead, and its HUD (whose weapon slots show the trial weapon) waits
+    /// hidden until the briefing's PLAY has picked it and GoButtonClicked shows the HUD.
     /// </summary>
     private void LoadEquippedWeapons()
     {
         ChallengeMission mission = CurrentMission;
+        if (mission != null && mission.missionType == ChallengeMission.Type.weaponTrial && UIManager.Instance != null)
+        {
+            UIManager.Instance.HideHUD();
+        }
         if (playerWeapon == null || EquipmentManager.Instance == null
             || (mission != null && mission.missionType == ChallengeMission.Type.weaponTrial))
         {

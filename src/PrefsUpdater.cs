@@ -27,11 +27,13 @@ public class PrefsUpdater : MonoBehaviour
     public ChallengeMissionSet harbor;
     public ChallengeMissionSet metro;
     bool _started = false;
+    bool _playedBefore = false;
     #endregion
 
     private void Awake()
     {
         Instance = this;
+        _playedBefore = ObscuredPrefs.HasKey(keyThatAllAppVersionsHave);
     }
 
     public void OnDestroy()
@@ -92,7 +94,7 @@ public class PrefsUpdater : MonoBehaviour
         {
             appPrefsVersion = PersistentData.GetInt("AppPrefsVersion");
         }
-        else if (ObscuredPrefs.HasKey(keyThatAllAppVersionsHave))
+        else if (_playedBefore)
         {
             // User has played the game before, we must to force set preferences version to 0.
             SetPrefsVersion(0);

@@ -142,10 +142,10 @@ public class SkinsUI : MonoBehaviour {
         if (!PersistentDataAccessors.IsSkinLocked(skin.uniqueKey) && PersistentDataAccessors.ItemIsBought(_weapon)) {
             button.transform.FindChild("SkinStatus").gameObject.SetActive(true);
             if (PersistentDataAccessors.GetEquippedSkinItem(_weapon) == skin) {
-                button.transform.FindChild("SkinStatus").GetComponentInChildren<UUIExtendedLocalize>().SetKey("arsenalequipped");
+                button.transform.FindChild("SkinStatus").GetComponentInChildren<UUIExtendedLocalize>(true).SetKey("arsenalequipped");
             }
             else {
-                button.transform.FindChild("SkinStatus").GetComponentInChildren<UUIExtendedLocalize>().SetKey("owned");
+                button.transform.FindChild("SkinStatus").GetComponentInChildren<UUIExtendedLocalize>(true).SetKey("owned");
             }
         }
         else {

@@ -256,6 +256,7 @@ namespace Game.Tests
                 run.Click("SkinsButton");
                 run.Wait(1f);
                 run.Click("Skin" + skin);
+                UUIExtendedLocalize status = GameObject.Find("Skin" + skin).transform.Find("SkinStatus").GetComponentInChildren<UUIExtendedLocalize>(true);
                 if (owned)
                 {
                     // An owned skin is only put on.
@@ -275,6 +276,10 @@ namespace Game.Tests
                 Assert.Equal(equipped ? key : string.Empty, PersistentDataAccessors.GetEquippedSkin("uzi"));
                 Assert.Equal(!equipped, PersistentDataAccessors.IsSkinLocked(key));
                 Assert.Equal(equipped && skin == 2 ? 0f : eagles, UserPreferences.HardCurrency);
+                // The uzi sits in a slot: re-equipping it hides the panel, and the skin's status is still set.
+                Assert.DoesNotContain(run.Log, l => l.Contains("at SkinsUI.CheckAndUpdateButtonStatus"));
+                if (equipped)
+                    Assert.Equal("arsenalequipped", status.key);
             });
         }
 

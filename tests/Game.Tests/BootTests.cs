@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.IO;
 using DeltaDNA;
 using Galnovia;
 using GameHost;
@@ -58,6 +60,32 @@ namespace Game.Tests
             Assert.Equal("ssg08", EquipmentManager.Instance.GetPrimaryWeapon().itemKey);
             Assert.Equal(UIMapScreens.mainScreen.ToString(), MonoSingleton<UIMap>.instance.CurrentView);
             });
+        }
+
+        [Fact]
+        public void ANewPlayerOnA1GBDeviceGetsTheQualityAndNoOldSaveMigration()
+        {
+            // The host itself on a device with 768 MB: the runtime's memory limit is what SystemInfo reads.
+            string dataDir = GameRun.NewDataDir();
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", "Host.dll")
+            {
+                WorkingDirectory = System.AppContext.BaseDirectory,
+                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+            };
+            start.Environment["GAME_DATA_DIR"] = dataDir;
+            start.Environment["DOTNET_GCHeapHardLimit"] = "0x30000000";
+            using (Process host = Process.Start(start))
+            {
+                host.BeginErrorReadLine();
+                host.StandardInput.Write("wait 30\n");
+                host.StandardInput.Close();
+                host.StandardOutput.ReadToEnd();
+                host.WaitForExit();
+            }
+            string prefs = File.ReadAllText(Path.Combine(dataDir, "PlayerPrefs.json"));
+            Assert.Contains("\"qualitySetting\"", prefs);
+            Assert.DoesNotContain("Magnum044", prefs);
+            Assert.DoesNotContain("world_uncovered_Metro", prefs);
         }
     }
 }

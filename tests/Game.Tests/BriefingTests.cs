@@ -128,6 +128,31 @@ namespace Game.Tests
                 run.Wait(2f);
                 Assert.Equal(kept, EquipmentManager.TrialWeapon.LocalizedName);
                 Assert.False(MenuPlay.Active("WeaponTrialBriefing"));
+
+                // The HUD comes with PLAY: its top slot shows the trial weapon alone.
+                List<string> icons = new List<string>();
+                foreach (Transform icon in Program.FindActive("TopSlotIcons").transform)
+                    if (icon.gameObject.activeSelf) icons.Add(icon.name);
+                Assert.Equal(new[] { EquipmentManager.TrialWeapon.itemKey }, icons);
+            });
+        }
+
+        [Fact]
+        public void PlayRefusedWhileTheTrialTimerRunsLaunchesOnceItHasRunOut()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start(0f, "uzi");
+                PersistentData.SetLong(WeaponTrialMissionTimer.LOCAL_TIMESTAMP_KEY, DailyChallengeController.localTime + 60, true);
+                MenuPlay.OpenMission(run, MissionMapScene.TrialButton);
+                run.Click(MissionMapScene.StartButton);
+                run.Wait(3f);
+                Assert.Equal("MainMenu", GameRun.ActiveScene);
+
+                PersistentData.SetLong(WeaponTrialMissionTimer.LOCAL_TIMESTAMP_KEY, DailyChallengeController.localTime - 1, true);
+                run.Click(MissionMapScene.StartButton);
+                run.Wait(3f);
+                Assert.Equal("Harbor", GameRun.ActiveScene);
             });
         }
 

@@ -119,8 +119,9 @@ public class FirebaseManager : UnityHelpers.MonoSingleton<FirebaseManager>
 	#region API
 
 	/// <summary>
-	/// Signs in once; later calls answer with the current state. With the custom mode the given
-	/// id of the social platform is stored on the user node.
+	/// Signs in once; later calls answer with the current state. With the custom mode the player
+	/// signs in with the Play Games account, and the given id of the social platform is stored on
+	/// the user node.
 	/// </summary>
 	public void SignIn(SignInMode mode, string customId, Action<bool> onSignedIn)
 	{
@@ -146,7 +147,9 @@ public class FirebaseManager : UnityHelpers.MonoSingleton<FirebaseManager>
 		}
 
 		_signInPending = true;
-		System.Threading.Tasks.Task signInTask = _auth.SignInAnonymouslyAsync();
+		System.Threading.Tasks.Task signInTask = mode == SignInMode.custom
+			? _auth.SignInWithCredentialAsync(PlayGamesAuthProvider.GetCredential(GooglePlayGames.PlayGamesPlatform.Instance.GetServerAuthCode()))
+			: _auth.SignInAnonymouslyAsync();
 		StartCoroutine(WaitForTask(signInTask, () =>
 		{
 			_signInPending = false;

@@ -115,7 +115,9 @@ public static class SocialManager {
 			_socialSignInPending = false;
 			onSocialSignIn (result);
 		};
-		// Activate makes Play Games the Social platform before authenticating.
+		// Activate makes Play Games the Social platform before authenticating; the server auth code
+		// it then hands out signs the player in to Firebase.
+		GooglePlayGames.PlayGamesPlatform.InitializeInstance (new GooglePlayGames.BasicApi.PlayGamesClientConfiguration.Builder ().RequestServerAuthCode (false).Build ());
 		GooglePlayGames.PlayGamesPlatform.Activate ();
 		GooglePlayGames.PlayGamesPlatform.Instance.Authenticate(handleResult, silentMode);
 	}

@@ -1,4 +1,4 @@
-// Stand-in for Google Play Games plugin (GooglePlayGames.PlayGamesPlatform): a local player signs in; scores, achievements and events are kept for the run; real-time matchmaking finds no opponent.
+// Stand-in for Google Play Games plugin (GooglePlayGames.PlayGamesPlatform): a local player signs in (with a server auth code when the configuration asks for one); scores, achievements and events are kept for the run; real-time matchmaking finds no opponent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,10 +18,12 @@ namespace GooglePlayGames
 
         private readonly SocialRecords records = new SocialRecords();
         private readonly PlayGamesLocalUser user;
+        private readonly PlayGamesClientConfiguration config;
         private bool authenticated;
 
-        private PlayGamesPlatform()
+        private PlayGamesPlatform(PlayGamesClientConfiguration config)
         {
+            this.config = config;
             user = new PlayGamesLocalUser(this, Local.PlayerName, Local.PlayerId);
             RealTime = new NoOpponentRealTimeClient(this);
             Events = new LocalEventsClient();
@@ -32,9 +34,16 @@ namespace GooglePlayGames
             get
             {
                 if (instance == null)
-                    instance = new PlayGamesPlatform();
+                    instance = new PlayGamesPlatform(new PlayGamesClientConfiguration());
                 return instance;
             }
+        }
+
+        /// <summary>Sets the configuration; once the platform exists, the call is ignored.</summary>
+        public static void InitializeInstance(PlayGamesClientConfiguration configuration)
+        {
+            if (instance == null)
+                instance = new PlayGamesPlatform(configuration);
         }
 
         /// <summary>Makes this the platform behind UnityEngine.Social.</summary>
@@ -64,6 +73,13 @@ namespace GooglePlayGames
             authenticated = true;
             if (callback != null)
                 callback(true);
+        }
+
+        /// <summary>The one-time code a game server (here Firebase Auth) exchanges for the player: null unless signed in with a
+        /// configuration that asks for it. The code carries the player id after its prefix, as the service's exchange returns it.</summary>
+        public string GetServerAuthCode()
+        {
+            return authenticated && config.IsRequestingAuthCode ? "4/" + user.id : null;
         }
 
         public void Authenticate(Action<bool> callback)

@@ -1,4 +1,4 @@
-// Stand-in for the Firebase SDK (Firebase.Auth): credentials from identity providers and the auth error codes.
+// Stand-in for the Firebase SDK (Firebase.Auth): credentials from identity providers (Facebook, Play Games) and the auth error codes.
 namespace Firebase.Auth
 {
     public class Credential
@@ -29,6 +29,17 @@ namespace Firebase.Auth
         public static Credential GetCredential(string accessToken)
         {
             return new Credential("facebook.com", accessToken);
+        }
+    }
+
+    /// <summary>The service exchanges the Play Games server auth code for the player's id: the Play Games stand-in's
+    /// code carries it after "4/", so a code of another form makes no valid credential.</summary>
+    public static class PlayGamesAuthProvider
+    {
+        public static Credential GetCredential(string serverAuthCode)
+        {
+            bool known = serverAuthCode != null && serverAuthCode.StartsWith("4/");
+            return new Credential("playgames.google.com", known ? serverAuthCode.Substring(2) : null);
         }
     }
 

@@ -1,8 +1,10 @@
-// Stand-in for the Firebase SDK (Firebase.Auth): sign-in (anonymous, custom token, credential) with local user ids, kept in memory for the run.
+// Stand-in for the Firebase SDK (Firebase.Auth): sign-in (anonymous, credential) with local user ids; the signed-in user is kept in the install's data folder.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using UnityEngine;
 
 namespace Firebase.Auth
 {
@@ -11,8 +13,10 @@ namespace Firebase.Auth
 
     /// <summary>
     /// There is no server: users live in this object for the run. An anonymous sign-in makes a new
-    /// local user with a generated id (or returns the anonymous user already signed in); a provider
-    /// credential signs in the user it was linked to, or a new one. Tasks come back already completed.
+    /// user with a random id (or returns the anonymous user already signed in); a provider credential
+    /// signs in the user it was linked to, or the one whose id is computed from it. As the SDK keeps
+    /// its session, the signed-in user is saved in the data folder (the install) and found there on
+    /// the next start. Tasks come back already completed.
     /// </summary>
     public sealed class FirebaseAuth
     {
@@ -21,8 +25,9 @@ namespace Firebase.Auth
         private readonly Dictionary<string, FirebaseUser> users = new Dictionary<string, FirebaseUser>();
         // "provider:identity" -> uid of the user the credential belongs to.
         private readonly Dictionary<string, string> credentialOwners = new Dictionary<string, string>();
-        private int anonymousCount;
         private FirebaseUser currentUser;
+        // The data folder whose saved session currentUser is.
+        private string sessionDir;
 
         private FirebaseAuth(FirebaseApp app)
         {
@@ -52,7 +57,7 @@ namespace Firebase.Auth
 
         public FirebaseUser CurrentUser
         {
-            get { return currentUser; }
+            get { RestoreSession(); return currentUser; }
         }
 
         /// <summary>Raised when the signed-in user changes (sign-in of another user, sign-out).</summary>
@@ -60,10 +65,9 @@ namespace Firebase.Auth
 
         public Task<FirebaseUser> SignInAnonymouslyAsync()
         {
-            if (currentUser != null && currentUser.IsAnonymous)
+            if (CurrentUser != null && currentUser.IsAnonymous)
                 return Task.FromResult(currentUser);
-            anonymousCount++;
-            var user = NewUser(MakeUid("anonymous:" + anonymousCount), true);
+            var user = NewUser(MakeUid("anonymous:" + Guid.NewGuid()), true);
             return SignedIn(user);
         }
 
@@ -87,9 +91,10 @@ namespace Firebase.Auth
 
         public void SignOut()
         {
-            if (currentUser == null)
+            if (CurrentUser == null)
                 return;
             currentUser = null;
+            File.Delete(SessionFile);
             RaiseStateChanged();
         }
 
@@ -121,11 +126,32 @@ namespace Firebase.Auth
 
         private Task<FirebaseUser> SignedIn(FirebaseUser user)
         {
-            bool changed = currentUser != user;
+            bool changed = CurrentUser != user;
             currentUser = user;
+            File.WriteAllText(SessionFile, user.UserId + (user.IsAnonymous ? " anonymous" : " linked"));
             if (changed)
                 RaiseStateChanged();
             return Task.FromResult(user);
+        }
+
+        private string SessionFile
+        {
+            get { return Path.Combine(sessionDir, "firebase-auth-session"); }
+        }
+
+        /// <summary>On the first call in a data folder: the user signed in there when it last ran, if any.</summary>
+        private void RestoreSession()
+        {
+            string dir = Application.persistentDataPath;
+            if (dir == sessionDir)
+                return;
+            sessionDir = dir;
+            currentUser = null;
+            if (!File.Exists(SessionFile))
+                return;
+            string[] saved = File.ReadAllText(SessionFile).Split(' ');
+            if (!users.TryGetValue(saved[0], out currentUser))
+                currentUser = NewUser(saved[0], saved[1] == "anonymous");
         }
 
         private void RaiseStateChanged()
@@ -140,7 +166,7 @@ namespace Firebase.Auth
             return Task.FromException<FirebaseUser>(new FirebaseException((int)error, message));
         }
 
-        /// <summary>A 28-character id, like Firebase's, made from the seed so runs repeat.</summary>
+        /// <summary>A 28-character id, like Firebase's, made from the seed.</summary>
         private static string MakeUid(string seed)
         {
             const string alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";

@@ -33,9 +33,4 @@ namespace GooglePlayGames.BasicApi
         VersionUpdateRequired = -4,
         Timeout = -5
     }
-
-    /// <summary>Only referenced by the game's own client interface; nothing here reads it.</summary>
-    public struct PlayGamesClientConfiguration
-    {
-    }
 }

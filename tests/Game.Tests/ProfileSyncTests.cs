@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using Firebase.Auth;
 using Firebase.Database;
 using Galnovia;
 using Galnovia.dataSynchro;
@@ -15,7 +16,8 @@ namespace Game.Tests
     /// <summary>
     /// Job 4, cloud profile sync (PersistentDataSynchro through FirebaseSynchroBridge on the Firebase
     /// stand-in), and job 33, quit (ApplicationQuit). Devices are data folders started one after the
-    /// other in this process: the Firebase stand-in keeps its database and its signed-in player.
+    /// other in this process: the Firebase stand-in keeps its database; each device signs in as the
+    /// same Play Games player.
     /// </summary>
     public class ProfileSyncTests : IDisposable
     {
@@ -95,6 +97,7 @@ namespace Game.Tests
             {
                 GameRun a = DeviceAPushes(GameRun.NewDataDir());
                 Assert.Equal("ak-47", Cloud("pistol_s"));
+                string uid = FirebaseManager.Instance.UserId;
                 a.Quit();
 
                 // A new device: nothing saved in its folder; the boot finds the cloud profile and pulls it,
@@ -102,6 +105,9 @@ namespace Game.Tests
                 GameRun b = ProfileRun.Start(GameRun.NewDataDir());
                 b.Wait(30f);
                 Assert.Contains(b.Log, l => l.EndsWith("SplashSceneSynchroDataResult: externalDataImagePulled"));
+                // The same Play Games player is the same Firebase user, not an anonymous one of this install.
+                Assert.Equal(uid, FirebaseManager.Instance.UserId);
+                Assert.False(FirebaseAuth.DefaultInstance.CurrentUser.IsAnonymous);
                 Assert.Equal(Scenes.MainMenu, GameRun.ActiveScene);
                 Assert.Equal(500f, UserPreferences.SoftCurrency);
                 Assert.True(PersistentDataAccessors.ItemIsBought(Weapon("ak-47")));

@@ -26,7 +26,17 @@ namespace GameHost
             d.MakeRanks();
             d.MakeMissions();
             Asset<GetTimeStampConfig>("GetTimeStampConfig", c => c.url = "http://127.0.0.1:8080/timestamp");
+            PlayGamesConsole();
             return d;
+        }
+
+        /// <summary>The Play Games console's data: the incremental achievements' total steps (kills, stars, headshots).</summary>
+        private static void PlayGamesConsole()
+        {
+            string[] ids = { "CgkI-MfCxZ0bEAIQBQ", "CgkI-MfCxZ0bEAIQBg", "CgkI-MfCxZ0bEAIQBw", "CgkI-MfCxZ0bEAIQHA", "CgkI-MfCxZ0bEAIQHQ",
+                "CgkI-MfCxZ0bEAIQHg", "CgkI-MfCxZ0bEAIQDQ", "CgkI-MfCxZ0bEAIQDg", "CgkI-MfCxZ0bEAIQDw" };
+            int[] totals = { 50, 100, 500, 20, 100, 500, 50, 100, 500 };
+            for (int i = 0; i < ids.Length; i++) GooglePlayGames.PlayGamesPlatform.ConsoleTotalSteps[ids[i]] = totals[i];
         }
 
         private void MakeWeapons()

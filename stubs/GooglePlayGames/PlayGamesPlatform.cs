@@ -1,7 +1,9 @@
-// Stand-in for Google Play Games plugin (GooglePlayGames.PlayGamesPlatform): a local player signs in; scores, achievements and events are kept for the run; real-time matchmaking finds no opponent.
+// Stand-in for Google Play Games plugin (GooglePlayGames.PlayGamesPlatform): a local player signs in; scores and achievements are kept for the run
+// (in the player's file under PLAYGAMES_DATA_DIR when that names a folder, so that they outlive it), events for the run; real-time matchmaking finds no opponent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.Events;
 using GooglePlayGames.BasicApi.Multiplayer;
@@ -16,13 +18,21 @@ namespace GooglePlayGames
     {
         private static PlayGamesPlatform instance;
 
-        private readonly SocialRecords records = new SocialRecords();
+        /// <summary>Not the plugin's API: the service console's data that the host gives, each incremental
+        /// achievement's total steps by id.</summary>
+        public static readonly Dictionary<string, int> ConsoleTotalSteps = new Dictionary<string, int>();
+
+        private readonly SocialRecords records;
         private readonly PlayGamesLocalUser user;
         private bool authenticated;
 
         private PlayGamesPlatform()
         {
             user = new PlayGamesLocalUser(this, Local.PlayerName, Local.PlayerId);
+            string dir = Environment.GetEnvironmentVariable("PLAYGAMES_DATA_DIR");
+            if (!string.IsNullOrEmpty(dir))
+                Directory.CreateDirectory(dir);
+            records = new SocialRecords(string.IsNullOrEmpty(dir) ? null : Path.Combine(dir, user.id + ".json"));
             RealTime = new NoOpponentRealTimeClient(this);
             Events = new LocalEventsClient();
         }
@@ -96,8 +106,10 @@ namespace GooglePlayGames
 
         public void IncrementAchievement(string achievementID, int steps, Action<bool> callback)
         {
+            int total;
+            ConsoleTotalSteps.TryGetValue(achievementID, out total);
             if (authenticated)
-                records.Increment(achievementID, steps);
+                records.Increment(achievementID, steps, total);
             Done(callback, authenticated);
         }
 
@@ -111,7 +123,7 @@ namespace GooglePlayGames
                 callback(list.ToArray());
         }
 
-        /// <summary>Descriptions exist for the achievements this run has touched; their texts live on the
+        /// <summary>Descriptions exist for the achievements the player has touched; their texts live on the
         /// service's console, so they are empty here.</summary>
         public void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback)
         {
@@ -142,8 +154,8 @@ namespace GooglePlayGames
                 data => { if (callback != null) callback(data.Scores); });
         }
 
-        /// <summary>Pages through the scores reported in this run, best first. Every span and collection
-        /// holds them all: the run is one day and the local player is the only one.</summary>
+        /// <summary>Pages through the scores kept, best first. Every span and collection holds them all:
+        /// the local player is the only one.</summary>
         public void LoadScores(string leaderboardId, LeaderboardStart start, int rowCount, LeaderboardCollection collection,
             LeaderboardTimeSpan timeSpan, Action<LeaderboardScoreData> callback)
         {

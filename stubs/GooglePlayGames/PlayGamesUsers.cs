@@ -89,8 +89,7 @@ namespace GooglePlayGames
 
         public string id { get; set; }
         public double percentCompleted { get; set; }
-        /// <summary>Steps added through IncrementAchievement. The step total is defined on the service's
-        /// console, which this stand-in does not have, so steps alone never complete an achievement.</summary>
+        /// <summary>Steps added through IncrementAchievement, up to the total the console defines.</summary>
         public int currentSteps { get; private set; }
 
         public bool completed

@@ -1,12 +1,17 @@
-// Stand-in for the Unity engine (UnityEngine.SocialPlatforms): what a social platform keeps for the run — the local player's best scores per board, achievement progress and steps.
+// Stand-in for the Unity engine (UnityEngine.SocialPlatforms): what a social platform keeps for its player — the best scores per board, achievement progress and steps, in memory or in a file.
+using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
 
 namespace UnityEngine.SocialPlatforms.Impl
 {
-    /// <summary>Shared by the local platform and the Play Games stand-in. Nothing is sent anywhere and
-    /// nothing outlives the run, as with a platform account that is new on this device.</summary>
+    /// <summary>Shared by the local platform and the Play Games stand-in. Nothing is sent anywhere; given a
+    /// file, the records are read from it and written to it at every change, so they outlive the run.</summary>
+    [JsonObject(MemberSerialization.Fields)]
     internal sealed class SocialRecords
     {
+        [JsonObject(MemberSerialization.Fields)]
         internal sealed class ScoreEntry
         {
             internal string userId;
@@ -15,6 +20,7 @@ namespace UnityEngine.SocialPlatforms.Impl
             internal long order;
         }
 
+        [JsonObject(MemberSerialization.Fields)]
         internal sealed class AchievementEntry
         {
             internal string id;
@@ -26,6 +32,14 @@ namespace UnityEngine.SocialPlatforms.Impl
         private readonly Dictionary<string, AchievementEntry> achievements = new Dictionary<string, AchievementEntry>();
         private readonly List<string> achievementOrder = new List<string>();
         private long reports;
+        [JsonIgnore] private readonly string file;
+
+        internal SocialRecords(string file = null)
+        {
+            this.file = file;
+            if (file != null && File.Exists(file))
+                JsonConvert.PopulateObject(File.ReadAllText(file), this);
+        }
 
         /// <summary>Keeps the player's best (highest) score on the board; an equal or lower score changes nothing.</summary>
         internal void ReportScore(string board, string userId, long value, string metadata)
@@ -39,6 +53,7 @@ namespace UnityEngine.SocialPlatforms.Impl
             ScoreEntry entry;
             if (!entries.TryGetValue(userId, out entry) || value > entry.value)
                 entries[userId] = new ScoreEntry { userId = userId, value = value, metadata = metadata, order = ++reports };
+            Save();
         }
 
         /// <summary>The board's entries, best first (an earlier score wins a tie).</summary>
@@ -59,11 +74,27 @@ namespace UnityEngine.SocialPlatforms.Impl
             double p = percent >= 100.0 ? 100.0 : percent;
             if (p > entry.percent)
                 entry.percent = p;
+            Save();
         }
 
-        internal void Increment(string id, int steps)
+        /// <summary>Adds steps; with the achievement's total steps known, the steps stop at the total and
+        /// raise the progress with them, so the total unlocks.</summary>
+        internal void Increment(string id, int steps, int total)
         {
-            Achievement(id).steps += steps;
+            var entry = Achievement(id);
+            entry.steps += steps;
+            if (total > 0)
+            {
+                entry.steps = Math.Min(entry.steps, total);
+                ReportProgress(id, entry.steps * 100.0 / total);
+            }
+            Save();
+        }
+
+        private void Save()
+        {
+            if (file != null)
+                File.WriteAllText(file, JsonConvert.SerializeObject(this));
         }
 
         internal List<AchievementEntry> Achievements()

@@ -74,6 +74,38 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Kills in a mission raise the kills achievement's progress; stars up to the console's total
+        /// complete the stars achievement, claimed once; the account's records outlive a restart.
+        /// </summary>
+        [Fact]
+        public void StepsRaiseTheProgressTheTotalCompletesItAndTheRecordsOutliveARestart()
+        {
+            Isolated.Run(() =>
+            {
+                System.Environment.SetEnvironmentVariable("PLAYGAMES_DATA_DIR", GameRun.NewDataDir());
+                GameRun run = RewardsRun.StartInMenu();
+                MissionPlay.Launch(run, MissionPlay.Harbor.missions[0]);
+                MissionEndTests.KillEnemies(run, 3, false);
+                run.Wait(14f);
+                RewardsRun.Type("click NextButton", "wait 3", "click MapBackButton");
+                StarBonusManager.StarsGathered += 20;
+                float soft = UserPreferences.SoftCurrency;
+                RewardsRun.Type("click OpenAchievements", "wait 0.5");
+                Assert.Equal("3 / 50", RewardsRun.Label("Achievement1Progress"));
+                Assert.Equal("20 / 20", RewardsRun.Label("Achievement2Progress"));
+                RewardsRun.Type("click Achievement2Claim", "click Achievement2Claim", "wait 0.5");
+                Assert.Equal(soft + 200, UserPreferences.SoftCurrency);
+                run.Quit();
+
+                run = RewardsRun.StartInMenu(run.DataDir);
+                RewardsRun.Type("click OpenAchievements", "wait 0.5");
+                Assert.Equal("3 / 50", RewardsRun.Label("Achievement1Progress"));
+                Assert.Equal("23 / 100", RewardsRun.Label("Achievement2Progress"));
+                run.Quit();
+            });
+        }
+
+        /// <summary>
         /// Progress made while signed out (stars' steps, an unlock) stays on the device and is
         /// replayed once at the next sign-in; a reveal (0) does not unlock.
         /// </summary>

@@ -38,6 +38,8 @@ namespace Game.Tests
         private static object Invoke(Delegate body)
         {
             if (Inside) return body.DynamicInvoke();
+            // Each test starts on a new platform account, kept in memory unless the test names a folder.
+            Environment.SetEnvironmentVariable("PLAYGAMES_DATA_DIR", null);
             Context context = new Context();
             try
             {

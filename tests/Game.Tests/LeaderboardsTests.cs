@@ -62,6 +62,23 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>The platform account keeps its boards: after a restart they list the score before any new post.</summary>
+        [Fact]
+        public void ABoardOutlivesARestart()
+        {
+            Isolated.Run(() =>
+            {
+                System.Environment.SetEnvironmentVariable("PLAYGAMES_DATA_DIR", GameRun.NewDataDir());
+                GameRun run = RewardsRun.StartInMenu();
+                LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeKills, 40);
+                run.Quit();
+                run = RewardsRun.StartInMenu(run.DataDir);
+                RewardsRun.Type("click OpenLeaderboards", "wait 1");
+                Assert.Equal(new[] { "1. leaderboardLocalUser 40 1" }, Rows("LifetimeBoard"));
+                run.Quit();
+            });
+        }
+
         /// <summary>A board keeps the player's best: a lower score posted later does not replace it; each board keeps its own.</summary>
         [Theory]
         [InlineData(40, 25, "40")]

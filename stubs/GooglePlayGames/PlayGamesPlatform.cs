@@ -1,5 +1,4 @@
-// Stand-in for Google Play Games plugin (GooglePlayGames.PlayGamesPlatform): a local player signs in; scores and achievements are kept for the run
-// (in the player's file under PLAYGAMES_DATA_DIR when that names a folder, so that they outlive it), events for the run; real-time matchmaking finds no opponent.
+// Stand-in for Google Play Games plugin (GooglePlayGames.PlayGamesPlatform): a local player signs in; scores and achievements are kept (in the player's file under PLAYGAMES_DATA_DIR when set), events for the run; real-time matchmaking finds no opponent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

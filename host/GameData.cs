@@ -133,7 +133,6 @@ namespace GameHost
                     s.specOps.AddRange(spec);
                     s.boss.AddRange(boss);
                     s.survival.AddRange(survival);
-                    s.IsBundled = false;
                 });
                 if (previous != null) previous.nextMissionSet = set;
                 previous = set;
@@ -154,7 +153,6 @@ namespace GameHost
                 s.missionViewName = "tutorialView";
                 s.world = ChallengeMissionSet.World.harbor;
                 s.missions.AddRange(tutorialMissions);
-                s.IsBundled = false;
             });
             missionScenes.Add("Tutorial");
         }

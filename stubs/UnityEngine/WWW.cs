@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): WWW; only this machine (loopback) is reached, at once; any other address answers with an error.
+// Stand-in for the Unity engine (UnityEngine): WWW; only this machine (loopback) is reached, at once, and the answer is handed on at 64 KB a frame (progress); any other address answers with an error.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -11,6 +11,8 @@ namespace UnityEngine
         bool m_Disposed;
         byte[] m_Bytes = new byte[0];
         string m_Error = "Cannot resolve destination host";
+        readonly int m_Frame = Time.frameCount;
+        const int BytesPerFrame = 65536;
 
         public WWW(string url)
         {
@@ -41,12 +43,13 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url) { }
 
         public string url { get { return m_Url; } }
-        public bool isDone { get { return true; } }
+        public bool isDone { get { return progress >= 1f; } }
+        public float progress { get { return Math.Min(1f, (Time.frameCount - m_Frame + 1f) * BytesPerFrame / Math.Max(1, m_Bytes.Length)); } }
         public string error { get { return m_Error; } }
         public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
         public byte[] bytes { get { return m_Bytes; } }
 
-        public override bool keepWaiting { get { return false; } }
+        public override bool keepWaiting { get { return !isDone; } }
 
         public void Dispose() { m_Disposed = true; }
 

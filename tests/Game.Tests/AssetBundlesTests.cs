@@ -10,7 +10,7 @@ namespace Game.Tests
     /// <summary>
     /// Job 30, asset bundles: BundleDownloadManager's start-up (manifest from the bundle server on
     /// this machine, the cache cleared for a newer build, the old mission bundles removed once),
-    /// the preloads with every bundle cached, the download bar, PopupLoader's popups from "popup-bundle".
+    /// the preloads, the download bar and its error, PopupLoader's popups from "popup-bundle".
     /// </summary>
     public class AssetBundlesTests
     {
@@ -51,11 +51,36 @@ namespace Game.Tests
                 Assert.True(ObscuredPrefs.GetBool("oldBundlesRemoved"));
                 run.Quit();
 
-                // The next start leaves a bundle of the same name alone: the removal runs once per install.
+                // The next start leaves a bundle of the same name alone: the removal runs once per install;
+                // the manifest was saved with this build, so the cache is kept.
                 string again = MakeFile(dir, "Bundles/d/desertMission97089.unity3d");
+                string metroCached = MakeFile(dir, "UnityCache/Shared/metro/metro");
                 GameRun.Start(dir).Wait(6f);
                 Assert.True(BundleDownloadManager.Initialized);
                 Assert.True(Directory.Exists(again));
+                Assert.True(Directory.Exists(metroCached));
+                Assert.True(AssetBundleManager.IsBundleCached("metro"));
+            });
+        }
+
+        [Fact]
+        public void AWorldNotShippedAsksForTheDownloadAndWithNoServerShowsTheDownloadError()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                run.Click("PlayButton");
+                run.Click("metroButton");
+                run.Click("metro_survival");
+                run.Click(MissionMapScene.StartButton);
+                run.Wait(0.5f);
+                Assert.Equal("DOWNLOAD MISSION", MenuPlay.Text("title"));
+                run.Click("confirmButton");
+                run.Wait(1f);
+                Assert.Equal("DOWNLOAD ERROR", MenuPlay.Text("title"));
+                Assert.Contains("/Android/metro", AssetBundleManager.GetDownloadError("metro"));
+                Assert.False(AssetBundleManager.IsBundleCached("metro"));
+                Assert.Equal(Scenes.MainMenu, GameRun.ActiveScene);
             });
         }
 

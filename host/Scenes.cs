@@ -128,6 +128,7 @@ namespace GameHost
             prefs.harbor = Data.worlds.missionSets[0];
             prefs.metro = Data.worlds.missionSets[1];
             Add<DailyTaskManager>(Obj("DailyTaskManager", managers.transform));
+            StoreScene.BuildSplash();
 
             Activate(ui, synchro, managers);
         }

@@ -69,6 +69,9 @@ namespace GameHost
 
         // ---------------- products ----------------
 
+        /// <summary>The splash scene's part: the controller, there before the boot's engagements apply a GAME_CONFIG (GameAnalytics.ChangeIAPsContent).</summary>
+        public static void BuildSplash() { Controller(Atlas()); }
+
         /// <summary>The store's products, as the PMPurchaseController's inspector list holds them. Made once per run.</summary>
         private static void Controller(UIAtlas atlas)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the Appsee Unity plugin (Appsee): records the calls, sends nothing.
+// Stand-in for the Appsee Unity plugin (Appsee): records the calls (printed to the log), sends nothing.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -21,5 +21,6 @@ public class Appsee
     static void Record(string call)
     {
         lock (Recorded) Recorded.Add(call);
+        UnityEngine.Debug.Log("[Appsee] " + call);
     }
 }

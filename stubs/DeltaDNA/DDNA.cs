@@ -1,6 +1,7 @@
-// Stand-in for the deltaDNA SDK (DeltaDNA.DDNA): records events and sends nothing; every engagement is answered at once with no campaign (an empty parameters response, status 200).
+// Stand-in for the deltaDNA SDK (DeltaDNA.DDNA): records events (printed to the log) and sends nothing; an engagement is answered at once (status 200) from the campaign file of its decision point in DDNA_CAMPAIGNS_DIR, or with no campaign (an empty parameters response).
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace DeltaDNA
 {
@@ -85,8 +86,9 @@ namespace DeltaDNA
                 Logger.Log(Logger.Level.WARNING, "Event " + gameEvent.Name + " dropped: the SDK has not been started");
                 return;
             }
-            recordedEvents.Add(gameEvent.AsDictionary());
-            Logger.Log(Logger.Level.DEBUG, "Recorded event " + gameEvent.Name);
+            Dictionary<string, object> recorded = gameEvent.AsDictionary();
+            recordedEvents.Add(recorded);
+            UnityEngine.Debug.Log("[DeltaDNA] RecordEvent " + gameEvent.Name + " " + MiniJSON.Json.Serialize(recorded["eventParams"]));
         }
 
         /// <summary>Nothing is sent; the recorded events stay where they are.</summary>
@@ -96,8 +98,10 @@ namespace DeltaDNA
         }
 
         /// <summary>
-        /// Answers at once with no campaign: an empty parameters response, status 200, so the game's
-        /// defaults apply. Before StartSDK the error callback is called instead.
+        /// Answers at once, status 200, with the Engage response kept in the file named after the
+        /// decision point (DDNA_CAMPAIGNS_DIR/decisionPoint.json); with no such file, with no campaign
+        /// (an empty parameters response), so the game's defaults apply. Before StartSDK the error
+        /// callback is called instead.
         /// </summary>
         public void RequestEngagement(Engagement engagement, Action<Engagement> onCompleted, Action<Exception> onError)
         {
@@ -109,8 +113,11 @@ namespace DeltaDNA
                 }
                 return;
             }
-            engagement.SetResponse(NO_CAMPAIGN_RESPONSE, 200, null);
-            Logger.Log(Logger.Level.DEBUG, "Engagement " + engagement.DecisionPoint + " answered with no campaign");
+            string dir = Environment.GetEnvironmentVariable("DDNA_CAMPAIGNS_DIR");
+            string file = string.IsNullOrEmpty(dir) ? null : Path.Combine(dir, engagement.DecisionPoint + ".json");
+            bool campaign = file != null && File.Exists(file);
+            engagement.SetResponse(campaign ? File.ReadAllText(file) : NO_CAMPAIGN_RESPONSE, 200, null);
+            UnityEngine.Debug.Log("[DeltaDNA] Engagement " + engagement.DecisionPoint + (campaign ? ": campaign " + file : ": no campaign"));
             if (onCompleted != null)
             {
                 onCompleted(engagement);

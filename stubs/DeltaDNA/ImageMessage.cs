@@ -1,5 +1,7 @@
-// Stand-in for the deltaDNA SDK (DeltaDNA.ImageMessage, with the members the game's copy of it adds): no campaign carries an image here, so Create gives null; an instance keeps what is set on it and draws nothing.
+// Stand-in for the deltaDNA SDK (DeltaDNA.ImageMessage, with the members the game's copy of it adds): made from an engagement whose response holds an "image"; its resources are fetched only from a file on this machine; an instance keeps what is set on it and draws nothing.
 using System;
+using System.Collections.Generic;
+using System.IO;
 
 namespace DeltaDNA
 {
@@ -12,8 +14,11 @@ namespace DeltaDNA
         public event Action<EventArgs> OnDismiss;
         public event Action<EventArgs> OnAction;
 
-        private ImageMessage()
+        private readonly string url;
+
+        private ImageMessage(string url)
         {
+            this.url = url;
             GameObject = new UnityEngine.GameObject("DeltaDNA Image Message");
         }
 
@@ -26,23 +31,34 @@ namespace DeltaDNA
         private Currency confirmButtonCurrency;
         private UnityEngine.Font confirmButtonFont;
 
-        /// <summary>A message only when the engagement's response holds an "image"; never the case here.</summary>
+        /// <summary>A message only when the engagement's response holds an "image" (its "url" names the image).</summary>
         public static ImageMessage Create(Engagement engagement)
         {
             if (engagement == null || engagement.JSON == null || !engagement.JSON.ContainsKey("image"))
             {
                 return null;
             }
-            return new ImageMessage();
+            Dictionary<string, object> image = engagement.JSON["image"] as Dictionary<string, object>;
+            return new ImageMessage(image != null && image.ContainsKey("url") ? image["url"] as string : null);
         }
 
-        /// <summary>The image would be downloaded; with no network it fails.</summary>
+        /// <summary>The image is read when its url names a file on this machine (file:///...); with no network, anything else fails.</summary>
         public void FetchResources()
         {
+            Uri uri;
+            if (url != null && Uri.TryCreate(url, UriKind.Absolute, out uri) && uri.IsFile && File.Exists(uri.LocalPath))
+            {
+                Action received = OnDidReceiveResources;
+                if (received != null)
+                {
+                    received();
+                }
+                return;
+            }
             Action<string> failed = OnDidFailToReceiveResources;
             if (failed != null)
             {
-                failed("No network: image resources cannot be downloaded");
+                failed("No network: image resources cannot be downloaded from " + url);
             }
         }
 

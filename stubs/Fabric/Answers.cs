@@ -1,4 +1,4 @@
-// Stand-in for Fabric Answers for Unity (Fabric.Answers.Answers): records the calls, sends nothing.
+// Stand-in for Fabric Answers for Unity (Fabric.Answers.Answers): records the calls (printed to the log), sends nothing.
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -22,6 +22,7 @@ namespace Fabric.Answers
         static void Record(string call)
         {
             lock (Recorded) Recorded.Add(call);
+            UnityEngine.Debug.Log("[Answers] " + call);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Google Analytics for Unity (GoogleAnalyticsV4, EventHitBuilder): records the calls, sends nothing.
+// Stand-in for Google Analytics for Unity (GoogleAnalyticsV4, EventHitBuilder): records the calls (printed to the log), sends nothing.
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
@@ -48,6 +48,7 @@ public class GoogleAnalyticsV4 : MonoBehaviour
     static void Record(string call)
     {
         lock (Recorded) Recorded.Add(call);
+        Debug.Log("[GoogleAnalytics] " + call);
     }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for Google Mobile Ads (GoogleMobileAds.Api.InterstitialAd): a request loads at once; Show raises opening then closed.
+// Stand-in for Google Mobile Ads (GoogleMobileAds.Api.InterstitialAd): a request loads at once; Show (printed to the log) raises opening then closed.
 using System;
 
 namespace GoogleMobileAds.Api
@@ -46,6 +46,7 @@ namespace GoogleMobileAds.Api
                 return;
             }
             loaded = false;
+            UnityEngine.Debug.Log("[GoogleMobileAds] InterstitialAd.Show");
             EventHandler<EventArgs> opening = OnAdOpening;
             if (opening != null)
             {

@@ -1,38 +1,35 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
-using System.Reflection;
 using GameHost;
 using UnityEngine;
-using UnityHelpers;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
     /// Job 25, analytics and remote config: the game's events through GameAnalytics' listeners to the
-    /// SDK stand-ins; engagements with no campaign (the defaults stay); engagement answers of a
-    /// test's own, through the game's parsing, into popups and GAME_CONFIG values.
+    /// SDK stand-ins; engagements answered from the engage server's campaign files (DDNA_CAMPAIGNS_DIR)
+    /// at the game's decision points, into popups and GAME_CONFIG values; with no campaign, the defaults.
     /// </summary>
     public class AnalyticsTests
     {
-        /// <summary>
-        /// An engagement answered with the given response body, parsed by GameAnalytics as the SDK's
-        /// answer would be (the DeltaDNA stand-in itself answers every engagement with no campaign).
-        /// </summary>
-        internal static DeltaEngageParams Answer(string decisionPoint, string responseJson)
+        /// <summary>The body run while the engage server holds the campaigns given (decision point, response, ...), one file each.</summary>
+        internal static void WithCampaigns(System.Action body, params string[] campaigns)
         {
-            DeltaDNA.Engagement engagement = new DeltaDNA.Engagement(decisionPoint);
-            typeof(DeltaDNA.Engagement).GetMethod("SetResponse", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(engagement, new object[] { responseJson, 200, null });
-            return (DeltaEngageParams)typeof(GameAnalytics).GetMethod("GetEngageParams", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { engagement, true });
+            string dir = GameRun.NewDataDir();
+            for (int i = 0; i < campaigns.Length; i += 2) File.WriteAllText(Path.Combine(dir, campaigns[i] + ".json"), campaigns[i + 1]);
+            System.Environment.SetEnvironmentVariable("DDNA_CAMPAIGNS_DIR", dir);
+            try { body(); }
+            finally { System.Environment.SetEnvironmentVariable("DDNA_CAMPAIGNS_DIR", null); }
         }
 
-        /// <summary>The engagement processed by GameAnalytics on the main thread; true when its onFinish was called.</summary>
-        internal static bool Process(GameRun run, DeltaEngageParams answer)
+        /// <summary>A first start into the menu with those campaigns: the boot's decision points, then the main screen's.</summary>
+        internal static GameRun StartInMenu(params string[] campaigns)
         {
-            bool finished = false;
-            Frames.OnMainThread(() => MonoSingleton<GameAnalytics>.instance.ProcessEngageResponse(answer, () => finished = true));
-            run.Wait(2f);
-            return finished;
+            GameRun run = null;
+            WithCampaigns(() => run = SettingsTests.StartInMenu(null, open: false), campaigns);
+            return run;
         }
 
         [Theory]
@@ -53,45 +50,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WithNoCampaignTheDefaultsStayAndAGameConfigAnswerIsWrittenAndKept()
+        public void AGameConfigCampaignAppliesAtStartAndIsKept()
         {
             string dataDir = Isolated.Run(() =>
             {
-                GameRun run = AdsTests.StartInMenu();
-                // The boot's engagements (config, test config, weapon promo) came back with no campaign.
-                Assert.Equal(UserPreferences.defaultFacebookShareEagleReward, UserPreferences.FacebookShareEaglesAmount);
-                Assert.Equal(UserPreferences.defaultVideoForEnergyCooldown, UserPreferences.VideoForEnergyCooldown);
-                Assert.Equal(40, DailyChallengeController.refillPrice);
-                Assert.False(UserPreferences.ShowInterstitials);
-                Assert.Equal(CurrentBundleVersion.productName, GoogleAnalyticsV4.instance.productName);
-                Assert.Equal(CurrentBundleVersion.version, GoogleAnalyticsV4.instance.bundleVersion);
-                ChallengeMission first = Scenes.Data.worlds.missionSets[0].missions[0];
-                int reward = first.MainReward;
-                Assert.True(Process(run, Answer("configDP", "{\"parameters\":{}}")));
-                Assert.Equal(UserPreferences.defaultFacebookShareEagleReward, UserPreferences.FacebookShareEaglesAmount);
-
-                string world = Scenes.Data.worlds.missionSets[0].missionSetName.ToLower();
-                DeltaEngageParams config = Answer("configDP", "{\"parameters\":{\"engageAction\":\"GAME_CONFIG\",\"fbShareEagles\":8,"
+                GameRun run = StartInMenu("configDP", "{\"parameters\":{\"engageAction\":\"GAME_CONFIG\",\"fbShareEagles\":8,"
                     + "\"videoForEnergyCooldown\":30,\"energyRefillPrice\":12,\"showInterstitials\":true,\"stashGoldPct\":25,"
-                    + "\"numEaglesForUpgradeDeliveryMinute\":150,\"" + world + "Regular1Reward\":777}}");
-                Assert.True(Process(run, config));
-                Assert.Equal(8, UserPreferences.FacebookShareEaglesAmount);
+                    + "\"numEaglesForUpgradeDeliveryMinute\":150,\"harborRegular1Reward\":777}}");
+                Assert.Equal(" +     8", FacebookTests.Label("FacebookShareEagles"));
                 Assert.Equal(12, DailyChallengeController.refillPrice);
                 Assert.Equal(0.25f, UserPreferences.CoinsPercentage, 3);
                 Assert.Equal(1.5f, DailyChallengeController.NumEaglesForUpgradeDeliveryMinute, 3);
-                Assert.Equal(777, first.MainReward);
-                Assert.NotEqual(777, reward);
+                Assert.Equal(777, Scenes.Data.worlds.missionSets[0].missions[0].MainReward);
                 run.Quit();
                 return run.DataDir;
             });
 
-            // Kept for the next start (whose own engagements again bring no campaign); the cooldown and
-            // the interstitials switch, read once per run, take effect from there.
+            // Kept for the next start, whose engagements bring no campaign.
             Isolated.Run(() =>
             {
                 SettingsTests.StartInMenu(dataDir, open: false);
                 Assert.Equal(30, UserPreferences.VideoForEnergyCooldown);
-                Assert.Equal(8, UserPreferences.FacebookShareEaglesAmount);
                 Assert.Equal(12, DailyChallengeController.refillPrice);
                 Assert.True(UserPreferences.ShowInterstitials);
                 Assert.Equal(" +     8", FacebookTests.Label("FacebookShareEagles"));
@@ -99,13 +78,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ACachedGameConfigAnswerChangesNothing()
+        public void WithNoCampaignOrACachedOneTheDefaultsStay()
         {
             Isolated.Run(() =>
             {
-                GameRun run = AdsTests.StartInMenu();
-                Assert.True(Process(run, Answer("configDP", "{\"isCachedResponse\":true,\"parameters\":{\"engageAction\":\"GAME_CONFIG\",\"fbShareEagles\":8}}")));
+                StartInMenu("configDP", "{\"isCachedResponse\":true,\"parameters\":{\"engageAction\":\"GAME_CONFIG\",\"fbShareEagles\":8}}");
                 Assert.Equal(UserPreferences.defaultFacebookShareEagleReward, UserPreferences.FacebookShareEaglesAmount);
+                Assert.Equal(UserPreferences.defaultVideoForEnergyCooldown, UserPreferences.VideoForEnergyCooldown);
+                Assert.Equal(40, DailyChallengeController.refillPrice);
+                Assert.False(UserPreferences.ShowInterstitials);
+                Assert.Equal(CurrentBundleVersion.productName, GoogleAnalyticsV4.instance.productName);
+                Assert.Equal(CurrentBundleVersion.version, GoogleAnalyticsV4.instance.bundleVersion);
             });
         }
 
@@ -115,14 +98,15 @@ namespace Game.Tests
         [InlineData("{\"parameters\":{\"engageAction\":\"CURRENCY_BONUS\",\"virtualCurrencyName\":\"EAGLES\",\"virtualCurrencyAmount\":3}}", "CurrencyBonusPopup", "")]
         [InlineData("{\"parameters\":{\"engageAction\":\"CURRENCY_BONUS\",\"virtualCurrencyName\":\"EAGLES\",\"virtualCurrencyAmount\":0}}", "", "")]
         [InlineData("{\"parameters\":{\"engageAction\":\"INFO_POPUP\",\"engageShowPopup\":\"upgrade\"}}", "MenuTutorialPopup", "UPGRADE YOUR WEAPON")]
-        [InlineData("{\"image\":{},\"heading\":\"News\",\"message\":\"Hello\",\"parameters\":{\"engageAction\":\"MESSAGE_POPUP\"}}", "", "")]   // the image cannot be fetched here: hidden again
-        [InlineData("{\"parameters\":{}}", "", "")]   // no campaign
-        public void AnEngagementAnswerBecomesItsPopup(string response, string popup, string texts)
+        [InlineData("{\"image\":{\"url\":\"FILE\"},\"parameters\":{\"engageAction\":\"MESSAGE_POPUP\"}}", "ImageMessagePopup", "")]   // an image on this machine
+        [InlineData("{\"image\":{},\"heading\":\"News\",\"message\":\"Hello\",\"parameters\":{\"engageAction\":\"MESSAGE_POPUP\"}}", "", "")]   // no image to fetch: hidden again
+        [InlineData("", "", "")]   // no campaign
+        public void AMainScreenCampaignBecomesItsPopup(string response, string popup, string texts)
         {
             Isolated.Run(() =>
             {
-                GameRun run = AdsTests.StartInMenu();
-                Assert.True(Process(run, Answer("mainScreenDP", response)));
+                string file = new System.Uri(typeof(AnalyticsTests).Assembly.Location).AbsoluteUri;
+                StartInMenu(response.Length == 0 ? new string[0] : new[] { "mainScreenDP", response.Replace("FILE", file) });
                 List<string> shown = Object.FindObjectsOfType<AbstractPopup>().Where(p => p.gameObject.activeInHierarchy).Select(p => p.GetType().Name).ToList();
                 if (popup.Length == 0) Assert.DoesNotContain(shown, n => n == "MenuTutorialPopup" || n == "CurrencyBonusPopup" || n == "ImageMessagePopup");
                 else Assert.Contains(popup, shown);
@@ -131,19 +115,16 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]   // a weapon the game does not sell: no offer, reported as failed
-        public void ASpecialOfferAnswerOffersTheNamedWeapon(bool known)
+        [InlineData("M60")]
+        [InlineData("no such gun")]   // a weapon the game does not sell: no offer, reported as failed
+        public void ASpecialOfferCampaignOffersTheNamedWeapon(string gear)
         {
             Isolated.Run(() =>
             {
-                GameRun run = AdsTests.StartInMenu();
-                string gear = known ? EquipmentManager.Instance.GetWeaponsNotBoughtYet().First().gearName : "no such gun";
-                string response = "{\"heading\":\"Deal\",\"parameters\":{\"engageAction\":\"SPECIAL_OFFER\",\"gearName\":\"" + gear + "\",\"promoPercentage\":50,\"duration\":3600}}";
-                Assert.True(Process(run, Answer("weaponPromoDP", response)));
+                StartInMenu("mainScreenDP", "{\"heading\":\"Deal\",\"parameters\":{\"engageAction\":\"SPECIAL_OFFER\",\"gearName\":\"" + gear + "\",\"promoPercentage\":50,\"duration\":3600}}");
                 SpecialOfferPopup offer = Object.FindObjectsOfType<SpecialOfferPopup>().FirstOrDefault(p => p.gameObject.activeInHierarchy);
-                Assert.Equal(known, offer != null);
-                lock (GoogleAnalyticsV4.Recorded) Assert.Equal(!known, GoogleAnalyticsV4.Recorded.Any(c => c.StartsWith("LogEvent(specialPromoResult, FAILED")));
+                Assert.Equal(gear == "M60", offer != null);
+                lock (GoogleAnalyticsV4.Recorded) Assert.Equal(gear != "M60", GoogleAnalyticsV4.Recorded.Any(c => c.StartsWith("LogEvent(specialPromoResult, FAILED")));
             });
         }
 
@@ -152,21 +133,23 @@ namespace Game.Tests
         {
             Isolated.Run(() =>
             {
-                GameRun run = AdsTests.StartInMenu();
+                GameRun run = StartInMenu();
                 Frames.OnMainThread(() => PopupLoader.Instance.GetPopup<MenuTutorialPopup>(p => p.Show("NOTE", "text")));
                 run.Wait(1f);
-                WeaponItem weapon = (WeaponItem)EquipmentManager.Instance.GetWeaponsNotBoughtYet().First();
-                string response = "{\"image\":{},\"parameters\":{\"engageAction\":\"SPECIAL_OFFER\",\"gearName\":\"" + weapon.gearName + "\",\"promoPercentage\":50,\"duration\":3600}}";
-                Assert.True(Process(run, Answer("weaponPromoDP", response)));
+                // The main screen, shown again, asks its decision point.
+                run.Click("PlayButton");
+                WithCampaigns(() => run.Click("BackButton"), "mainScreenDP",
+                    "{\"image\":{},\"parameters\":{\"engageAction\":\"SPECIAL_OFFER\",\"gearName\":\"M60\",\"promoPercentage\":50,\"duration\":3600}}");
+                run.Wait(1f);
                 // Waiting behind the note: no promotion yet.
                 Assert.Empty(PeriodicalPromotions.GetCurrPromos());
 
                 AdsTests.ClickMenuPopup(run, ok: true);
                 // Replayed as the gear offer: its timed promotion at half price is set (the image itself
-                // cannot be fetched here, so the popup closes again).
+                // cannot be fetched, so the popup closes again).
                 TimePromotionData promo = PeriodicalPromotions.GetCurrPromos().Single();
-                Assert.Equal(weapon.gearName, promo.promoTradableGoods.Goods.Gears[0].gearName);
-                Assert.Equal((int)(weapon.Price * 0.5f), System.Convert.ToInt32(promo.promoTradableGoods.Price.Value));
+                Assert.Equal("M60", promo.promoTradableGoods.Goods.Gears[0].gearName);
+                Assert.Equal((int)(EquipmentManager.Instance.GetWeaponsNotBoughtYet().First(w => w.gearName == "M60").Price * 0.5f), System.Convert.ToInt32(promo.promoTradableGoods.Price.Value));
                 Assert.Equal(3600, promo.durationSecs);
             });
         }

@@ -42,7 +42,7 @@ namespace DeltaDNA
             return new ImageMessage(image != null && image.ContainsKey("url") ? image["url"] as string : null);
         }
 
-        /// <summary>The image is read when its url names a file on this machine (file:///...); with no network, anything else fails.</summary>
+        /// <summary>The resources count as received when the url names a file on this machine (file:///...); with no network, anything else fails.</summary>
         public void FetchResources()
         {
             Uri uri;

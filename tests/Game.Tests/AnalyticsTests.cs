@@ -133,10 +133,8 @@ namespace Game.Tests
         {
             Isolated.Run(() =>
             {
-                GameRun run = StartInMenu();
-                Frames.OnMainThread(() => PopupLoader.Instance.GetPopup<MenuTutorialPopup>(p => p.Show("NOTE", "text")));
-                run.Wait(1f);
-                // The main screen, shown again, asks its decision point.
+                GameRun run = StartInMenu("mainScreenDP", "{\"heading\":\"Note\",\"message\":\"text\",\"parameters\":{\"engageAction\":\"MESSAGE_POPUP\"}}");
+                // The main screen, shown again behind the note, asks its decision point again.
                 run.Click("PlayButton");
                 WithCampaigns(() => run.Click("BackButton"), "mainScreenDP",
                     "{\"image\":{},\"parameters\":{\"engageAction\":\"SPECIAL_OFFER\",\"gearName\":\"M60\",\"promoPercentage\":50,\"duration\":3600}}");

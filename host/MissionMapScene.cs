@@ -163,13 +163,19 @@ namespace GameHost
 
             Transform worlds = map.transform.Find(UIMapScreens.missionsSetSelection.ToString());
             Transform worldsView = worlds != null ? worlds.GetComponent<UINode>().view.transform : map.transform;
+            // The world view (where the arsenal's PLAY and a won mission's NEXT go) holds the world buttons too.
+            UINode worldView = Scenes.Node(map.transform, UIMapScreens.worldView.ToString());
+            worldView.trackHistory = true;
             List<ChallengeMissionSet> sets = Scenes.Data.worlds.missionSets;
             for (int i = 0; i < sets.Count; i++)
             {
                 ChallengeMissionSet set = sets[i];
-                UIMapButton worldButton = Add<UIMapButton>(ButtonObj(set.uniqueKey + "Button", worldsView, set.missionSetName.ToUpper()));
-                Set(worldButton, "viewName", set.missionViewName);
-                Set(worldButton, "setWorld", i);
+                foreach (Transform view in new[] { worldsView, worldView.view.transform })
+                {
+                    UIMapButton worldButton = Add<UIMapButton>(ButtonObj(set.uniqueKey + "Button", view, set.missionSetName.ToUpper()));
+                    Set(worldButton, "viewName", set.missionViewName);
+                    Set(worldButton, "setWorld", i);
+                }
 
                 UINode node = Scenes.Node(map.transform, set.missionViewName);
                 node.hideParent = true;

@@ -26,7 +26,8 @@ namespace GameHost
 
             BackButtonManager back = uiRoot.GetComponentInChildren<BackButtonManager>();
             if (back == null) back = Add<BackButtonManager>(uiRoot.gameObject);
-            Add<UIMapBackButton>(Obj("MapBackButton", uiRoot));
+            // The device's back key clicks it.
+            Add<UIMapBackButton>(Obj("MapBackButton", uiRoot, typeof(OnClickOnBackButton)));
             Set(MapButton("PreviousViewButton", uiRoot, main.name, back), "goBack", true);
 
             // The hub: the menu button opens the row of buttons, each one goes to a node and closes it.

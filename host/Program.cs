@@ -26,7 +26,7 @@ namespace GameHost
             return 0;
         }
 
-        /// <summary>Runs one command: wait SECONDS, click NAME, show, quit.</summary>
+        /// <summary>Runs one command: wait SECONDS, click NAME [N], back, show, quit.</summary>
         public static void Command(string line, TextWriter output)
         {
             if (line.Length == 0 || line.StartsWith("#")) return;
@@ -47,6 +47,13 @@ namespace GameHost
                     if (!clicked) output.WriteLine("click: no active object named " + arg);
                     Frames.Frame(1f / 30f);
                     break;
+                case "back":
+                    // The device's back key: Escape down for one frame, then up.
+                    Frames.OnMainThread(() => EngineLoop.SetKey(KeyCode.Escape, true));
+                    Frames.Frame(1f / 30f);
+                    Frames.OnMainThread(() => EngineLoop.SetKey(KeyCode.Escape, false));
+                    Frames.Frame(1f / 30f);
+                    break;
                 case "show":
                     output.Write(Show());
                     break;
@@ -56,7 +63,7 @@ namespace GameHost
                 default:
                     if (MissionSceneBuilder.Command(verb, arg, output)) break;
                     if (SettingsScene.Command(verb, output)) break;
-                    output.WriteLine("commands: wait SECONDS | click NAME | show | quit");
+                    output.WriteLine("commands: wait SECONDS | click NAME [N] | back | show | quit");
                     break;
             }
         }

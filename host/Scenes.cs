@@ -150,7 +150,7 @@ namespace GameHost
             Add<MainMenuLogic>(ui).skillLevelLabel = Label("SkillLevel", ui.transform, "");
             Add<BackButtonManager>(ui);
 
-            GameObject topBar = Obj("TopBar", ui.transform);
+            GameObject topBar = Obj("TopBar", ui.transform, typeof(TopBarAlpha));
             Currency(topBar.transform, "SoftCurrency", true);
             Currency(topBar.transform, "HardCurrency", false);
 

@@ -42,9 +42,13 @@ namespace GameHost
                     else output.WriteLine("wait: seconds expected");
                     break;
                 case "click":
+                    // click NAME N: the N-th active object of that name.
+                    int last = arg.LastIndexOf(' '), n = 1;
+                    string name = last > 0 && int.TryParse(arg.Substring(last + 1), out n) ? arg.Substring(0, last) : arg;
+                    if (name == arg) n = 1;
                     bool clicked = false;
-                    Frames.OnMainThread(() => clicked = Click(arg));
-                    if (!clicked) output.WriteLine("click: no active object named " + arg);
+                    Frames.OnMainThread(() => clicked = Click(name, n));
+                    if (!clicked) output.WriteLine(FindActive(name, n) == null ? "click: no active object named " + arg : "click: " + arg + " has its collider disabled");
                     Frames.Frame(1f / 30f);
                     break;
                 case "back":
@@ -69,10 +73,12 @@ namespace GameHost
         }
 
         /// <summary>NGUI's click on the named active object: its OnClick handlers, as UICamera sends them.</summary>
-        public static bool Click(string name)
+        public static bool Click(string name, int n = 1)
         {
-            GameObject go = FindActive(name);
-            if (go == null) return false;
+            GameObject go = FindActive(name, n);
+            // NGUI's raycast reaches enabled colliders only: an object whose collider is disabled takes no click.
+            Collider collider = go != null ? go.GetComponent<Collider>() : null;
+            if (go == null || (collider != null && !collider.enabled)) return false;
             UICamera.Notify(go, "OnClick", null);
             // A uGUI button: the EventSystem's click runs its onClick listeners.
             UnityEngine.UI.Button button = go.GetComponent<UnityEngine.UI.Button>();
@@ -84,13 +90,13 @@ namespace GameHost
             return true;
         }
 
-        /// <summary>An active object by name (or path): the active scene's first, then those kept across loads.</summary>
-        public static GameObject FindActive(string name)
+        /// <summary>An active object by name (or path): the active scene's first, then those kept across loads; or the n-th active one of that name.</summary>
+        public static GameObject FindActive(string name, int n = 1)
         {
-            GameObject go = GameObject.Find(name);
+            GameObject go = n == 1 ? GameObject.Find(name) : null;
             if (go != null) return go;
             foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
-                if (t.name == name && t.gameObject.activeInHierarchy) return t.gameObject;
+                if (t.name == name && t.gameObject.activeInHierarchy && --n == 0) return t.gameObject;
             return null;
         }
 

@@ -115,6 +115,11 @@ namespace Game.Tests
                 Assert.Equal(ControlsType.SWIPE, UserPreferences.currentControlsType);
                 Assert.True(Active("SwipeOn") && Active("GyroOff"));
                 Assert.False(Find<BoxCollider>("GyroOff").enabled);
+                // NGUI sends no click through a disabled collider: gyro stays unchosen.
+                bool clicked = true;
+                Frames.OnMainThread(() => clicked = Program.Click("GyroOff"));
+                Assert.False(clicked);
+                Assert.Equal(ControlsType.SWIPE, UserPreferences.currentControlsType);
                 run.Quit();
 
                 StartInMenu(run.DataDir);

@@ -100,13 +100,13 @@ namespace GameHost
             return null;
         }
 
-        /// <summary>The active scene, its active objects as a tree, every active label's text and every active bar's value.</summary>
+        /// <summary>The active scene, its active objects as a tree, every active label's text (NGUI's and uGUI's) and every active bar's value.</summary>
         public static string Show()
         {
             StringBuilder sb = new StringBuilder();
             Scene scene = SceneManager.GetActiveScene();
             sb.Append("scene: ").Append(scene.name).Append('\n');
-            List<UILabel> labels = new List<UILabel>();
+            List<Component> labels = new List<Component>();
             foreach (GameObject root in scene.GetRootGameObjects()) Tree(root.transform, 1, sb, labels);
             List<GameObject> kept = new List<GameObject>();
             foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
@@ -117,7 +117,8 @@ namespace GameHost
                 foreach (GameObject root in kept) Tree(root.transform, 1, sb, labels);
             }
             sb.Append("labels:\n");
-            foreach (UILabel l in labels) sb.Append("  ").Append(l.name).Append(": ").Append(l.text).Append('\n');
+            foreach (Component l in labels)
+                sb.Append("  ").Append(l.name).Append(": ").Append(l is UILabel ? ((UILabel)l).text : ((UnityEngine.UI.Text)l).text).Append('\n');
             sb.Append("bars:\n");
             foreach (UIProgressBar b in UnityEngine.Object.FindObjectsOfType<UIProgressBar>())
                 sb.Append("  ").Append(b.transform.parent != null ? b.transform.parent.name + "/" : "").Append(b.name).Append(": ")
@@ -125,11 +126,12 @@ namespace GameHost
             return sb.ToString();
         }
 
-        private static void Tree(Transform t, int depth, StringBuilder sb, List<UILabel> labels)
+        private static void Tree(Transform t, int depth, StringBuilder sb, List<Component> labels)
         {
             if (!t.gameObject.activeInHierarchy) return;
             sb.Append(' ', depth * 2).Append(t.name).Append('\n');
             foreach (UILabel l in t.GetComponents<UILabel>()) if (l.enabled) labels.Add(l);
+            foreach (UnityEngine.UI.Text l in t.GetComponents<UnityEngine.UI.Text>()) if (l.enabled) labels.Add(l);
             foreach (Transform c in t) Tree(c, depth + 1, sb, labels);
         }
     }

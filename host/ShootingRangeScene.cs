@@ -50,8 +50,8 @@ namespace GameHost
             // As the screen is laid out: each button and label inside the panel that shows it.
             string[][] inside =
             {
-                new[] { "playButtonEnabler", "playButton" },
                 new[] { "playButton", "playButtonName" },
+                new[] { "playButtonEnabler", "playButton" },
                 new[] { "addFriendButtonEnabler", "addFriendButton" },
                 new[] { "notSignedInPanelEnabler", "connectToFacebookButton" },
                 new[] { "inviteFriendsPanelEnabler", "inviteFriendsButton", "noInviteButton" },

@@ -23,7 +23,6 @@ namespace GameHost
 
         public static void Build(Transform uiRoot, UIMap map)
         {
-            KeepDailyTaskManager();
             MakeAtlas();
             RegisterPopups();
             Transform main = map.transform.Find(UIMapScreens.mainScreen.ToString()).GetComponent<UINode>().view.transform;
@@ -53,20 +52,6 @@ namespace GameHost
                 views.Add(view);
             }
             Set(Add<NotificationMarkersController>(go), "notificationViews", views);
-        }
-
-        /// <summary>
-        /// The daily tasks must go on counting in the menu and the missions: when the manager the
-        /// splash scene held went with it, one is kept across loads from here (its Start makes it
-        /// the instance).
-        /// </summary>
-        private static void KeepDailyTaskManager()
-        {
-            if (DailyTaskManager.Instance != null) return;
-            GameObject go = Root("DailyTaskManager");
-            Object.DontDestroyOnLoad(go);
-            Add<DailyTaskManager>(go);
-            Activate(go);
         }
 
         // ---------------- small builders ----------------

@@ -91,6 +91,8 @@ namespace GameHost
             // PersistentAssets keeps itself only through the object it sits on (PersistentObject's DontDestroyOnLoad).
             GameObject persistent = Root("PersistentObject", typeof(PersistentObject));
             PersistentAssets assets = Add<PersistentAssets>(persistent);
+            // The daily tasks count in the menu and the missions: their manager goes with this object.
+            Add<DailyTaskManager>(Obj("DailyTaskManager", persistent.transform));
             assets.ranks = Data.ranks;
             assets.allWorldsMissions = Data.worlds;
             PopupLoader popups = Add<PopupLoader>(Root("PopupLoader"));
@@ -127,7 +129,6 @@ namespace GameHost
             PrefsUpdater prefs = Add<PrefsUpdater>(Obj("PrefsUpdater", managers.transform));
             prefs.harbor = Data.worlds.missionSets[0];
             prefs.metro = Data.worlds.missionSets[1];
-            Add<DailyTaskManager>(Obj("DailyTaskManager", managers.transform));
 
             Activate(ui, synchro, managers);
         }

@@ -93,6 +93,8 @@ namespace GameHost
             PersistentAssets assets = Add<PersistentAssets>(persistent);
             // The daily tasks count in the menu and the missions: their manager goes with this object.
             Add<DailyTaskManager>(Obj("DailyTaskManager", persistent.transform));
+            // Local notifications are scheduled whenever the app goes to the background, in the menu or a mission.
+            Add<NotificationsManager>(Obj("NotificationsManager", persistent.transform));
             assets.ranks = Data.ranks;
             assets.allWorldsMissions = Data.worlds;
             PopupLoader popups = Add<PopupLoader>(Root("PopupLoader"));

@@ -7,7 +7,7 @@ namespace GameHost
     /// <summary>
     /// Settings (job 26), localization (job 28) and local notifications (job 29) as the scenes hold
     /// them: the LocalizationManager that loads the shipped translations, and in the main menu the
-    /// menu music object, the notifications manager, and a settings panel opened by a toggle button
+    /// menu music object and a settings panel opened by a toggle button
     /// (sound, music, controls, swipe sensitivity, language, the credits' developer combo); in
     /// missions the gyroscope notice; the host's pause/resume commands.
     /// </summary>
@@ -46,8 +46,6 @@ namespace GameHost
             source.playOnAwake = true;
             source.loop = true;
             Add<SoundMuteSettings>(music);
-
-            Add<NotificationsManager>(Obj("NotificationsManager", uiRoot));
 
             LocalizationManager localization = Add<LocalizationManager>(Obj("LocalizationManager", uiRoot, typeof(UILabel)));
 

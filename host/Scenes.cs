@@ -95,6 +95,8 @@ namespace GameHost
             Add<DailyTaskManager>(Obj("DailyTaskManager", persistent.transform));
             // Local notifications are scheduled whenever the app goes to the background, in the menu or a mission.
             Add<NotificationsManager>(Obj("NotificationsManager", persistent.transform));
+            // Notes an app update (a new bundle version code) for the splash's PrefsUpdater.
+            Add<Initialization>(Obj("Initialization", persistent.transform));
             assets.ranks = Data.ranks;
             assets.allWorldsMissions = Data.worlds;
             PopupLoader popups = Add<PopupLoader>(Root("PopupLoader"));

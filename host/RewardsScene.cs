@@ -251,6 +251,7 @@ namespace GameHost
             new[] { AchievementManager.AchievementKeys.tutorialCompleted },
             new[] { AchievementManager.AchievementKeys.harbourCompleted },
             new[] { AchievementManager.AchievementKeys.metroCompleted },
+            new[] { AchievementManager.AchievementKeys.firstSpecialOpsCompleted },
         };
 
         private static void Achievements(UIMap map, Transform main)

@@ -184,7 +184,10 @@ namespace GameHost
                 foreach (ChallengeMission m in set.GetAllMissions())
                     MissionButton(node.view.transform, set.uniqueKey + "_" + m.name, m.name, briefing, m, set, m.MissionArray, false);
                 if (i == 0)
+                {
                     MissionButton(node.view.transform, TrialButton, "WEAPON TRIAL", briefing, TrialMission, set, new List<ChallengeMission> { TrialMission }, true);
+                    TrialCountdown(node.view.transform.Find(TrialButton).gameObject);
+                }
             }
         }
 
@@ -200,6 +203,18 @@ namespace GameHost
             UIButton button = Add<UIButton>(go);
             Label("Label", go.transform, caption);
             button.onClick.Add(new EventDelegate(() => briefing.Show(mission, set, list, disableArrows, false)));
+        }
+
+        /// <summary>The weapon trial's countdown (ChallengeButton): the icon greyed and the timer shown while the next trial waits.</summary>
+        private static UILabel TrialCountdown(GameObject go)
+        {
+            ChallengeButton countdown = Add<ChallengeButton>(go);
+            countdown.trialIcon = Icon("TrialIcon", go.transform).GetComponent<UISprite>();
+            countdown.trialIcon.atlas = Resources.Load<GameObject>("Atlases/MenuAtlas").GetComponent<UIAtlas>();
+            GameObject panel = Obj("TrialTimerPanel", go.transform, typeof(UIWidget));
+            countdown.timerPanel = Add<AlphaIntro>(panel);
+            countdown.timer = Label(go.name + "Timer", panel.transform, "");
+            return countdown.timer;
         }
 
         private static GameObject Icon(string name, Transform parent)
@@ -241,6 +256,7 @@ namespace GameHost
             slot.progress = bar;
             slot.rewardCounter = Text("RewardCounter", slot.transform);
             slot.playOnlyButton = ButtonObj(StartButton, go.transform, "PLAY");
+            slot.weaponTrialTimer = TrialCountdown(Obj("WeaponTrialCountdown", slot.transform));
             Widgets(slot);
 
             BriefingPanel panel = Add<BriefingPanel>(go);

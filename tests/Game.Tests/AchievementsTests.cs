@@ -31,6 +31,7 @@ namespace Game.Tests
         [Theory]
         [InlineData(AchievementManager.AchievementKeys.tutorialCompleted, "Achievement3", 200, 0)]
         [InlineData(AchievementManager.AchievementKeys.harbourCompleted, "Achievement4", 0, 5)]
+        [InlineData(AchievementManager.AchievementKeys.firstSpecialOpsCompleted, "Achievement6", 300, 0)]
         public void AnUnlockReachesPlayGamesAndItsRewardIsClaimedOnce(AchievementManager.AchievementKeys key, string view, int coins, int eagles)
         {
             Isolated.Run(() =>

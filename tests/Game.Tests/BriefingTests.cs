@@ -78,6 +78,22 @@ namespace Game.Tests
 
         private static string NameOf(string key) { return Scenes.Data.weapons.Find(w => w.itemKey == key).LocalizedName; }
 
+        /// <summary>While the next trial waits, its map button and its card count the time down.</summary>
+        [Fact]
+        public void WhileTheNextTrialWaitsItsButtonAndCardCountDown()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                PersistentData.SetLong(WeaponTrialMissionTimer.LOCAL_TIMESTAMP_KEY, DailyChallengeController.localTime + 125, true);
+                run.Click("PlayButton");
+                run.Click("harborButton");
+                Assert.Matches("^02:0[0-5]$", MenuPlay.Text(MissionMapScene.TrialButton + "Timer"));
+                run.Click(MissionMapScene.TrialButton);
+                Assert.Matches("^02:0[0-5]$", MenuPlay.Text("WeaponTrialCountdownTimer"));
+            });
+        }
+
         /// <summary>The weapon trial from the map once its timer has run out (the saved unlock moment is past).</summary>
         private static GameRun LaunchTrial(float hardCurrency)
         {

@@ -69,9 +69,12 @@ namespace Game.Tests
                 Assert.Equal("overview,overviewStats", Shown());
                 Type("click MapBackButton");
                 Assert.Equal("overview", Shown());
-                Type("click MapBackButton");
+                // The device's back key goes back too, and closes an open hub.
+                Type("back");
                 Assert.Equal("mainScreen", Shown());
                 Assert.Equal("mainScreen", map.CurrentView);
+                Type("click MenuButton", "back", "wait 1.5");
+                Assert.Null(Program.FindActive("HubButtons"));
             });
         }
 

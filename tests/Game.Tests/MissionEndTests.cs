@@ -66,6 +66,7 @@ namespace Game.Tests
                 run.Click("NextButton");
                 run.Wait(3f);
                 Assert.Equal("MainMenu", GameRun.ActiveScene);
+                Assert.Equal("worldView", MonoSingleton<UIMap>.instance.CurrentView);
                 Assert.Null(MissionPlay.Popup<MissionSuccessPopup>());
                 Assert.Equal(coins + expected, UserPreferences.SoftCurrency);
 

@@ -108,5 +108,22 @@ namespace Game.Tests
                 run.Quit();
             });
         }
+
+        /// <summary>The first start after an app update grants the guns of the ranks the saved profile holds.</summary>
+        [Fact]
+        public void AfterAnAppUpdateTheGunOfTheRankHeldIsGranted()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = RewardsRun.StartInMenu();
+                WeaponItem gun = PersistentAssets.instance.ranks.GetGunReward(2);
+                UserPreferences.XpCount = 40;
+                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt(Initialization.BUNDLE_VERSION_CODE_KEY, CurrentBundleVersion.bundleVersionCode - 1);
+                run.Quit();
+                Assert.False(PersistentDataAccessors.ItemIsBought(gun));
+                RewardsRun.StartInMenu(run.DataDir);
+                Assert.True(PersistentDataAccessors.ItemIsBought(gun));
+            });
+        }
     }
 }

@@ -86,11 +86,18 @@ namespace Game.Tests
         {
             Isolated.Run(() =>
             {
-                SettingsTests.StartInMenu(open: false);
+                GameRun run = SettingsTests.StartInMenu(open: false);
                 DailyChallengeController.RefillEnergyToMax();
                 AndroidJavaObject.Recorded.Clear();
                 Frames.OnMainThread(() => EngineLoop.SetApplicationPaused(true));
                 Assert.Empty(Delays(Localization.Get("PushEnergy")));
+                Assert.NotEmpty(Calls(Schedule));
+
+                // Left from inside a mission, the same.
+                Frames.OnMainThread(() => EngineLoop.SetApplicationPaused(false));
+                MissionPlay.Launch(run, MissionPlay.Harbor.missions[0]);
+                AndroidJavaObject.Recorded.Clear();
+                Frames.OnMainThread(() => EngineLoop.SetApplicationPaused(true));
                 Assert.NotEmpty(Calls(Schedule));
 
                 // A player still in the tutorial gets none.

@@ -163,13 +163,19 @@ namespace GameHost
 
             Transform worlds = map.transform.Find(UIMapScreens.missionsSetSelection.ToString());
             Transform worldsView = worlds != null ? worlds.GetComponent<UINode>().view.transform : map.transform;
+            // The world view (where the arsenal's PLAY and a won mission's NEXT go) holds the world buttons too.
+            UINode worldView = Scenes.Node(map.transform, UIMapScreens.worldView.ToString());
+            worldView.trackHistory = true;
             List<ChallengeMissionSet> sets = Scenes.Data.worlds.missionSets;
             for (int i = 0; i < sets.Count; i++)
             {
                 ChallengeMissionSet set = sets[i];
-                UIMapButton worldButton = Add<UIMapButton>(ButtonObj(set.uniqueKey + "Button", worldsView, set.missionSetName.ToUpper()));
-                Set(worldButton, "viewName", set.missionViewName);
-                Set(worldButton, "setWorld", i);
+                foreach (Transform view in new[] { worldsView, worldView.view.transform })
+                {
+                    UIMapButton worldButton = Add<UIMapButton>(ButtonObj(set.uniqueKey + "Button", view, set.missionSetName.ToUpper()));
+                    Set(worldButton, "viewName", set.missionViewName);
+                    Set(worldButton, "setWorld", i);
+                }
 
                 UINode node = Scenes.Node(map.transform, set.missionViewName);
                 node.hideParent = true;
@@ -178,7 +184,10 @@ namespace GameHost
                 foreach (ChallengeMission m in set.GetAllMissions())
                     MissionButton(node.view.transform, set.uniqueKey + "_" + m.name, m.name, briefing, m, set, m.MissionArray, false);
                 if (i == 0)
+                {
                     MissionButton(node.view.transform, TrialButton, "WEAPON TRIAL", briefing, TrialMission, set, new List<ChallengeMission> { TrialMission }, true);
+                    TrialCountdown(node.view.transform.Find(TrialButton).gameObject);
+                }
             }
         }
 
@@ -194,6 +203,18 @@ namespace GameHost
             UIButton button = Add<UIButton>(go);
             Label("Label", go.transform, caption);
             button.onClick.Add(new EventDelegate(() => briefing.Show(mission, set, list, disableArrows, false)));
+        }
+
+        /// <summary>The weapon trial's countdown (ChallengeButton): the icon greyed and the timer shown while the next trial waits.</summary>
+        private static UILabel TrialCountdown(GameObject go)
+        {
+            ChallengeButton countdown = Add<ChallengeButton>(go);
+            countdown.trialIcon = Icon("TrialIcon", go.transform).GetComponent<UISprite>();
+            countdown.trialIcon.atlas = Resources.Load<GameObject>("Atlases/MenuAtlas").GetComponent<UIAtlas>();
+            GameObject panel = Obj("TrialTimerPanel", go.transform, typeof(UIWidget));
+            countdown.timerPanel = Add<AlphaIntro>(panel);
+            countdown.timer = Label(go.name + "Timer", panel.transform, "");
+            return countdown.timer;
         }
 
         private static GameObject Icon(string name, Transform parent)
@@ -235,6 +256,7 @@ namespace GameHost
             slot.progress = bar;
             slot.rewardCounter = Text("RewardCounter", slot.transform);
             slot.playOnlyButton = ButtonObj(StartButton, go.transform, "PLAY");
+            slot.weaponTrialTimer = TrialCountdown(Obj("WeaponTrialCountdown", slot.transform));
             Widgets(slot);
 
             BriefingPanel panel = Add<BriefingPanel>(go);

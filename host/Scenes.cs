@@ -91,6 +91,12 @@ namespace GameHost
             // PersistentAssets keeps itself only through the object it sits on (PersistentObject's DontDestroyOnLoad).
             GameObject persistent = Root("PersistentObject", typeof(PersistentObject));
             PersistentAssets assets = Add<PersistentAssets>(persistent);
+            // The daily tasks count in the menu and the missions: their manager goes with this object.
+            Add<DailyTaskManager>(Obj("DailyTaskManager", persistent.transform));
+            // Local notifications are scheduled whenever the app goes to the background, in the menu or a mission.
+            Add<NotificationsManager>(Obj("NotificationsManager", persistent.transform));
+            // Notes an app update (a new bundle version code) for the splash's PrefsUpdater.
+            Add<Initialization>(Obj("Initialization", persistent.transform));
             assets.ranks = Data.ranks;
             assets.allWorldsMissions = Data.worlds;
             PopupLoader popups = Add<PopupLoader>(Root("PopupLoader"));
@@ -127,7 +133,6 @@ namespace GameHost
             PrefsUpdater prefs = Add<PrefsUpdater>(Obj("PrefsUpdater", managers.transform));
             prefs.harbor = Data.worlds.missionSets[0];
             prefs.metro = Data.worlds.missionSets[1];
-            Add<DailyTaskManager>(Obj("DailyTaskManager", managers.transform));
             StoreScene.BuildSplash();
 
             Activate(ui, synchro, managers);
@@ -151,7 +156,7 @@ namespace GameHost
             Add<MainMenuLogic>(ui).skillLevelLabel = Label("SkillLevel", ui.transform, "");
             Add<BackButtonManager>(ui);
 
-            GameObject topBar = Obj("TopBar", ui.transform);
+            GameObject topBar = Obj("TopBar", ui.transform, typeof(TopBarAlpha));
             Currency(topBar.transform, "SoftCurrency", true);
             Currency(topBar.transform, "HardCurrency", false);
 

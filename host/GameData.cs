@@ -117,6 +117,7 @@ namespace GameHost
                 List<ChallengeMission> spec = new List<ChallengeMission> { Mission("Missions/" + w + "/specop0", scene, "spec0", 3, 20, 300, 5) };   // all five of the level's enemies
                 List<ChallengeMission> boss = new List<ChallengeMission> { Mission("Missions/" + w + "/boss", scene, "boss", 4, 40, 600, 1) };
                 List<ChallengeMission> survival = new List<ChallengeMission> { Mission("Missions/" + w + "/survival", scene, "survival", 2, 15, 200, 20) };
+                List<ChallengeMission> sniper = new List<ChallengeMission> { Mission("Missions/" + w + "/sniper0", scene, "sniper0", 3, 20, 300, 4) };
                 ChallengeMissionSet prev = previous;
                 ChallengeMissionSet set = Asset<ChallengeMissionSet>("Missions/" + w + "/" + w + "Set", s =>
                 {
@@ -133,6 +134,7 @@ namespace GameHost
                     s.specOps.AddRange(spec);
                     s.boss.AddRange(boss);
                     s.survival.AddRange(survival);
+                    s.sniper.AddRange(sniper);
                     s.IsBundled = false;
                 });
                 if (previous != null) previous.nextMissionSet = set;

@@ -217,6 +217,10 @@ namespace GameHost
             Set(screen, "_quitBtn", FailedButton<GameButtonBackToMainMenu>(screen, "_quitBtn", "QuitButton", "QUIT"));
             Set(screen, "_upgradeBtn", FailedButton<SwitchSceneMapButton>(screen, "_upgradeBtn", "UpgradeButton", "UPGRADE"));
             Set(screen, "_retryBtn", FailedButton<RestartLevelButton>(screen, "_retryBtn", "RetryButton", "RETRY"));
+            // The kills' coins and the completion, counted up and filled on the screen's events.
+            Count(Label("FailedCoins", go.transform, "0"), "MissionFailed.CountCoins", "");
+            Count(Label("FailedPercentage", go.transform, "0"), "MissionFailed.CountProcent", "%");
+            Add<FillSpriteOverTime>(Obj("FailedCompletionFill", go.transform, typeof(UISprite))).eventName = "MissionFailed.Fill";
             ClipEvents clip = go.AddComponent<ClipEvents>();
             clip.times = new[] { 0f, 1f };
             clip.functions = new[] { "MissionFailedAnimStarted", "MissionFailedAnimFinish" };
@@ -294,19 +298,15 @@ namespace GameHost
                 shop.currentQuantity = Label("Count_" + item.itemKey, row.transform, "");
                 shop.buyButton = Tap(row.transform, "Buy_" + item.itemKey, "BUY");
                 GameObject entry = Obj("Use_" + item.itemKey, row.transform);
-                UIButton ub = Add<UIButton>(entry);
                 Label("Label", entry.transform, item.gearName);
-                // As BoostItemDisplay.UseItem does for the boosts: an owned item is used, with none
-                // owned the click is the row's buy button.
-                EventDelegate.Add(ub.onClick, () =>
-                {
-                    if (EquipmentManager.Instance.GetInventoryItemCount(it) <= 0) { shop.buyButton.ClickButton(); return; }
-                    b.UsePowerup(it);
-                    picker.SetActive(false);
-                });
+                // The use button's onClick: the scene's event delegate PowerupButton.UsePowerup(item).
+                EventDelegate.Add(Add<UIButton>(entry).onClick, () => b.UsePowerup(it));
             }
-            GameObject close = Obj("ClosePicker", picker.transform);
-            EventDelegate.Add(Add<UIButton>(close).onClick, () => picker.SetActive(false));
+            // The picker closes on the use's event.
+            EnableOnEvent close = Add<EnableOnEvent>(go);
+            close.target = picker;
+            close.eventName = "BoostButtonClicked";
+            EventDelegate.Add(Add<UIButton>(Obj("ClosePicker", picker.transform)).onClick, () => picker.SetActive(false));
         }
 
         /// <summary>
@@ -326,6 +326,11 @@ namespace GameHost
             reminder.showEventName = "ShowGrenadeReminder";
             reminder.hideEventName = "HideGrenadeReminder";
             Set(Add<GrenadeReminderListener>(grenade), "_GrenadeBoostReminder", reminder);
+            // The highlight it puts over the grenade button while it shows.
+            GameObject highlight = Obj("GrenadeHighlight", grenade.transform, typeof(UISprite));
+            highlight.SetActive(false);
+            Set(reminder, "_HighlightingItem", highlight.GetComponent<UISprite>());
+            Set(reminder, "_ItemToBeHighlighted", go.transform.parent.GetComponentInChildren<BoostItemDisplay>(true).grenadesRadial);
         }
 
         /// <summary>

@@ -45,7 +45,14 @@ namespace GameHost
             ChallengeMission survival = harbor.survival[0];
             TrialMission = Asset<ChallengeMission>("Missions/harbor/weaponTrial", m =>
             {
-                m.missionScene = survival.missionScene;
+                // The survival's level, with a task the level's own five enemies meet.
+                m.missionScene = Asset<MissionScene>("Missions/harbor/weaponTrialScene", s =>
+                {
+                    s.missionName = "weaponTrial";
+                    s.sceneName = survival.SceneName;
+                    s.checkpointName = "trial";
+                    s.mainTask = Asset<TaskKill>("Missions/harbor/weaponTrialTask", t => { t.amount = 5; t.header = "kill"; t.description = "Kill {amount} enemies"; t.finishImmediately = true; });
+                });
                 m.energyRequired = 0;
                 m.xpReward = 10;
                 m.globalBalance = survival.globalBalance;
@@ -57,6 +64,14 @@ namespace GameHost
 
             StoryMission = harbor.specOps[0];
             StoryMission.useStoryBriefing = true;
+        }
+
+        /// <summary>The ChallengeBalance a scene holds: the weapons whose trial is followed by their offer.</summary>
+        public static GameObject Balance()
+        {
+            ChallengeBalance b = Add<ChallengeBalance>(Root("ChallengeBalance"));
+            foreach (string key in TrialWeapons) b.survivalWeapons.Add(Scenes.Data.weapons.Find(w => w.itemKey == key));
+            return b.gameObject;
         }
 
         private static AnimationClip Clip(string name)

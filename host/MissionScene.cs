@@ -498,11 +498,13 @@ namespace GameHost
                 Asset<EnemyCommandDelay>("", d => d.duration = ShootingStop)));
         }
 
-        /// <summary>A melee path: appear at from, walk up to the player at to, taunt, attack.</summary>
+        /// <summary>A melee path: appear at from (sending the grenade reminder's event), walk up to the player at to, taunt, attack.</summary>
         private static EnemyPath MeleePathAt(Transform parent, string name, Vector3 from, Vector3 to)
         {
-            return PathAt(parent, name, from, to, Command(name + "_attack", Asset<EnemyCommandStand>(""), Asset<EnemyCommandTaunt>(""),
+            EnemyPath path = PathAt(parent, name, from, to, Command(name + "_attack", Asset<EnemyCommandStand>(""), Asset<EnemyCommandTaunt>(""),
                 Asset<EnemyCommandMeleeAttack>("")));
+            path._points[0].command._commands.Insert(0, Asset<EnemyCommandEvent>("", e => e.eventName = "ShowGrenadeReminder"));
+            return path;
         }
 
         /// <summary>A path of two waypoints: walk from from to to, then run the stop's commands.</summary>
@@ -564,12 +566,23 @@ namespace GameHost
             ZoomSliderAt(hud.transform);
             Add<UseKnifeButton>(Button(KnifeButton, hud.transform)).weapon = Player.GetComponent<PlayerWeapon>();
             Add<SwipeAreaButton>(Button(SwipeArea, hud.transform)).CameraControllerOwner = Player;
+            // The headshot ribbons, each shown for a moment on the event HeadshotRibbons sends.
+            GameObject ribbons = Obj("HeadshotRibbons", hud.transform);
+            Add<BadassMessages>(ribbons).events = new[] { Ribbon(ribbons.transform, "Basic", "HEADSHOT", 1),
+                Ribbon(ribbons.transform, "Good", "HEADSHOT STREAK", 2), Ribbon(ribbons.transform, "Awesome", "DOMINATING", 3) };
 
             GameObject failed = Obj("MissionFailedScreen", ui.transform);
             failed.SetActive(false);
             Widgets(Add<MissionFailedScreen>(failed));
             Managers.GetComponent<PlayerManager>().missionFailedScreen = failed.GetComponent<MissionFailedScreen>();
             return ui;
+        }
+
+        private static BadassMessages.MessageLink Ribbon(Transform parent, string kind, string text, int priority)
+        {
+            UILabel label = Label("HeadshotRibbon" + kind, parent, text);
+            label.gameObject.SetActive(false);
+            return new BadassMessages.MessageLink { sprite = label, eventName = "ShowHeadshotRibbon" + kind, priority = priority, showAdditionalTime = 1f };
         }
 
         /// <summary>

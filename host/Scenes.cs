@@ -102,6 +102,7 @@ namespace GameHost
                 Root("BundleDownloadManager", typeof(BundleDownloadManager)),
                 persistent,
                 Set(Add<EquipmentManager>(Root("EquipmentManager")), "allGearsCollection", Data.gears).gameObject,
+                MissionMapScene.Balance(),
                 popups.gameObject,
             };
         }

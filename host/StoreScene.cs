@@ -91,6 +91,10 @@ namespace GameHost
                 Product(M60PackId, "m60 pack", PMPurchaseController.TabType.Weapons, button, false, Pack(0, 80, "", "icon_m60", m60)),
                 Product(SupplyPackId, "supplies", PMPurchaseController.TabType.Boosts, button, true, Pack(2000, 20, "SUPPLY CRATE", "supplies")),
             };
+            // The boosts' packs, five of one boost each, named "5X " and the boost's key as the purchase popup picks them.
+            foreach (GearItem boost in new GearItem[] { MissionEndScene.Items.medkit, MissionEndScene.Items.grenade, MissionEndScene.Items.adrenaline })
+                products.Add(Product(EquipmentManager.INAPP_PREFIX + boost.itemKey + "pack", boost.itemKey + " pack", PMPurchaseController.TabType.Boosts, button, true,
+                    Pack(0, 0, "5X " + boost.itemKey.ToUpper(), "supplies", boost, boost, boost, boost, boost)));
             Set(controller, "products", products);
             Activate(root);
         }

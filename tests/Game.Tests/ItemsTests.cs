@@ -155,8 +155,8 @@ namespace Game.Tests
                 Assert.Equal("2", Count("Price_die_hard"));
                 Assert.Equal("0", Count("Count_die_hard"));
 
-                // None owned, 3 eagles: the use click offers the item; confirmed, one is bought for its price of 2.
-                run.Click("Use_die_hard");
+                // None owned, 3 eagles: the buy click offers the item; confirmed, one is bought for its price of 2.
+                run.Click("Buy_die_hard");
                 run.Wait(1f);
                 run.Click("confirmButton");
                 run.Wait(1f);

@@ -132,6 +132,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AWonTrialEndsWithTheOfferOfItsWeapon()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = LaunchTrial(0f);
+                UserPreferences.XpCount = 12;   // no rank-up popups before the offer
+                run.Click("TrialPlayButton");
+                run.Wait(2f);
+                MissionEndTests.KillEnemies(run, 5, false);
+                run.Wait(15f);
+                Assert.NotNull(MissionPlay.Popup<MissionSuccessPopup>());
+                SpecialOfferPopup offer = MissionPlay.Popup<SpecialOfferPopup>();
+                Assert.True(offer != null && offer.gameObject.activeInHierarchy);
+            });
+        }
+
+        [Fact]
         public void TheDrawFollowsTheWeightsAndNeverRepeatsTheLastWeapon()
         {
             Isolated.Run(() =>

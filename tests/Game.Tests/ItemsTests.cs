@@ -38,7 +38,7 @@ namespace Game.Tests
                 Assert.Equal(1, EquipmentManager.Instance.GetInventoryItemCount(MissionEndScene.Items.medkit));
                 Assert.Equal("1", Count("MedkitsCount"));
 
-                // None owned: the game holds and the store offers the eagles it lacks; closed, nothing is bought.
+                // None owned: the game holds and the store offers the adrenaline's pack; closed, nothing is bought.
                 float eagles = UserPreferences.HardCurrency;
                 run.Click("AdrenalineButton");
                 Assert.True(PlayerManager.instance.paused);
@@ -46,6 +46,7 @@ namespace Game.Tests
                 PurchasePopup store = MissionPlay.Popup<PurchasePopup>();
                 Assert.NotNull(store);
                 Assert.True(store.gameObject.activeInHierarchy);
+                Assert.Equal("5X ADRENALINE", Count("titleLabel"));
                 run.Click("PurchaseExitButton");
                 run.Wait(0.5f);
                 Assert.False(PlayerManager.instance.paused);
@@ -116,6 +117,24 @@ namespace Game.Tests
                 health.TakeDamage(2f, Vector3.zero);                         // 3 left
                 Assert.True(reminder.GetBool("ShowReminder"));
                 Assert.Equal(1, Galnovia.PersistentData.GetInt("MedkitReminderShowCountKey"));
+            });
+        }
+
+        [Fact]
+        public void TheBruteComingOnShowsTheGrenadeReminderWithAFreeGrenadeUntilOneIsThrown()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MissionPlay.Start(0, 2, () => MissionPlay.Harbor.CurrentPrimary = 2);
+                Assert.Equal("0", Count("GrenadesCount"));
+                MissionEndTests.KillEnemies(run, 4, true);
+                run.Wait(2f);
+                Assert.True(Program.FindActive("GrenadeReminder").GetComponent<Animator>().GetBool("ShowReminder"));
+                Assert.NotNull(Program.FindActive("GrenadeHighlight"));
+                Assert.Equal("1", Count("GrenadesCount"));
+                run.Click("GrenadeButton");
+                run.Wait(1f);
+                Assert.Null(Program.FindActive("GrenadeHighlight"));
             });
         }
 

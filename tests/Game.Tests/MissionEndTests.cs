@@ -155,6 +155,8 @@ namespace Game.Tests
                 int reward = 2 * MissionPlay.Metro.rewardForKillsInMissions + 2 * DailyChallengeController.headshotBonus;
                 Assert.Equal(coins + reward, UserPreferences.SoftCurrency);
                 Assert.True(Program.FindActive("QuitButton").GetComponent<BoxCollider>().enabled);
+                run.Wait(1f);
+                Assert.Equal(reward.ToString(), Program.FindActive("FailedCoins").GetComponent<UILabel>().text);  // counted up on the screen
                 Assert.False(mission.Finished);
                 Assert.False(mission.HasStarComplete);
 

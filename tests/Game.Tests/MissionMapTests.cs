@@ -106,6 +106,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASniperMissionWithNoSniperRifleInEitherSlotAsksForOne()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                PersistentData.SetInt("ak-47", 1, true);
+                PersistentDataAccessors.EquipItemToSlot("pistol", "ak-47");
+                PersistentData.SetInt("ssg08", 0, true);   // none owned either
+                MenuPlay.OpenMission(run, "harbor_sniper0");
+                run.Click(MissionMapScene.StartButton);
+                run.Wait(0.5f);
+                Assert.True(MenuPlay.Active("SniperRequiredPanel"));
+                Assert.Equal("MK11", MenuPlay.Text("sniperRequiredWeaponName"));
+                Assert.Equal("MainMenu", GameRun.ActiveScene);
+            });
+        }
+
+        [Fact]
         public void TheCardShowsStarsAndEnergyAndTheArrowsWalkTheMissions()
         {
             Isolated.Run(() =>

@@ -156,6 +156,7 @@ namespace Game.Tests
                 int headshotKills = kills[0] ? 1 : 0;
                 Assert.Equal(headshotKills, ScoreManager.Instance.headshotKillCount);
                 Assert.Equal(headshotKills, ribbons);
+                Assert.Equal(headshotKills == 1, Program.FindActive("HeadshotRibbonBasic") != null);
                 Assert.True(heads > 0);
                 Assert.Equal(1, PlayerManager.instance.EnemiesLeftInCurrentWave);
                 int left = MissionTouch.Weapon.CurrentWeaponBulletsLeft;

@@ -132,7 +132,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AWonTrialEndsWithTheOfferOfItsWeapon()
+        public void AWonTrialAsksForTheOfferOfItsWeapon()
         {
             Isolated.Run(() =>
             {
@@ -143,6 +143,7 @@ namespace Game.Tests
                 MissionEndTests.KillEnemies(run, 5, false);
                 run.Wait(15f);
                 Assert.NotNull(MissionPlay.Popup<MissionSuccessPopup>());
+                // Loaded and shown after the summary (queued behind the success popup).
                 SpecialOfferPopup offer = MissionPlay.Popup<SpecialOfferPopup>();
                 Assert.True(offer != null && offer.gameObject.activeInHierarchy);
             });

@@ -303,10 +303,11 @@ namespace GameHost
                 EventDelegate.Add(Add<UIButton>(entry).onClick, () => b.UsePowerup(it));
             }
             // The picker closes on the use's event.
-            EnableOnEvent close = Add<EnableOnEvent>(go);
-            close.target = picker;
-            close.eventName = "BoostButtonClicked";
-            EventDelegate.Add(Add<UIButton>(Obj("ClosePicker", picker.transform)).onClick, () => picker.SetActive(false));
+            EnableOnEvent onUse = Add<EnableOnEvent>(go);
+            onUse.target = picker;
+            onUse.eventName = "BoostButtonClicked";
+            GameObject close = Obj("ClosePicker", picker.transform);
+            EventDelegate.Add(Add<UIButton>(close).onClick, () => picker.SetActive(false));
         }
 
         /// <summary>

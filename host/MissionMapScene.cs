@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEditor.Animations;
 using UnityEngine;
 using static GameHost.Unity;
 
@@ -31,6 +32,8 @@ namespace GameHost
         /// <summary>Weapons drawn by the weapon trial briefing, and their weights.</summary>
         public static readonly string[] TrialWeapons = { "ak-47", "m60", "mk11", "f2000" };
         public static readonly int[] TrialWeights = { 1, 3, 2, 4 };
+        /// <summary>The trial briefing's reroll clip: it draws the weapon halfway and frees the change button at its end.</summary>
+        public const float RerollLength = 0.5f;
 
         // ---------------- assets: popups and mission data ----------------
 
@@ -283,8 +286,10 @@ namespace GameHost
 
             GameObject trial = Obj("WeaponTrialBriefing", uiRoot.transform);
             trial.SetActive(false);
-            Add<Animator>(trial);
-            Add<RerollClip>(trial);
+            AnimatorController rc = Controller(Add<Animator>(trial), "", "NewWeapon");
+            AnimatorState idle = State(rc, "Idle"), reroll = State(rc, "Reroll", RerollLength, (0.25f, "SetRandomItem"), (RerollLength, "UnlockChangeWeaponButton"));
+            Go(idle, reroll, "NewWeapon");
+            Go(reroll, idle);
             InGameWeaponTrialBriefing b = Add<InGameWeaponTrialBriefing>(trial);
             foreach (string key in TrialWeapons)
                 b.survivalWeapons.Add(Scenes.Data.weapons.Find(w => w.itemKey == key));
@@ -300,51 +305,6 @@ namespace GameHost
             b.clipSizeLabel = Add<UILabelExt>(Obj("TrialClipSize", trial.transform));
             b.reloadLabel = Add<UILabelExt>(Obj("TrialReload", trial.transform));
             manager.weaponTrialBriefing = trial;
-        }
-    }
-
-    /// <summary>
-    /// The weapon trial briefing's animator controller as its asset runs it: the "NewWeapon"
-    /// trigger plays the reroll clip, whose events draw the new weapon (SetRandomItem) halfway
-    /// and free the change button (UnlockChangeWeaponButton) at its end.
-    /// </summary>
-    public sealed class RerollClip : MonoBehaviour
-    {
-        public const float DrawAt = 0.25f;
-        public const float Length = 0.5f;
-
-        private Animator _animator;
-        private int _trigger;
-        private float _time = -1f;
-        private bool _drawn;
-
-        private void Awake()
-        {
-            _animator = GetComponent<Animator>();
-            _trigger = Animator.StringToHash("NewWeapon");
-        }
-
-        private void Update()
-        {
-            if (_time < 0f)
-            {
-                if (!_animator.GetBool(_trigger)) return;
-                _animator.ResetTrigger(_trigger);
-                _time = 0f;
-                _drawn = false;
-                return;
-            }
-            _time += Time.deltaTime;
-            if (!_drawn && _time >= DrawAt)
-            {
-                _drawn = true;
-                SendMessage("SetRandomItem");
-            }
-            if (_time >= Length)
-            {
-                _time = -1f;
-                SendMessage("UnlockChangeWeaponButton");
-            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEditor.Animations;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using static GameHost.Unity;
@@ -361,7 +362,7 @@ namespace GameHost
             GameObject rewards = new GameObject("RewardsController");
             EngineLoop.RegisterAsset("RewardsController-Prefab", rewards);
             Add<UIPanel>(rewards);
-            Add<Animator>(rewards);
+            BoxController(Add<Animator>(rewards));
             Add<AudioSource>(rewards);
             RewardsController rc = Add<RewardsController>(rewards);
             rc.RankUpMessage = Add<UILabelExt>(Obj("RankUpMessage", rewards.transform));
@@ -391,7 +392,12 @@ namespace GameHost
             GameObject story = new GameObject("StoryPopup");
             EngineLoop.RegisterAsset("StoryPopup-Prefab", story);
             Add<UIPanel>(story);
-            Add<Animator>(story);
+            AnimatorController sc = Controller(Add<Animator>(story), "Show ShowButton", "");
+            AnimatorState hidden = State(sc, "Hidden"), shown = State(sc, "Shown", 0.3f), hiding = State(sc, "Hiding", 0.3f);
+            Go(hidden, shown, "Show");
+            Go(hidden, shown, "ShowButton");
+            Go(shown, hiding, "!Show", "!ShowButton");
+            Go(hiding, hidden);
             StoryPopup sp = Add<StoryPopup>(story);
             Set(sp, "_Button", Tap("StoryButton", story.transform));
             Set(sp, "_ButtonText", Add<UILabelExt>(Obj("StoryButtonText", story.transform)));
@@ -415,6 +421,29 @@ namespace GameHost
             Add<UIButtonDelegate>(cb.confirmButtonGO);
             cb.confirmButtonGO.name = "CollectBonus";
             cb.currencyAmountText.name = "BonusAmount";
+        }
+
+        /// <summary>
+        /// The box's controller: the rank-up or the box flies in (a tap skips it), opens, and each
+        /// collect passes through NextReward to the next reward, or to the fade out.
+        /// </summary>
+        private static void BoxController(Animator animator)
+        {
+            AnimatorController c = Controller(animator, "", "Start OnlyBox Skip OpenBox Collect FadeOut");
+            AnimatorState idle = State(c, "Idle"), rank = State(c, "RankUp", 1.5f), flyIn = State(c, "BoxFlyIn", 1f), closed = State(c, "BoxClosed"),
+                open = State(c, "BoxOpen", 1f), reward = State(c, "Reward"), next = State(c, "NextReward", 0.3f), fade = State(c, "FadeOut", 0.5f);
+            Go(idle, rank, "Start");
+            Go(idle, flyIn, "OnlyBox");
+            Go(rank, closed, "Skip");
+            Go(rank, flyIn);
+            Go(flyIn, closed, "Skip");
+            Go(flyIn, closed);
+            Go(closed, open, "OpenBox");
+            Go(open, reward);
+            Go(reward, next, "Collect");
+            Go(next, fade, "FadeOut");
+            Go(next, reward);
+            Go(fade, idle);
         }
 
         /// <summary>A reward item the box reveals (a prefab the popup clones; it keeps one child for the icon).</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using UnityEditor.Animations;
 using UnityEngine;
 
 namespace GameHost
@@ -186,6 +187,39 @@ namespace GameHost
         public static void Activate(params GameObject[] roots)
         {
             foreach (GameObject go in roots) go.SetActive(true);
+        }
+
+        /// <summary>An animator controller asset on the animator: one layer, the bool and trigger parameters (names split by spaces).</summary>
+        public static AnimatorController Controller(Animator animator, string bools, string triggers)
+        {
+            AnimatorController c = new AnimatorController();
+            c.AddLayer("Base Layer");
+            foreach (string b in bools.Split(' ', StringSplitOptions.RemoveEmptyEntries)) c.AddParameter(b, AnimatorControllerParameterType.Bool);
+            foreach (string t in triggers.Split(' ', StringSplitOptions.RemoveEmptyEntries)) c.AddParameter(t, AnimatorControllerParameterType.Trigger);
+            animator.runtimeAnimatorController = c;
+            return c;
+        }
+
+        /// <summary>A state (the first one is the default); with a length, its clip lasts that long and sends the events (time, function name).</summary>
+        public static AnimatorState State(AnimatorController c, string name, float length = 0f, params (float, string)[] events)
+        {
+            AnimatorState s = c.layers[0].stateMachine.AddState(name);
+            if (length <= 0f) return s;
+            AnimationClip clip = new AnimationClip { name = name };
+            clip.SetCurve("", typeof(Transform), "localScale.x", AnimationCurve.Linear(0f, 1f, length, 1f));
+            foreach ((float time, string function) in events) clip.AddEvent(new AnimationEvent { time = time, functionName = function });
+            s.motion = clip;
+            return s;
+        }
+
+        /// <summary>A transition on all the conditions ("P": P set, "!P": P not set); with none, at the end of the state.</summary>
+        public static void Go(AnimatorState from, AnimatorState to, params string[] conditions)
+        {
+            AnimatorStateTransition t = from.AddTransition(to);
+            t.hasExitTime = conditions.Length == 0;
+            t.exitTime = 1f;
+            foreach (string p in conditions)
+                t.AddCondition(p[0] == '!' ? AnimatorConditionMode.IfNot : AnimatorConditionMode.If, 0f, p.TrimStart('!'));
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): AnimationClip (length from its curves, events kept) and AnimationEvent.
+// Stand-in for the Unity engine (UnityEngine): Motion, AnimationClip (length from its curves, events kept) and AnimationEvent.
 using System;
 using System.Collections.Generic;
 
@@ -16,7 +16,9 @@ namespace UnityEngine
         public Object objectReferenceParameter { get; set; }
     }
 
-    public sealed class AnimationClip : Object
+    public class Motion : Object { }
+
+    public sealed class AnimationClip : Motion
     {
         readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
         readonly List<KeyValuePair<string, AnimationCurve>> m_Curves = new List<KeyValuePair<string, AnimationCurve>>();

@@ -1,7 +1,8 @@
-// Stand-in for the Unity engine (UnityEngine): Animator keeps its parameters and the state last played (no state machine runs), RuntimeAnimatorController, AnimatorStateInfo.
+// Stand-in for the Unity engine (UnityEngine): Animator keeps its parameters and the state last played; with an AnimatorController it runs the controller's first layer each frame (transitions taken at once, triggers consumed, clip events sent by SendMessage); RuntimeAnimatorController, AnimatorStateInfo.
 using System;
 using System.Collections.Generic;
 using System.Text;
+using UnityEditor.Animations;
 
 namespace UnityEngine
 {
@@ -48,6 +49,14 @@ namespace UnityEngine
         }
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        AnimatorController Controller { get { return runtimeAnimatorController as AnimatorController; } }
+
+        // The controller's state on layer 0, the seconds played in it, and the frame last run.
+        internal static readonly List<Animator> s_All = new List<Animator>();
+        AnimatorState m_State;
+        float m_Time;
+        bool m_Entered;
+        int m_LastFrame = -2;
         public float speed { get; set; } = 1f;
 
         // Unity hashes names with CRC-32; the name of each hash is remembered so Play(int) can find it.
@@ -95,7 +104,7 @@ namespace UnityEngine
         public int GetInteger(string name) { return Get<int>(StringToHash(name)); }
         public int GetInteger(int id) { return Get<int>(id); }
 
-        // A trigger stays set until reset: no transition consumes it here.
+        // A trigger stays set until reset or until a controller's transition consumes it.
         public void SetTrigger(string name) { m_Params[StringToHash(name)] = true; }
         public void SetTrigger(int id) { m_Params[id] = true; }
         public void ResetTrigger(string name) { m_Params[StringToHash(name)] = false; }
@@ -145,6 +154,16 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             AnimatorStateInfo info = new AnimatorStateInfo();
+            if (Controller != null && Sync())
+            {
+                float l = StateLength(m_State);
+                info.m_Name = StringToHash(m_State.name);
+                info.m_FullPath = StringToHash("Base Layer." + m_State.name);
+                info.m_Length = l;
+                info.m_Speed = speed * m_State.speed;
+                info.m_NormalizedTime = m_Time / l;
+                return info;
+            }
             LayerState ls;
             if (!m_Layers.TryGetValue(layerIndex, out ls) || ls.name == null)
             {
@@ -162,6 +181,66 @@ namespace UnityEngine
             info.m_Speed = speed;
             info.m_NormalizedTime = ls.startNormalized + (enabled ? (Time.time - ls.startClock) * speed / len : 0f);
             return info;
+        }
+
+        // ---- the controller, run once a frame after Update ----
+        internal static void RunAll(float dt)
+        {
+            s_All.RemoveAll(a => a.m_Destroyed);
+            foreach (Animator a in s_All.ToArray())
+                if (a.Controller != null && a.isActiveAndEnabled && !a.m_GameObject.m_IsAsset && a.Sync()) a.Step(dt);
+        }
+
+        static float StateLength(AnimatorState s)
+        {
+            AnimationClip clip = s.motion as AnimationClip;
+            return (object)clip != null && clip.length > 0f ? clip.length : 1f;
+        }
+
+        // An animator that did not run last frame (new, or its object re-activated) starts over
+        // from the default state, as Unity rebinds it on enable; its parameters are kept.
+        bool Sync()
+        {
+            if (m_LastFrame < Time.frameCount - 1 || m_State == null)
+            {
+                AnimatorControllerLayer[] layers = Controller.layers;
+                Enter(layers.Length > 0 ? layers[0].stateMachine.defaultState : null);
+            }
+            m_LastFrame = Time.frameCount;
+            return m_State != null;
+        }
+
+        void Enter(AnimatorState s)
+        {
+            m_State = s;
+            m_Time = 0f;
+            m_Entered = true;
+        }
+
+        void Step(float dt)
+        {
+            AnimatorState s = m_State;
+            float t0 = m_Time;
+            m_Time += dt * speed * s.speed;
+            AnimationClip clip = s.motion as AnimationClip;
+            if ((object)clip != null)
+                foreach (AnimationEvent e in clip.events)
+                    if ((e.time > t0 || m_Entered && e.time == t0) && e.time <= m_Time && m_State == s && isActiveAndEnabled)
+                        gameObject.SendMessage(e.functionName, null, SendMessageOptions.RequireReceiver);
+            m_Entered = false;
+            if (m_State != s) return;
+            foreach (AnimatorStateTransition t in s.m_Transitions)
+            {
+                if (t.hasExitTime && m_Time / StateLength(s) < t.exitTime) continue;
+                if (!t.m_Conditions.TrueForAll(c => GetBool(StringToHash(c.Value)) == (c.Key == AnimatorConditionMode.If))) continue;
+                foreach (KeyValuePair<AnimatorConditionMode, string> c in t.m_Conditions)
+                {
+                    AnimatorControllerParameterType type;
+                    if (Controller.m_Params.TryGetValue(StringToHash(c.Value), out type) && type == AnimatorControllerParameterType.Trigger) ResetTrigger(c.Value);
+                }
+                Enter(t.destinationState);
+                return;
+            }
         }
     }
 }

@@ -89,6 +89,7 @@ namespace UnityEngine
                 CallAll("Update");
                 CoroutineRunner.ProcessFrame();
                 ProcessInvokes();
+                Animator.RunAll(Time.s_DeltaTime);
                 CallAll("LateUpdate");
                 CoroutineRunner.ProcessEndOfFrame();
                 ProcessDestroyQueue();
@@ -156,6 +157,7 @@ namespace UnityEngine
             s_PendingStart.Clear();
             s_DestroyQueue.Clear();
             s_Invokes.Clear();
+            Animator.s_All.Clear();
             s_ScriptableObjects.Clear();
             s_Assets.Clear();
             s_AssetOrder.Clear();
@@ -349,6 +351,7 @@ namespace UnityEngine
 
         internal static void OnComponentAdded(Component c)
         {
+            if (c is Animator && !c.m_GameObject.m_IsAsset) Animator.s_All.Add((Animator)c);
             MonoBehaviour mb = c as MonoBehaviour;
             if ((object)mb == null) return;
             GameObject go = c.m_GameObject;

@@ -73,7 +73,7 @@ namespace Game.Tests
         private static void Reroll(GameRun run)
         {
             run.Click("TrialRerollButton");
-            run.Wait(RerollClip.Length + 0.1f);
+            run.Wait(MissionMapScene.RerollLength + 0.1f);
         }
 
         private static string NameOf(string key) { return Scenes.Data.weapons.Find(w => w.itemKey == key).LocalizedName; }
@@ -109,7 +109,7 @@ namespace Game.Tests
                 Assert.Equal(1f, UserPreferences.HardCurrency);
                 Assert.Equal(first, TrialWeapon());
                 run.Click("TrialRerollButton");
-                run.Wait(RerollClip.Length + 0.1f);
+                run.Wait(MissionMapScene.RerollLength + 0.1f);
                 string second = TrialWeapon();
                 Assert.NotEqual(first, second);
                 Assert.Equal(1f, UserPreferences.HardCurrency);

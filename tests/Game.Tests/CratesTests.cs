@@ -85,7 +85,12 @@ namespace Game.Tests
                 Assert.Equal(coins + paid.Coins, UserPreferences.SoftCurrency);
                 Assert.Equal(30f + paid.Eagles, UserPreferences.HardCurrency);
                 Assert.Equal(1, UserPreferences.LifeTimeBoxesOpened);
-                CollectBox(2);
+                // The box's controller reveals the rewards one by one: each collect passes NextReward.
+                RewardsRun.Type("click OpenBox", "wait 2.5");
+                Assert.StartsWith("[E7B008]+" + paid.Coins + "[-]", RewardsRun.Label("RewardName"));
+                RewardsRun.Type("click CollectReward", "wait 0.5");
+                Assert.StartsWith("[E7B008]+" + paid.Eagles + "[-]", RewardsRun.Label("RewardName"));
+                RewardsRun.Type("click CollectReward", "wait 0.5");
                 Assert.False(Box.gameObject.activeInHierarchy);
 
                 // The timer runs now: the basic crate costs its price.

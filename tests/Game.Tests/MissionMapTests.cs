@@ -105,6 +105,23 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>The locked boss's story popup closes on a tap once its controller reaches Hidden.</summary>
+        [Fact]
+        public void TheLockedBossStoryPopupClosesOnItsTap()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                MenuPlay.OpenMission(run, "harbor_boss");
+                run.Click(MissionMapScene.LockedButton);
+                run.Wait(0.5f);
+                Assert.Equal("bossLockedStoryTitleKey", MenuPlay.Text("StoryTitle"));
+                run.Click("StoryTapToClose");
+                run.Wait(1f);
+                Assert.False(MenuPlay.Active("StoryTitle"));
+            });
+        }
+
         [Fact]
         public void TheCardShowsStarsAndEnergyAndTheArrowsWalkTheMissions()
         {

@@ -45,7 +45,7 @@ namespace Game.Tests
                 Assert.Equal(1024, firstTexture.width);
 
                 run.Click("TrialRerollButton");
-                run.Wait(RerollClip.Length + 0.5f);
+                run.Wait(MissionMapScene.RerollLength + 0.5f);
                 WeaponItem second = container._weapon;
                 Assert.NotSame(first, second);
                 Assert.Equal(second.LocalizedName, MenuPlay.Text("TrialWeaponName"));

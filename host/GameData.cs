@@ -77,7 +77,7 @@ namespace GameHost
                 {
                     x.name = name + "_" + level;
                     x.theValue = first + step * level;
-                    x.powerIncrease = 10 * level;
+                    x.powerIncrease = 50 * level;   // two first upgrades take the starting uzi (100) to the tutorial's target, harbor's third mission (200)
                     Set(x, "price", 100 * (level + 1));
                 });
             }
@@ -147,6 +147,8 @@ namespace GameHost
                 Mission("Missions/tutorial/tutorial0", "Tutorial", "tut0", 0, 5, 50, 3),
                 Mission("Missions/tutorial/tutorial1", "Tutorial", "tut1", 0, 5, 50, 4),
             };
+            // The first tutorial mission's prize: the sniper rifle, equipped by the reward (the starting uzi moves to the primary slot).
+            tutorialMissions[0].gunReward = weapons.Find(w => w.itemKey == "ssg08");
             tutorialSet = Asset<ChallengeMissionSet>("Missions/tutorial/tutorialSet", s =>
             {
                 s.uniqueKey = "tutorial";

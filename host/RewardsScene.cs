@@ -26,7 +26,6 @@ namespace GameHost
         {
             KeepDailyTaskManager();
             MakeAtlas();
-            RegisterPopups();
             Transform main = map.transform.Find(UIMapScreens.mainScreen.ToString()).GetComponent<UINode>().view.transform;
             DailyTasks(map, main);
             Ranks(map, main);
@@ -356,8 +355,8 @@ namespace GameHost
 
         // ---------------- popups ----------------
 
-        /// <summary>The popups these screens get from PopupLoader, as the popup bundle holds them.</summary>
-        private static void RegisterPopups()
+        /// <summary>The popups these screens and the missions' ends get from PopupLoader, as the popup bundle holds them from the start.</summary>
+        public static void RegisterPopups()
         {
             GameObject rewards = new GameObject("RewardsController");
             EngineLoop.RegisterAsset("RewardsController-Prefab", rewards);

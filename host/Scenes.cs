@@ -29,6 +29,7 @@ namespace GameHost
             Data = GameData.Register();
             ArsenalScene.EnsureSkins();
             MissionEndScene.Register();
+            RewardsScene.RegisterPopups();
             MissionMapScene.Register();
             Builders.Clear();
             Builders[MiniSplash] = BuildMiniSplash;

@@ -25,8 +25,9 @@ namespace GameHost
 
             GameObject level = MissionSceneBuilder.Level;
             if (level == null) return;
-            // The barrel whose explosion ends the tutorial's fight.
-            GameObject barrel = Obj("Barrel", level.transform, typeof(AudioSource));
+            // The barrel whose explosion ends the tutorial's fight, two levels down its prefab's
+            // root (ObjectExplosion destroys that root once the barrel has flown).
+            GameObject barrel = Obj("Barrel", Obj("BarrelModel", Obj("ExplodingBarrel", level.transform).transform).transform, typeof(AudioSource));
             barrel.tag = "Exploding Object";
             barrel.transform.position = new Vector3(1.5f, 0.6f, 14f);
             barrel.AddComponent<BoxCollider>().size = new Vector3(0.8f, 1.2f, 0.8f);

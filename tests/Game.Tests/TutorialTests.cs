@@ -54,13 +54,37 @@ namespace Game.Tests
                 Assert.Equal(TutorialManager.TutorialState.firstMissionFinished, TutorialManager.GetCurrentState());
                 Assert.False(TutorialManager.TutorialPassed());
 
-                // Finished (the arsenal's last step does this): saved as passed, and the next start is the menu.
-                MonoSingleton<TutorialManager>.instance.FinishTutorial();
+                // The rest of both missions, each ended by NEXT (a first tap skips the count): the second one's goes to the arsenal.
+                PlayOut(run);
+                NextUntil(run, () => SettingsTests.Active("BriefingOkButton"));
+                run.Click("BriefingOkButton");
+                run.Wait(3f);
+                PlayOut(run);
+                NextUntil(run, () => GameRun.ActiveScene == Scenes.MainMenu);
+                run.Wait(5f);
+                Assert.Equal(Scenes.MainMenu, GameRun.ActiveScene);
+                Assert.Equal(10, UserPreferences.XpCount);  // the rank-up's reward ran
+
+                // The arsenal's story popup closes; on the uzi, its steps (upgrade, skip, twice) lead to Play, which finishes the tutorial.
+                run.Click("StoryTapToClose");
+                run.Wait(1f);
+                Assert.False(SettingsTests.Active("StoryTitle"));
+                run.Click("CategorySMG");
+                run.Wait(2f);
+                for (int i = 0; i < 5; i++)
+                {
+                    run.Click("TutorialClicker");
+                    run.Wait(2f);
+                }
                 Assert.True(TutorialManager.TutorialPassed());
+                Assert.NotEqual("", PersistentDataAccessors.GetEquippedItemInSlot("pistol"));
+                Assert.DoesNotContain(run.Log, Thrown);
                 run.Quit();
 
-                GameRun.Start(dir).Wait(20f);
+                GameRun next = GameRun.Start(dir);
+                next.Wait(20f);
                 Assert.Equal(Scenes.MainMenu, GameRun.ActiveScene);
+                Assert.DoesNotContain(next.Log, Thrown);
                 Assert.True(TutorialManager.TutorialPassed());
                 Assert.Equal(TutorialManager.TutorialState.stateTutorialCompleted, TutorialManager.GetCurrentState());
             });
@@ -88,6 +112,30 @@ namespace Game.Tests
                 // Resumed past the first run's set-up: controls and briefing mode are left as they were.
                 Assert.False(MonoSingleton<TutorialManager>.instance.briefingTutorialMode);
             });
+        }
+
+        /// <summary>Shoots the living enemies (the nearest first in the list) until MISSION COMPLETE shows.</summary>
+        private static void PlayOut(GameRun run)
+        {
+            for (int i = 0; i < 60 && !SettingsTests.Active("MissionCompleteLabel"); i++)
+            {
+                if (MissionPlay.LivingEnemies().Count == 0) { run.Wait(1f); continue; }
+                Enemy enemy = MissionPlay.LivingEnemies()[0];
+                MissionTouch.TapAt(run, () => MissionTouch.Part(enemy, "Head"), () => !enemy.alive || SettingsTests.Active("MissionCompleteLabel"), 20);
+            }
+            Assert.True(SettingsTests.Active("MissionCompleteLabel"));
+        }
+
+        /// <summary>An exception thrown in the game's code (logged with its stack).</summary>
+        private static bool Thrown(string log) { return log.StartsWith("System.") && log.Contains("Exception: ") && log.Contains("\n"); }
+
+        private static void NextUntil(GameRun run, System.Func<bool> done)
+        {
+            for (int i = 0; i < 60 && !done(); i++)
+            {
+                if (SettingsTests.Active("NextButton")) run.Click("NextButton");
+                run.Wait(1f);
+            }
         }
 
         private static string MachineState() { return (string)Unity.Get(MonoSingleton<TutorialManager>.instance, "currentState"); }

@@ -56,7 +56,7 @@ namespace Game.Tests
                 Assert.Equal((coins > 0 ? coins : eagles).ToString(), RewardsRun.Label(view + "Reward"));
                 Assert.True(RewardsRun.Active(view + "Claim"));
                 // Achievements not reached yet are shown as secret, with no claim.
-                Assert.Equal("secretAchievement", RewardsRun.Label("Achievement5Name"));
+                Assert.Equal("SECRET", RewardsRun.Label("Achievement5Name"));
                 Assert.False(RewardsRun.Active("Achievement5Claim"));
 
                 RewardsRun.Type("click " + view + "Claim", "click " + view + "Claim", "wait 0.5");

@@ -61,7 +61,7 @@ namespace Game.Tests
 
                 WatchEaglesVideo(run);
                 Assert.Equal(4f, UserPreferences.HardCurrency);
-                Assert.Equal(new[] { "VIDEOADPOPUPHEADER", "VideoAdPopupRewardEagles" }, StoreTests.Shown<ConfirmMonit>());
+                Assert.Equal(new[] { "REWARD", "Eagles received: 1" }, StoreTests.Shown<ConfirmMonit>());
                 Assert.Equal(1, Recorded("Rewarded Ad Displayed"));
                 Assert.Equal(1, Recorded("Rewarded Ad Bonus"));
                 // The advert popup is gone again and the next video is preloaded after the reward.
@@ -108,7 +108,7 @@ namespace Game.Tests
 
                 run.Click("confirmButton");
                 run.Wait(1f);
-                Assert.Equal(new[] { "VIDEOADPOPUPHEADER", "VideoAdPopupNoAd" }, StoreTests.Shown<ConfirmMonit>());
+                Assert.Equal(new[] { "REWARD", "No video right now. Try again later." }, StoreTests.Shown<ConfirmMonit>());
                 run.Click("confirmButton");
 
                 // Back online, the next try plays and pays.
@@ -130,13 +130,13 @@ namespace Game.Tests
                 // A view shown after the start delay: the offer comes up.
                 run.Click("PlayButton");
                 run.Wait(2f);
-                Assert.Equal(new[] { "FREEENERGY", "videoForAdMessage" }, MenuPopup());
+                Assert.Equal(new[] { "FREE ENERGY", "Watch a video to get 2 energy." }, MenuPopup());
 
                 // Watched: two energy, and since energy is still below the maximum, the next offer.
                 ClickMenuPopup(run, ok: true);
                 Assert.Equal(AdvertSpecialOffert.NUM_ENERGY_FOR_ADVERT, DailyChallengeController.GetCurrentEnergy());
-                Assert.Equal("FREEENERGY", MenuPopup()[0]);
-                Assert.StartsWith("videoadpopuprewardenergy", MenuPopup()[1]);
+                Assert.Equal("FREE ENERGY", MenuPopup()[0]);
+                Assert.StartsWith("You got free energy!", MenuPopup()[1]);
 
                 // "Later" starts the cooldown: no offer on the next views.
                 ClickMenuPopup(run, ok: false);
@@ -157,7 +157,7 @@ namespace Game.Tests
                 // Nothing in the daily task draw makes this task (see the report); made here as the manager would.
                 WatchVideoAdDailyTask task = new WatchVideoAdDailyTask(90, new EaglesDailyTaskReward(2), 2);
                 Frames.OnMainThread(task.RegisterIncrementEvents);
-                Assert.Equal("dailyTaskWatchAds", task.Description);
+                Assert.Equal("Watch 2 videos", task.Description);
 
                 WatchEaglesVideo(run);
                 Assert.Equal(1, task.CurrentStep);

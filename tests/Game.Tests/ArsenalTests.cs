@@ -292,16 +292,16 @@ namespace Game.Tests
                 run.Click("MenuButton");
                 run.Click("Hub_overview");
                 run.Wait(2f);
-                Assert.Equal("uzi", SettingsTests.Find<UILabel>("topName").text);
-                Assert.Equal("ssg08", SettingsTests.Find<UILabel>("bottomName").text);
+                Assert.Equal("UZI", SettingsTests.Find<UILabel>("topName").text);
+                Assert.Equal("SSG 08", SettingsTests.Find<UILabel>("bottomName").text);
                 Assert.Equal(Weapon("uzi").WeaponPower.ToString(), SettingsTests.Find<UILabel>("topTotalPowerValue").text);
                 Assert.Equal("/" + Weapon("ssg08").MaxWeaponPower, SettingsTests.Find<UILabel>("bottomMaxPowerValue").text);
 
                 run.Click("SwitchWeaponsButton");
                 Assert.Equal("ssg08", PersistentDataAccessors.GetEquippedItemInSlot("weapon"));
                 Assert.Equal("uzi", PersistentDataAccessors.GetEquippedItemInSlot("pistol"));
-                Assert.Equal("ssg08", SettingsTests.Find<UILabel>("topName").text);
-                Assert.Equal("uzi", SettingsTests.Find<UILabel>("bottomName").text);
+                Assert.Equal("SSG 08", SettingsTests.Find<UILabel>("topName").text);
+                Assert.Equal("UZI", SettingsTests.Find<UILabel>("bottomName").text);
             });
         }
 }

@@ -40,8 +40,8 @@ namespace Game.Tests
                 GameRun run = Launch("harbor_primary0");
                 InGameBriefing briefing = MissionPlay.Popup<InGameBriefing>();
                 Assert.True(briefing != null && briefing.gameObject.activeInHierarchy);
-                Assert.Equal("LevelNamePrimary 1", MenuPlay.Text("BriefingMissionName"));
-                Assert.Equal("primary0DescInMission", MenuPlay.Text("BriefingDescription"));
+                Assert.Equal("MISSION 1", MenuPlay.Text("BriefingMissionName"));
+                Assert.Equal("Take out the enemies.", MenuPlay.Text("BriefingDescription"));
                 Assert.False(MenuPlay.Active("StoryBriefing"));
 
                 Assert.Equal(1, Started(run, "BriefingOkButton"));
@@ -84,7 +84,7 @@ namespace Game.Tests
             GameRun run = MenuPlay.Start(hardCurrency, "uzi");
             PersistentData.SetLong(WeaponTrialMissionTimer.LOCAL_TIMESTAMP_KEY, DailyChallengeController.localTime - 1, true);
             MenuPlay.OpenMission(run, MissionMapScene.TrialButton);
-            Assert.Equal("weapontrialmissiontitle", MenuPlay.Text("missionName"));
+            Assert.Equal("WEAPON TRIAL", MenuPlay.Text("missionName"));
             Assert.False(MenuPlay.Active("NextMissionButton"));
             run.Click(MissionMapScene.StartButton);
             run.Wait(3f);

@@ -91,7 +91,7 @@ namespace Game.Tests
                 // The timer runs now: the basic crate costs its price.
                 Assert.Equal("10", RewardsRun.Label("BasicCratePrice"));
                 Assert.False(RewardsRun.Active("BasicCrateFree"));
-                Assert.StartsWith("FreeIn 0", RewardsRun.Label("BasicCrateTimer"));
+                Assert.StartsWith("Free in 0", RewardsRun.Label("BasicCrateTimer"));
                 Assert.True(DailyRewardController.SecondsTillNextDailyReward > FreeCrateWait - 60);
                 float eagles = UserPreferences.HardCurrency;
                 coins = UserPreferences.SoftCurrency;
@@ -128,7 +128,7 @@ namespace Game.Tests
                 Assert.Equal(!free, RewardsRun.Active("BasicCratePrice"));
                 Assert.Equal(free, RewardsRun.Active("BasicCrateFree"));
                 if (!free) Assert.Equal("10", RewardsRun.Label("BasicCratePrice"));
-                if (!free) Assert.StartsWith("FreeIn 00:06:", RewardsRun.Label("BasicCrateTimer"));
+                if (!free) Assert.StartsWith("Free in 00:06:", RewardsRun.Label("BasicCrateTimer"));
 
                 // Not enough eagles for a paid crate: the purchase popup, nothing charged, no box.
                 Paid paid = new Paid();
@@ -211,14 +211,14 @@ namespace Game.Tests
                     Assert.Equal(0, StarBonusManager.starsInBox);
                     RewardsRun.Type("click StarBonusButton", "wait 0.5");
                     Assert.Empty(paid.Reasons);
-                    Assert.Matches(@"^bonusWillBeAvailableIn \[F67B01\](24:00:00|23:59:\d\d)\[-\]$", InfoMessage());
+                    Assert.Matches(@"^Bonus available in \[F67B01\](24:00:00|23:59:\d\d)\[-\]$", InfoMessage());
                 }
                 else
                 {
                     Assert.Empty(paid.Reasons);
                     Assert.Equal(coins, UserPreferences.SoftCurrency);
                     Assert.Equal(stars, StarBonusManager.starsInBox);
-                    Assert.Equal("starbonuswithtimer", InfoMessage());
+                    Assert.Equal("Collect stars in missions to open the bonus.", InfoMessage());
                 }
                 run.Quit();
             });

@@ -114,9 +114,9 @@ namespace Game.Tests
             {
                 GameRun run = RewardsRun.StartInMenu();
                 RewardsRun.Type("click OpenDailyTasks", "wait 0.5");
-                Assert.Equal("dailyTaskFacebookShare", RewardsRun.Label("Card1Task"));
-                Assert.Equal("dailyTaskCollectStars", RewardsRun.Label("Card5Task"));
-                Assert.Equal("dailyTaskCompleteAll", RewardsRun.Label("Card6Task"));
+                Assert.Equal("Share on Facebook", RewardsRun.Label("Card1Task"));
+                Assert.Equal("Collect 20 stars", RewardsRun.Label("Card5Task"));
+                Assert.Equal("Finish all daily tasks", RewardsRun.Label("Card6Task"));
                 Assert.Equal("500", RewardsRun.Label("Card5Reward"));
 
                 // A mission's stars: 12 then 9 of the 20 asked for (the step stops at 20).
@@ -126,7 +126,7 @@ namespace Game.Tests
                 StarBonusManager.StarsGathered += 9;
                 Assert.Equal(20, Task<CollectStarsDailyTask>().CurrentStep);
                 run.Wait(0.5f);
-                Assert.Equal("dailyTaskCollectStars", RewardsRun.Label("TaskCompleted"));
+                Assert.Equal("Collect 20 stars", RewardsRun.Label("TaskCompleted"));
                 Assert.Equal(1, DailyTaskManager.Instance.TasksToClaim);
 
                 float coins = UserPreferences.SoftCurrency;
@@ -182,7 +182,7 @@ namespace Game.Tests
 
                 // Not yet: the day's reward asks for every task first.
                 RewardsRun.Type("click ClaimDayReward", "wait 0.5");
-                Assert.Equal("dailyCompletionBonus", RewardsRun.Label("StoryTitle"));
+                Assert.Equal("DAILY BONUS", RewardsRun.Label("StoryTitle"));
                 Assert.Equal(coins, UserPreferences.SoftCurrency);
                 Assert.False(DailyTaskManager.Instance.HasCompletedAllTasks);
 
@@ -198,7 +198,7 @@ namespace Game.Tests
                 RewardsRun.Type("click ClaimWeekReward", "wait 0.5");
                 Assert.Equal(coins + 3000f + (weeklyPaid ? 10000f : 0f), UserPreferences.SoftCurrency);
                 Assert.Equal(weeklyPaid ? 0 : daysBefore + 1, DailyTaskManager.DaysCompletedForWeeklyReward);
-                if (!weeklyPaid) Assert.Equal("weeklyBonus", RewardsRun.Label("StoryTitle"));
+                if (!weeklyPaid) Assert.Equal("WEEKLY BONUS", RewardsRun.Label("StoryTitle"));
                 else Assert.True(RewardsRun.Active("Day1Today"));
                 run.Quit();
             });

@@ -39,7 +39,7 @@ namespace Game.Tests
             {
                 GameRun run = AdsTests.StartInMenu();
                 run.Wait(1f);
-                Assert.Equal("facebookLogin", Label("FacebookLoginLabel"));
+                Assert.Equal("LOG IN", Label("FacebookLoginLabel"));
                 Assert.False(FB.IsLoggedIn);
 
                 run.Click("FacebookLoginButton");
@@ -52,13 +52,13 @@ namespace Game.Tests
                 Assert.False(string.IsNullOrEmpty(FacebookManager.Instance.User.name));
                 Assert.True(FacebookManager.Instance.FriendsUpdated);
                 Assert.Equal(0, FacebookManager.Instance.FriendsCount);
-                Assert.Equal("facebookLogout", Label("FacebookLoginLabel"));
+                Assert.Equal("LOG OUT", Label("FacebookLoginLabel"));
 
                 // The same button logs out.
                 run.Click("FacebookLoginButton");
                 run.Wait(1f);
                 Assert.False(FB.IsLoggedIn);
-                Assert.Equal("facebookLogin", Label("FacebookLoginLabel"));
+                Assert.Equal("LOG IN", Label("FacebookLoginLabel"));
             });
         }
 

@@ -41,13 +41,13 @@ namespace Game.Tests
                 RewardsRun.Type("click NextButton", "wait 3", "click MapBackButton", "click OpenLeaderboards", "wait 1");
                 Assert.False(RewardsRun.Active("LoadingCircle"));
                 Assert.Equal("leaderboardLifetimeKills", RewardsRun.Label("LeaderboardName"));
-                Assert.Equal(new[] { "1. leaderboardLocalUser 6 2" }, Rows("DailyBoard"));
-                Assert.Equal(new[] { "1. leaderboardLocalUser 6 2" }, Rows("LifetimeBoard"));
+                Assert.Equal(new[] { "1. YOU 6 2" }, Rows("DailyBoard"));
+                Assert.Equal(new[] { "1. YOU 6 2" }, Rows("LifetimeBoard"));
 
                 // The other board, and around again both ways.
                 RewardsRun.Type("click NextLeaderboard", "wait 0.5");
                 Assert.Equal("leaderboardLifetimeHeadshots", RewardsRun.Label("LeaderboardName"));
-                Assert.Equal(new[] { "1. leaderboardLocalUser 3 2" }, Rows("LifetimeBoard"));
+                Assert.Equal(new[] { "1. YOU 3 2" }, Rows("LifetimeBoard"));
                 RewardsRun.Type("click NextLeaderboard", "wait 0.5");
                 Assert.Equal("leaderboardLifetimeKills", RewardsRun.Label("LeaderboardName"));
                 RewardsRun.Type("click PreviousLeaderboard", "wait 0.5");
@@ -57,7 +57,7 @@ namespace Game.Tests
                 RewardsRun.Type("click FriendsToggle", "wait 0.5");
                 Assert.True(RewardsRun.Active("GlobalToggle"));
                 Assert.False(RewardsRun.Active("FriendsToggle"));
-                Assert.Equal(new[] { "1. leaderboardLocalUser 3 2" }, Rows("DailyBoard"));
+                Assert.Equal(new[] { "1. YOU 3 2" }, Rows("DailyBoard"));
                 run.Quit();
             });
         }
@@ -75,9 +75,9 @@ namespace Game.Tests
                 LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeKills, second);
                 LeaderboardManager.PostLeaderboardScore(LeaderboardManager.Leaderboards.lifetimeHeadshots, 7);
                 RewardsRun.Type("click OpenLeaderboards", "wait 1");
-                Assert.Equal(new[] { "1. leaderboardLocalUser " + listed + " 1" }, Rows("LifetimeBoard"));
+                Assert.Equal(new[] { "1. YOU " + listed + " 1" }, Rows("LifetimeBoard"));
                 RewardsRun.Type("click NextLeaderboard", "wait 0.5");
-                Assert.Equal(new[] { "1. leaderboardLocalUser 7 1" }, Rows("LifetimeBoard"));
+                Assert.Equal(new[] { "1. YOU 7 1" }, Rows("LifetimeBoard"));
                 run.Quit();
             });
         }

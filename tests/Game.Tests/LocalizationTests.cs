@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using GameHost;
 using Xunit;
 
 namespace Game.Tests
@@ -107,6 +108,41 @@ namespace Game.Tests
                     Localization.knownLanguages = saved["KEY"];
                     Localization.language = "English";
                 }
+            });
+        }
+
+        /// <summary>
+        /// Every key the data names (world, mission, weapon and rank names, mission descriptions) has a
+        /// text in every language, and in Polish the menu, the store, the briefing and the quit popup
+        /// show no key (a camelCase word).
+        /// </summary>
+        [Fact]
+        public void TheKeysTheDataAndTheScreensUseHaveTexts()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                List<string> keys = new List<string>();
+                foreach (ChallengeMissionSet set in Scenes.Data.worlds.missionSets)
+                {
+                    keys.Add(set.missionNameLocalizationKey);
+                    foreach (ChallengeMission m in set.GetAllMissions())
+                        keys.AddRange(new[] { m.missionScene.localizedNameKey, m.missionScene.description, m.missionScene.descriptionInMission });
+                }
+                foreach (WeaponItem w in Scenes.Data.weapons) keys.Add(w.localizedNameKey);
+                foreach (RanksDefinition.Rank r in Scenes.Data.ranks.ranks) keys.Add(r.rankName);
+                foreach (string key in keys)
+                    for (int i = 0; i < Localization.knownLanguages.Length; i++)
+                        Assert.True(Localization.Exists(key) && Localization.mDictionary[key][i] != key, key + " in " + Localization.knownLanguages[i]);
+
+                Localization.language = "Polish";
+                foreach (string step in new[] { "", "StoreButton", "StoreBackButton PlayButton harborButton harbor_primary0", "QuitButton" })
+                {
+                    foreach (string name in step.Split(' ', StringSplitOptions.RemoveEmptyEntries)) { run.Click(name); run.Wait(1f); }
+                    foreach (UILabel l in UnityEngine.Object.FindObjectsOfType<UILabel>())
+                        if (l.gameObject.activeInHierarchy) Assert.DoesNotMatch("[a-z][A-Z]", l.text);
+                }
+                Assert.Equal("Czy chcesz wyjść z gry?", Text("message"));
             });
         }
     }

@@ -64,7 +64,7 @@ namespace Game.Tests
                 GameRun run = MenuPlay.Start();
                 MenuPlay.OpenMission(run, "harbor_primary0");
                 Assert.Equal(MissionMapScene.BriefingNode, MonoSingleton<UIMap>.instance.CurrentView);
-                Assert.Equal("LevelNamePrimary 1", MenuPlay.Text("missionName"));
+                Assert.Equal("MISSION 1", MenuPlay.Text("missionName"));
                 Assert.Equal("150", MenuPlay.Text("missionRecommendedPower"));
                 Assert.True(MenuPlay.Active(MissionMapScene.StartButton));
                 Assert.False(MenuPlay.Active(MissionMapScene.LockedButton));
@@ -124,7 +124,7 @@ namespace Game.Tests
                 Assert.False(MenuPlay.Active("PreviousMissionButton"));
 
                 run.Click("NextMissionButton");
-                Assert.Equal("LevelNamePrimary 2", MenuPlay.Text("missionName"));
+                Assert.Equal("MISSION 2", MenuPlay.Text("missionName"));
                 Assert.Equal("350", MenuPlay.Text("RewardCounter"));  // 150 and two stars of 100 to win
                 Assert.False(MenuPlay.Active("Star1"));
                 run.Click("NextMissionButton");
@@ -132,7 +132,7 @@ namespace Game.Tests
                 Assert.True(MenuPlay.Active(MissionMapScene.LockedButton));
                 run.Click("PreviousMissionButton");
                 run.Click("PreviousMissionButton");
-                Assert.Equal("LevelNamePrimary 1", MenuPlay.Text("missionName"));
+                Assert.Equal("MISSION 1", MenuPlay.Text("missionName"));
             });
         }
 

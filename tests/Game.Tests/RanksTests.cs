@@ -44,8 +44,8 @@ namespace Game.Tests
                 UserPreferences.Grenades = 0;
                 if (gunOwned) PersistentDataAccessors.AddItemFree(gun, 1);
                 RewardsRun.Type("click OpenRanks", "wait 0.5");
-                Assert.Equal("ranksLevel 2", RewardsRun.Label("RanksScreenLevel"));
-                Assert.Equal("private", RewardsRun.Label("RanksScreenName"));
+                Assert.Equal("RANK 2", RewardsRun.Label("RanksScreenLevel"));
+                Assert.Equal("PRIVATE", RewardsRun.Label("RanksScreenName"));
                 Assert.Equal("25/30 [E7B008]XP", RewardsRun.Label("RanksScreenXp"));
                 Assert.Equal(0.75f, Progress, 3);
                 RewardsRun.Type("click ranksBack");
@@ -65,8 +65,8 @@ namespace Game.Tests
                 RewardsRun.Type("click NextButton", "wait 3");
                 Assert.Equal(Scenes.MainMenu, GameRun.ActiveScene);
                 RewardsRun.Type("click MapBackButton", "click OpenRanks", "wait 0.5");
-                Assert.Equal("ranksLevel 3", RewardsRun.Label("RanksScreenLevel"));
-                Assert.Equal("corporal", RewardsRun.Label("RanksScreenName"));
+                Assert.Equal("RANK 3", RewardsRun.Label("RanksScreenLevel"));
+                Assert.Equal("CORPORAL", RewardsRun.Label("RanksScreenName"));
                 Assert.Equal("35/70 [E7B008]XP", RewardsRun.Label("RanksScreenXp"));
                 Assert.Equal(0.125f, Progress, 3);
 
@@ -76,7 +76,7 @@ namespace Game.Tests
                 WinFirstMission(run);
                 Assert.False(DailyChallengeController.HasMaxEnergy());
                 Assert.Equal(35, UserPreferences.XpCount);
-                Assert.Equal("level 3", XpView("RankName"));
+                Assert.Equal("LEVEL 3", XpView("RankName"));
                 Assert.Equal("35 / 70", XpView("Experience"));
                 Assert.Equal(1, UserPreferences.Grenades);
                 Assert.Equal(1, PersistentDataAccessors.AmountOfItem(gun));
@@ -87,12 +87,12 @@ namespace Game.Tests
 
         /// <summary>The rank screen at and around the thresholds: level, name, XP against the next threshold, the bar within the rank (full at the last rank).</summary>
         [Theory]
-        [InlineData(0, 1, "recruit", "0/10", 0f)]
-        [InlineData(9, 1, "recruit", "9/10", 0.9f)]
-        [InlineData(10, 2, "private", "10/30", 0f)]
-        [InlineData(69, 3, "corporal", "69/70", 0.975f)]
-        [InlineData(150, 5, "lieutenant", "150/150", 1f)]
-        [InlineData(900, 5, "lieutenant", "900/150", 1f)]
+        [InlineData(0, 1, "RECRUIT", "0/10", 0f)]
+        [InlineData(9, 1, "RECRUIT", "9/10", 0.9f)]
+        [InlineData(10, 2, "PRIVATE", "10/30", 0f)]
+        [InlineData(69, 3, "CORPORAL", "69/70", 0.975f)]
+        [InlineData(150, 5, "LIEUTENANT", "150/150", 1f)]
+        [InlineData(900, 5, "LIEUTENANT", "900/150", 1f)]
         public void TheRankScreenShowsTheRankOfTheSavedXp(int xp, int level, string name, string xpText, float progress)
         {
             Isolated.Run(() =>
@@ -100,7 +100,7 @@ namespace Game.Tests
                 GameRun run = RewardsRun.StartInMenu();
                 UserPreferences.XpCount = xp;
                 RewardsRun.Type("click OpenRanks", "wait 0.5");
-                Assert.Equal("ranksLevel " + level, RewardsRun.Label("RanksScreenLevel"));
+                Assert.Equal("RANK " + level, RewardsRun.Label("RanksScreenLevel"));
                 Assert.Equal(name, RewardsRun.Label("RanksScreenName"));
                 Assert.Equal(xpText + " [E7B008]XP", RewardsRun.Label("RanksScreenXp"));
                 Assert.Equal(progress, Progress, 3);

@@ -82,8 +82,8 @@ namespace Game.Tests
                 Assert.NotSame(weekly, daily);
                 Assert.Equal(daily.id, Map(true));
                 Assert.Equal(weekly.id, Map(false));
-                Assert.Equal(daily.id + "Name", MenuPlay.Text("dailyLevelName"));
-                Assert.Equal(weekly.id + "Name", ScreenLabel("weeklyLevelPanelEnabler/weeklyLevelName"));
+                Assert.Equal(Localization.Get(daily.id + "Name"), MenuPlay.Text("dailyLevelName"));
+                Assert.Equal(Localization.Get(weekly.id + "Name"), ScreenLabel("weeklyLevelPanelEnabler/weeklyLevelName"));
                 Assert.Same(daily, PlayShootingRangeScreen.SelectedMission);
                 Assert.Equal("5 / 5", MenuPlay.Text("triesLabel"));
                 Assert.Equal(daily.missionSpriteName, Program.FindActive("dailyShootingRangeIcon").GetComponent<UISprite>().spriteName);

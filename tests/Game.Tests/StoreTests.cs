@@ -131,7 +131,7 @@ namespace Game.Tests
                 GameRun run = OpenStore();
                 run.Click("RestorePurchasesButton");
                 run.Wait(1f);
-                Assert.Equal(new[] { "POPUPPROBLEMHEADER", "PopupRestoreFailedDsc" }, Shown<ConfirmMonit>());
+                Assert.Equal(new[] { "PROBLEM", "Your purchases could not be restored." }, Shown<ConfirmMonit>());
                 Assert.Equal(0f, UserPreferences.SoftCurrency);
                 Assert.Null(Shown<SimpleMonit>());
             });

@@ -74,7 +74,7 @@ namespace Game.Tests
                 run.Quit();
                 run = RewardsRun.StartInMenu(run.DataDir);
                 RewardsRun.Type("click OpenLeaderboards", "wait 1");
-                Assert.Equal(new[] { "1. leaderboardLocalUser 40 1" }, Rows("LifetimeBoard"));
+                Assert.Equal(new[] { "1. YOU 40 1" }, Rows("LifetimeBoard"));
                 run.Quit();
             });
         }

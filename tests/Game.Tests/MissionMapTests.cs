@@ -115,7 +115,7 @@ namespace Game.Tests
                 MenuPlay.OpenMission(run, "harbor_boss");
                 run.Click(MissionMapScene.LockedButton);
                 run.Wait(0.5f);
-                Assert.Equal("bossLockedStoryTitleKey", MenuPlay.Text("StoryTitle"));
+                Assert.Equal("BOSS LOCKED", MenuPlay.Text("StoryTitle"));
                 run.Click("StoryTapToClose");
                 run.Wait(1f);
                 Assert.False(MenuPlay.Active("StoryTitle"));

@@ -370,7 +370,12 @@ namespace GameHost
             GameObject note = new GameObject("DailyTasksNotificationPopup");
             EngineLoop.RegisterAsset("DailyTasksNotificationPopup-Prefab", note);
             Add<UIPanel>(note);
-            Add<Animator>(note);
+            // The "Show" clip slides the banner in, holds it and out again, sending its events on the way.
+            AnimatorController nc = Controller(Add<Animator>(note), "", "Show");
+            AnimatorState noteIdle = State(nc, "Idle"), noteShow = State(nc, "Show", 3f,
+                (0f, "PlayTaskCompletedSoundAnimevent"), (0.5f, "OnShowAnimFinished"), (3f, "OnHideAnimFinished"));
+            Go(noteIdle, noteShow, "Show");
+            Go(noteShow, noteIdle);
             Add<AudioSource>(note);
             Add<DailyTasksNotificationPopup>(note).descriptionLabel = Label("TaskCompleted", note.transform, "");
 

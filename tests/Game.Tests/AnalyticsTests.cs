@@ -128,6 +128,59 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>A campaign of an image message (a file on this machine) whose first button dismisses it and whose second is an action, with those parameters.</summary>
+        private static string ImageCampaign(string parameters)
+        {
+            string file = new System.Uri(typeof(AnalyticsTests).Assembly.Location).AbsoluteUri;
+            return "{\"image\":{\"url\":\"" + file + "\",\"layout\":{\"landscape\":{\"background\":{\"action\":{\"type\":\"none\"}},\"buttons\":["
+                + "{\"action\":{\"type\":\"dismiss\"}},{\"action\":{\"type\":\"action\",\"value\":\"BUY\"}}]}}},\"parameters\":" + parameters + "}";
+        }
+
+        /// <summary>The image message's dismiss closes it, recorded as a cancelled offer, and the free-eagles video asked for behind it then plays and pays.</summary>
+        [Fact]
+        public void AnImageMessagesDismissClosesItAndThePopupQueuedBehindItShows()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = StartInMenu("mainScreenDP", ImageCampaign("{\"engageAction\":\"MESSAGE_POPUP\"}"));
+                AdsTests.WatchEaglesVideo(run);
+                Assert.Equal(0f, UserPreferences.HardCurrency);
+
+                run.Click("ImageMessageButton1");
+                run.Wait(2f);
+                Assert.False(SettingsTests.Active("ImageMessagePopup(Clone)"));
+                lock (GoogleAnalyticsV4.Recorded) Assert.Contains(GoogleAnalyticsV4.Recorded, c => c.StartsWith("LogEvent(specialPromoResult, CANCELED"));
+                Assert.Equal(1f, UserPreferences.HardCurrency);
+            });
+        }
+
+        /// <summary>
+        /// An offer's image message action: the gear at half its 6000 coins is confirmed and bought with
+        /// enough coins, or the coins asked for without; the store offer ends in the billing's refusal.
+        /// </summary>
+        [Theory]
+        [InlineData("SPECIAL_OFFER\",\"promoPercentage\":50,\"gearName\":\"M60", 8000f, "price", "3000", 5000f)]
+        [InlineData("SPECIAL_OFFER\",\"promoPercentage\":50,\"gearName\":\"M60", 0f, "titleNotEnoughCoins", "You need 3000 more coins.", 0f)]
+        [InlineData("SPECIAL_OFFER_IAP\",\"productID\":\"" + StoreScene.AkPackId, 0f, "message", Galnovia.IAPs.IAPsManager.Error.PAYMENT_DECLINED, 0f)]
+        public void AnImageOffersActionBuysOrAsksForThePrice(string offer, float coins, string label, string text, float coinsAfter)
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = null;
+                WithCampaigns(() => run = SettingsTests.StartInMenu(null, SettingsTests.Saved(() => UserPreferences.SoftCurrency = coins), open: false),
+                    "mainScreenDP", ImageCampaign("{\"engageAction\":\"" + offer + "\",\"duration\":3600}"));
+                run.Click("ImageMessageButton2");
+                run.Wait(1f);
+                Assert.Equal(text, RewardsRun.Label(label));
+
+                if (SettingsTests.Active("confirmButton")) run.Click("confirmButton");
+                run.Wait(1f);
+                Assert.Equal(coinsAfter, UserPreferences.SoftCurrency);
+                Assert.Equal(coinsAfter > 0f, PersistentDataAccessors.ItemIsBought(ArsenalTests.Weapon("m60")));
+                Assert.False(SettingsTests.Active("ImageMessagePopup(Clone)"));
+            });
+        }
+
         [Fact]
         public void AnImageOfferQueuedBehindAPopupIsReplayedAsTheSameGearOffer()
         {

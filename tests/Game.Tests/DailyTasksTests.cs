@@ -139,6 +139,26 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>Two tasks finished one after the other: each shows its banner, the second once the first has gone by itself, then none.</summary>
+        [Fact]
+        public void EachFinishedTaskShowsItsBannerWhichGoesByItself()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = RewardsRun.StartInMenu();
+                StarBonusManager.StarsGathered += 20;
+                run.Wait(0.5f);
+                Task<BuyUpgradeDailyTask>().CurrentStep = 1;
+                run.Wait(0.5f);
+                Assert.Equal("Collect 20 stars", RewardsRun.Label("TaskCompleted"));
+                run.Wait(3f);
+                Assert.Equal("Buy an upgrade", RewardsRun.Label("TaskCompleted"));
+                run.Wait(4f);
+                Assert.False(RewardsRun.Active("TaskCompleted"));
+                run.Quit();
+            });
+        }
+
         /// <summary>A won primary mission counts for the primary missions task, its stars for the stars task; the sniper task waits for its own type.</summary>
         [Fact]
         public void AWonMissionAdvancesTheTasksOfItsKind()

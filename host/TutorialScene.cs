@@ -7,7 +7,8 @@ namespace GameHost
     /// <summary>
     /// The tutorial mission's part of job 27, as its scene holds it: the start button that sends
     /// "StartTutorial" (NGUI's UIButtonEvt), the enemies' paths start with an event command that
-    /// tells TutorialManager an enemy is on the scene, the head the camera locks on to
+    /// tells TutorialManager an enemy is on the scene (the tutorial's first enemy's path waits for
+    /// START before it), the head the camera locks on to
     /// ("TutorialEnemyHead"), and the holder of the tutorial's shared objects.
     /// </summary>
     public static class TutorialScene
@@ -48,6 +49,15 @@ namespace GameHost
                     Obj("TutorialEnemyHead", level.transform).transform.position = stop.Position + new Vector3(0f, 1.7f, 0f);
                 }
             }
+            // The tutorial's enemy, the first wave's soldier on the west path, comes on only at START:
+            // its own copy of that path (the second wave's soldier walks the west one) first waits for "StartTutorial".
+            Spawn tutorialEnemy = level.GetComponentInChildren<PlayerPath>(true)._points[0].enemyWave.spawns.Find(s => s.path.name == "PathWest");
+            EnemyPath west = tutorialEnemy.path.GetComponent<EnemyPath>();
+            EnemyPath own = Add<EnemyPath>(Obj("PathTutorialEnemy", level.transform));
+            own._points = west._points.ConvertAll(p => Asset<WayPoint>("", w => { w.container = own; w.position = p.position; w.command = p.command; }));
+            own._points[0].command = Asset<EnemyCommandCustom>("", c => c._commands = new List<EnemyCommand>(west._points[0].command._commands));
+            own._points[0].command._commands.Insert(0, Asset<EnemyCommandWaitForEvent>("", e => e.eventName = "StartTutorial"));
+            tutorialEnemy.path = own.gameObject;
         }
 
         /// <summary>The tutorial's hints, shown and hidden on its events (EnableOnEvent, as the scene wires them).</summary>

@@ -125,6 +125,7 @@ public class MenuTutorialStep : MonoBehaviour {
 
 	public void HideAll()
 	{
+		ActionManager.AbortTarget (gameObject);
 		foreach(Transform child in gameObject.transform) {
 			child.gameObject.SetActive(false);
 		}
@@ -182,7 +183,7 @@ public class MenuTutorialStep : MonoBehaviour {
 		if (Mathf.Approximately (delay, 0f)) {
 			showStep ();
 		} else {
-			Delayed.Call (delay, showStep);
+			Delayed.Call (delay, showStep, gameObject);
 		}
 	}
 

@@ -27,8 +27,9 @@ namespace Game.Tests
                 Assert.True(MonoSingleton<TutorialManager>.instance.briefingTutorialMode);
                 Assert.True(MonoSingleton<TutorialManager>.instance.skipDailyReward);
 
-                // The briefing's OK, then the tutorial's start: the first enemy comes on and the tap-to-shoot hint shows.
+                // The briefing's OK, then, a while later, the tutorial's start: the first enemy comes on and the tap-to-shoot hint shows.
                 run.Click("BriefingOkButton");
+                run.Wait(5f);
                 run.Click(TutorialScene.StartButton);
                 run.Wait(0.5f);
                 Assert.True(SettingsTests.Active("TapToShootHint"));
@@ -148,6 +149,7 @@ namespace Game.Tests
                 GameRun run = GameRun.Start();
                 run.Wait(20f);
                 run.Click("BriefingOkButton");
+                run.Wait(0.5f);
                 run.Click(TutorialScene.StartButton);
                 run.Wait(0.5f);
                 Assert.Equal("stateTapToShoot", MachineState());
@@ -244,9 +246,8 @@ namespace Game.Tests
                 Assert.True(MenuTutorialStep.StepActive);
                 int tooltips = UserPreferences.NumberOfTooltips;
 
-                // (Tapped between the manager's 0.3 s checks: a tap in the frame right after a check
-                // is followed by that check's delayed Show, which brings the step back.)
-                run.Wait(0.1f);
+                // Tapped in the frame right after one of the manager's 0.3 s checks, whose Show of the
+                // step is still pending.
                 run.Click("TutorialClicker");
                 run.Wait(1f);
                 Assert.True(TutorialManager.TutorialPassed());

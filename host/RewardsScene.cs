@@ -344,7 +344,9 @@ namespace GameHost
         /// <summary>The popups these screens and the missions' ends get from PopupLoader, as the popup bundle holds them from the start.</summary>
         public static void RegisterPopups()
         {
+            // Saved inactive: the box appears when the game's Show activates it.
             GameObject rewards = new GameObject("RewardsController");
+            rewards.SetActive(false);
             EngineLoop.RegisterAsset("RewardsController-Prefab", rewards);
             Add<UIPanel>(rewards);
             BoxController(Add<Animator>(rewards));

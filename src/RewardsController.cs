@@ -284,12 +284,12 @@ public class RewardsController : AbstractSingletonPopup<RewardsController>
 	}
 
 	/// <summary>
-	/// Show(true, popupType) returning false means the popup was not shown now, so nothing here is
-	/// set up.
+	/// Show(false, popupType) does not queue: the box opens at once, over the popup whose rewards it
+	/// shows (the mission success popup stays displayed behind it).
 	/// </summary>
 	public void Show(Type popupType)
 	{
-		if (!Show(true, popupType))
+		if (!Show(false, popupType))
 			return;
 
 		gameObject.SetActive(true);

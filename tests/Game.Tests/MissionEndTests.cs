@@ -60,6 +60,7 @@ namespace Game.Tests
                 Assert.True(mission.Finished);
                 Assert.True(Program.FindActive("NextButton") != null);
                 Assert.Null(Program.FindActive("RetryButton"));
+                Assert.False(SettingsTests.Active("OpenBox"));  // no rank-up, no prize: no box
                 Assert.Equal(expected.ToString(), Program.FindActive("PlusCoinValue").GetComponent<UILabel>().text);
                 Assert.Equal("100%", Program.FindActive("Headshots").GetComponent<UILabel>().text);
 
@@ -116,12 +117,29 @@ namespace Game.Tests
                 KillEnemies(run, 3, true);
                 run.Wait(14f);
 
-                // 25 + 10 crosses 30 (rank 2): the XP is stored with the scheduled rank-up reward.
+                // 25 + 10 crosses 30 (rank 2): the XP is stored with the scheduled rank-up reward,
+                // and the box opens over the success popup with the new rank's texts.
                 Assert.Equal(35, UserPreferences.XpCount);
-                RewardsController rewards = MissionPlay.Popup<RewardsController>();
-                Assert.NotNull(rewards);
-                Assert.True(rewards.gameObject.activeInHierarchy);
                 Assert.Equal(2, PersistentAssets.instance.ranks.GetRank(UserPreferences.XpCount));
+                Assert.True(MissionPlay.Popup<MissionSuccessPopup>().gameObject.activeInHierarchy);
+                Assert.Equal("RANK 3", RewardsRun.Label("RankUpMessage"));
+                Assert.Equal("You are now CORPORAL!", RewardsRun.Label("RankUpDescription"));
+
+                // OPEN reveals the first reward, each COLLECT the next; the last one closes the box.
+                RewardsRun.Type("click OpenBox", "wait 2.5");
+                List<string> shown = new List<string> { RewardsRun.Label("RewardName") };
+                for (int i = 0; i < 2; i++)
+                {
+                    RewardsRun.Type("click CollectReward", "wait 0.5");
+                    shown.Add(RewardsRun.Label("RewardName"));
+                }
+                Assert.Equal(new[] { "[E7B008]100%[-] ENERGY", "[E7B008]+1[-] Grenade", PersistentAssets.instance.ranks.GetGunReward(2).LocalizedName.ToUpper() }, shown);
+                RewardsRun.Type("click CollectReward", "wait 0.5");
+                Assert.False(SettingsTests.Active("OpenBox"));
+
+                run.Click("NextButton");
+                run.Wait(3f);
+                Assert.Equal("worldView", MonoSingleton<UIMap>.instance.CurrentView);
             });
         }
 

@@ -55,8 +55,16 @@ namespace Game.Tests
                 Assert.False(TutorialManager.TutorialPassed());
 
                 // The rest of both missions, each ended by NEXT (a first tap skips the count): the second one's goes to the arsenal.
+                // The first one's prize box opens over its success popup, before NEXT; nothing is left over the second briefing.
                 PlayOut(run);
+                run.Click("NextButton");
+                run.Wait(2f);
+                RewardsRun.Type("click OpenBox", "wait 2.5");
+                Assert.Equal(Scenes.Data.tutorialMissions[0].gunReward.LocalizedName.ToUpper(), RewardsRun.Label("RewardName"));
+                RewardsRun.Type("click CollectReward", "wait 0.5");
+                Assert.False(SettingsTests.Active("OpenBox"));
                 NextUntil(run, () => SettingsTests.Active("BriefingOkButton"));
+                Assert.False(SettingsTests.Active("OpenBox"));
                 run.Click("BriefingOkButton");
                 run.Wait(3f);
                 PlayOut(run);

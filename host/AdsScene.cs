@@ -65,7 +65,7 @@ namespace GameHost
             Set(Add<FacebookLoginLogout>(login), "buttonText", Label("FacebookLoginLabel", login.transform, ""));
 
             GameObject connect = Obj("FacebookConnectButton", panel.transform, typeof(BoxCollider), typeof(UISprite));
-            Label("FacebookConnectLabel", connect.transform, "CONNECT");
+            Localized("FacebookConnectLabel", connect.transform, "facebookConnect");
             Add<FacebookLogin>(connect);
 
             GameObject share = Obj("FacebookShare", panel.transform);
@@ -75,11 +75,11 @@ namespace GameHost
             Set(fs, "eagleAmount", Label("FacebookShareEagles", shareButton.transform, ""));
 
             GameObject invite = Obj("FacebookInviteButton", panel.transform, typeof(BoxCollider), typeof(UISprite));
-            Label("FacebookInviteLabel", invite.transform, "INVITE");
+            Localized("FacebookInviteLabel", invite.transform, "friendInviteHeader");
             Add<FacebookInviteFriend>(invite);
 
             GameObject like = Obj("FacebookLikeButton", panel.transform, typeof(BoxCollider), typeof(UISprite));
-            Label("FacebookLikeLabel", like.transform, "LIKE");
+            Localized("FacebookLikeLabel", like.transform, "facebookLike");
             Add<FacebookLike>(like);
         }
 

@@ -18,6 +18,9 @@ namespace GameHost
     {
         public const string Node = "arsenalUI";
         private static readonly string[] Categories = { "PISTOL", "SMG", "ASSAULT", "SHOTGUN", "HEAVY", "SNIPER" };
+        private static readonly string[] CategoryKeys = { "arsenalPistol", "arsenalSmg", "arsenalAssault", "arsenalShotgun", "arsenalHeavy", "arsenalSniper" };
+        /// <summary>The upgrade stripes' names, by the stripe's typeNumber (accuracy, fire rate, clip, reload).</summary>
+        private static readonly string[] StripeKeys = { "statAccuracy", "statfirerate", "statClipSize", "statReload" };
         private static readonly string[] SkinNames = { "woodland", "desert", "gold" };
 
         /// <summary>Three skins per weapon (the first free, one for coins, one for eagles), as the weapon assets hold them.</summary>
@@ -54,7 +57,7 @@ namespace GameHost
             node.hideParent = true;
             node.trackHistory = true;
             Transform view = node.view.transform;
-            Scenes.Button<UIMapBackButton>(view, "ArsenalBackButton", "BACK", null);
+            Scenes.Button<UIMapBackButton>(view, "ArsenalBackButton", "back", null, true);
 
             // The carousel: a holder object per category, the navigation points, the arrows.
             GameObject carousel = Obj("ArsenalWeapons", view);
@@ -86,7 +89,7 @@ namespace GameHost
 
             Transform mainView = map.transform.Find(UIMapScreens.mainScreen.ToString() + "/" + UIMapScreens.mainScreen.ToString() + "View");
             if (mainView != null)
-                Scenes.Button<UIMapButton>(mainView, "ArsenalButton", "ARSENAL", b => Set(b, "viewName", Node));
+                Scenes.Button<UIMapButton>(mainView, "ArsenalButton", "overviewArsenal", b => Set(b, "viewName", Node), true);
 
             // The overview's equipped weapons: the weapon slot's on top, the pistol slot's below, and
             // the button that swaps them.
@@ -153,22 +156,22 @@ namespace GameHost
 
         // ---------------- the uGUI panel ----------------
 
-        private static Text UText(string name, Transform parent, bool localized = false)
+        private static Text UText(string name, Transform parent, bool localized = false, string key = "")
         {
             GameObject go = Obj(name, parent, typeof(RectTransform));
             Text t = Add<Text>(go);
-            if (localized) Add<UUIExtendedLocalize>(go);
+            if (localized) Add<UUIExtendedLocalize>(go).key = key;
             return t;
         }
 
-        /// <summary>A uGUI button (image, button, caption) whose onClick runs the call the scene wires.</summary>
-        private static Button UButton(string name, Transform parent, string caption, UnityAction onClick)
+        /// <summary>A uGUI button (image, button, caption; localized: the caption's key) whose onClick runs the call the scene wires.</summary>
+        private static Button UButton(string name, Transform parent, string caption, UnityAction onClick, bool localized = false)
         {
             GameObject go = Obj(name, parent, typeof(RectTransform));
             Image image = Add<Image>(go);
             Button b = Add<Button>(go);
             b.targetGraphic = image;
-            if (caption != null) UText(name + "Text", go.transform).text = caption;
+            if (caption != null) UText(name + "Text", go.transform, localized, caption).text = caption;
             if (onClick != null) b.onClick.AddListener(onClick);
             return b;
         }
@@ -198,14 +201,14 @@ namespace GameHost
                 Add<Image>(Element("main_icon", content));
                 Transform show = Element("Show_state", content).transform;
                 UText("parameters_Text", show);
-                UText("ParameterStripeName_Text", show, true);
+                UText("ParameterStripeName_Text", show, true, StripeKeys[i]);
                 Transform upgrade = Element("Upgrade_state", content).transform;
                 Transform steps = Element("Upgrade_stripes", upgrade).transform;
                 for (int s = 0; s < 4; s++) Add<Image>(Element("Step" + s, steps));
                 Text cost = UText("UpgradeCost_Text", upgrade);
                 Element("money_icon", cost.transform);
                 UText("UpgradeValues_Text", upgrade);
-                UText("ParameterStripeName_Text", upgrade, true);
+                UText("ParameterStripeName_Text", upgrade, true, StripeKeys[i]);
                 ArsenalWeaponParameters p = Add<ArsenalWeaponParameters>(stripeButton.gameObject);
                 p.typeNumber = i;
                 stripes[i] = p;
@@ -246,14 +249,14 @@ namespace GameHost
             Text deliveryPrice = UText("DeliverySkipCostText", delivery.transform);
             Set(deliveryElement, "deliveryTime", deliveryTime);
             Set(deliveryElement, "deliveryPrice", deliveryPrice);
-            Set(deliveryElement, "SkipNowForEaglesButton", UButton("SkipNowForEaglesButton", delivery.transform, "SKIP", () => ArsenalUI.instance.InstantDeliveryButtonPressed()).gameObject);
-            Set(deliveryElement, "SkipNowForFreeButton", UButton("SkipNowForFreeButton", delivery.transform, "FREE", () => ArsenalUI.instance.InstantDeliveryButtonPressed()).gameObject);
-            Set(deliveryElement, "FastDeliveryButton", UButton("FastDeliveryButton", delivery.transform, "VIDEO", deliveryElement.FasterDeliveryButtonClicked).gameObject);
+            Set(deliveryElement, "SkipNowForEaglesButton", UButton("SkipNowForEaglesButton", delivery.transform, "arsenalSkip", () => ArsenalUI.instance.InstantDeliveryButtonPressed(), true).gameObject);
+            Set(deliveryElement, "SkipNowForFreeButton", UButton("SkipNowForFreeButton", delivery.transform, "arsenalFree", () => ArsenalUI.instance.InstantDeliveryButtonPressed(), true).gameObject);
+            Set(deliveryElement, "FastDeliveryButton", UButton("FastDeliveryButton", delivery.transform, "watchVideo", deliveryElement.FasterDeliveryButtonClicked, true).gameObject);
             Set(ui, "DeliveryElement", delivery);
             Set(ui, "DeliveryStateTimeText", deliveryTime);
             Set(ui, "DeliveryStateSkipCostText", deliveryPrice);
 
-            Set(ui, "PlayButton", UButton("ArsenalPlayButton", main.transform, "PLAY", () => ArsenalUI.instance.PlayButtonPressed()).gameObject);
+            Set(ui, "PlayButton", UButton("ArsenalPlayButton", main.transform, "mainPlay", () => ArsenalUI.instance.PlayButtonPressed(), true).gameObject);
             GameObject total = Element("MainTotalPower", main.transform);
             Set(ui, "MainTotalPowerElement", total);
             Set(ui, "MainTotalPowerText", UText("MainTotalPowerText", total.transform));
@@ -268,11 +271,11 @@ namespace GameHost
             for (int i = 0; i < Categories.Length; i++)
             {
                 int index = i;
-                UButton("Category" + Categories[i], categories.transform, Categories[i], () => controller.CategoryButtonPressed(index));
+                UButton("Category" + Categories[i], categories.transform, CategoryKeys[i], () => controller.CategoryButtonPressed(index), true);
             }
             Set(ui, "CategoryButtonsParent", categories);
             Set(ui, "MainArsenalPanelParent", main);
-            Set(ui, "SkinsButton", UButton("SkinsButton", main.transform, "SKINS", () => ArsenalUI.instance.SwitchBetweenSkinsAndArsenalButtonPressed(true)).gameObject);
+            Set(ui, "SkinsButton", UButton("SkinsButton", main.transform, "arsenalSkins", () => ArsenalUI.instance.SwitchBetweenSkinsAndArsenalButtonPressed(true), true).gameObject);
             Set(ui, "SkinsPanelParent", Skins(canvas.transform));
             ui.slotSelectionPopup = Slots(view);
             canvas.SetActive(true);
@@ -297,13 +300,13 @@ namespace GameHost
                 UText("SkinStatusText", status.transform, true);
             }
             Set(skins, "_SkinsButtonsParent", buttons);
-            Button buy = UButton("BuySkinButton", panel.transform, "BUY", () => panel.GetComponent<SkinsUI>().OnBuyButtonPressed());
+            Button buy = UButton("BuySkinButton", panel.transform, "buy", () => panel.GetComponent<SkinsUI>().OnBuyButtonPressed(), true);
             Set(skins, "BuySkinButton", buy);
-            Set(skins, "EquipSkinButton", UButton("EquipSkinButton", panel.transform, "EQUIP", () => panel.GetComponent<SkinsUI>().OnEquipeButtonPressed()));
+            Set(skins, "EquipSkinButton", UButton("EquipSkinButton", panel.transform, "actionEquip", () => panel.GetComponent<SkinsUI>().OnEquipeButtonPressed(), true));
             Set(skins, "SkinCostText", UText("SkinCostText", buy.transform));
             Set(skins, "SoftCurrencyIcon", Element("SkinSoftIcon", buy.transform));
             Set(skins, "HardCurrencyIcon", Element("SkinHardIcon", buy.transform));
-            UButton("SkinsBackButton", panel.transform, "BACK", () => ArsenalUI.instance.SwitchBetweenSkinsAndArsenalButtonPressed(false));
+            UButton("SkinsBackButton", panel.transform, "back", () => ArsenalUI.instance.SwitchBetweenSkinsAndArsenalButtonPressed(false), true);
             return panel;
         }
 

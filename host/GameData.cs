@@ -30,13 +30,41 @@ namespace GameHost
             return d;
         }
 
-        /// <summary>The Play Games console's data: the incremental achievements' total steps (kills, stars, headshots).</summary>
+        /// <summary>
+        /// The Play Games console's data: the incremental achievements' total steps (kills, stars,
+        /// headshots), and each achievement's title, achieved and unachieved description.
+        /// </summary>
         private static void PlayGamesConsole()
         {
             string[] ids = { "CgkI-MfCxZ0bEAIQBQ", "CgkI-MfCxZ0bEAIQBg", "CgkI-MfCxZ0bEAIQBw", "CgkI-MfCxZ0bEAIQHA", "CgkI-MfCxZ0bEAIQHQ",
                 "CgkI-MfCxZ0bEAIQHg", "CgkI-MfCxZ0bEAIQDQ", "CgkI-MfCxZ0bEAIQDg", "CgkI-MfCxZ0bEAIQDw" };
             int[] totals = { 50, 100, 500, 20, 100, 500, 50, 100, 500 };
             for (int i = 0; i < ids.Length; i++) GooglePlayGames.PlayGamesPlatform.ConsoleTotalSteps[ids[i]] = totals[i];
+
+            string[][] texts =
+            {
+                new[] { "CgkI-MfCxZ0bEAIQBQ", "MARKSMAN", "You took out 50 enemies.", "Take out 50 enemies." },
+                new[] { "CgkI-MfCxZ0bEAIQBg", "SHARPSHOOTER", "You took out 100 enemies.", "Take out 100 enemies." },
+                new[] { "CgkI-MfCxZ0bEAIQBw", "ONE-MAN ARMY", "You took out 500 enemies.", "Take out 500 enemies." },
+                new[] { "CgkI-MfCxZ0bEAIQHA", "RISING STAR", "You collected 20 stars.", "Collect 20 stars in missions." },
+                new[] { "CgkI-MfCxZ0bEAIQHQ", "STAR COLLECTOR", "You collected 100 stars.", "Collect 100 stars in missions." },
+                new[] { "CgkI-MfCxZ0bEAIQHg", "CONSTELLATION", "You collected 500 stars.", "Collect 500 stars in missions." },
+                new[] { "CgkI-MfCxZ0bEAIQDQ", "HEADHUNTER", "You made 50 headshots.", "Make 50 headshots." },
+                new[] { "CgkI-MfCxZ0bEAIQDg", "DEAD EYE", "You made 100 headshots.", "Make 100 headshots." },
+                new[] { "CgkI-MfCxZ0bEAIQDw", "SNIPER LEGEND", "You made 500 headshots.", "Make 500 headshots." },
+                new[] { "CgkI-MfCxZ0bEAIQAQ", "BOOT CAMP", "You finished the training.", "Finish the training." },
+                new[] { "CgkI-MfCxZ0bEAIQAg", "SPECIAL FORCES", "You finished a spec op.", "Finish a spec op mission." },
+                new[] { "CgkI-MfCxZ0bEAIQAw", "HARBOR CLEARED", "You finished every harbor mission.", "Finish every mission in the harbor." },
+                new[] { "CgkI-MfCxZ0bEAIQBA", "METRO CLEARED", "You finished every metro mission.", "Finish every mission in the metro." },
+                new[] { "CgkI-MfCxZ0bEAIQIw", "DESERT CLEARED", "You finished every desert mission.", "Finish every mission in the desert." },
+                new[] { "CgkI-MfCxZ0bEAIQFQ", "HARD HATS", "You faced soldiers in helmets.", "Face soldiers in helmets." },
+                new[] { "CgkI-MfCxZ0bEAIQFg", "ROCKET MAN", "You faced a bazooka soldier.", "Face a bazooka soldier." },
+                new[] { "CgkI-MfCxZ0bEAIQFw", "INCOMING!", "You faced a grenade thrower.", "Face a grenade thrower." },
+                new[] { "CgkI-MfCxZ0bEAIQGA", "SHIELD WALL", "You faced a soldier with a shield.", "Face a soldier with a shield." },
+                new[] { "CgkI-MfCxZ0bEAIQGQ", "CHAIN OF COMMAND", "You faced an enemy commander.", "Face an enemy commander." },
+                new[] { "CgkI-MfCxZ0bEAIQGg", "KAMIKAZE", "You faced a kamikaze.", "Face a kamikaze." },
+            };
+            foreach (string[] t in texts) GooglePlayGames.PlayGamesPlatform.ConsoleTexts[t[0]] = new[] { t[1], t[2], t[3] };
         }
 
         private void MakeWeapons()

@@ -19,9 +19,9 @@ namespace GameHost
             // A child node: its parent's view stays on while it shows (hideParent off).
             UINode stats = Scenes.Node(overview.transform, "overviewStats");
             main.trackHistory = worlds.trackHistory = overview.trackHistory = stats.trackHistory = true;
-            Label("OverviewTitle", overview.view.transform, "overview");
-            Label("StatsTitle", stats.view.transform, "overviewStats");
-            Label("WorldsTitle", worlds.view.transform, "missionsSetSelection");
+            Localized("OverviewTitle", overview.view.transform, "overviewTitle");
+            Localized("StatsTitle", stats.view.transform, "overviewStats");
+            Localized("WorldsTitle", worlds.view.transform, "worldSelection");
             MapButton("StatsButton", overview.view.transform, stats.name, null);
 
             BackButtonManager back = uiRoot.GetComponentInChildren<BackButtonManager>();

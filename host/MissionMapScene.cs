@@ -94,11 +94,13 @@ namespace GameHost
             return go;
         }
 
-        private static GameObject ButtonObj(string name, Transform parent, string caption)
+        /// <summary>An NGUI button with its caption (localized: the caption's key).</summary>
+        private static GameObject ButtonObj(string name, Transform parent, string caption, bool localized = false)
         {
             GameObject go = Obj(name, parent);
             Add<UIButton>(go);
-            Label("Label", go.transform, caption);
+            if (localized) Localized("Label", go.transform, caption);
+            else Label("Label", go.transform, caption);
             return go;
         }
 
@@ -108,11 +110,11 @@ namespace GameHost
             NotEnoughEnergyPopup p = Add<NotEnoughEnergyPopup>(go);
             p.animationClip = Clip("EnergyPopupInOut");
             p.backButton = Add<UIButtonDelegate>(ButtonObj("EnergyPopupBackButton", go.transform, "X"));
-            p.notEnoughTitle = Label("NotEnoughEnergyTitle", go.transform, "NOT ENOUGH ENERGY").gameObject;
-            p.buyEnergyTitle = Label("BuyEnergyTitle", go.transform, "BUY ENERGY").gameObject;
-            p.refillForEaglesButton = ButtonObj("RefillEnergyButton", go.transform, "REFILL");
+            p.notEnoughTitle = Localized("NotEnoughEnergyTitle", go.transform, "energyNotEnough").gameObject;
+            p.buyEnergyTitle = Localized("BuyEnergyTitle", go.transform, "energyBuy").gameObject;
+            p.refillForEaglesButton = ButtonObj("RefillEnergyButton", go.transform, "energyRefill", true);
             p.requiredEagles = Label("RequiredEagles", p.refillForEaglesButton.transform, "");
-            p.watchAdButton = ButtonObj("WatchAdForEnergyButton", go.transform, "WATCH AD");
+            p.watchAdButton = ButtonObj("WatchAdForEnergyButton", go.transform, "watchVideo", true);
             p.timerAndDescription = Label("EnergyTimer", go.transform, "");
         }
 
@@ -121,21 +123,21 @@ namespace GameHost
             GameObject go = PrefabRoot("MissionWarningPopup");
             MissionWarningPopup p = Add<MissionWarningPopup>(go);
             p.backButton = ButtonObj("WarningBackButton", go.transform, "X");
-            p.playButton = ButtonObj("WarningPlayButton", go.transform, "PLAY ANYWAY");
-            p.arsenalButton = ButtonObj("WarningArsenalButton", go.transform, "ARSENAL");
-            p.weakWeaponLabel = Label("WeakWeaponLabel", go.transform, "YOUR WEAPON IS TOO WEAK").gameObject;
-            p.orLabel = Label("OrLabel", go.transform, "OR").gameObject;
+            p.playButton = ButtonObj("WarningPlayButton", go.transform, "warningPlayAnyway", true);
+            p.arsenalButton = ButtonObj("WarningArsenalButton", go.transform, "overviewArsenal", true);
+            p.weakWeaponLabel = Localized("WeakWeaponLabel", go.transform, "warningWeakWeapon").gameObject;
+            p.orLabel = Localized("OrLabel", go.transform, "warningOr").gameObject;
             p.upgradePanel = Obj("UpgradePanel", go.transform);
-            p.upgradeButton = Add<UIWeaponUpgradeMapButton>(ButtonObj("UpgradeWeaponButton", p.upgradePanel.transform, "UPGRADE"));
-            p.secondaryUpgradeButton = Add<UIWeaponUpgradeMapButton>(ButtonObj("UpgradeOtherWeaponButton", go.transform, "UPGRADE"));
+            p.upgradeButton = Add<UIWeaponUpgradeMapButton>(ButtonObj("UpgradeWeaponButton", p.upgradePanel.transform, "overviewUpgrade", true));
+            p.secondaryUpgradeButton = Add<UIWeaponUpgradeMapButton>(ButtonObj("UpgradeOtherWeaponButton", go.transform, "overviewUpgrade", true));
             p.buyPanel = Obj("BuyPanel", go.transform);
-            p.buyButtonNormal = ButtonObj("BuyWeaponButton", p.buyPanel.transform, "BUY");
+            p.buyButtonNormal = ButtonObj("BuyWeaponButton", p.buyPanel.transform, "buy", true);
             p.buyBasicPanel = Obj("BuyBasicPanel", go.transform);
-            p.buyButtonBasic = ButtonObj("BuyBasicWeaponButton", p.buyBasicPanel.transform, "BUY");
+            p.buyButtonBasic = ButtonObj("BuyBasicWeaponButton", p.buyBasicPanel.transform, "buy", true);
             p.sniperRequiredPanel = Obj("SniperRequiredPanel", go.transform);
-            p.buyButtonSniperRequired = ButtonObj("BuySniperButton", p.sniperRequiredPanel.transform, "BUY");
+            p.buyButtonSniperRequired = ButtonObj("BuySniperButton", p.sniperRequiredPanel.transform, "buy", true);
             p.equipPanel = Obj("EquipPanel", go.transform);
-            p.equipButton = ButtonObj("EquipSniperButton", p.equipPanel.transform, "EQUIP");
+            p.equipButton = ButtonObj("EquipSniperButton", p.equipPanel.transform, "actionEquip", true);
             // The panels' labels, icons and currency marks, named after their fields, in their panel.
             foreach (System.Reflection.FieldInfo f in typeof(MissionWarningPopup).GetFields())
             {
@@ -157,7 +159,7 @@ namespace GameHost
             InGameBriefing b = Add<InGameBriefing>(go);
             b.missionName = Text("BriefingMissionName", go.transform);
             b.description = Text("BriefingDescription", go.transform);
-            b.okButton = ButtonObj("BriefingOkButton", go.transform, "OK");
+            b.okButton = ButtonObj("BriefingOkButton", go.transform, "okButton", true);
         }
 
         private static UIText Text(string name, Transform parent)
@@ -190,7 +192,7 @@ namespace GameHost
                 ChallengeMissionSet set = sets[i];
                 foreach (Transform view in new[] { worldsView, worldView.view.transform })
                 {
-                    UIMapButton worldButton = Add<UIMapButton>(ButtonObj(set.uniqueKey + "Button", view, set.missionSetName.ToUpper()));
+                    UIMapButton worldButton = Add<UIMapButton>(ButtonObj(set.uniqueKey + "Button", view, set.missionNameLocalizationKey, true));
                     Set(worldButton, "viewName", set.missionViewName);
                     Set(worldButton, "setWorld", i);
                 }
@@ -198,28 +200,29 @@ namespace GameHost
                 UINode node = Scenes.Node(map.transform, set.missionViewName);
                 node.hideParent = true;
                 node.trackHistory = true;
-                Label("WorldTitle", node.view.transform, set.missionSetName.ToUpper());
+                Localized("WorldTitle", node.view.transform, set.missionNameLocalizationKey);
                 foreach (ChallengeMission m in set.GetAllMissions())
-                    MissionButton(node.view.transform, set.uniqueKey + "_" + m.name, m.name, briefing, m, set, m.MissionArray, false);
+                    MissionButton(node.view.transform, set.uniqueKey + "_" + m.name, m.missionScene.localizedNameKey, briefing, m, set, m.MissionArray, false);
                 if (i == 0)
                 {
-                    MissionButton(node.view.transform, TrialButton, "WEAPON TRIAL", briefing, TrialMission, set, new List<ChallengeMission> { TrialMission }, true);
+                    MissionButton(node.view.transform, TrialButton, "weapontrialmissiontitle", briefing, TrialMission, set, new List<ChallengeMission> { TrialMission }, true);
                     TrialCountdown(node.view.transform.Find(TrialButton).gameObject);
                 }
             }
         }
 
         /// <summary>
-        /// A mission on the map: the map button shows the briefing node, then the NGUI button's
-        /// onClick shows the BriefingPanel on its mission (a persistent call with its arguments).
+        /// A mission on the map, captioned by its name's key: the map button shows the briefing node,
+        /// then the NGUI button's onClick shows the BriefingPanel on its mission (a persistent call
+        /// with its arguments).
         /// </summary>
-        private static void MissionButton(Transform parent, string name, string caption, BriefingPanel briefing,
+        private static void MissionButton(Transform parent, string name, string key, BriefingPanel briefing,
             ChallengeMission mission, ChallengeMissionSet set, List<ChallengeMission> list, bool disableArrows)
         {
             GameObject go = Obj(name, parent);
             Set(Add<UIMapButton>(go), "viewName", BriefingNode);
             UIButton button = Add<UIButton>(go);
-            Label("Label", go.transform, caption);
+            Localized("Label", go.transform, key);
             button.onClick.Add(new EventDelegate(() => briefing.Show(mission, set, list, disableArrows, false)));
         }
 
@@ -273,14 +276,14 @@ namespace GameHost
             Set(bar, "missionCounter", Add<UILabelExt>(Obj("ProgressCounter", progress.transform)));
             slot.progress = bar;
             slot.rewardCounter = Text("RewardCounter", slot.transform);
-            slot.playOnlyButton = ButtonObj(StartButton, go.transform, "PLAY");
+            slot.playOnlyButton = ButtonObj(StartButton, go.transform, "mainPlay", true);
             slot.weaponTrialTimer = TrialCountdown(Obj("WeaponTrialCountdown", slot.transform));
             Widgets(slot);
 
             BriefingPanel panel = Add<BriefingPanel>(go);
             panel.missionSlot = slot;
             panel.missionStartButton = slot.playOnlyButton;
-            panel.missionLockedButton = ButtonObj(LockedButton, go.transform, "LOCKED");
+            panel.missionLockedButton = ButtonObj(LockedButton, go.transform, "missionLocked", true);
             Add<UIButtonDelegate>(panel.missionLockedButton);
             panel.previousButton = ButtonObj("PreviousMissionButton", go.transform, "<");
             Add<TriggerAnimations>(panel.previousButton);
@@ -318,7 +321,7 @@ namespace GameHost
             story.SetActive(false);
             Label("StoryText", story.transform, "STORY");
             InGameStoryBriefing storyBriefing = Add<InGameStoryBriefing>(story);
-            storyBriefing.okButton = ButtonObj("StoryOkButton", story.transform, "OK");
+            storyBriefing.okButton = ButtonObj("StoryOkButton", story.transform, "okButton", true);
             manager.storyBriefing = story;
 
             GameObject trial = Obj("WeaponTrialBriefing", uiRoot.transform);
@@ -331,8 +334,8 @@ namespace GameHost
             foreach (string key in TrialWeapons)
                 b.survivalWeapons.Add(Scenes.Data.weapons.Find(w => w.itemKey == key));
             b.weaponChanceMultiplier.AddRange(TrialWeights);
-            b.playButton = Add<UIButtonDelegate>(ButtonObj("TrialPlayButton", trial.transform, "PLAY"));
-            b.changeWeaponButton = Add<UIButtonDelegate>(ButtonObj("TrialRerollButton", trial.transform, "CHANGE WEAPON"));
+            b.playButton = Add<UIButtonDelegate>(ButtonObj("TrialPlayButton", trial.transform, "mainPlay", true));
+            b.changeWeaponButton = Add<UIButtonDelegate>(ButtonObj("TrialRerollButton", trial.transform, "trialChangeWeapon", true));
             b.weaponIcon = Add<UITexture>(Obj("TrialWeaponIcon", trial.transform));
             b.weaponNameLabel = Add<UILabelExt>(Obj("TrialWeaponName", trial.transform));
             b.weaponTierLabel = Add<UILabelExt>(Obj("TrialWeaponTier", trial.transform));

@@ -18,7 +18,7 @@ namespace GameHost
         /// <summary>The main menu's quit button: confirm, sync, quit.</summary>
         public static void BuildMainMenu(Transform uiRoot)
         {
-            Scenes.Button<ApplicationQuit>(uiRoot, "QuitButton", "QUIT", null);
+            Scenes.Button<ApplicationQuit>(uiRoot, "QuitButton", "quitHeader", null, true);
         }
     }
 }

@@ -167,14 +167,14 @@ namespace GameHost
             UINode main = Node(map.transform, UIMapScreens.mainScreen.ToString());
             main.trackHistory = true;
             Add<MainScreen>(main.view);
-            Label("Title", main.view.transform, "MAIN MENU");
-            Button<UIMapButton>(main.view.transform, "PlayButton", "PLAY", b => Set(b, "viewName", UIMapScreens.missionsSetSelection.ToString()));
+            Localized("Title", main.view.transform, "mainMenu");
+            Button<UIMapButton>(main.view.transform, "PlayButton", "mainPlay", b => Set(b, "viewName", UIMapScreens.missionsSetSelection.ToString()), true);
 
             UINode worlds = Node(map.transform, UIMapScreens.missionsSetSelection.ToString());
             worlds.hideParent = true;
             foreach (ChallengeMissionSet set in Data.worlds.missionSets)
-                Label(set.missionSetName, worlds.view.transform, set.missionSetName.ToUpper());
-            Button<UIMapBackButton>(worlds.view.transform, "BackButton", "BACK", null);
+                Localized(set.missionSetName, worlds.view.transform, set.missionNameLocalizationKey);
+            Button<UIMapBackButton>(worlds.view.transform, "BackButton", "back", null, true);
             MenuNavigationScene.Build(ui.transform, map);
             ProfileScene.BuildMainMenu(ui.transform);
             RewardsScene.Build(ui.transform, map);
@@ -200,12 +200,13 @@ namespace GameHost
             Add<CurrencyListener>(go).soft = soft;
         }
 
-        /// <summary>A button: collider-less NGUI button with its caption, and the script that handles its OnClick.</summary>
-        public static T Button<T>(Transform parent, string name, string caption, Action<T> init) where T : Component
+        /// <summary>A button: collider-less NGUI button with its caption (localized: the caption's key), and the script that handles its OnClick.</summary>
+        public static T Button<T>(Transform parent, string name, string caption, Action<T> init, bool localized = false) where T : Component
         {
             GameObject go = Obj(name, parent);
             Add<UIButton>(go);
-            Label("Label", go.transform, caption);
+            if (localized) Localized("Label", go.transform, caption);
+            else Label("Label", go.transform, caption);
             T c = Add<T>(go);
             if (init != null) init(c);
             return c;

@@ -82,14 +82,6 @@ namespace GameHost
             Add<EnableOnGyro>(notice);
         }
 
-        /// <summary>A label whose text UUIExtendedLocalize takes from the translations.</summary>
-        public static UILabel Localized(string name, Transform parent, string key)
-        {
-            UILabel label = Label(name, parent, key);
-            Add<UUIExtendedLocalize>(label.gameObject).key = key;
-            return label;
-        }
-
         /// <summary>An on/off button: the game's Toggle with its two icons, and the script that flips it.</summary>
         private static T ToggleButton<T>(string name, Transform parent, string key) where T : MonoBehaviour
         {

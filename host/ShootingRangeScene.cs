@@ -25,7 +25,7 @@ namespace GameHost
             node.hideParent = true;
             node.trackHistory = true;
             Transform main = map.transform.Find(UIMapScreens.mainScreen.ToString());
-            Scenes.Button<UIMapButton>(main.GetComponent<UINode>().view.transform, OpenButton, "SHOOTING RANGE", b => Set(b, "viewName", Node));
+            Scenes.Button<UIMapButton>(main.GetComponent<UINode>().view.transform, OpenButton, "shootingRange", b => Set(b, "viewName", Node), true);
 
             GameObject view = node.view;
             PlayShootingRangeScreen screen = Add<PlayShootingRangeScreen>(view);
@@ -67,7 +67,7 @@ namespace GameHost
                 for (int i = 1; i < group.Length; i++)
                     view.transform.Find(group[i]).SetParent(view.transform.Find(group[0]), false);
             foreach (AlphaIntro panel in view.GetComponentsInChildren<AlphaIntro>(true)) panel.gameObject.SetActive(false);
-            Scenes.Button<UIMapBackButton>(view.transform, "ShootingRangeBackButton", "BACK", null);
+            Scenes.Button<UIMapBackButton>(view.transform, "ShootingRangeBackButton", "back", null, true);
         }
 
         /// <summary>The range maps, defined once per start (PersistentAssets hands out the same list).</summary>

@@ -40,12 +40,12 @@ namespace GameHost
             packs.hideParent = true;
             packs.trackHistory = true;
             Transform view = packs.view.transform;
-            Label("StoreTitle", view, "STORE");
-            Tab(view, "TabWeapons", PMPurchaseController.TabType.Weapons);
-            Tab(view, "TabCoins", PMPurchaseController.TabType.Coins);
-            Tab(view, "TabBoosts", PMPurchaseController.TabType.Boosts);
-            Scenes.Button<ButtonRestorePurchases>(view, "RestorePurchasesButton", "RESTORE", null);
-            Scenes.Button<UIMapBackButton>(view, "StoreBackButton", "BACK", null);
+            Localized("StoreTitle", view, "store");
+            Tab(view, "TabWeapons", PMPurchaseController.TabType.Weapons, "storeWeapons");
+            Tab(view, "TabCoins", PMPurchaseController.TabType.Coins, "VideoAdPopupHeaderGold");
+            Tab(view, "TabBoosts", PMPurchaseController.TabType.Boosts, "storeBoosts");
+            Scenes.Button<ButtonRestorePurchases>(view, "RestorePurchasesButton", "PopupRestoreHeader", null, true);
+            Scenes.Button<UIMapBackButton>(view, "StoreBackButton", "back", null, true);
 
             // The list sits in a scroll view (PMProductsList resets its parent's panel and scroll view).
             GameObject scroll = Obj("ProductsScroll", view, typeof(UIPanel), typeof(UIScrollView));
@@ -58,13 +58,13 @@ namespace GameHost
 
             Transform mainView = map.transform.Find(UIMapScreens.mainScreen.ToString() + "/" + UIMapScreens.mainScreen.ToString() + "View");
             if (mainView != null)
-                Scenes.Button<UIMapButton>(mainView, "StoreButton", "STORE", b => Set(b, "viewName", "packs"));
+                Scenes.Button<UIMapButton>(mainView, "StoreButton", "store", b => Set(b, "viewName", "packs"), true);
         }
 
-        /// <summary>A store tab: ChangeFundsFilter dispatches the tab on click.</summary>
-        private static void Tab(Transform parent, string name, PMPurchaseController.TabType tab)
+        /// <summary>A store tab with its caption's key: ChangeFundsFilter dispatches the tab on click.</summary>
+        private static void Tab(Transform parent, string name, PMPurchaseController.TabType tab, string key)
         {
-            Scenes.Button<ChangeFundsFilter>(parent, name, tab.ToString().ToUpper(), f => { f.tabType = tab; f.onClick = true; });
+            Scenes.Button<ChangeFundsFilter>(parent, name, key, f => { f.tabType = tab; f.onClick = true; }, true);
         }
 
         // ---------------- products ----------------

@@ -157,6 +157,14 @@ namespace GameHost
             return l;
         }
 
+        /// <summary>A label whose text UUIExtendedLocalize takes from the translations.</summary>
+        public static UILabel Localized(string name, Transform parent, string key)
+        {
+            UILabel label = Label(name, parent, key);
+            Add<UUIExtendedLocalize>(label.gameObject).key = key;
+            return label;
+        }
+
         /// <summary>
         /// A data asset as the asset loader hands it over: fields filled by init, then OnEnable
         /// (which Unity calls after deserializing a ScriptableObject), registered under path.

@@ -21,6 +21,10 @@ namespace GooglePlayGames
         /// achievement's total steps by id.</summary>
         public static readonly Dictionary<string, int> ConsoleTotalSteps = new Dictionary<string, int>();
 
+        /// <summary>Not the plugin's API: the service console's data that the host gives, each achievement's
+        /// title, achieved and unachieved description by id.</summary>
+        public static readonly Dictionary<string, string[]> ConsoleTexts = new Dictionary<string, string[]>();
+
         private readonly SocialRecords records;
         private readonly PlayGamesLocalUser user;
         private readonly PlayGamesClientConfiguration config;
@@ -138,14 +142,19 @@ namespace GooglePlayGames
                 callback(list.ToArray());
         }
 
-        /// <summary>Descriptions exist for the achievements the player has touched; their texts live on the
-        /// service's console, so they are empty here.</summary>
+        /// <summary>Descriptions exist for the achievements the player has touched, with the texts the
+        /// service's console holds (empty for an id it has none for).</summary>
         public void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback)
         {
             var list = new List<IAchievementDescription>();
             if (authenticated)
                 foreach (var a in records.Achievements())
-                    list.Add(new AchievementDescription(a.id, string.Empty, string.Empty, string.Empty));
+                {
+                    string[] texts;
+                    if (!ConsoleTexts.TryGetValue(a.id, out texts))
+                        texts = new[] { string.Empty, string.Empty, string.Empty };
+                    list.Add(new AchievementDescription(a.id, texts[0], texts[1], texts[2]));
+                }
             if (callback != null)
                 callback(list.ToArray());
         }

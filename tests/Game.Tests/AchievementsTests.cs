@@ -25,14 +25,14 @@ namespace Game.Tests
 
         /// <summary>
         /// An unlock made while signed out is kept on the device and reported at the next sign-in;
-        /// the tab shows it completed with its reward, which is claimed once; stars collected in
-        /// play add steps to the stars achievements.
+        /// the tab shows it completed with its name, achieved description (the console's texts) and
+        /// reward, which is claimed once; stars collected in play add steps to the stars achievements.
         /// </summary>
         [Theory]
-        [InlineData(AchievementManager.AchievementKeys.tutorialCompleted, "Achievement3", 200, 0)]
-        [InlineData(AchievementManager.AchievementKeys.harbourCompleted, "Achievement4", 0, 5)]
-        [InlineData(AchievementManager.AchievementKeys.firstSpecialOpsCompleted, "Achievement6", 300, 0)]
-        public void AnUnlockReachesPlayGamesAndItsRewardIsClaimedOnce(AchievementManager.AchievementKeys key, string view, int coins, int eagles)
+        [InlineData(AchievementManager.AchievementKeys.tutorialCompleted, "Achievement3", 200, 0, "BOOT CAMP", "You finished the training.")]
+        [InlineData(AchievementManager.AchievementKeys.harbourCompleted, "Achievement4", 0, 5, "HARBOR CLEARED", "You finished every harbor mission.")]
+        [InlineData(AchievementManager.AchievementKeys.firstSpecialOpsCompleted, "Achievement6", 300, 0, "SPECIAL FORCES", "You finished a spec op.")]
+        public void AnUnlockReachesPlayGamesAndItsRewardIsClaimedOnce(AchievementManager.AchievementKeys key, string view, int coins, int eagles, string name, string description)
         {
             Isolated.Run(() =>
             {
@@ -54,6 +54,8 @@ namespace Game.Tests
                 RewardsRun.Type("click OpenAchievements", "wait 0.5");
                 Assert.False(RewardsRun.Active("AchievementsLoading"));
                 Assert.Equal("1 / 1", RewardsRun.Label(view + "Progress"));
+                Assert.Equal(name, RewardsRun.Label(view + "Name"));
+                Assert.Equal(description, RewardsRun.Label(view + "Description"));
                 Assert.Equal((coins > 0 ? coins : eagles).ToString(), RewardsRun.Label(view + "Reward"));
                 Assert.True(RewardsRun.Active(view + "Claim"));
                 // Achievements not reached yet are shown as secret, with no claim.
@@ -75,8 +77,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Kills in a mission raise the kills achievement's progress; stars up to the console's total
-        /// complete the stars achievement, claimed once; the account's records outlive a restart.
+        /// Kills in a mission raise the kills achievement's progress (shown with its name and
+        /// unachieved description); stars up to the console's total complete the stars achievement,
+        /// claimed once; the account's records outlive a restart.
         /// </summary>
         [Fact]
         public void StepsRaiseTheProgressTheTotalCompletesItAndTheRecordsOutliveARestart()
@@ -93,6 +96,8 @@ namespace Game.Tests
                 float soft = UserPreferences.SoftCurrency;
                 RewardsRun.Type("click OpenAchievements", "wait 0.5");
                 Assert.Equal("3 / 50", RewardsRun.Label("Achievement1Progress"));
+                Assert.Equal("MARKSMAN", RewardsRun.Label("Achievement1Name"));
+                Assert.Equal("Take out 50 enemies.", RewardsRun.Label("Achievement1Description"));
                 Assert.Equal("20 / 20", RewardsRun.Label("Achievement2Progress"));
                 RewardsRun.Type("click Achievement2Claim", "click Achievement2Claim", "wait 0.5");
                 Assert.Equal(soft + 200, UserPreferences.SoftCurrency);

@@ -40,18 +40,18 @@ namespace Game.Tests
 
                 RewardsRun.Type("click NextButton", "wait 3", "click MapBackButton", "click OpenLeaderboards", "wait 1");
                 Assert.False(RewardsRun.Active("LoadingCircle"));
-                Assert.Equal("leaderboardLifetimeKills", RewardsRun.Label("LeaderboardName"));
+                Assert.Equal("KILLS", RewardsRun.Label("LeaderboardName"));
                 Assert.Equal(new[] { "1. YOU 6 2" }, Rows("DailyBoard"));
                 Assert.Equal(new[] { "1. YOU 6 2" }, Rows("LifetimeBoard"));
 
                 // The other board, and around again both ways.
                 RewardsRun.Type("click NextLeaderboard", "wait 0.5");
-                Assert.Equal("leaderboardLifetimeHeadshots", RewardsRun.Label("LeaderboardName"));
+                Assert.Equal("HEADSHOTS", RewardsRun.Label("LeaderboardName"));
                 Assert.Equal(new[] { "1. YOU 3 2" }, Rows("LifetimeBoard"));
                 RewardsRun.Type("click NextLeaderboard", "wait 0.5");
-                Assert.Equal("leaderboardLifetimeKills", RewardsRun.Label("LeaderboardName"));
+                Assert.Equal("KILLS", RewardsRun.Label("LeaderboardName"));
                 RewardsRun.Type("click PreviousLeaderboard", "wait 0.5");
-                Assert.Equal("leaderboardLifetimeHeadshots", RewardsRun.Label("LeaderboardName"));
+                Assert.Equal("HEADSHOTS", RewardsRun.Label("LeaderboardName"));
 
                 // Friends only: the toggles swap; the local player is still listed.
                 RewardsRun.Type("click FriendsToggle", "wait 0.5");

@@ -113,15 +113,21 @@ namespace Game.Tests
 
         /// <summary>
         /// Every key the data names (world, mission, weapon and rank names, mission descriptions) has a
-        /// text in every language, and in Polish the menu, the store, the briefing and the quit popup
-        /// show no key (a camelCase word).
+        /// text in every language, and in Polish and in English the menu, the store, the arsenal, the
+        /// range, the overview, the world map, the briefing with its warning popup and the quit popup
+        /// show no key (a camelCase word or a key of the data), and in Polish no English text the data
+        /// translates otherwise (a caption left untranslated).
         /// </summary>
         [Fact]
         public void TheKeysTheDataAndTheScreensUseHaveTexts()
         {
             Isolated.Run(() =>
             {
-                GameRun run = MenuPlay.Start();
+                // Started in Polish: the texts the game writes as a screen opens are Polish too.
+                Environment.SetEnvironmentVariable("GAME_LANGUAGE", "Polish");
+                GameRun run;
+                try { run = MenuPlay.Start(); }
+                finally { Environment.SetEnvironmentVariable("GAME_LANGUAGE", null); }
                 List<string> keys = new List<string>();
                 foreach (ChallengeMissionSet set in Scenes.Data.worlds.missionSets)
                 {
@@ -135,14 +141,33 @@ namespace Game.Tests
                     for (int i = 0; i < Localization.knownLanguages.Length; i++)
                         Assert.True(Localization.Exists(key) && Localization.mDictionary[key][i] != key, key + " in " + Localization.knownLanguages[i]);
 
-                Localization.language = "Polish";
-                foreach (string step in new[] { "", "StoreButton", "StoreBackButton PlayButton harborButton harbor_primary0", "QuitButton" })
+                int english = Array.IndexOf(Localization.knownLanguages, "English"), polish = Array.IndexOf(Localization.knownLanguages, "Polish");
+                HashSet<string> untranslated = new HashSet<string>();
+                foreach (string[] row in Localization.mDictionary.Values)
+                    if (row[english] != row[polish]) untranslated.Add(row[english]);
+                foreach (string language in new[] { "Polish", "English" })
                 {
-                    foreach (string name in step.Split(' ', StringSplitOptions.RemoveEmptyEntries)) { run.Click(name); run.Wait(1f); }
-                    foreach (UILabel l in UnityEngine.Object.FindObjectsOfType<UILabel>())
-                        if (l.gameObject.activeInHierarchy) Assert.DoesNotMatch("[a-z][A-Z]", l.text);
+                    Localization.language = language;
+                    foreach (string step in new[] { "", "StoreButton", "StoreBackButton ArsenalButton", "ArsenalBackButton ShootingRangeButton",
+                        "ShootingRangeBackButton MenuButton Hub_overview StatsButton", "MenuButton Hub_mainScreen PlayButton harborButton harbor_primary0",
+                        "StartMissionButton", "WarningBackButton MenuButton Hub_mainScreen QuitButton" })
+                    {
+                        foreach (string name in step.Split(' ', StringSplitOptions.RemoveEmptyEntries)) { run.Click(name); run.Wait(1f); }
+                        List<string> texts = new List<string>();
+                        foreach (UILabel l in UnityEngine.Object.FindObjectsOfType<UILabel>())
+                            if (l.gameObject.activeInHierarchy) texts.Add(l.text);
+                        foreach (UnityEngine.UI.Text t in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
+                            if (t.gameObject.activeInHierarchy) texts.Add(t.text);
+                        foreach (string text in texts)
+                        {
+                            Assert.DoesNotMatch("[a-z][A-Z]", text);
+                            Assert.False(Localization.mDictionary.ContainsKey(text), text + " in " + language + " after " + step);
+                            if (language == "Polish") Assert.False(untranslated.Contains(text), text + " in Polish after " + step);
+                        }
+                    }
+                    Assert.Equal(language == "Polish" ? "Czy chcesz wyjść z gry?" : "Do you want to quit the game?", Text("message"));
+                    run.Click("cancelButton");
                 }
-                Assert.Equal("Czy chcesz wyjść z gry?", Text("message"));
             });
         }
     }

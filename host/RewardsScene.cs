@@ -72,11 +72,12 @@ namespace GameHost
             return s;
         }
 
+        /// <summary>An NGUI button with a UIButtonDelegate; caption: its label's localization key.</summary>
         private static UIButtonDelegate Tap(string name, Transform parent, string caption = null)
         {
             GameObject go = Obj(name, parent);
             Add<UIButton>(go);
-            if (caption != null) Label(name + "Label", go.transform, caption);
+            if (caption != null) Localized(name + "Label", go.transform, caption);
             return Add<UIButtonDelegate>(go);
         }
 
@@ -144,8 +145,8 @@ namespace GameHost
             screen.closeButton = Tap("DailyTasksClose", v);
             screen.coinParticles = Particles("CoinParticles", v);
             screen.eagleParticles = Particles("EagleParticles", v);
-            screen.claimAllDailyTasksRewardButton = Tap("ClaimDayReward", v, "CLAIM DAY");
-            screen.claimWeeklyRewardButton = Tap("ClaimWeekReward", v, "CLAIM WEEK");
+            screen.claimAllDailyTasksRewardButton = Tap("ClaimDayReward", v, "taskClaimDay");
+            screen.claimWeeklyRewardButton = Tap("ClaimWeekReward", v, "taskClaimWeek");
             screen.dailyCompletedReward = Anim("DayRewardAnim", v);
             screen.completedCard = Anim("CompletedCard", v);
             screen.weeklyReward = Anim("WeekRewardAnim", v);
@@ -162,8 +163,8 @@ namespace GameHost
                 card.rewardIcons = new[] { Add<UISprite>(Obj("Card" + i + "RewardIcon", cardObj.transform)) };
                 card.rewardAmountLabels = new[] { Label("Card" + i + "Reward", cardObj.transform, "") };
                 card.impactSound = Add<AudioSource>(cardObj);
-                card.goButton = Tap("Card" + i + "Go", cardObj.transform, "GO");
-                card.claimButton = Tap("Card" + i + "Claim", cardObj.transform, "CLAIM");
+                card.goButton = Tap("Card" + i + "Go", cardObj.transform, "taskGo");
+                card.claimButton = Tap("Card" + i + "Claim", cardObj.transform, "taskClaim");
             }
             // The week: one indicator per day counted towards the weekly reward, and the reward day.
             for (int d = 1; d <= DailyTaskManager.daysRequiredToClaimWeeklyReward + 1; d++)
@@ -233,9 +234,9 @@ namespace GameHost
             crate.itemName = name;
             crate.itemDescription = name + "Dsc";
             crate.priceLabel = Label(name + "Price", go.transform, "");
-            crate.buyButton = Tap(name + "Buy", go.transform, "BUY");
+            crate.buyButton = Tap(name + "Buy", go.transform, "buy");
             crate.priceObject = crate.priceLabel.gameObject;
-            crate.FreeLabel = Label(name + "Free", go.transform, "FREE").gameObject;
+            crate.FreeLabel = Localized(name + "Free", go.transform, "arsenalFree").gameObject;
             crate.FreeLabel.SetActive(false);
             crate.blink = Obj(name + "Blink", go.transform);
             crate.crateAnimator = Anim(name + "Anim", go.transform);
@@ -270,7 +271,7 @@ namespace GameHost
                 GameObject go = Obj(n, node.view.transform);
                 AchievementView view = Widgets(Add<AchievementView>(go));
                 view.achievementLevels = new List<AchievementManager.AchievementKeys>(AchievementRows[i]);
-                view.claimRewardButton = Tap(n + "Claim", go.transform, "CLAIM");
+                view.claimRewardButton = Tap(n + "Claim", go.transform, "taskClaim");
                 view.coinParticles = Particles(n + "Coins", go.transform);
                 view.eagleParticles = Particles(n + "Eagles", go.transform);
                 view.alphaIntro = Fade(n + "Intro", go.transform);
@@ -311,8 +312,8 @@ namespace GameHost
             tab.leaderboardNameLabel.name = "LeaderboardName";
             tab.dailyLeaderboard = Board(v, "DailyBoard", TimeScope.Today, row);
             tab.lifetimeLeaderboard = Board(v, "LifetimeBoard", TimeScope.AllTime, row);
-            tab.globalToggle = Tap("GlobalToggle", v, "GLOBAL");
-            tab.friendsToggle = Tap("FriendsToggle", v, "FRIENDS");
+            tab.globalToggle = Tap("GlobalToggle", v, "leaderboardGlobal");
+            tab.friendsToggle = Tap("FriendsToggle", v, "leaderboardFriends");
             tab.nextLeaderboardButton = Tap("NextLeaderboard", v, ">");
             tab.previousLeaderboardButton = Tap("PreviousLeaderboard", v, "<");
             tab.currentUserScope = UserScope.Global;
@@ -355,8 +356,8 @@ namespace GameHost
             rc.RankUpMessage = Add<UILabelExt>(Obj("RankUpMessage", rewards.transform));
             rc.RankUpDescription = Add<UILabelExt>(Obj("RankUpDescription", rewards.transform));
             rc.RewardLabel = Add<UILabelExt>(Obj("RewardName", rewards.transform));
-            rc.RewardsButton = Tap("OpenBox", rewards.transform, "OPEN");
-            rc.CollectButton = Tap("CollectReward", rewards.transform, "COLLECT");
+            rc.RewardsButton = Tap("OpenBox", rewards.transform, "boxOpen");
+            rc.CollectButton = Tap("CollectReward", rewards.transform, "boxCollect");
             rc.EaglesRewardPrefab = RewardItem("EaglesReward", rewards.transform);
             rc.EnergyRewardPrefab = RewardItem("EnergyReward", rewards.transform);
             rc.MedkitRewardPrefab = RewardItem("MedkitReward", rewards.transform);

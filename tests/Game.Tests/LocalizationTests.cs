@@ -114,8 +114,8 @@ namespace Game.Tests
         /// <summary>
         /// Every key the data names (world, mission, weapon and rank names, mission descriptions) has a
         /// text in every language, and in Polish and in English the menu, the store, the arsenal, the
-        /// range, the overview, the world map, the briefing with its warning popup and the quit popup
-        /// show no key (a camelCase word or a key of the data), and in Polish no English text the data
+        /// range, the overview, the world map, the briefing with its warning popup, the daily tasks, the crates,
+        /// the leaderboards and the quit popup show no key (a camelCase word or a key of the data), and in Polish no English text the data
         /// translates otherwise (a caption left untranslated).
         /// </summary>
         [Fact]
@@ -150,7 +150,8 @@ namespace Game.Tests
                     Localization.language = language;
                     foreach (string step in new[] { "", "StoreButton", "StoreBackButton ArsenalButton", "ArsenalBackButton ShootingRangeButton",
                         "ShootingRangeBackButton MenuButton Hub_overview StatsButton", "MenuButton Hub_mainScreen PlayButton harborButton harbor_primary0",
-                        "StartMissionButton", "WarningBackButton MenuButton Hub_mainScreen QuitButton" })
+                        "StartMissionButton", "WarningBackButton MenuButton Hub_mainScreen OpenDailyTasks", "dailyTasksBack OpenCrates",
+                        "cratesBack OpenLeaderboards", "playerLeaderboardsTabBack QuitButton" })
                     {
                         foreach (string name in step.Split(' ', StringSplitOptions.RemoveEmptyEntries)) { run.Click(name); run.Wait(1f); }
                         List<string> texts = new List<string>();

@@ -110,9 +110,9 @@ namespace GameHost
             Add<UIPanel>(go);
             GamePausedPopup popup = Widgets(Add<GamePausedPopup>(go));
             Transform panel = popup.mainPanel.transform;
-            Scenes.Button<ResumeGame>(panel, "ResumeButton", "RESUME", null);
-            Scenes.Button<RestartLevelButton>(panel, "RestartButton", "RESTART", null);
-            Scenes.Button<ExitToMainMenuButton>(panel, "ExitButton", "EXIT", null);
+            Scenes.Button<ResumeGame>(panel, "ResumeButton", "pauseResume", null, true);
+            Scenes.Button<RestartLevelButton>(panel, "RestartButton", "pauseRestart", null, true);
+            Scenes.Button<ExitToMainMenuButton>(panel, "ExitButton", "pauseExit", null, true);
         }
 
         // ---------------- job 9: end of the mission ----------------
@@ -130,7 +130,7 @@ namespace GameHost
             Transform t = go.transform;
             MissionSuccessPopup p = Add<MissionSuccessPopup>(go);
 
-            Set(p, "missionCompleteLabel", Label("MissionCompleteLabel", t, "MISSION COMPLETE"));
+            Set(p, "missionCompleteLabel", Localized("MissionCompleteLabel", t, "missionComplete"));
             Set(p, "currentLevel", Label("CurrentLevel", t, ""));
             // The coin counters count on the popup's reward events: the total (the label that
             // pulses), the mission's reward with its star bonuses, and the kills' bonus.
@@ -140,10 +140,10 @@ namespace GameHost
             Set(p, "moveCash1", Label("MainRewardCash", t, "0"));
             Set(p, "moveCash2", Label("HealthStarCash", t, "0"));
             Set(p, "moveCash3", Label("HeadshotStarCash", t, "0"));
-            Set(p, "nextButton", Tap(t, "NextButton", "NEXT"));
+            Set(p, "nextButton", Tap(t, "NextButton", "missionNext"));
             // Retry: the mission's restart (RestartLevelButton, as on the failed screen), and the
             // popup's own Hide as the button's onClick.
-            UIButtonDelegate retry = Tap(t, "RetryButton", "RETRY");
+            UIButtonDelegate retry = Tap(t, "RetryButton", "SuggestionPopupRetryButton");
             Add<RestartLevelButton>(retry.gameObject);
             Add<UIButton>(retry.gameObject).onClick.Add(new EventDelegate(p, "Hide"));
             Set(p, "retryButton", retry);
@@ -192,7 +192,7 @@ namespace GameHost
             Set(p, name + "ProgressBar", Add<UISprite>(Obj(Cap(name) + "Bar", row.transform)));
             Set(p, name + "StarParticle", Obj(Cap(name) + "Particles", row.transform).AddComponent<ParticleSystem>());
             Set(p, contentField, Add<UIWidget>(Obj(Cap(name) + "Content", row.transform)));
-            Set(p, name + "NameLabel", Label(Cap(name) + "Name", row.transform, name.ToUpper()));
+            Set(p, name + "NameLabel", Localized(Cap(name) + "Name", row.transform, "star" + Cap(name)));
         }
 
         private static UIAtlas Atlas()
@@ -214,9 +214,9 @@ namespace GameHost
             GameObject go = screen.gameObject;
             if (go.GetComponent<Animator>() == null) Add<Animator>(go);
             if (screen.missionNameLabel == null) screen.missionNameLabel = Label("MissionName", go.transform, "");
-            Set(screen, "_quitBtn", FailedButton<GameButtonBackToMainMenu>(screen, "_quitBtn", "QuitButton", "QUIT"));
-            Set(screen, "_upgradeBtn", FailedButton<SwitchSceneMapButton>(screen, "_upgradeBtn", "UpgradeButton", "UPGRADE"));
-            Set(screen, "_retryBtn", FailedButton<RestartLevelButton>(screen, "_retryBtn", "RetryButton", "RETRY"));
+            Set(screen, "_quitBtn", FailedButton<GameButtonBackToMainMenu>(screen, "_quitBtn", "QuitButton", "quitHeader"));
+            Set(screen, "_upgradeBtn", FailedButton<SwitchSceneMapButton>(screen, "_upgradeBtn", "UpgradeButton", "overviewUpgrade"));
+            Set(screen, "_retryBtn", FailedButton<RestartLevelButton>(screen, "_retryBtn", "RetryButton", "SuggestionPopupRetryButton"));
             // The kills' coins and the completion, counted up and filled on the screen's events.
             Count(Label("FailedCoins", go.transform, "0"), "MissionFailed.CountCoins", "");
             Count(Label("FailedPercentage", go.transform, "0"), "MissionFailed.CountProcent", "%");
@@ -227,13 +227,13 @@ namespace GameHost
         }
 
         /// <summary>The screen's button object (the one it holds, or a new one), with its script and a collider enabled later.</summary>
-        private static GameObject FailedButton<T>(MissionFailedScreen screen, string field, string name, string caption) where T : Component
+        private static GameObject FailedButton<T>(MissionFailedScreen screen, string field, string name, string key) where T : Component
         {
             GameObject button = Get(screen, field) as GameObject;
             if (button == null) button = Obj(name, screen.transform);
             button.name = name;
             if (button.GetComponent<UIButton>() == null) Add<UIButton>(button);
-            if (button.GetComponentInChildren<UILabel>(true) == null) Label("Label", button.transform, caption);
+            if (button.GetComponentInChildren<UILabel>(true) == null) Localized("Label", button.transform, key);
             T script = Add<T>(button);
             SwitchSceneMapButton map = script as SwitchSceneMapButton;
             if (map != null) map.viewName = "arsenalUI";
@@ -252,9 +252,9 @@ namespace GameHost
             d.grenadeItem = Items.grenade;
             d.medkitItem = Items.medkit;
             d.adrenilneItem = Items.adrenaline;
-            d.grenadeDelegate = Tap(go.transform, "GrenadeButton", "GRENADE");
-            d.medkitDelegate = Tap(go.transform, "MedkitButton", "MEDKIT");
-            d.adrenilneDelegate = Tap(go.transform, "AdrenalineButton", "ADRENALINE");
+            d.grenadeDelegate = Tap(go.transform, "GrenadeButton", "grenade");
+            d.medkitDelegate = Tap(go.transform, "MedkitButton", "medkit");
+            d.adrenilneDelegate = Tap(go.transform, "AdrenalineButton", "adrenaline");
             d.grenades = Label("GrenadesCount", d.grenadeDelegate.transform, "0");
             d.medkits = Label("MedkitsCount", d.medkitDelegate.transform, "0");
             d.adrenalines = Label("AdrenalinesCount", d.adrenilneDelegate.transform, "0");
@@ -296,9 +296,9 @@ namespace GameHost
                 shop.itemDescription = item.itemKey + "Desc";
                 shop.priceLabel = Label("Price_" + item.itemKey, row.transform, "");
                 shop.currentQuantity = Label("Count_" + item.itemKey, row.transform, "");
-                shop.buyButton = Tap(row.transform, "Buy_" + item.itemKey, "BUY");
+                shop.buyButton = Tap(row.transform, "Buy_" + item.itemKey, "buy");
                 GameObject entry = Obj("Use_" + item.itemKey, row.transform);
-                Label("Label", entry.transform, item.gearName);
+                Localized("Label", entry.transform, item.localizedNameKey);
                 // The use button's onClick: the scene's event delegate PowerupButton.UsePowerup(item).
                 EventDelegate.Add(Add<UIButton>(entry).onClick, () => b.UsePowerup(it));
             }
@@ -352,10 +352,11 @@ namespace GameHost
 
         // ---------------- helpers ----------------
 
-        public static UIButtonDelegate Tap(Transform parent, string name, string caption)
+        /// <summary>A button whose caption UUIExtendedLocalize takes from the translations (a key the data lacks stays as it is).</summary>
+        public static UIButtonDelegate Tap(Transform parent, string name, string key)
         {
             GameObject go = Obj(name, parent);
-            Label("Label", go.transform, caption);
+            Localized("Label", go.transform, key);
             return Add<UIButtonDelegate>(go);
         }
 

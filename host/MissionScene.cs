@@ -568,8 +568,8 @@ namespace GameHost
             Add<SwipeAreaButton>(Button(SwipeArea, hud.transform)).CameraControllerOwner = Player;
             // The headshot ribbons, each shown for a moment on the event HeadshotRibbons sends.
             GameObject ribbons = Obj("HeadshotRibbons", hud.transform);
-            Add<BadassMessages>(ribbons).events = new[] { Ribbon(ribbons.transform, "Basic", "HEADSHOT", 1),
-                Ribbon(ribbons.transform, "Good", "HEADSHOT STREAK", 2), Ribbon(ribbons.transform, "Awesome", "DOMINATING", 3) };
+            Add<BadassMessages>(ribbons).events = new[] { Ribbon(ribbons.transform, "Basic", "ribbonHeadshot", 1),
+                Ribbon(ribbons.transform, "Good", "ribbonHeadshotStreak", 2), Ribbon(ribbons.transform, "Awesome", "ribbonDominating", 3) };
 
             GameObject failed = Obj("MissionFailedScreen", ui.transform);
             failed.SetActive(false);
@@ -578,9 +578,9 @@ namespace GameHost
             return ui;
         }
 
-        private static BadassMessages.MessageLink Ribbon(Transform parent, string kind, string text, int priority)
+        private static BadassMessages.MessageLink Ribbon(Transform parent, string kind, string key, int priority)
         {
-            UILabel label = Label("HeadshotRibbon" + kind, parent, text);
+            UILabel label = Localized("HeadshotRibbon" + kind, parent, key);
             label.gameObject.SetActive(false);
             return new BadassMessages.MessageLink { sprite = label, eventName = "ShowHeadshotRibbon" + kind, priority = priority, showAdditionalTime = 1f };
         }

@@ -19,7 +19,7 @@ namespace GameHost
         {
             if (scene != "Tutorial" || uiRoot == null) return;
             GameObject start = Obj(StartButton, uiRoot.transform, typeof(BoxCollider), typeof(UISprite));
-            Label("StartTutorialLabel", start.transform, "START");
+            Localized("StartTutorialLabel", start.transform, "tutorialStart");
             Add<UIButtonEvt>(start).eventName = "StartTutorial";
 
             Hints(uiRoot.transform);
@@ -65,10 +65,10 @@ namespace GameHost
         {
             GameObject hints = Obj("TutorialHints", uiRoot);
             GameObject tap = Obj("TapToShootHint", hints.transform);
-            Label("TapToShootLabel", tap.transform, "TAP TO SHOOT");
+            Localized("TapToShootLabel", tap.transform, "tutorialTapToShoot");
             tap.SetActive(false);
             GameObject aim = Obj("AimingHint", hints.transform);
-            Label("AimingLabel", aim.transform, "SWIPE TO AIM");
+            Localized("AimingLabel", aim.transform, "tutorialSwipeToAim");
             aim.SetActive(false);
             OnEvent(hints, tap, "TutorialShowTapToShootEvent", true);
             OnEvent(hints, tap, "TutorialShowTapToShootNoFadeEvent", true);

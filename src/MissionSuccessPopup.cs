@@ -177,9 +177,12 @@ public partial class MissionSuccessPopup : AbstractPopup
 		((Component)completion.parent).GetComponent<UIWidget>();
 		if (UnityHelpers.MonoSingleton<ChallengeBalance>.exists && UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.IsSurvivalOrWeaponTrial)
 		{
-			// The localize component is removed first so it does not overwrite the survival title
-			// set below.
-			Object.Destroy(((Component)missionCompleteLabel).GetComponent<UUIExtendedLocalize>());
+			// The localize components are removed first so they do not overwrite the survival title
+			// and the wave names set below.
+			foreach (UILabel label in new[] { missionCompleteLabel, completeNameLabel, headshotNameLabel, healthNameLabel })
+			{
+				Object.Destroy(((Component)label).GetComponent<UUIExtendedLocalize>());
+			}
 			missionCompleteLabel.text = Localization.Get("survivalResult", true);
 			completeNameLabel.text = Localization.Get("wave", true) + " 1";
 			headshotNameLabel.text = Localization.Get("wave", true) + " 2";

@@ -115,7 +115,9 @@ namespace Game.Tests
         /// Every key the data names (world, mission, weapon and rank names, mission descriptions) has a
         /// text in every language, and in Polish and in English the menu, the store, the arsenal, the
         /// range, the overview, the world map, the briefing with its warning popup, the daily tasks, the crates,
-        /// the leaderboards and the quit popup show no key (a camelCase word or a key of the data), and in Polish no English text the data
+        /// the leaderboards, the quit popup and the mission screens (the HUD with its items and powerup picker,
+        /// the pause popup, a headshot ribbon, the failed screen, the success popup), and in Polish the tutorial's
+        /// start and hints, show no key (a camelCase word or a key of the data), and in Polish no English text the data
         /// translates otherwise (a caption left untranslated).
         /// </summary>
         [Fact]
@@ -153,23 +155,81 @@ namespace Game.Tests
                         "StartMissionButton", "WarningBackButton MenuButton Hub_mainScreen OpenDailyTasks", "dailyTasksBack OpenCrates",
                         "cratesBack OpenLeaderboards", "playerLeaderboardsTabBack QuitButton" })
                     {
-                        foreach (string name in step.Split(' ', StringSplitOptions.RemoveEmptyEntries)) { run.Click(name); run.Wait(1f); }
-                        List<string> texts = new List<string>();
-                        foreach (UILabel l in UnityEngine.Object.FindObjectsOfType<UILabel>())
-                            if (l.gameObject.activeInHierarchy) texts.Add(l.text);
-                        foreach (UnityEngine.UI.Text t in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
-                            if (t.gameObject.activeInHierarchy) texts.Add(t.text);
-                        foreach (string text in texts)
-                        {
-                            Assert.DoesNotMatch("[a-z][A-Z]", text);
-                            Assert.False(Localization.mDictionary.ContainsKey(text), text + " in " + language + " after " + step);
-                            if (language == "Polish") Assert.False(untranslated.Contains(text), text + " in Polish after " + step);
-                        }
+                        Walk(run, step);
+                        Check(language, step, untranslated);
                     }
                     Assert.Equal(language == "Polish" ? "Czy chcesz wyjść z gry?" : "Do you want to quit the game?", Text("message"));
                     run.Click("cancelButton");
                 }
+
+                UserPreferences.Grenades = 1;  // the HUD shows its item buttons
+                foreach (string language in new[] { "Polish", "English" })
+                {
+                    Localization.language = language;
+                    MissionPlay.Launch(run, MissionPlay.Metro.missions[0]);
+                    foreach (string step in new[] { "PowerupButton", "ClosePicker PauseButton", "ResumeButton" })
+                    {
+                        Walk(run, step);
+                        Check(language, step, untranslated);
+                        if (language == "English" && step == "PowerupButton")
+                            Assert.Equal(new[] { "SLOW MOTION", "DIE HARD", "AWESOME AMMO", "MEGA CLIP" },
+                                Array.ConvertAll(new[] { "slowMotion", "die_hard", "awesome_ammo", "mega_clip" }, k => Program.FindActive("Use_" + k).GetComponentInChildren<UILabel>().text));
+                    }
+                    MissionEndTests.KillEnemies(run, 1, true);
+                    Assert.NotNull(Program.FindActive("HeadshotRibbonBasic"));
+                    Check(language, "a headshot", untranslated);
+                    PlayerManager.instance.playerHealth.TakeDamage(100000f, UnityEngine.Vector3.zero);
+                    run.Wait(5f);
+                    Assert.NotNull(Program.FindActive("UpgradeButton"));
+                    Check(language, "the player's death", untranslated);
+
+                    MissionPlay.Launch(run, MissionPlay.Harbor.missions[0]);
+                    MissionEndTests.KillEnemies(run, 3, true);
+                    run.Wait(10f);
+                    Assert.NotNull(Program.FindActive("MissionCompleteLabel"));
+                    Check(language, "the win", untranslated);
+                    run.Click("NextButton");
+                    run.Wait(3f);
+                }
+
+                // The tutorial, on a new profile in Polish: its start, then its hints.
+                run.Quit();
+                Environment.SetEnvironmentVariable("GAME_LANGUAGE", "Polish");
+                try { run = GameRun.Start(); }
+                finally { Environment.SetEnvironmentVariable("GAME_LANGUAGE", null); }
+                run.Wait(20f);
+                foreach (string step in new[] { "BriefingOkButton", TutorialScene.StartButton })
+                {
+                    Walk(run, step);
+                    Check("Polish", step, untranslated);
+                }
+                Assert.NotNull(Program.FindActive("TapToShootLabel"));
+                MissionEndTests.KillEnemies(run, 2, true);
+                run.Wait(2f);
+                Assert.NotNull(Program.FindActive("AimingLabel"));
+                Check("Polish", "the first wave", untranslated);
             });
+        }
+
+        private static void Walk(GameRun run, string step)
+        {
+            foreach (string name in step.Split(' ', StringSplitOptions.RemoveEmptyEntries)) { run.Click(name); run.Wait(1f); }
+        }
+
+        /// <summary>No shown text is a key, and in Polish none is an English text the data translates otherwise.</summary>
+        private static void Check(string language, string step, HashSet<string> untranslated)
+        {
+            List<string> texts = new List<string>();
+            foreach (UILabel l in UnityEngine.Object.FindObjectsOfType<UILabel>())
+                if (l.gameObject.activeInHierarchy) texts.Add(l.text);
+            foreach (UnityEngine.UI.Text t in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
+                if (t.gameObject.activeInHierarchy) texts.Add(t.text);
+            foreach (string text in texts)
+            {
+                Assert.DoesNotMatch("[a-z][A-Z]", text);
+                Assert.False(Localization.mDictionary.ContainsKey(text), text + " in " + language + " after " + step);
+                if (language == "Polish") Assert.False(untranslated.Contains(text), text + " in Polish after " + step);
+            }
         }
     }
 }

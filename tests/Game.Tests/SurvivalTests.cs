@@ -107,6 +107,9 @@ namespace Game.Tests
                 Assert.True(popup != null && popup.gameObject.activeInHierarchy);
                 run.Wait(8f);
                 Assert.Equal(coins + kills * perKill + bonus, UserPreferences.SoftCurrency);
+                // The result's title and its rows: the waves, not the mission's stars.
+                Assert.Equal(new[] { "YOUR RESULT", "WAVE 1", "WAVE 3" },
+                    System.Array.ConvertAll(new[] { "MissionCompleteLabel", "CompleteName", "HealthName" }, n => Program.FindActive(n).GetComponent<UILabel>().text));
             });
         }
     }

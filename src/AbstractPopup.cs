@@ -216,6 +216,8 @@ public abstract class AbstractPopup : UnityEngine.MonoBehaviour {
 					// Popups queued in another scene are discarded here, not re-queued.
 					if (SceneHelpers.IsCurrentScene(data.currSceneName)) {
 						data.popup.ShowDequeuedPopup(data.showParams);
+					} else {
+						ShowQueuedPopupIfNeeded();
 					}
 				}
 			}

@@ -143,9 +143,9 @@ public static class AchievementManager
 
     #region HELPERS_TO_UNITY_SOCIALAPI
     /// <summary>
-    /// Reports the unlock and falls back to storing 100 under the prefs key. The callback may run
+    /// Reports the unlock and falls back to storing 100 (0 for a reveal) under the prefs key. The callback may run
     /// after the check below, so a local copy can be written even when the report later succeeds;
-    /// replaying it only unlocks again.
+    /// replaying it only unlocks or reveals again.
     /// </summary>
     public static void UnlockAchievement(AchievementKeys achievement, bool onlyReveal = false)
     {
@@ -155,7 +155,7 @@ public static class AchievementManager
         if (failure)
         {
             var prefsKey = GetAchievementPrefsKey(achievement);
-            ObscuredPrefs.SetInt(prefsKey, (int)unlockProgressValue);
+            ObscuredPrefs.SetInt(prefsKey, (int)(onlyReveal ? revealProgressValue : unlockProgressValue));
         }
     }
 

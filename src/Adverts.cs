@@ -100,11 +100,21 @@ public class Adverts : UnityHelpers.MonoSingleton<Adverts>
 	}
 
 	/// <summary>
-	/// Callbacks are stored before the checks so that the failure path below can still report back
+	/// Callbacks are stored before the remaining checks so that the failure path below can still report back
 	/// through onFailed.
 	/// </summary>
 	public void ShowInterstitial(string adUnitID, Action onFinished, Action onFailed, Action onOpened)
 	{
+		if (_adDisplayed)
+		{
+			DDebug.LogWarning("Interstitial ads cant be displayed now. Another ad is currently displayed", LogTags.adverts);
+			if (onFailed != null)
+			{
+				Loom.QueueOnMainThread(onFailed);
+			}
+			return;
+		}
+
 		_onInterstitialFinished = onFinished;
 		_onInterstitialFailed = onFailed;
 		_onInterstitialOpened = onOpened;
@@ -334,6 +344,17 @@ public class Adverts : UnityHelpers.MonoSingleton<Adverts>
 	/// </summary>
 	public void ShowRewarded(Action onComplete, Action onClosed, Action onFailed, Action onLoaded, Action onOpened = null)
 	{
+		if (_adDisplayed)
+		{
+			DDebug.Log("==== Show rewarded ad already displayed", LogTags.defaultTag);
+			Evt<string>.Dispatch("GameAnalitycs.RewardedFailed", "Rewarded ads cant be displayed now. Another ad is currently displayed");
+			if (onFailed != null)
+			{
+				Loom.QueueOnMainThread(onFailed);
+			}
+			return;
+		}
+
 		_onRewardedComplete = onComplete;
 		_onRewardedClosed = onClosed;
 		_onRewardedFailed = onFailed;
@@ -681,9 +702,13 @@ public class Adverts : UnityHelpers.MonoSingleton<Adverts>
 			ClearRewarded();
 		}
 
-		// Preloads the next rewarded ad straight after a reward, so the following request can be
-		// shown without waiting for a load.
-		Loom.QueueOnMainThread(PreloadRewarded);
+		// Preloads the next rewarded ad after a reward that arrives once the ad has closed, so the
+		// following request can be shown without waiting for a load; while the ad is open, the
+		// close handler preloads instead.
+		if (_rewardedAd == null)
+		{
+			Loom.QueueOnMainThread(PreloadRewarded);
+		}
 	}
 
 	private void RewardedCompleteMainThread()

@@ -250,9 +250,8 @@ public class AnimationStateSet : ScriptableObject {
 
     if (strictMatch) {
       // Strict mode accepts only a full score. Exact column matches never get the variant point,
-      // so orderMaximumSubMaximum cannot reach orderMaximum and only the broader score can
-      // qualify.
-      if (orderMaximum == orderMaximumSubMaximum) {
+      // but are kept only for rows of the requested variant, so all columns exact is a full score.
+      if (order.Count > 0 && order.Count == orderMaximumSubMaximum) {
         return _complexStates[orderMaximumSubRandom];
       }
       else if (orderMaximum == subMaximum) {
@@ -300,8 +299,8 @@ public class AnimationStateSet : ScriptableObject {
           break;
         }
       }
-      // In strict mode a row whose variant equals the requested one is rejected.
-      if (_variants[j] == variant && strictMatch) {
+      // In strict mode a row whose variant differs from the requested one is rejected.
+      if (_variants[j] != variant && strictMatch) {
         passed = false;
       }
       if (passed) {

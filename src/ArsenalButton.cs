@@ -61,9 +61,11 @@ public class ArsenalButton : UIMapButton
 			}
 			else if (
 					(
-						EquipmentManager.Instance.GetSecondaryWeapon().MaxWeaponPower > recommendedWeaponPower 
+						EquipmentManager.Instance.GetSecondaryWeapon() != null
+						&& EquipmentManager.Instance.GetSecondaryWeapon().MaxWeaponPower > recommendedWeaponPower 
 					    && EquipmentManager.Instance.GetSecondaryWeaponPower() >= EquipmentManager.Instance.GetPrimaryWeaponPower() 
-				    ) || EquipmentManager.Instance.GetPrimaryWeapon().category == GearItem.GearItemCategory.PISTOL
+				    ) || (EquipmentManager.Instance.GetPrimaryWeapon() != null
+						&& EquipmentManager.Instance.GetPrimaryWeapon().category == GearItem.GearItemCategory.PISTOL)
 			)
 			{
 				weaponToShow = EquipmentManager.Instance.GetSecondaryWeapon();

@@ -327,15 +327,17 @@ public class ArsenalWeaponController : MonoBehaviour
 
     void OnItemBecameAvailableInArsenal(GearItem gear)
     {
-        // The gear always goes into the current category's list, whatever its own category is.
-        // Duplicates are ignored.
-        if (!itemsHolderList[currentCategory].items.Contains(gear))
+        // The gear goes into its own category's list. Duplicates are ignored.
+        int gearCategory = CategoryToInt(gear.category);
+        if (gearCategory < 0)
+            return;
+        if (!itemsHolderList[gearCategory].items.Contains(gear))
         {
             // Where it is inserted does not matter, because the sort right after it puts the list
             // back in order.
-            itemsHolderList[currentCategory].items.Insert(0, gear);
+            itemsHolderList[gearCategory].items.Insert(0, gear);
 
-            itemsHolderList[currentCategory].items.Sort(SortByWeaponPowerAscending);
+            itemsHolderList[gearCategory].items.Sort(SortByWeaponPowerAscending);
 
             ResetNavigator();
             UpdateCurrentItem();
@@ -540,7 +542,7 @@ public class ArsenalWeaponController : MonoBehaviour
                     {
                         bool changed = sign < 0 ? navigator.SwitchToLeft(currentCategory, 1, true, false, true) : navigator.SwitchToRight(currentCategory, 1, true, true, 1f);
                         if (changed)
-                            currentPage -= sign;
+                            currentPage += sign;
                         pages -= sign;
                     }
                     break;

@@ -31,14 +31,15 @@ public class BackButtonManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The last entry is the current view, so the one before it is the previous view. The back view
-    /// is not removed, so it is added again as a new entry.
+    /// The last entry is the current view, so the one before it is the previous view. Both are
+    /// removed, and the back view is added again as a new entry once it is shown.
     /// </summary>
     public void GoBack()
     {
         if (viewHistoryList.Count > 1)
         {
             string prevView = viewHistoryList[viewHistoryList.Count - 2];
+            viewHistoryList.RemoveRange(viewHistoryList.Count - 2, 2);
             UIMap.Show(prevView);
         }
     }

@@ -156,8 +156,12 @@ public class BriefingPanel : MonoBehaviour
     public void Show(ChallengeMission mission, ChallengeMissionSet set, List<ChallengeMission> missionsArray, bool disableArrows = false, bool locked = false)
     {
         this.HideNewLabel();
-        // This member access comes before the null check further down, so a null mission throws
-        // here rather than hiding the panel.
+        // A null mission hides the panel before any member of it is read.
+        if (!mission)
+        {
+            this.gameObject.SetActive(false);
+            return;
+        }
         if (mission.missionType == ChallengeMission.Type.boss)
         {
             this.missionLockedButtonDelegate.onClickHandler = (() =>
@@ -199,11 +203,6 @@ public class BriefingPanel : MonoBehaviour
         if (energy)
         {
             energy.SetEnergy(mission);
-        }
-        if (!mission)
-        {
-            this.gameObject.SetActive(false);
-            return;
         }
 
         // Survival and weapon trial missions show the start button even when Locked reports true.

@@ -43,8 +43,8 @@ public class BundleDownloader : MonoBehaviour
 
     private void StartDownload()
     {
-        // The screen is kept awake during the download. The setting is restored only in
-        // OnDownloadFinished, not by CancelDownload.
+        // The screen is kept awake during the download. The setting is restored in
+        // OnDownloadFinished and in CancelDownload.
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
         BundleDownloadManager.Instance.PreloadWorld(this.currentSet, OnDownloadFinished);
         DownloadProgressBar.ShowDownloader = true;
@@ -63,6 +63,7 @@ public class BundleDownloader : MonoBehaviour
 
     public void CancelDownload()
     {
+        Screen.sleepTimeout = SleepTimeout.SystemSetting;
         BundleDownloadManager.Instance.CancelPreloading();
         DownloadProgressBar.ShowDownloader = false;
         this.buttonLabel.text = this.GetLabelText("download");

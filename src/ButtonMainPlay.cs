@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityHelpers;
 
 /// <summary>
@@ -43,6 +44,13 @@ public class ButtonMainPlay : MonoBehaviour
 		if (ScoreManager.Instance != null)
 		{
 			ScoreManager.Instance.Reset(false);
+		}
+
+		originalComponent.enabled = true;
+
+		if (!string.IsNullOrEmpty(sceneName))
+		{
+			SceneManager.LoadScene(sceneName);
 		}
 	}
 	

@@ -254,6 +254,7 @@ public class CameraAnimations : MonoBehaviour
 		}
 		else
 		{
+			onGrenadeThrown = false;
 			StartUberEpicGrenadeAnimation(target == null ? enemy.transform : target.transform, grenade);
 		}
 	}

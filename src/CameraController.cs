@@ -443,6 +443,10 @@ public class CameraController : MonoBehaviour
             rotateToRotation(rotation.eulerAngles, rotationEase);
             playerWeaponComponent.ShootStop();
         }
+        else
+        {
+            baseRotationYSet(rotation.eulerAngles.y);
+        }
     }
 
     public void moveToPosition(Vector3 position, LeanTweenType ease)

@@ -3,7 +3,7 @@ using UnityEngine;
 public class CameraPathStartStop : MonoBehaviour
 {
 	/// <summary>
-	/// Cached in Start, so an event arriving between Awake and Start would reach a null animator.
+	/// Cached in Awake before events are registered, so an event arriving before Start finds the animator.
 	/// </summary>
 	private CameraPathAnimator cpa;
 
@@ -17,6 +17,7 @@ public class CameraPathStartStop : MonoBehaviour
 	{
 		// Registered in Awake rather than Start so events raised during other objects' Start are
 		// not missed.
+		cpa = GetComponent<CameraPathAnimator>();
 		RegisterEvents();
 	}
 

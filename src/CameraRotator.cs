@@ -124,7 +124,7 @@ public class CameraRotator : MonoBehaviour
         var rotation = Quaternion.Euler(y, x, 0);
 
         // Scroll changes distance directly, and the new value also carries into ResetPosition.
-        distance += Input.GetAxis("Mouse ScrollWheel");
+        distance = Mathf.Clamp(distance + Input.GetAxis("Mouse ScrollWheel"), distanceMin, distanceMax);
 
         RaycastHit hit;
         if (Physics.Linecast(target.position, transform.position, out hit))

@@ -188,9 +188,8 @@ public class ChallengeBalance : UnityHelpers.MonoSingleton<ChallengeBalance>
 
     public void CheckMainTask()
     {
-        // Unlike the polling check, mainTask is dereferenced without a null test, so this must
-        // only be registered while a main task is set.
-        if (CameraAnimations.anyIsPlaying == false && mainTaskCheck == false && mainTask.IsDone() && mainTask.finishImmediately)
+        // Like the polling check, a missing main task is skipped.
+        if (CameraAnimations.anyIsPlaying == false && mainTaskCheck == false && mainTask != null && mainTask.IsDone() && mainTask.finishImmediately)
         {
             mainTaskCheck = true;
             PlayerManager.instance.PlayerFinishedChallenge(1.5f);
@@ -461,6 +460,8 @@ public class ChallengeBalance : UnityHelpers.MonoSingleton<ChallengeBalance>
             bonusTask.OnExit();
             bonusTask = null;
         }
+
+        Evt.Unregister("ChallengeTaskFinished", ChallengeTaskFinished);
 
         if (mainTaskCheckCoroutine != null)
         {

@@ -217,11 +217,11 @@ public class ChallengeMissionSet : ScriptableObject
         get
         {
             // The key is this set's prefix plus a shared suffix, so each set keeps its own flag.
-            return PersistentData.GetBool(uniqueKey + BOSS_COMPLETED_PREFS_KEY, false, PersistentData.StartTrackMode.encrypted);
+            return PersistentData.GetBool(UniqueKey + BOSS_COMPLETED_PREFS_KEY, false, PersistentData.StartTrackMode.encrypted);
         }
         set
         {
-            PersistentData.SetBool(uniqueKey + BOSS_COMPLETED_PREFS_KEY, value, true);
+            PersistentData.SetBool(UniqueKey + BOSS_COMPLETED_PREFS_KEY, value, true);
         }
     }
 
@@ -230,11 +230,11 @@ public class ChallengeMissionSet : ScriptableObject
     {
         get
         {
-            return PersistentData.GetInt(uniqueKey + CURRENT_PRIMARY_PREFS_KEY, 0, PersistentData.StartTrackMode.encrypted);
+            return PersistentData.GetInt(UniqueKey + CURRENT_PRIMARY_PREFS_KEY, 0, PersistentData.StartTrackMode.encrypted);
         }
         set
         {
-            PersistentData.SetInt(uniqueKey + CURRENT_PRIMARY_PREFS_KEY, value, true);
+            PersistentData.SetInt(UniqueKey + CURRENT_PRIMARY_PREFS_KEY, value, true);
         }
     }
 
@@ -243,11 +243,11 @@ public class ChallengeMissionSet : ScriptableObject
     {
         get
         {
-            return PersistentData.GetInt(uniqueKey + CURRENT_SNIPER_PREFS_KEY, 0, PersistentData.StartTrackMode.encrypted);
+            return PersistentData.GetInt(UniqueKey + CURRENT_SNIPER_PREFS_KEY, 0, PersistentData.StartTrackMode.encrypted);
         }
         set
         {
-            PersistentData.SetInt(uniqueKey + CURRENT_SNIPER_PREFS_KEY, value, true);
+            PersistentData.SetInt(UniqueKey + CURRENT_SNIPER_PREFS_KEY, value, true);
         }
     }
 
@@ -256,11 +256,11 @@ public class ChallengeMissionSet : ScriptableObject
     {
         get
         {
-            return PersistentData.GetInt(uniqueKey + CURRENT_SPEC_OPS_PREFS_KEY, 0, PersistentData.StartTrackMode.encrypted);
+            return PersistentData.GetInt(UniqueKey + CURRENT_SPEC_OPS_PREFS_KEY, 0, PersistentData.StartTrackMode.encrypted);
         }
         set
         {
-            PersistentData.SetInt(uniqueKey + CURRENT_SPEC_OPS_PREFS_KEY, value, true);
+            PersistentData.SetInt(UniqueKey + CURRENT_SPEC_OPS_PREFS_KEY, value, true);
         }
     }
 

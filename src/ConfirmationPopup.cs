@@ -176,6 +176,8 @@ public class ConfirmationPopup : AbstractPopup
 			spriteBlinkAnim.Play();
 		};
 
+		confirmButton.SafeComponent<UIButtonDelegate>().onClickHandler = () => { };
+
 		anim.OnFinished = () =>
 		{
 			confirmButton.SafeComponent<UIButtonDelegate>().onClickHandler = () =>

@@ -232,6 +232,8 @@ public class Console : MonoBehaviour {
 		GUILayout.BeginHorizontal();
 		if(GUILayout.Button(clearLabel)) {
 			entries.Clear();
+			infoCount = 0;
+			warningCount = 0;
 		}
 
 		// Collapse toggle

@@ -44,7 +44,10 @@ public class CurrencyListener : MonoBehaviour {
 		if(icon != null)
 			originalIconPosition = icon.transform.localPosition;
 		
-		text.text = Currency.ToString();
+		if(label != null)
+			label.text = Currency.ToString();
+		else
+			text.text = Currency.ToString();
 		currentValue = Currency;
 		// With an empty customEvent nothing listens for the event, and Update polls the balance
 		// every frame instead.

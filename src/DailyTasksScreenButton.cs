@@ -165,7 +165,10 @@ public class DailyTasksScreenButton : MonoBehaviour
 
 	private IEnumerator RefreshCoroutine()
 	{
-		RefreshButton();
-		yield return new WaitForSeconds(0.5f);
+		while (true)
+		{
+			RefreshButton();
+			yield return new WaitForSeconds(0.5f);
+		}
 	}
 }

@@ -39,10 +39,10 @@ public class DetailedStatView : MonoBehaviour
 
 	public void InitializeDetailedViewWithTwoValues(string statName, int statValue, int secondStatValue, Texture icon, bool showPercentage = false)
 	{
-		if (secondStatValue != 0)
+		if (secondStatValue + statValue != 0)
 		{
 			// The fill is statValue's share of the sum. For example, 3 and 1 gives 0.75. The guard
-			// only checks the second value, so when both are 0 the fill is 0 and there is no
+			// checks the sum, so when both are 0 the fill is 0 and there is no
 			// division.
 			circleFill.fillAmount = (float)statValue / (float)(secondStatValue + statValue);
 		}

@@ -59,7 +59,14 @@ public class DynamicDecalPool : UnityHelpers.MonoSingleton<DynamicDecalPool>
 		int lastIndex = _decals.Count - 1;
 		Decal first = _decals[0];
 		_decals.RemoveAt(0);
-		_decals.Add(first);
+		if (first.transform == null)
+		{
+			first = AddDecal(_decals, _DecalPrefab);
+		}
+		else
+		{
+			_decals.Add(first);
+		}
 		return _decals[lastIndex].transform;
 	}
 

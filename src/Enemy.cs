@@ -551,14 +551,18 @@ public class Enemy : MonoBehaviour
         {
             Evt.Dispatch("HostageSpawned");
             HostageHelpMeSound();
-            Destroy(GetComponentInChildren<ShootNotificationSetter>().gameObject);
+            ShootNotificationSetter hostageSetter = GetComponentInChildren<ShootNotificationSetter>();
+            if (hostageSetter != null)
+                Destroy(hostageSetter.gameObject);
         }
         else if (type == Type.ally)
         {
             EnemyHealthBarManager.AllyHealthBarManagerInstance.AssignHealthBar(this, true);
             Evt.Dispatch("HostageSpawned"); 
             HostageHelpMeSound();
-            Destroy(GetComponentInChildren<ShootNotificationSetter>().gameObject);
+            ShootNotificationSetter allySetter = GetComponentInChildren<ShootNotificationSetter>();
+            if (allySetter != null)
+                Destroy(allySetter.gameObject);
         }
         else if (isDog)
         {
@@ -631,6 +635,9 @@ public class Enemy : MonoBehaviour
         currentCommand = null;
 
         shootingStarted = false;
+        accumulatedDuration = 0f;
+        lastStartShootingTime = 0f;
+        lastStopShootingTime = 0f;
 
         ProceedNextPoint();
     }
@@ -679,7 +686,7 @@ public class Enemy : MonoBehaviour
                 var clone = (origCommand.Clone() as EnemyCommandCustom);
                 commands.Add(clone);
                 // Each estimate receives the running total, and that total keeps growing across
-                // calls. It is not reset when the path is reset.
+                // calls. It is not reset when the path is reset, only when the enemy spawns.
                 accumulatedDuration += clone.EstimateDuration(this, i - currentPoint, accumulatedDuration);
             }
             else
@@ -839,8 +846,8 @@ public class Enemy : MonoBehaviour
                 this.RemoveFromWave();
         }
 
-        // Drowning starts 5 seconds after removal. Despawning happens after destroyDelay plus
-        // DrownAfterDeathTime.
+        // Drowning starts 5 seconds after removal. Despawning happens DrownAfterDeathTime after
+        // the later of destroyDelay and that start.
         Delayed.Call(5.0f,
             delegate {
                 this.StartDrowning();
@@ -859,11 +866,14 @@ public class Enemy : MonoBehaviour
         currentCommand = null;
 
         LeanTween.cancel(this.gameObject);
-        Delayed.Call(destroyDelay + DrownAfterDeathTime,
+        Delayed.Call(Mathf.Max(destroyDelay, 5.0f) + DrownAfterDeathTime,
             delegate
             {
                 if (this != null && this.gameObject != null)
+                {
+                    LeanTween.cancel(this.gameObject);
                     this.gameObject.DespawnEnemy();
+                }
             });
     }
 

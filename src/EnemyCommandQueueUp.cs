@@ -32,6 +32,7 @@ public class EnemyCommandQueueUp : EnemyCommand
     protected override EnemyCommand InitClone(EnemyCommand other)
     {
         (other as EnemyCommandQueueUp).clone = true;
+        (other as EnemyCommandQueueUp).block = block;
         (other as EnemyCommandQueueUp).queueIndices = new List<int>(queueIndices.Count);
         foreach (int i in queueIndices)
         {

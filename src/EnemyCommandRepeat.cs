@@ -103,6 +103,10 @@ public class EnemyCommandRepeat : EnemyCommand
                     // state.
                     otherCommand.StartCommand(target);
                 }
+                else
+                {
+                    isDone = true;
+                }
             }
         }
         else

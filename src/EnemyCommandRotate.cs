@@ -102,6 +102,7 @@ public sealed class EnemyCommandRotate : EnemyCommand
         {
             if (this.nextPoint == null)
             {
+                isDone = true;
                 return;
             }
 

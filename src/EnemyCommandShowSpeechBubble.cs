@@ -151,7 +151,7 @@ public class EnemyCommandShowSpeechBubble : EnemyCommand
 
 		//Destroy the bubble
 		if (bubbleInstance != null) {
-			GameObject.Destroy (bubbleInstance);
+			GameObject.Destroy (bubbleInstance.gameObject);
 		}
 	}
 }

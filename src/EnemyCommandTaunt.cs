@@ -61,8 +61,8 @@ public class EnemyCommandTaunt : EnemyCommand
 
     public override float EstimateDuration(Enemy enemy, int pointOffset, float accumulatedDuration)
     {
-        estimatedDuration = variant;
-        return variant;
+        estimatedDuration = duration;
+        return duration;
     }
 
     public override void FixedUpdate()

@@ -33,6 +33,12 @@ public class EnemyCommandTogglMovieStrips : EnemyCommand
 		GameObject topStrip = GameObject.Find("topStrip");
 		GameObject bottomStrip = GameObject.Find("bottomStrip");
 
+		if (!topStrip || !bottomStrip)
+		{
+			isDone = true;
+			return;
+		}
+
 		GameObject topParent = topStrip.transform.parent.gameObject;
 		GameObject bottomParent = bottomStrip.transform.parent.gameObject;
 

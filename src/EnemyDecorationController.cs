@@ -89,9 +89,9 @@ public class EnemyDecorationController : MonoBehaviour
 
     void DestroyDecoration()
     {
-        Destroy(decoration.gameObject);
-        Destroy(enemyCamera.gameObject);
-        Destroy(enemyCameraOutline.gameObject);
+        if (decoration != null) Destroy(decoration.gameObject);
+        if (enemyCamera != null) Destroy(enemyCamera.gameObject);
+        if (enemyCameraOutline != null) Destroy(enemyCameraOutline.gameObject);
     }
 
     IEnumerator DestroyDelay()
@@ -106,6 +106,10 @@ public class EnemyDecorationController : MonoBehaviour
         while (!loadAssetOp.IsDone())
         {
             yield return null;
+        }
+        if (!visible)
+        {
+            yield break;
         }
 
         // The clone is a full copy of the main camera, so its AudioListener is removed to avoid
@@ -126,7 +130,7 @@ public class EnemyDecorationController : MonoBehaviour
         // rendered.
         enemyCamera.clearFlags = CameraClearFlags.Depth;
         enemyCamera.depth += 1;
-        outlineCamera.clearFlags = CameraClearFlags.Skybox;
+        enemyCameraOutline.clearFlags = CameraClearFlags.Skybox;
 
         decoration = ((GameObject)Instantiate(loadAssetOp.GetAsset<GameObject>())).GetComponent<EnemyDecoration>();
         decoration.transform.parent = mainCamera.transform;

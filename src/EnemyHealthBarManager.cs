@@ -86,6 +86,10 @@ public class EnemyHealthBarManager : MonoBehaviour
 		else {
 			// Make a new health bar.
 			healthBars.Add(Instantiate(blueprint));
+			healthBars.Last().transform.parent = blueprint.transform.parent;
+			healthBars.Last().transform.position = blueprint.transform.position;
+			healthBars.Last().transform.rotation = blueprint.transform.rotation;
+			healthBars.Last().transform.localScale = blueprint.transform.localScale;
 			healthBars.Last().AssignEnemy(enemy, dontHide);
 		}
 	}

@@ -279,6 +279,7 @@ public class EnemyHitHelpers : MonoBehaviour {
 			// Tweens are cancelled before the explosion starts so movement does not continue on
 			// the exploding object.
 			LeanTween.cancel(collider); // before execution
+			LeanTween.cancel(explosion.gameObject);
 			explosion.StartExplosion();
 		} else {
 			Destroy(collider);

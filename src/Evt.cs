@@ -96,11 +96,12 @@ public class EvtBase<DT>
 	}
 	
 	/// <summary>
-	/// Listeners are returned newest first. A dispatch that throws or stops early never decrements
-	/// the counter, and further changes then stay deferred.
+	/// Listeners are returned newest first. A dispatch that throws or stops early still decrements
+	/// the counter once the enumerator is disposed.
 	/// </summary>
 	protected static IEnumerable<DT> Enumerate(string eventName) {
 		duringEnumerate++;
+		try {
 		
 		List<DT> l;
 		if (listeners.TryGetValue (eventName, out l)) {
@@ -109,7 +110,9 @@ public class EvtBase<DT>
 			}
 		}
 
-		duringEnumerate--;
+		} finally {
+			duringEnumerate--;
+		}
 	}
 	
 	class EventPair

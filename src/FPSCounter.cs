@@ -68,12 +68,14 @@ public class FPSCounter : MonoBehaviour {
         frames = 0;
         timer = 0f;
 
-        frameTime.min = frameTime.max = 0f;
+        frameTime.min = float.MaxValue;
+        frameTime.max = 0f;
 
         levelFrames = 0f;
         levelTimer = 0f;
 
-        levelFrameTime.min = levelFrameTime.max = 0;
+        levelFrameTime.min = float.MaxValue;
+        levelFrameTime.max = 0;
     }
 
     void Update() {

@@ -149,7 +149,7 @@ public class FirebaseDbHandler
 		profilesNode.Child(userID).Child("dataimage").GetValueAsync().ContinueWith((task) =>
 		{
             Loom.QueueOnMainThread(() => {
-                if (task.IsCompleted && task.Result != null && task.Result.Exists)
+                if (task.Status == TaskStatus.RanToCompletion && task.Result != null && task.Result.Exists)
                 {
                     foreach(var child in task.Result.Children)
                         dataImage.Add(child.Key, child.GetValue(false));
@@ -158,8 +158,8 @@ public class FirebaseDbHandler
                 } else
                 {
                     if(task.IsFaulted) Debug.LogError("Loading profile task faulted");
-                    if(task.Result == null) Debug.LogError("Loading profile task returned null result");
-                    if(task.Result != null && !task.Result.Exists) Debug.LogError("Loading profile task doesnt exist");
+                    if(task.Status == TaskStatus.RanToCompletion && task.Result == null) Debug.LogError("Loading profile task returned null result");
+                    if(task.Status == TaskStatus.RanToCompletion && task.Result != null && !task.Result.Exists) Debug.LogError("Loading profile task doesnt exist");
                     onProfileReceived(null);
                 }
             });
@@ -182,7 +182,7 @@ public class FirebaseDbHandler
 		profilesNode.Child(userID).Child("metadata").GetValueAsync().ContinueWith((task) =>
 			{
                 Loom.QueueOnMainThread(() => {
-                    if (task.IsCompleted && task.Result != null && task.Result.Exists)
+                    if (task.Status == TaskStatus.RanToCompletion && task.Result != null && task.Result.Exists)
                     {
                         foreach(var child in task.Result.Children)
                             dataMeta.Add(child.Key, child.GetValue(false));
@@ -191,8 +191,8 @@ public class FirebaseDbHandler
                     } else
                     {
                         if(task.IsFaulted) Debug.LogError("Loading profile task faulted");
-                        if(task.Result == null) Debug.LogError("Loading profile task returned null result");
-                        if(task.Result != null && !task.Result.Exists) Debug.LogError("Loading profile task doesnt exist");
+                        if(task.Status == TaskStatus.RanToCompletion && task.Result == null) Debug.LogError("Loading profile task returned null result");
+                        if(task.Status == TaskStatus.RanToCompletion && task.Result != null && !task.Result.Exists) Debug.LogError("Loading profile task doesnt exist");
                         callbackProfileMetadata(null);
                     }
                 });
@@ -214,7 +214,7 @@ public class FirebaseDbHandler
         usersNode.Child(id).GetValueAsync().ContinueWith((task) =>
         {
             Loom.QueueOnMainThread(() => {
-                if(task.IsCompleted && task.Result != null && task.Result.Exists)
+                if(task.Status == TaskStatus.RanToCompletion && task.Result != null && task.Result.Exists)
                 {
                     try
                     {
@@ -533,7 +533,7 @@ public class FirebaseDbHandler
     #region Save data
     /// <summary>
     /// Writes both profile parts together. The callback reports true once the update task
-    /// completes.
+    /// completes successfully.
     /// </summary>
     public void SaveProfile(string userID, Dictionary<string, object> dataImage, MetadataProfile metadataProfile, Action<bool> callbackSuccess) 
     {
@@ -552,7 +552,7 @@ public class FirebaseDbHandler
 
         rootNode.UpdateChildrenAsync(childUpdates).ContinueWith((task) => {
             Loom.QueueOnMainThread(() => {
-                if(task.IsCompleted) {
+                if(task.Status == TaskStatus.RanToCompletion) {
                     callbackSuccess(true);
                 } else
                 {
@@ -875,7 +875,7 @@ public class FirebaseDbHandler
                 DDebug.Log("Friends data to add empty scores received", LogTags.firebaseDb);
                 for(int i = 0; i < tasks.Count(); i++)
                 {
-                    if(tasks[i].IsCompleted && tasks[i].Result != null && tasks[i].Result.Exists)
+                    if(tasks[i].Status == TaskStatus.RanToCompletion && tasks[i].Result != null && tasks[i].Result.Exists)
                     {
                         try
                         {
@@ -933,7 +933,7 @@ public class FirebaseDbHandler
                 DDebug.Log("Friends data to add empty scores received", LogTags.firebaseDb);
                 for(int i = 0; i < tasks.Count(); i++)
                 {
-                    if(tasks[i].IsCompleted && tasks[i].Result != null && tasks[i].Result.Exists)
+                    if(tasks[i].Status == TaskStatus.RanToCompletion && tasks[i].Result != null && tasks[i].Result.Exists)
                     {
                         try
                         {
@@ -956,8 +956,6 @@ public class FirebaseDbHandler
                 if(callback != null) callback(leaderboard);
                 });
         }));
-
-        if(callback != null) callback(null);
     }
 
     public void CheckAcceptedInvitations(Action<FirebaseDbNodes.Invitation> callback)

@@ -51,6 +51,7 @@ namespace Galnovia.AnimEngine
 				alpha -= 0.01f;
 			}
 
+			OnAnimFinished();
 		}
 
 		public void ResetColor()

@@ -172,7 +172,18 @@ public class PersistentDataSynchro : MonoSingleton<PersistentDataSynchro> {
         if (!CheckForInitialization(onPushResult, "Cant push data to external storage as PersistentDataSynchro is not initialized")) {
             return;
         }
+        if (_synchroPending && onPushResult != _onSynchroResult) {
+            Debug.LogError("Trying to push app data to external storage but there is a synchro request pending results");
+            if (onPushResult != null) {
+                onPushResult(SynchroResult.failedSynchroPending);
+            }
+            return;
+        }
         if (!CheckForExternalStorageAvailability(onPushResult, "Trying to push app data to external storage but it's not available")) {
+            if (_synchroPending) {
+                KillProcessTimeout();
+                _synchroPending = false;
+            }
             return;
         }
         if (_pushingDataPending) {
@@ -184,6 +195,10 @@ public class PersistentDataSynchro : MonoSingleton<PersistentDataSynchro> {
             return;
         }
         if (_lastTimestamp < 0) {
+            if (_synchroPending) {
+                KillProcessTimeout();
+                _synchroPending = false;
+            }
             TriggerSynchroResultHandlerAndError(SynchroResult.failedNoTimestamp, onPushResult, "Trying to synchronize app data with external source but no access to timestamp");
             return;
         }

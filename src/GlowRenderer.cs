@@ -30,12 +30,16 @@ public class GlowRenderer : MonoBehaviour
     private void OnDestroy()
     {
         commandBuffer.Dispose();
-        Destroy(Instance);
-        Instance = null;
+        if (Instance == this)
+        {
+            Destroy(Instance);
+            Instance = null;
+        }
     }
 
     public void RenderGlow(RenderTexture textureToGlow, Camera cam, int downsampleFactor, int iterations, float blurMinSpread, float blurSpread)
     {
+        cam.RemoveCommandBuffer(CameraEvent.BeforeImageEffectsOpaque, commandBuffer);
         cam.AddCommandBuffer(CameraEvent.BeforeImageEffectsOpaque, commandBuffer);
 
         RenderTargetIdentifier destinationRenderTargetId = new RenderTargetIdentifier(textureToGlow);

@@ -104,6 +104,10 @@ namespace UnityEngine
         {
             m_CommandBuffers.Add(new KeyValuePair<CameraEvent, CommandBuffer>(evt, buffer));
         }
+        public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer)
+        {
+            m_CommandBuffers.Remove(new KeyValuePair<CameraEvent, CommandBuffer>(evt, buffer));
+        }
         public void RemoveAllCommandBuffers() { m_CommandBuffers.Clear(); }
 
         // ---- conversions ----

@@ -159,10 +159,10 @@ public class GunPrefabLoaderToMenuScript : MonoBehaviour
             weaponContainer.GetComponent<WeaponContainerScript>().SetKeyForEmptyWeaponContainer(displayedWeaponKey,skin);
             weaponContainer.GetComponent<WeaponContainerScript>().CreateCurrentWeaponInThisContainer(size, previewType, textureDepth);
 
-            // if the MenuItem preview is not rotatable, not shodow prefab shouln't be instantiated (destory it if this is the Case)
+            // if the MenuItem preview is not rotatable, the shadow shouldn't be shown (hide it if this is the Case)
             if ((previewType & WeaponPreviewType.Rotate) != WeaponPreviewType.Rotate)
             {
-                Destroy(weaponContainer.transform.FindChild("ShadowParent").gameObject);
+                weaponContainer.transform.FindChild("ShadowParent").gameObject.SetActive(false);
             }
         }
         else
@@ -220,9 +220,22 @@ public class GunPrefabLoaderToMenuScript : MonoBehaviour
             StopCoroutine(LoadSingleCoroutine);
             LoadSingleCoroutine = null;
         }
+        ReturnProgressBar();
         _isLoadingFromBundle = false;
 
 
+    }
+
+    /// <summary>
+    /// Moves the progress bar back under UUI and hides it.
+    /// </summary>
+    private void ReturnProgressBar()
+    {
+        if (_haveProgressBar && _progressBarSlider != null && UUI.instance != null)
+        {
+            _progressBarSlider.transform.SetParent(UUI.instance.transform);
+            _progressBarSlider.gameObject.SetActive(false);
+        }
     }
 
     /// <summary>
@@ -278,6 +291,7 @@ public class GunPrefabLoaderToMenuScript : MonoBehaviour
                     {
                         StopCoroutine(LoadSingleCoroutine);
                         LoadSingleCoroutine = null;
+                        ReturnProgressBar();
                         _isLoadingFromBundle = false;
                     }
 
@@ -516,14 +530,14 @@ public class GunPrefabLoaderToMenuScript : MonoBehaviour
 
             
 
-            // With no skin texture, mesh stays null and the default material of the prefab is
-            // kept.
+            mesh = weaponToPreview.transform.FindChild(gunName + "_mesh").GetComponent<SkinnedMeshRenderer>();
+
+            // With no skin texture, the default material of the prefab is kept.
             if (skin != null)
             {
                 Material mat = new Material(Shader.Find("Mobile/Diffuse"));
 
                 mat.mainTexture = skin;
-                mesh = weaponToPreview.transform.FindChild(gunName + "_mesh").GetComponent<SkinnedMeshRenderer>();
 
                 if((previewType & WeaponPreviewType.Rotate) == WeaponPreviewType.Rotate)
                 container.GetComponent<WeaponContainerScript>().SetMeshAndMainSkin(mesh, skin, skinName);

@@ -68,6 +68,8 @@ public class HitNotificationWidget : MonoBehaviour
 		vector.z = 0f;
 		vector = vector.normalized;
 		Vector2 vector3 = new Vector2((vector.x + 1f) * 0.5f, (vector.y + 1f) * 0.5f);
+		this.positionOnScreen = new Vector3(vector3.x * (float)Screen.width, vector3.y * (float)Screen.height, 0f);
+		base.transform.localPosition = new Vector3((vector3.x - 0.5f) * (float)Screen.width, (vector3.y - 0.5f) * (float)Screen.height, 0f);
 		Quaternion rotation = default(Quaternion);
 		// Random tilt between 0 and rotationRandomRange degrees.
 		rotation.eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * this.rotationRandomRange);

@@ -7,6 +7,7 @@ public class InGameBriefing : AbstractPopup
 	public UIText missionName;
 	public UIText description;
 	public GameObject okButton;
+	private bool waitingForWeapon;
 
 	// Use this for initialization
 	void Start () 
@@ -25,8 +26,10 @@ public class InGameBriefing : AbstractPopup
             if (playerManager.playerWeapon == null) return;
             if (!playerManager.playerWeapon.Initialized)
             {
-                // Nothing guards against a second press, so pressing again while loading registers
-                // the handler again and shows the notice again.
+                // A second press while loading is ignored, so the handler is registered and the
+                // notice shown only once.
+                if (waitingForWeapon) return;
+                waitingForWeapon = true;
                 EvtBase<EvtDelegate>.Register("PlayerWeapon.PlayerWeaponInitialized", OnPlayerWeaponInitialized);
                 PopupLoader.PopupDelegate<SimpleMonit> del = delegate (SimpleMonit simpleMonit)
                 {
@@ -57,6 +60,7 @@ public class InGameBriefing : AbstractPopup
     private void OnPlayerWeaponInitialized()
     {
         EvtBase<EvtDelegate>.Unregister("PlayerWeapon.PlayerWeaponInitialized", OnPlayerWeaponInitialized);
+        waitingForWeapon = false;
         HideSimpleMonit();
         StartCurrMission();
     }

@@ -284,7 +284,7 @@ public class InGameWeaponTrialBriefing : MonoBehaviour
             // Return weapon index corresponding to drawn index
             selectedWeapon = survivalWeapons[index];
         }
-        while (selectedWeapon.itemKey == lastRandomedWeapon);
+        while (selectedWeapon.itemKey == lastRandomedWeapon && survivalWeapons.Any(w => w.itemKey != lastRandomedWeapon));
 
         lastRandomedWeapon = selectedWeapon.itemKey;
 

@@ -109,8 +109,8 @@ public class LeaderboardScoresDownloader
 			//where we store all the scores datat
             DownloadedScores = new List<Score>(leaderboard.range.count);
 
-            // The local user's entry is built only once, from the first valid response.
-            if (LocalUserScore == null) {
+            // The local user's entry is built only once, from the first valid response that carries it.
+            if (LocalUserScore == null && data.PlayerScore != null) {
 				//the local score of our user
                 LocalUserScore = new Score();
 				//creating the rank score object and extracting the informations from da dwoload score

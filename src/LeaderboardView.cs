@@ -115,7 +115,8 @@ public class LeaderboardView : MonoBehaviour {
 
 			// The local user's score is added before the batch, so it appears even when the player
 			// ranks outside the loaded range.
-			AddScore (scoreDownloader.LocalUserScore);
+			if (scoreDownloader.LocalUserScore != null)
+				AddScore (scoreDownloader.LocalUserScore);
 			for (int i = 0; i < scoreDownloader.DownloadedScores.Count; ++i) {
 				AddScore (scoreDownloader.DownloadedScores [i]);
 			}

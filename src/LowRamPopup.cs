@@ -79,8 +79,8 @@ public class LowRamPopup : AbstractPopup
     protected override void ShowDequeuedPopup(object[] showParams)
     {
         if (showParams != null && showParams.Length == 1) {
-            // Queued popups are expected to carry a single bool parameter.
-            Show((bool)showParams[0]);
+            // Queued popups are expected to carry a single int RAM size parameter.
+            Show((int)showParams[0]);
         } else {
             DDebug.LogError("No arguments passed to AbstractPopup.Show()", LogTags.defaultTag);
             return;

@@ -45,6 +45,8 @@ public class MissionTimer : MonoBehaviour
 
     private Action onCountdownFinished;
 
+    private Coroutine updateTimerCoroutine;
+
     public static MissionTimer ActiveInstance { get; private set; }
 
     public float Time { get; set; }
@@ -90,9 +92,17 @@ public class MissionTimer : MonoBehaviour
         this.Time = 0f;
         this.countdown = false;
 
-        // Each start event adds another coroutine; without a stop event in between, two loops
-        // would change Time at once and double its speed.
-        this.StartCoroutine(UpdateTimer());
+        // Each start event replaces any running update loop so only one loop changes Time.
+        RestartUpdateTimer();
+    }
+
+    private void RestartUpdateTimer()
+    {
+        if (this.updateTimerCoroutine != null)
+        {
+            this.StopCoroutine(this.updateTimerCoroutine);
+        }
+        this.updateTimerCoroutine = this.StartCoroutine(UpdateTimer());
     }
 
     private void OnStartCountdownTimerEvent(float duration, Action onCountdownFinished)
@@ -102,7 +112,7 @@ public class MissionTimer : MonoBehaviour
 
         this.onCountdownFinished = onCountdownFinished;
 
-        this.StartCoroutine(UpdateTimer());
+        RestartUpdateTimer();
     }
 
     private void OnStopTimerEvent()
@@ -138,10 +148,11 @@ public class MissionTimer : MonoBehaviour
 
                         if (onCountdownFinished != null)
                         {
-                            this.onCountdownFinished();
-                            // Cleared after the call so the callback fires only once even though
+                            Action finished = this.onCountdownFinished;
+                            // Cleared before the call so the callback fires only once even though
                             // the loop keeps running at zero.
                             this.onCountdownFinished = null;
+                            finished();
                         }
                     }
                     else

@@ -251,7 +251,7 @@ public class MultiplayerTestUi : MonoBehaviour
     {
         WaitForSeconds wait = new WaitForSeconds(1);
         isSearching = true;
-        while (true)
+        while (isSearching)
         {
             MultiplayerMatch.Instance.StartQuickPlayGame();
             yield return wait;

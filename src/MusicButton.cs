@@ -81,9 +81,10 @@ public class MusicButton : MonoBehaviour
             gameMusicSource.mute = !gameMusicSource.mute;
 		}
         
-		// The stored value follows the menu source alone, so the two sources are expected to share
-		// one mute state.
-		ObscuredPrefs.SetInt(MUSIC_MUTE_KEY, musicSource.mute ? 1 : 0);
+		// The stored value follows the menu source when there is one, so the two sources are expected
+		// to share one mute state.
+		bool muted = musicSource ? musicSource.mute : (gameMusicSource ? gameMusicSource.mute : ObscuredPrefs.GetInt(MUSIC_MUTE_KEY, 0) != 1);
+		ObscuredPrefs.SetInt(MUSIC_MUTE_KEY, muted ? 1 : 0);
 
         UpdateToggle();
 	}

@@ -285,6 +285,11 @@ public class NotificationMarkersController : MonoBehaviour
     /// </summary>
     public static void UpdateParentViews(NotificationType notificationType)
     {
+        if (!Instance)
+        {
+            return;
+        }
+
         foreach (var view in Instance.notificationViews)
         {
             if (view.HasChildOfType(notificationType)) // jeśli dziecko zmieniło status, to zmienia status również rodzic.

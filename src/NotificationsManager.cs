@@ -170,7 +170,7 @@ public class NotificationsManager : MonoBehaviour
 	{
 		// A random id could match an id already in use; every id is saved before scheduling so it
 		// can be cancelled later.
-		var id = new System.Random().Next();
+		var id = UnityEngine.Random.Range(0, int.MaxValue);
 		ObscuredPrefs.SetString(scheduledNotificationsIds, ObscuredPrefs.GetString(scheduledNotificationsIds, string.Empty) + id.ToString() + ";");
 		ObscuredPrefs.Save();
 		

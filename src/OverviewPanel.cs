@@ -58,16 +58,19 @@ public class OverviewPanel : MonoBehaviour
 
     public void Refresh()
     {
-        // topWeapon is used without a null check, while bottomWeapon is checked.
+        // Either slot may be empty, so both weapons are checked before use.
         topWeapon
                 = EquipmentManager.Instance.GetSecondaryWeapon();
         bottomWeapon
             = EquipmentManager.Instance.GetPrimaryWeapon();
 
-        topTotalPowerValue.text = topWeapon.WeaponPower.ToString();
-        topMaxPowerValue.text = "/" + topWeapon.MaxWeaponPower.ToString();
-        topName.text = topWeapon.LocalizedName;
-        topUpgradeIcon.SetActive(EquipmentManager.Instance.HasMoneyForWeaponUpgrade(topWeapon));
+        if (topWeapon != null)
+        {
+            topTotalPowerValue.text = topWeapon.WeaponPower.ToString();
+            topMaxPowerValue.text = "/" + topWeapon.MaxWeaponPower.ToString();
+            topName.text = topWeapon.LocalizedName;
+            topUpgradeIcon.SetActive(EquipmentManager.Instance.HasMoneyForWeaponUpgrade(topWeapon));
+        }
 
         if (bottomWeapon != null)
         {
@@ -77,9 +80,9 @@ public class OverviewPanel : MonoBehaviour
             bottomUpgradeIcon.SetActive(EquipmentManager.Instance.HasMoneyForWeaponUpgrade(bottomWeapon));
         }
 
-        var skinKey = PersistentDataAccessors.GetEquippedSkin(topWeapon.itemKey);
+        string skinKey = topWeapon != null ? PersistentDataAccessors.GetEquippedSkin(topWeapon.itemKey) : null;
         // With no skin saved, the first available skin supplies the icon.
-        if (string.IsNullOrEmpty(skinKey) && topWeapon.availableSkins.Length > 0)
+        if (string.IsNullOrEmpty(skinKey) && topWeapon != null && topWeapon.availableSkins.Length > 0)
         {
             skinKey = topWeapon.availableSkins[0].uniqueKey;
         }

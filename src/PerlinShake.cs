@@ -51,9 +51,9 @@ public class PerlinShake : MonoBehaviour
 			x *= magnitude * damper;
 			y *= magnitude * damper;
 
-			// X and Y are set absolutely rather than added to the original position, so the camera
-			// shakes around the world origin on those axes.
-			Camera.main.transform.position = new Vector3(x, y, originalCamPos.z);
+			// X and Y are added to the original position, so the camera shakes around where it
+			// stood when the shake started.
+			Camera.main.transform.position = new Vector3(originalCamPos.x + x, originalCamPos.y + y, originalCamPos.z);
 
 			yield return null;
 		}

@@ -426,12 +426,13 @@ public class PlayShootingRangeScreen : MonoBehaviour
                 // in SetPlayButtonName so the button label and this branch agree.
                 if(!AssetBundleManager.IsBundleCached(shootingRange.sceneName.ToLower()))
                 {
+					Modes modeAtClick = SelectedMode;
 					BundleDownloadManager.Instance.PreloadScene(shootingRange.mission, ()
 						=>
 						{
-							// SelectedMode is read again when the download finishes, so a mode
-							// switch during the download starts the newly selected mode.
-							ConfirmStartMissionAfterDownload(shootingRange, SelectedMode);
+							// The mode captured at click time is used, so a mode switch during
+							// the download does not change which mode the mission starts under.
+							ConfirmStartMissionAfterDownload(shootingRange, modeAtClick);
 						},null);
 
 					DownloadProgressBar.ShowDownloader = true;
@@ -450,6 +451,10 @@ public class PlayShootingRangeScreen : MonoBehaviour
 
     void ConfirmStartMissionAfterDownload(ShootingRangeMissionScene shootingRange, Modes selectedMode)
     {
+		// The run's score is posted under the selected mode and mission, so they go back to the
+		// ones clicked if the player switched during the download.
+		SelectedMode = selectedMode;
+		SelectedMission = shootingRange;
 		StartMission(shootingRange, selectedMode);
     }
 

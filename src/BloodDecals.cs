@@ -142,8 +142,9 @@ public class BloodDecals : MonoBehaviour
             m_DecalProjectors.Add( newDecal );
             m_DecalsMesh.AddProjector( newDecal );
 
-            var worldToLocalMatrix = hit.collider.transform.worldToLocalMatrix;
-            var localToWorldMatrix = hit.collider.transform.localToWorldMatrix;
+            Transform meshTransform = PlayerBulletDecals.GetMeshTransform( hit.collider, hitMesh );
+            var worldToLocalMatrix = meshTransform.worldToLocalMatrix;
+            var localToWorldMatrix = meshTransform.localToWorldMatrix;
             
             m_DecalsMesh.Add( hitMesh, worldToLocalMatrix, localToWorldMatrix );
 

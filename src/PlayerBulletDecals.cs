@@ -160,6 +160,27 @@ public class PlayerBulletDecals : MonoBehaviour
         return null;
     }
 
+    /// <summary>
+    /// Finds the transform of the object holding the given mesh, searching the collider, its parent
+    /// and grandparent hierarchies. Falls back to the collider's transform.
+    /// </summary>
+    public static Transform GetMeshTransform(Collider collider, Mesh mesh)
+    {
+        Transform t = collider.transform;
+
+        for (int i = 0; i < 3 && t != null; ++i, t = t.parent)
+        {
+            foreach (MeshFilter f in t.GetComponentsInChildren<MeshFilter>())
+                if (f.sharedMesh == mesh) return f.transform;
+            foreach (MeshCollider c in t.GetComponentsInChildren<MeshCollider>())
+                if (c.sharedMesh == mesh) return c.transform;
+            foreach (UVMesh u in t.GetComponentsInChildren<UVMesh>())
+                if (u.originalMesh == mesh) return u.transform;
+        }
+
+        return collider.transform;
+    }
+
     void CreateBullet(Vector3 position, Ray ray, RaycastHit hit)
     {
         if (hit.collider == null)
@@ -193,8 +214,9 @@ public class PlayerBulletDecals : MonoBehaviour
         m_DecalProjectors.Add(projector);
         m_DecalsMesh.AddProjector(projector);
 
-        Matrix4x4 worldToLocalMatrix = hit.collider.transform.worldToLocalMatrix;
-        Matrix4x4 localToWorldMatrix = hit.collider.transform.localToWorldMatrix;
+        Transform meshTransform = GetMeshTransform(hit.collider, mesh);
+        Matrix4x4 worldToLocalMatrix = meshTransform.worldToLocalMatrix;
+        Matrix4x4 localToWorldMatrix = meshTransform.localToWorldMatrix;
 
         // The hit mesh is added after the projector, then cut and offset, so the new decal is
         // clipped to that surface before the meshes are updated.

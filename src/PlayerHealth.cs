@@ -134,6 +134,12 @@ public class PlayerHealth : MortalGameObject
 
     public void RestoreHealth(float restorePercentage)
     {
+        if (immortal != null)
+        {
+            previousHealth = Mathf.Min(previousHealth + _startHealth * restorePercentage, _startHealth);
+            return;
+        }
+
         // Heals by a fraction of starting health, capped at the start value, e.g. 100 start, 0.3
         // heals 30.
         _health += _startHealth * restorePercentage;

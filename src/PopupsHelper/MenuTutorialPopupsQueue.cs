@@ -68,8 +68,8 @@ namespace PopupsHelper
 				return;
 			}
 
-			// Only a non-last popup gets onLastPopupHide as its hide callback; the last one gets
-			// null, so the chain stops after the queue empties.
+			// Every shown popup gets onLastPopupHide as its hide callback, so the shown flag clears
+			// and the chain stops after the queue empties.
 			if (_popupsQueue.Count > 1)
 			{
 				PopupLoader.Instance.GetPopup<MenuTutorialPopup>(delegate(MenuTutorialPopup majorPopup)
@@ -81,7 +81,7 @@ namespace PopupsHelper
 			{
 				PopupLoader.Instance.GetPopup<MenuTutorialPopup>(delegate(MenuTutorialPopup majorPopup)
 				{
-					majorPopup.Show(_popupsQueue.Dequeue(), (MenuTutorialPopup.OnHide)null);
+					majorPopup.Show(_popupsQueue.Dequeue(), onLastPopupHide);
 				}, null);
 			}
 			// Set before the loader callback runs, so requests arriving meanwhile are queued

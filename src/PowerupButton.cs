@@ -46,6 +46,11 @@ public class PowerupButton : MonoBehaviour
     {
         EnableBuyIcon();
         usingBoost = false;
+        // A cooldown left over from an earlier button instance keeps running down here.
+        if (boostCooldownLeft > 0f)
+        {
+            InvokeRepeating("CoolingDown", 0.02f, 0.02f);
+        }
     }
 
     private void OnDestroy()

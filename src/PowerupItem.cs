@@ -33,9 +33,9 @@ public class PowerupItem : GearItem
         get
         {
             int index = GetDurationUpgradeIndex();
-            // Equals 1 plus the clamped level. With an empty upgrade table the clamp range becomes
-            // 0..-1, so the result depends on how Clamp handles that range.
-            return baseUsePrice + Mathf.FloorToInt(Mathf.Clamp(index, 0, upgradesDuration.Length-1));
+            // Equals 1 plus the clamped level. With an empty upgrade table the clamp range is
+            // held at 0..0.
+            return baseUsePrice + Mathf.FloorToInt(Mathf.Clamp(index, 0, Mathf.Max(0, upgradesDuration.Length-1)));
         }
     }
 

@@ -179,8 +179,12 @@ public class Price
 	/// </summary>
 	public static float String2Float (string value)
 	{
-		//replace commas with punctuation for Float.Parse to work correctly
-		value = value.Replace (',', punctuationChar);
+		//commas before the last punctuation are thousands separators and are dropped; otherwise replace commas with punctuation for Float.Parse to work correctly
+		int commaIndex = value.IndexOf (',');
+		if (commaIndex > -1 && commaIndex < value.LastIndexOf (punctuationChar))
+			value = value.Replace (",", string.Empty);
+		else
+			value = value.Replace (',', punctuationChar);
 		//retain only numnbers and punctuation 
 		StringBuilder numbers = new StringBuilder ();
 		bool numberFound = false, punctuationPlaced = false;

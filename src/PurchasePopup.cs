@@ -565,7 +565,7 @@ public class PurchasePopup : AbstractPopup
 					{
 						if (pmProduct.productID == correspondingProduct.productID)
 						{
-							Price price = pmProduct.TradableGoods.Price;
+							Price price = correspondingProduct.TradableGoods.Price;
 
 							Galnovia.IAPs.StoreItemVO ri = new Galnovia.IAPs.StoreItemVO();
 							ri.price = price.StringValue;

@@ -188,9 +188,9 @@ public class RanksDefinition : ScriptableObject
                     WeaponItem secondaryWeapon = EquipmentManager.Instance.GetSecondaryWeapon();
                     WeaponItem primaryWeapon = EquipmentManager.Instance.GetPrimaryWeapon();
                     // The gun takes the "weapon" slot if it beats the secondary weapon's power,
-                    // otherwise the "pistol" slot if it beats the primary. The secondary weapon is
-                    // dereferenced without a null check.
-                    if (gun.WeaponPower > secondaryWeapon.WeaponPower)
+                    // otherwise the "pistol" slot if it beats the primary. An empty slot counts as
+                    // beaten.
+                    if (secondaryWeapon == null || gun.WeaponPower > secondaryWeapon.WeaponPower)
                     {
                         PersistentDataAccessors.EquipItemToSlot("weapon", gun.itemKey);
                     }

@@ -15,7 +15,7 @@ public class SelectSensitivity : MonoBehaviour {
 	}
 	void OnActivate(bool isActive)
 	{
-		if (target) 
+		if (isActive && target) 
 		target.GetComponent<CameraController>().sensitivity = sensitivity;
 	}
 }

@@ -469,20 +469,22 @@ public class ShadowBaking : MonoBehaviour
 
     /// <summary>
     /// Moves the shared index forward, wrapping to 0, until a rectangle name contains the pattern;
-    /// the current index is always skipped first. If no name matches, the loop never ends, and an
-    /// empty list throws.
+    /// the current index is always skipped first. If no name matches, it stops after one full pass
+    /// back on the starting index, and an empty list throws.
     /// </summary>
     static void SelectUvCompatibleString(string pattern, DS_Decals source)
     {
+        int attempts = 0;
         do
         {
             m_UVRectangleIndex++;
+            attempts++;
 
             if (m_UVRectangleIndex >= source.CurrentUvRectangles.Length)
             {
                 m_UVRectangleIndex = 0;
             }
-        } while (!source.CurrentUvRectangles[m_UVRectangleIndex].name.Contains(pattern));
+        } while (!source.CurrentUvRectangles[m_UVRectangleIndex].name.Contains(pattern) && attempts < source.CurrentUvRectangles.Length);
     }
     #endregion
 }

@@ -54,8 +54,11 @@ public class Shake : MonoBehaviour
 
     public void Reset()
     {
-        // Resets this transform's world position, not the target's local one it started from.
-        transform.position = originalPosition;
+        // Puts the target back at the local position it started from.
+        if (started)
+        {
+            shakeTarget.localPosition = originalPosition;
+        }
         started = false;
         timer = 0f;
     }

@@ -87,7 +87,9 @@ public class ShootNotificationSetter : MonoBehaviour {
                 triangleBottomRight.enabled = false;
                 fadingOut = false;
             }
-        } else if (Time.time > timeToFadeOut) {
+        // timeLeft arms the fade-out past the last fade's end and Disappear disarms it, so no fade
+        // runs at startup or again once one has finished.
+        } else if (timeToFadeOut > timeToFadeOutFinish && Time.time > timeToFadeOut) {
             Disappear();
         }
     }

@@ -102,7 +102,8 @@ public class ShootingRangeMissionBehaviour : CustomMissionBehaviour {
 		StopAllCoroutines();
 		EnableAllChildren();
 
-		RegisterEvents();
+		if (!_eventsRegistered)
+			RegisterEvents();
 
 		//Disable taking damage while waiting for countdown
 		Evt<bool>.Dispatch("PlayerWeapon.DeadlyWeaponsEnabled", false);
@@ -132,7 +133,8 @@ public class ShootingRangeMissionBehaviour : CustomMissionBehaviour {
 			break;
 		}
 
-		ShowWave(0);
+		if (_showFirstWaveRightAfterCountdown)
+			ShowWave(0);
 	}
 
 

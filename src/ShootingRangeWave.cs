@@ -173,7 +173,7 @@ public class ShootingRangeWave : MonoBehaviour {
 				while (i < dynamicTargets.Count && targetsToTakeDown - currentlyVisibleTargets > 0) {
 
 					//Skip the last used board - if there are at least others to shoot down
-					if (!dynamicTargets[i].CanShootDown && lastDynamicTarget != dynamicTargets[i] || dynamicTargets.Count == 1) {
+					if (!dynamicTargets[i].CanShootDown && (lastDynamicTarget != dynamicTargets[i] || dynamicTargets.Count == 1)) {
 						currentlyVisibleTargets++;
 						lastDynamicTarget = dynamicTargets[i];
 

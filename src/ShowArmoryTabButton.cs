@@ -15,7 +15,9 @@ public class ShowArmoryTabButton : MonoBehaviour
 
 	public static void ShowSniperTab(int requiredTotalPower)
 	{
-		EquipmentManager.Instance.itemToShow = EquipmentManager.Instance.GetAllSnipers().Where(x => x.weaponBasePower >= requiredTotalPower).OrderBy(x => x.weaponBasePower).First();
+		var snipers = EquipmentManager.Instance.GetAllSnipers();
+		EquipmentManager.Instance.itemToShow = snipers.Where(x => x.weaponBasePower >= requiredTotalPower).OrderBy(x => x.weaponBasePower).FirstOrDefault()
+			?? snipers.OrderByDescending(x => x.weaponBasePower).FirstOrDefault();
 		var mapNode = EquipmentManager.Instance.itemToShow.GetUIMapNode();
 		if (!string.IsNullOrEmpty(mapNode))
 			UIMap.Show(mapNode);

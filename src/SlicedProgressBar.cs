@@ -20,7 +20,7 @@ public class SlicedProgressBar : MonoBehaviour
 
 	/// <summary>
 	/// Slices set in the inspector win. Otherwise they are collected from direct children, and any
-	/// child without the component adds a null.
+	/// child without the component is skipped.
 	/// </summary>
 	void Awake()
 	{
@@ -29,7 +29,8 @@ public class SlicedProgressBar : MonoBehaviour
 			foreach (Transform child in transform)
 			{
 			    var slice = child.gameObject.GetComponent<SlicedProgressBarSlice>();
-			    slices.Add(slice);
+			    if (slice != null)
+			        slices.Add(slice);
 			}
 
             slices.Sort(new SliceComparer());

@@ -46,7 +46,7 @@ public class SlotSelection : AbstractPopup
 	{
 		// A false result means the popup was not shown now; ShowDequeuedPopup replays it later, so
 		// nothing below runs yet.
-		if (!base.Show(false, weapon))
+		if (!base.Show(false, weapon, onSuccess, onCancel))
 		{
 			return;
 		}

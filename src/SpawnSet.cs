@@ -79,7 +79,7 @@ public class SpawnSet : MonoBehaviour {
 		{
 			float val = valuesList[i];
 			
-			float percent = val / total;
+			float percent = (total == 0f) ? 1f / valuesList.Count : val / total;
 			
 			float r = percent * toDistribute;
 			r = Mathf.Round(r);

@@ -460,6 +460,7 @@ public class SpecialOfferPopup : AbstractSingletonPopup<SpecialOfferPopup>
                                 {
                                     if (PersistentDataAccessors.BuyItem(_singlePromoGear))
                                     {
+                                        _singlePromoGear.Price = _singleGearOriginalPrice;
                                         // A successful buy ends the timed promotion so it is not
                                         // offered again.
                                         PeriodicalPromotions.ClearPromo(promoData);
@@ -496,6 +497,7 @@ public class SpecialOfferPopup : AbstractSingletonPopup<SpecialOfferPopup>
                                 {
                                     if (PersistentDataAccessors.BuyItem(_singlePromoGear))
                                     {
+                                        _singlePromoGear.Price = _singleGearOriginalPrice;
                                         PeriodicalPromotions.ClearPromo(promoData);
                                         OnPromoItemBought();
                                         Hide();
@@ -593,6 +595,7 @@ public class SpecialOfferPopup : AbstractSingletonPopup<SpecialOfferPopup>
 		if(_currMode == Mode.packPromo)
 		{
             promoData = PeriodicalPromotions.SetPromotion(_productToBuy, _baseProduct, _promoDuration, true);
+            _iapTimePromotion = promoData;
 			if(_baseProduct.available && _productToBuy.available)
 	        {
 				DisplayServerDependentData();

@@ -38,6 +38,7 @@ public class SplashScreenController : MonoBehaviour
 
     private bool _firebaseLoginTimedOut;
     private bool _checkingVersionTimedOut;
+    private bool _appDataInitialized;
 
     /// <summary>
     /// Timeouts are in seconds, as passed to WaitForSeconds and the synchro calls.
@@ -188,8 +189,8 @@ public class SplashScreenController : MonoBehaviour
 
         KillVersionCheckTimeout();
 
-        // After a timeout InitializeAppData has already run once from the timer, so this branch
-        // calls it a second time.
+        // After a timeout InitializeAppData has already run once from the timer, so the call in
+        // this branch returns without doing anything.
         if (!_checkingVersionTimedOut)
         {
             if (FirebaseManager.Instance.IsLatestVersion)
@@ -290,6 +291,10 @@ public class SplashScreenController : MonoBehaviour
     /// </summary>
     private void InitializeAppData()
     {
+        if (_appDataInitialized)
+            return;
+        _appDataInitialized = true;
+
         if (PrefsUpdater.Instance != null)
             PrefsUpdater.Instance.RunUpdate();
 

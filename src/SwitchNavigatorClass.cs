@@ -515,10 +515,11 @@ public class SwitchNavigatorClass : MonoBehaviour
 
         if (changed)
         {
-            itemsGraphicsHolderList[currentCategory].isSwitchInProgress = true;
+            GameObjectsHolder restoredHolder = itemsGraphicsHolderList[currentCategory];
+            restoredHolder.isSwitchInProgress = true;
             Delayed.Call(0.2f, () =>
                 {
-                    itemsGraphicsHolderList[currentCategory].isSwitchInProgress = false;
+                    restoredHolder.isSwitchInProgress = false;
                 });
         }
         return true;

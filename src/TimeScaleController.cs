@@ -38,6 +38,7 @@ public static class TimeScaleController
             }
             else 
             {
+                if (bulletTimeAnim) return;
                 if ( slowMotionBoost ) TimeScale.scale = SLOW_MOTION_BOOST_SCALE;
                 else TimeScale.scale = NORMAL_TIME_SCALE;
             }

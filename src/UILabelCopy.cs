@@ -40,6 +40,7 @@ public class UILabelCopy : MonoBehaviour
 
 			// Only the active label set gets the new text, so the other keeps its old text until
 			// the setting changes and text is set again.
+			_text = value;
 			bool useSystemFont = Localization.useSystemFont;
 
             //Enable or disable labels depending settings

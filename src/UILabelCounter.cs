@@ -61,7 +61,7 @@ public class UILabelCounter : MonoBehaviour
     void CountOnEvent(float fromValue, float toValue, float duration, float interval)
     {
         // A zero duration writes the final value at once, but the count below still runs.
-        if (duration == 0f)
+        if (duration == 0f && _text != null)
         {
             _text.text = Mathf.RoundToInt(toValue).ToString();
         }
@@ -82,6 +82,11 @@ public class UILabelCounter : MonoBehaviour
         _interval = interval;
         _startValue = fromValue;
         _destValue = toValue;
+
+        if (_counting)
+        {
+            transform.localScale = originalLocalScale;
+        }
 
         _counting = true;
         // Before Start the count is deferred, since Start resets _counting from needToCount.

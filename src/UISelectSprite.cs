@@ -9,12 +9,11 @@ public class UISelectSprite : UISelectBase {
 	protected bool _selected;
 
 	/// <summary>
-	/// The getter reports the highlight sprite, not _selected, so with no highlight it is always
-	/// false.
+	/// The getter reports _selected, whichever sprite is shown.
 	/// </summary>
 	public override bool selected {
 		get {
-			return highlight != null ? highlight.enabled : false;
+			return _selected;
 		}
 		set {
 			_selected = value;
@@ -37,12 +36,12 @@ public class UISelectSprite : UISelectBase {
 		DisableAll ();
 
 		if (_selected) {
-			if (hoverHighlight != null) {
+			if (isOver && hoverHighlight != null) {
 				hoverHighlight.enabled = true;
 			} else if (highlight != null) {
 				highlight.enabled = true;
 			}
-		} else if (hoverNormal != null) {
+		} else if (isOver && hoverNormal != null) {
 			hoverNormal.enabled = true;
 		} else if(normal != null){
 			normal.enabled = true;

@@ -15,7 +15,7 @@ public class UISelectableButtonColor : UIButtonColor, IUISelectable<UISelectable
         set
         {
             _selected = value;
-            OnPress(value);
+            base.OnPress(value);
         }
     }
 

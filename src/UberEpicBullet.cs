@@ -390,8 +390,14 @@ public class UberEpicBullet : MonoBehaviour
 		{
 			update = false;
 			Time.timeScale = 1f;
+			MonoSingleton<PlayerManager>.instance.playerWeapon.EnableMuzzle = true;
+			MonoSingleton<PlayerManager>.instance.PlayerSoundsEnabled = true;
 			if (attachedCamera != null)
 			{
+				if (attachedCamera.transform.parent == base.transform)
+				{
+					MonoSingleton<PlayerManager>.instance.ResumeEnemies();
+				}
 				attachedCamera.transform.parent = null;
 			}
 		}

@@ -158,6 +158,10 @@ public class UberEpicGrenade : MonoBehaviour {
 		if (update) {
 			update = false;
 			Time.timeScale = 1f;
+			PlayerManager.instance.playerWeapon.EnableMuzzle = true;
+			PlayerManager.instance.PlayerSoundsEnabled = true;
+			if (!actions [1].executed)
+				PlayerManager.instance.ResumeEnemies ();
 			if (gameObject != null)
 				transform.parent = null;
 		}

@@ -18,7 +18,7 @@ public class VirtualShooter : MonoBehaviour, IVirtualShooter
 		get
 		{
 			// Custom damage wins if it is positive, then the cached value. Once cached, damage is
-			// not recomputed when the weapon changes.
+			// recomputed only after a weapon is set.
 			if (_customDamage > 0f)
 			{
 				return _customDamage;
@@ -86,6 +86,7 @@ public class VirtualShooter : MonoBehaviour, IVirtualShooter
 	public void SetWeapon(WeaponItem weapon)
 	{
 		_currWeapon = weapon;
+		_cachedDamage = -1f;
 	}
 
 	public void SetCustomDamage(float damage)

@@ -222,7 +222,7 @@ public class WeaponItem : GearItem {
 	
 	/// <summary>
 	/// The next level is the saved level + 1. int.MaxValue means already maxed or unknown stat, and
-	/// works as an unaffordable price. Only cooldown goes through the getter that applies
+	/// works as an unaffordable price. Every stat goes through the getter that applies
 	/// coefficients.
 	/// </summary>
 	public int GetNextUpgradePrice(string statName) {
@@ -230,19 +230,19 @@ public class WeaponItem : GearItem {
 		int currUpgradeLevel;
 		currUpgradeLevel = PersistentDataAccessors.IsItemUpgraded(this, statName) + 1;
 		if (statName == "accuracy") {
-			upgrades = upgradesAccuracy;
+			upgrades = this.UpgradesAccuracy;
 		}
 		else if (statName == "clipCapacity") {
-			upgrades = upgradesClipCapacity;
+			upgrades = this.UpgradesClipCapacity;
 		}
 		else if (statName == "fireRate") {
-			upgrades = upgradesFireRate;
+			upgrades = this.UpgradesFireRate;
 		}
 		else if(statName == "cooldown") {
 			upgrades = this.UpgradesCooldown;
 		}
 		else if(statName == "zoom") {
-			upgrades = upgradesZoom;
+			upgrades = this.UpgradesZoom;
 		}
 		if (upgrades != null && currUpgradeLevel>=0 && currUpgradeLevel<upgrades.Length) {
 			return upgrades[currUpgradeLevel].Price;

@@ -48,9 +48,9 @@ public class WeaponToScreen : MonoBehaviour
 		}
 		else
 		{
-			// A second instance destroys the component already held in the static field, not
-			// itself, so instance keeps pointing at the destroyed one.
-			UnityEngine.Object.Destroy(instance);
+			// A second instance destroys itself, so instance keeps pointing at the live one.
+			UnityEngine.Object.Destroy(this);
+			return;
 		}
 		// The render targets are allocated once per instance and reused for every screenshot; the
 		// full size is 1024x512 and the small size is 512x256.

@@ -88,6 +88,8 @@ namespace Game.Tests
             yield return new object[] { new[] { "click MenuButton", "click Hub_overview", "wait 1.5", "click MenuButton", "click Hub_overview", "wait 1.5", "click MapBackButton" }, "mainScreen" };
             // The previous-view button goes to the view before the current one in BackButtonManager's list.
             yield return new object[] { new[] { "click MenuButton", "click Hub_missionsSetSelection", "wait 1.5", "click MenuButton", "click Hub_overview", "wait 1.5", "click PreviousViewButton" }, "missionsSetSelection" };
+            // Pressed again, it goes further back, not to the view just left.
+            yield return new object[] { new[] { "click MenuButton", "click Hub_missionsSetSelection", "wait 1.5", "click MenuButton", "click Hub_overview", "wait 1.5", "click PreviousViewButton", "wait 0.5", "click PreviousViewButton", "wait 0.5" }, "mainScreen" };
             // The menu button closes an open hub: its buttons cannot be clicked any more.
             yield return new object[] { new[] { "click MenuButton", "click MenuButton", "wait 1.5", "click Hub_overview" }, "mainScreen" };
         }

@@ -202,6 +202,25 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>The offer bought from its own popup, through the confirmation: 3600 coins paid, and the m60 keeps its price of 6000 afterwards.</summary>
+        [Fact]
+        public void ATimedOfferBoughtFromItsPopupLeavesTheWeaponsPriceAsItWas()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = OpenStore(coins: 4000f);
+                OfferM60(run);
+                run.Click("confirmButtonGO");
+                run.Wait(1f);
+                run.Click("confirmButton");
+                run.Wait(1f);
+                WeaponItem m60 = Scenes.Data.weapons.Find(w => w.itemKey == "m60");
+                Assert.True(PersistentDataAccessors.ItemIsBought(m60));
+                Assert.Equal(400f, UserPreferences.SoftCurrency);
+                Assert.Equal(6000, m60.Price);
+            });
+        }
+
         [Theory]
         [InlineData(-120, false)]
         [InlineData(60, true)]

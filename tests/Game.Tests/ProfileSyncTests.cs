@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Firebase.Auth;
 using Firebase.Database;
@@ -136,6 +137,30 @@ namespace Game.Tests
                 b.Wait(20f);
                 Assert.Equal(new[] { expected }, results);
                 Assert.Equal(soft, UserPreferences.SoftCurrency);
+            });
+        }
+
+        [Fact]
+        public void ASyncThatShouldPushButHasNoServerTimeAnswersOnceAndTheNextSyncRuns()
+        {
+            Isolated.Run(() =>
+            {
+                // A change made and stamped while the server time was known, never sent up.
+                GameRun run = ProfileRun.StartInMenu();
+                TimeServerAnswers(run, ServerNow);
+                ProfileRun.Do(() => UserPreferences.SoftCurrency = 4321f);
+                run.Wait(45f);
+                run.Quit();
+
+                // The next start has no server time: the splash's sync can't push and says so, once.
+                run = ProfileRun.StartInMenu(run.DataDir);
+                Assert.Equal(new[] { "SplashSceneSynchroDataResult: failedNoTimestamp" },
+                    run.Log.FindAll(l => l.Contains("SplashSceneSynchroDataResult")).Select(l => l.Substring(l.IndexOf("Splash"))));
+
+                // The quit's own sync runs and answers as well.
+                Type("click QuitButton", "click confirmButton");
+                Assert.Contains(run.Log, l => l.EndsWith(QuitSynchro + "failedNoTimestamp"));
+                Assert.True(EngineLoop.HasQuit);
             });
         }
 

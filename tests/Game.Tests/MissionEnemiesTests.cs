@@ -74,6 +74,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AKilledEnemysBodySinksBeforeItDisappears()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MissionPlay.Start(1, 0, () => UserPreferences.PlayerHP = 1000f);
+                run.Wait(5f);
+                Enemy e = MissionPlay.LivingEnemies()[0];
+                MissionTouch.TapAt(run, () => MissionTouch.Part(e, "Head"), () => Dead(e), 20);
+                float y = e.transform.position.y;
+
+                // The body lies a while, sinks (drowning) and only then is taken away.
+                bool sank = false;
+                for (float t = 0f; t < 15f && e.gameObject.activeSelf; t += 0.25f)
+                {
+                    sank |= e.transform.position.y < y - 0.25f;
+                    run.Wait(0.25f);
+                }
+                Assert.True(sank);
+                Assert.False(e.gameObject.activeSelf);
+            });
+        }
+
+        [Fact]
         public void TheThirdWavesBruteWalksUpTauntsAndStrikesThePlayer()
         {
             Isolated.Run(() =>

@@ -95,9 +95,9 @@ namespace Game.Tests
         }
 
         /// <summary>The weapon trial from the map once its timer has run out (the saved unlock moment is past).</summary>
-        private static GameRun LaunchTrial(float hardCurrency)
+        private static GameRun LaunchTrial(float hardCurrency, string secondary = "uzi")
         {
-            GameRun run = MenuPlay.Start(hardCurrency, "uzi");
+            GameRun run = MenuPlay.Start(hardCurrency, secondary);
             PersistentData.SetLong(WeaponTrialMissionTimer.LOCAL_TIMESTAMP_KEY, DailyChallengeController.localTime - 1, true);
             MenuPlay.OpenMission(run, MissionMapScene.TrialButton);
             Assert.Equal("WEAPON TRIAL", MenuPlay.Text("missionName"));
@@ -150,6 +150,21 @@ namespace Game.Tests
                 foreach (Transform icon in Program.FindActive("TopSlotIcons").transform)
                     if (icon.gameObject.activeSelf) icons.Add(icon.name);
                 Assert.Equal(new[] { EquipmentManager.TrialWeapon.itemKey }, icons);
+            });
+        }
+
+        [Fact]
+        public void ARerollWithASingleStrongerWeaponKeepsItAndTheGameGoesOn()
+        {
+            Isolated.Run(() =>
+            {
+                // With the m60 equipped only the f2000 is stronger, so the pool holds that one weapon.
+                GameRun run = LaunchTrial(1f, "m60");
+                Assert.Equal(NameOf("f2000"), TrialWeapon());
+                bool done = System.Threading.Tasks.Task.Run(() => Reroll(run)).Wait(System.TimeSpan.FromSeconds(60));
+                Assert.True(done, "the reroll never finished");
+                Assert.Equal(NameOf("f2000"), TrialWeapon());
+                Assert.Equal(0f, UserPreferences.HardCurrency);
             });
         }
 

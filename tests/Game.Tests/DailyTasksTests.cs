@@ -139,6 +139,22 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>The menu's daily tasks button keeps following the day's progress after it has opened.</summary>
+        [Fact]
+        public void TheMenuButtonFollowsTheTasksProgress()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = RewardsRun.StartInMenu();
+                run.Wait(1f);
+                Assert.Equal("0 / 5", RewardsRun.Label("DailyTasksProgress"));
+                StarBonusManager.StarsGathered += 20;
+                run.Wait(1f);
+                Assert.Equal("1 / 5", RewardsRun.Label("DailyTasksProgress"));
+                run.Quit();
+            });
+        }
+
         /// <summary>Two tasks finished one after the other: each shows its banner, the second once the first has gone by itself, then none.</summary>
         [Fact]
         public void EachFinishedTaskShowsItsBannerWhichGoesByItself()

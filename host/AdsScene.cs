@@ -4,7 +4,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// Ads (job 23), Facebook (job 24) and the engagement popups (job 25) as the scenes hold them:
+    /// Ads, Facebook and the engagement popups as the scenes hold them:
     /// on the object kept for the whole run the ad owner (Adverts), the free-energy offer
     /// (AdvertSpecialOffert) and the FacebookManager; in the main menu the free-eagles button
     /// (PromotionController), a Facebook panel with its buttons, and the popups the code loads

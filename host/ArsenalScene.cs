@@ -7,7 +7,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// The arsenal (job 16) as the main menu holds it: the node "arsenalUI" with the weapon
+    /// The arsenal as the main menu holds it: the node "arsenalUI" with the weapon
     /// carousel (ArsenalWeaponController on its SwitchNavigatorClass, one holder per category), the
     /// uGUI panel of ArsenalUI (name, tier, power, main button, the four upgrade stripes, the
     /// delivery element, the category buttons), the skins panel (SkinsUI) and the slot selection

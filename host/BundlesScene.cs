@@ -4,7 +4,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// The asset bundles (job 30) as the scenes hold them: the bundle server address that the
+    /// The asset bundles as the scenes hold them: the bundle server address that the
     /// BundleDownloadManager serializes, pointed at this machine (no run calls an outside address),
     /// and in the main menu the download progress bar the world and weapon preloads show.
     /// </summary>

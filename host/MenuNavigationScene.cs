@@ -4,7 +4,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// Menu navigation (job 2) in the main menu: the hub (MenuHubController) whose buttons are
+    /// Menu navigation in the main menu: the hub (MenuHubController) whose buttons are
     /// UIMapButtons to the UIMap's nodes, a node with a child node, the back button along the UIMap
     /// history (UIMapBackButton), the previous-view button along BackButtonManager's list, and a
     /// disabled map button.

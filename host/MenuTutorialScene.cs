@@ -4,7 +4,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// The menu part of the tutorial (job 27) as the main menu holds it: the step highlighter
+    /// The menu part of the tutorial as the main menu holds it: the step highlighter
     /// MenuTutorialStep (blocker, hider, the clicker over the highlighted button, the fade, the
     /// red circle) and, in the arsenal, the UpgradesTooltipsManager that shows its steps on the
     /// arsenal's upgrade, skip and play buttons until the tutorial is finished.

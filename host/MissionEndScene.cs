@@ -100,7 +100,7 @@ namespace GameHost
             return null;
         }
 
-        // ---------------- job 11: pause popup ----------------
+        // ---------------- pause popup ----------------
 
         /// <summary>The pause popup with its resume, restart and exit buttons.</summary>
         private static void PausePopup()
@@ -115,7 +115,7 @@ namespace GameHost
             Scenes.Button<ExitToMainMenuButton>(panel, "ExitButton", "pauseExit", null, true);
         }
 
-        // ---------------- job 9: end of the mission ----------------
+        // ---------------- end of the mission ----------------
 
         /// <summary>
         /// The success popup: stars with their bars, the coin counters, the XP view, next / retry /
@@ -243,7 +243,7 @@ namespace GameHost
             return button;
         }
 
-        // ---------------- job 10: in-mission items ----------------
+        // ---------------- in-mission items ----------------
 
         /// <summary>The grenade, medkit and adrenaline buttons with their counters and rings.</summary>
         private static void BoostDisplay(GameObject go)

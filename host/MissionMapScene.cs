@@ -6,7 +6,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// The mission map and its launch (job 5), the energy (job 6) and the briefings (job 12): in the
+    /// The mission map and its launch, the energy and the briefings: in the
     /// main menu the top bar's EnergyPanel, a button per world in the world selection, a view per
     /// world listing its missions (each button opens the BriefingPanel on its mission, as the scene's
     /// NGUI onClick would), the briefing node with its ChallengeMissionSlot; the popups the code loads

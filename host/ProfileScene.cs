@@ -4,7 +4,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// Saved profile, cloud sync and quit (jobs 3, 4, 33): the purchase listener that syncs the
+    /// Saved profile, cloud sync and quit: the purchase listener that syncs the
     /// profile, on the synchro's object kept for the whole run, and the main menu's quit button.
     /// </summary>
     public static class ProfileScene

@@ -4,7 +4,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// PvP duel (job 15). No menu button, mission or scene that the game loads starts a match: no
+    /// PvP duel. No menu button, mission or scene that the game loads starts a match: no
     /// code calls AllChallengeMissions.GetPvPMission or dispatches "PvPCommonTargetsDuel.Activate",
     /// and the one caller of MultiplayerMatch.StartQuickPlayGame is the developer screen
     /// MultiplayerTestUi, whose own scene no code loads. The host puts that screen, with the

@@ -7,7 +7,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// Main-menu content of jobs 18 to 22: the daily tasks screen (cards, day indicators, the
+    /// Main-menu content: the daily tasks screen (cards, day indicators, the
     /// complete-all and weekly rewards), the ranks screen, the crates shop with the free crate timer
     /// and the star box, the achievements and leaderboards tabs, and the popups their code asks
     /// PopupLoader for. Each screen is a UIMap node opened by a UIMapButton on the main screen.
@@ -121,7 +121,7 @@ namespace GameHost
             return Add<AlphaIntro>(go);
         }
 
-        // ---------------- job 18: daily tasks ----------------
+        // ---------------- daily tasks ----------------
 
         private static void DailyTasks(UIMap map, Transform main)
         {
@@ -176,7 +176,7 @@ namespace GameHost
             }
         }
 
-        // ---------------- job 22: ranks ----------------
+        // ---------------- ranks ----------------
 
         private static void Ranks(UIMap map, Transform main)
         {
@@ -190,7 +190,7 @@ namespace GameHost
             Set(ranks, "rankProgressBar", Add<UIProgressBar>(Obj("RanksScreenProgress", v.transform)));
         }
 
-        // ---------------- job 19: crates and the star box ----------------
+        // ---------------- crates and the star box ----------------
 
         private static void Crates(UIMap map, Transform main)
         {
@@ -243,7 +243,7 @@ namespace GameHost
             if (withTimer) crate.timer = Label(name + "Timer", go.transform, "");
         }
 
-        // ---------------- job 20: achievements ----------------
+        // ---------------- achievements ----------------
 
         private static readonly AchievementManager.AchievementKeys[][] AchievementRows =
         {
@@ -291,7 +291,7 @@ namespace GameHost
             Add<AchievementsButton>(go);
         }
 
-        // ---------------- job 21: leaderboards ----------------
+        // ---------------- leaderboards ----------------
 
         private static void Leaderboards(UIMap map, Transform main)
         {

@@ -5,7 +5,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// Settings (job 26), localization (job 28) and local notifications (job 29) as the scenes hold
+    /// Settings, localization and local notifications as the scenes hold
     /// them: the LocalizationManager that loads the shipped translations, and in the main menu the
     /// menu music object and a settings panel opened by a toggle button
     /// (sound, music, controls, swipe sensitivity, language, the credits' developer combo); in

@@ -6,7 +6,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// The shooting range (job 14) in the main menu: the defined range maps (assets of
+    /// The shooting range in the main menu: the defined range maps (assets of
     /// AllChallengeMissions, each played as its own mission in the Harbor scene), a UIMap node
     /// "shootingRange" holding PlayShootingRangeScreen with its panels, buttons, labels and the daily
     /// and weekly leaderboard views (rows from a registered score-view prefab), and the main screen's

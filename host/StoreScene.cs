@@ -5,7 +5,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// The store and in-app purchases (job 17) as the scenes hold them: the PMPurchaseController with
+    /// The store and in-app purchases as the scenes hold them: the PMPurchaseController with
     /// its products (kept across loads), the store node "packs" of the main menu with its tabs, the
     /// product list and the restore button, a store button on the main screen, and the popups the
     /// store code asks PopupLoader for (registered as the popup bundle's prefabs).

@@ -5,7 +5,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// Survival (job 13) in a mission scene loaded for a survival mission: more enemies keep coming
+    /// Survival in a mission scene loaded for a survival mission: more enemies keep coming
     /// in the last wave (up to the survival count and beyond), a coin burst where an enemy is hit
     /// (SurvivalCoinEmitter) and the HUD's coin counter of the survival task (SurvivalTaskProgress).
     /// </summary>

@@ -5,7 +5,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// The tutorial mission's part of job 27, as its scene holds it: the start button that sends
+    /// The tutorial mission's part, as its scene holds it: the start button that sends
     /// "StartTutorial" (NGUI's UIButtonEvt), the enemies' paths start with an event command that
     /// tells TutorialManager an enemy is on the scene (the tutorial's first enemy's path waits for
     /// START before it), the head the camera locks on to

@@ -4,7 +4,7 @@ using static GameHost.Unity;
 namespace GameHost
 {
     /// <summary>
-    /// The weapon preview (job 32) as a mission scene holds it: the weapon trial's briefing draws its
+    /// The weapon preview as a mission scene holds it: the weapon trial's briefing draws its
     /// weapon through GunPrefabLoaderToMenuScript.instance, and the menu's loader is gone with the
     /// menu, so the mission's UI holds a loader of its own (its container prefabs, the screenshot
     /// maker with its camera, the glow) and the weapons' models of their bundles.

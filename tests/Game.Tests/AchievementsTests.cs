@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 20, achievements: AchievementManager on the Play Games stand-in, AchievementsTab, AchievementView and its claim.</summary>
+    /// <summary>Achievements: AchievementManager on the Play Games stand-in, AchievementsTab, AchievementView and its claim.</summary>
     public class AchievementsTests
     {
         private static IAchievement OnPlayGames(AchievementManager.AchievementKeys key)

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 23, ads: rewarded videos (eagles, energy), interstitials as the code paces them, the failure paths.</summary>
+    /// <summary>Ads: rewarded videos (eagles, energy), interstitials as the code paces them, the failure paths.</summary>
     public class AdsTests
     {
         internal static GameRun StartInMenu(float eagles = 0f, System.Action saved = null)

@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 25, analytics and remote config: the game's events through GameAnalytics' listeners to the
+    /// Analytics and remote config: the game's events through GameAnalytics' listeners to the
     /// SDK stand-ins; engagements answered from the engage server's campaign files (DDNA_CAMPAIGNS_DIR)
     /// at the game's decision points, into popups and GAME_CONFIG values; with no campaign, the defaults.
     /// </summary>

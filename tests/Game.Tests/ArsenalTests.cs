@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 16, the arsenal: buying weapons, equipping them to a slot, upgrades with their timed delivery, skins.</summary>
+    /// <summary>The arsenal: buying weapons, equipping them to a slot, upgrades with their timed delivery, skins.</summary>
     public class ArsenalTests
     {
         /// <summary>Starts on a profile past the tutorial with the coins and eagles given, and opens the arsenal on a category.</summary>

@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 30, asset bundles: BundleDownloadManager's start-up (manifest from the bundle server on
+    /// Asset bundles: BundleDownloadManager's start-up (manifest from the bundle server on
     /// this machine, the cache cleared for a newer build, the old mission bundles removed once),
     /// the preloads, the download bar and its error, PopupLoader's popups from "popup-bundle".
     /// </summary>

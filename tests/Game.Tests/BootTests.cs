@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 1, boot: mini splash, splash (quality, sign-in, version, sync, engagements), then the first scene.</summary>
+    /// <summary>Boot: mini splash, splash (quality, sign-in, version, sync, engagements), then the first scene.</summary>
     public class BootTests
     {
         [Fact]

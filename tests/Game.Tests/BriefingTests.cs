@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 12: the mission's briefing (popup, story, weapon trial) and its start of the mission.</summary>
+    /// <summary>The mission's briefing (popup, story, weapon trial) and its start of the mission.</summary>
     public class BriefingTests
     {
         /// <summary>From the map's card to the mission scene, with a weapon strong enough for no warning.</summary>

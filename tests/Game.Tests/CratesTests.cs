@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 19, crates and bonuses: DailyRewardController's free crate timer, BuyCrateButton,
+    /// Crates and bonuses: DailyRewardController's free crate timer, BuyCrateButton,
     /// RewardsController and its box rewards, StarBonusManager with StarBonusTimeManager, CurrencyBonusPopup.
     /// </summary>
     public class CratesTests

@@ -95,7 +95,7 @@ namespace Game.Tests
         public static bool Active(string name) { return Program.FindActive(name) != null; }
     }
 
-    /// <summary>Job 18, daily tasks: DailyTaskManager and its tasks, DailyTasksScreen, the rewards, the weekly reward.</summary>
+    /// <summary>Daily tasks: DailyTaskManager and its tasks, DailyTasksScreen, the rewards, the weekly reward.</summary>
     public class DailyTasksTests
     {
         private static string Today { get { return DateTime.Now.ToString(DailyTaskManager.dateFormat); } }

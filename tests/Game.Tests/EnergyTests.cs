@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 6: energy used, refilled over time, bought with hard currency. The refill clock is the
+    /// Energy used, refilled over time, bought with hard currency. The refill clock is the
     /// device's clock (seconds since 1970, saved as the next refill's moment), so time passing
     /// while the game is closed is the saved moment lying that far back.
     /// </summary>

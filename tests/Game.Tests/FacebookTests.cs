@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 24, Facebook: login linked to Firebase, the login button's label, the daily share reward, invite, like.</summary>
+    /// <summary>Facebook: login linked to Firebase, the login button's label, the daily share reward, invite, like.</summary>
     public class FacebookTests
     {
         internal static string Label(string name) { return SettingsTests.Find<UILabel>(name).text; }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 10: the in-mission items (boost buttons, powerups, reminders) used from the HUD.</summary>
+    /// <summary>The in-mission items (boost buttons, powerups, reminders) used from the HUD.</summary>
     public class ItemsTests
     {
         private static string Count(string label) { return Program.FindActive(label).GetComponent<UILabel>().text; }

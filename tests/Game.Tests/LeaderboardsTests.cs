@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 21, leaderboards: ScoreManager posting through LeaderboardManager, LeaderboardsTab, LeaderboardView, LeaderboardScoresDownloader.</summary>
+    /// <summary>Leaderboards: ScoreManager posting through LeaderboardManager, LeaderboardsTab, LeaderboardView, LeaderboardScoresDownloader.</summary>
     public class LeaderboardsTests
     {
         /// <summary>The rows a board lists, top to bottom: place, name, score, rank tag.</summary>

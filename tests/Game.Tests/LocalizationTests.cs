@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 28, localization: the shipped translations, the language choice, labels that follow it.</summary>
+    /// <summary>Localization: the shipped translations, the language choice, labels that follow it.</summary>
     public class LocalizationTests
     {
         static string Text(string label) { return SettingsTests.Find<UILabel>(label).text; }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 2, menu navigation: UIMap, UINode, UIMapButton, UIMapBackButton, MenuHubController, BackButtonManager.</summary>
+    /// <summary>Menu navigation: UIMap, UINode, UIMapButton, UIMapBackButton, MenuHubController, BackButtonManager.</summary>
     public class MenuNavigationTests
     {
         private static readonly string[] Views = { "mainScreen", "missionsSetSelection", "overview", "overviewStats" };

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 9: the end of a mission, won (tasks, stars, coins, XP, rank-up) or lost (the failed screen), and back to the menu.</summary>
+    /// <summary>The end of a mission, won (tasks, stars, coins, XP, rank-up) or lost (the failed screen), and back to the menu.</summary>
     public class MissionEndTests
     {
         /// <summary>Hits every enemy of the running waves with a killing shot (the hit logic a bullet reaches) until count kills are made.</summary>

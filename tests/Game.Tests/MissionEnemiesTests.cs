@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 8: enemies in a mission — waves spawn from the pool, walk their paths, shoot and hurt the player; the player dies at zero health.</summary>
+    /// <summary>Enemies in a mission — waves spawn from the pool, walk their paths, shoot and hurt the player; the player dies at zero health.</summary>
     public class MissionEnemiesTests : ListeningTest
     {
         private static PlayerHealth Health { get { return PlayerManager.instance.playerHealth; } }

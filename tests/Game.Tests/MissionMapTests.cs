@@ -53,7 +53,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Job 5: the mission map, the briefing card, the energy and weapon checks, the launch.</summary>
+    /// <summary>The mission map, the briefing card, the energy and weapon checks, the launch.</summary>
     public class MissionMapTests
     {
         [Fact]

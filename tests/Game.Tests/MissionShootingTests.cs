@@ -113,7 +113,7 @@ namespace Game.Tests
         public void Dispose() { foreach (System.Action u in _unregister) u(); }
     }
 
-    /// <summary>Job 7: shooting in a mission — aim, fire, damage through the aim ray, headshots, kills and their score, reload, switch, knife.</summary>
+    /// <summary>Shooting in a mission — aim, fire, damage through the aim ray, headshots, kills and their score, reload, switch, knife.</summary>
     public class MissionShootingTests : ListeningTest
     {
         /// <summary>The first Metro mission, on a profile whose player holds out (100 HP) while these tests shoot.</summary>

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 29, local notifications: NotificationsManager on the Android plugin.</summary>
+    /// <summary>Local notifications: NotificationsManager on the Android plugin.</summary>
     public class NotificationsTests
     {
         const string Plugin = "com.androidnative.features.notifications.LocalNotificationManager.CallStatic(";

@@ -65,7 +65,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Job 11: pause, resume, restart and exit to the menu from a running mission.</summary>
+    /// <summary>Pause, resume, restart and exit to the menu from a running mission.</summary>
     public class PauseTests
     {
         [Fact]

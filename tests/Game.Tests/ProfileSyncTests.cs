@@ -15,8 +15,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 4, cloud profile sync (PersistentDataSynchro through FirebaseSynchroBridge on the Firebase
-    /// stand-in), and job 33, quit (ApplicationQuit). Devices are data folders started one after the
+    /// Cloud profile sync (PersistentDataSynchro through FirebaseSynchroBridge on the Firebase
+    /// stand-in), and quit (ApplicationQuit). Devices are data folders started one after the
     /// other in this process: the Firebase stand-in keeps its database; each device signs in as the
     /// same Play Games player.
     /// </summary>
@@ -164,7 +164,7 @@ namespace Game.Tests
             });
         }
 
-        // ---------------- job 33: quit ----------------
+        // ---------------- quit ----------------
 
         private const string QuitSynchro = "On exit button clicked profile synchro result: ";
 

@@ -105,7 +105,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Job 3, saved profile: PersistentData, UserPreferences, PersistentDataAccessors, PrefsUpdater.</summary>
+    /// <summary>Saved profile: PersistentData, UserPreferences, PersistentDataAccessors, PrefsUpdater.</summary>
     public class ProfileTests
     {
         private static WeaponItem Weapon(string key)

@@ -9,7 +9,7 @@ using static GameHost.Unity;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 15, PvP duel: the quick match on the multiplayer stand-in (no opponent) from the test screen
+    /// PvP duel: the quick match on the multiplayer stand-in (no opponent) from the test screen
     /// the host puts in the main menu, the packages the match sends, and the duel's scoring rules.
     /// </summary>
     public class PvPTests

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 22, ranks and XP: RanksDefinition, RanksScreenController, the rank-up rewards.</summary>
+    /// <summary>Ranks and XP: RanksDefinition, RanksScreenController, the rank-up rewards.</summary>
     public class RanksTests
     {
         // The host's ranks: recruit 0, private 10, corporal 30 (gives the ak-47), sergeant 70, lieutenant 150.

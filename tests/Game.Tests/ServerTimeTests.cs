@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 31, server time: GetTimeStamp with no time server reachable, LocalOrServerTime, the timers on it.</summary>
+    /// <summary>Server time: GetTimeStamp with no time server reachable, LocalOrServerTime, the timers on it.</summary>
     public class ServerTimeTests
     {
         const string Request = "WWW request (no network here): http://127.0.0.1:8080/timestamp";
@@ -36,14 +36,14 @@ namespace Game.Tests
                 Assert.False(((System.Action)(() => ran = true)).InvokeDaily("jobs18.daily"));
                 Assert.False(ran);
 
-                // The free crate timer (job 19) starts on local time, with no server stamp kept.
+                // The free crate timer starts on local time, with no server stamp kept.
                 DailyRewardController.SaveDailyTime();
                 Assert.InRange(DailyRewardController.SecondsTillNextDailyReward, 14398, 14400);
                 Assert.False(PersistentData.HasKey("dailyRewardTimeServer"));
                 Assert.InRange(PersistentData.GetLong("dailyRewardTimeLocal") - DailyChallengeController.localTime, -2, 0);
                 Assert.False(DailyRewardController.CheckDaily());
 
-                // The energy refill timer (job 6) likewise.
+                // The energy refill timer likewise.
                 DailyChallengeController.RefillEnergyToMax();
                 DailyChallengeController.UseEnergy(1);
                 Assert.InRange(DailyChallengeController.GetTimeUntilNextEnergy(), DailyChallengeController.oneEnergyRefillTimeInMinutes * 60 - 2, DailyChallengeController.oneEnergyRefillTimeInMinutes * 60);

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 26, settings: sound, music, controls, swipe sensitivity, quality, developer options.</summary>
+    /// <summary>Settings: sound, music, controls, swipe sensitivity, quality, developer options.</summary>
     public class SettingsTests
     {
         /// <summary>

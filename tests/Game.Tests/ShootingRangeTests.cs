@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 14, the shooting range: the day's and week's maps stored in the Firebase stand-in, tries
+    /// The shooting range: the day's and week's maps stored in the Firebase stand-in, tries
     /// and buying them, a run of target-board waves scored and posted to the leaderboard.
     /// </summary>
     public class ShootingRangeTests

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 17, the store and in-app purchases: tabs, real-money purchases (answered unpaid), virtual goods, promotions, restore.</summary>
+    /// <summary>The store and in-app purchases: tabs, real-money purchases (answered unpaid), virtual goods, promotions, restore.</summary>
     public class StoreTests
     {
         /// <summary>

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 13, survival: enemies keep coming until the survival count, coins for each kill, the result paid into the profile.</summary>
+    /// <summary>Survival: enemies keep coming until the survival count, coins for each kill, the result paid into the profile.</summary>
     public class SurvivalTests
     {
         /// <summary>A player past the tutorial opens the world's survival on the mission map, starts it (2 energy) and OKs the briefing.</summary>

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 27, tutorial: TutorialManager's machine on a first run, its saved step, a finished tutorial.</summary>
+    /// <summary>Tutorial: TutorialManager's machine on a first run, its saved step, a finished tutorial.</summary>
     public class TutorialTests
     {
         [Fact]

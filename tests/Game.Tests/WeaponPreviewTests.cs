@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 32, the menu weapon preview: GunPrefabLoaderToMenuScript loads the weapon's model and skin, WeaponToScreen renders it once into a saved screenshot and shows it.</summary>
+    /// <summary>The menu weapon preview: GunPrefabLoaderToMenuScript loads the weapon's model and skin, WeaponToScreen renders it once into a saved screenshot and shows it.</summary>
     public class WeaponPreviewTests
     {
         /// <summary>The preview texture that the loader put under the holder (its weapon container's screen).</summary>

@@ -86,7 +86,7 @@ public class RanksDefinition : ScriptableObject
     /// The caller owns the new GameObject. The texture is set through TextureLoader at 128x128, and
     /// an index past the end is not clamped here.
     /// </summary>
-    public GameObject GetRankIconPrefab(int index)
+    public GameObject CreateRankIcon(int index)
     {
         if (ranks == null || ranks.Count <= 0 || index < 0) return null;
 

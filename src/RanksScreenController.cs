@@ -32,7 +32,7 @@ public class RanksScreenController : MonoBehaviour
 		float nextRankXpCount = ranks.GetXpForRankIndex(indexOfCurrentRank + 1);
 		rankNameCurrentText.text = ranks.GetRankName(indexOfCurrentRank);
 	  
-		currentRankGameObject = SetRankIcon(rankIconCurrentContainerT, ranks.GetRankIconPrefab(indexOfCurrentRank));
+		currentRankGameObject = SetRankIcon(rankIconCurrentContainerT, ranks.CreateRankIcon(indexOfCurrentRank));
 
 		// Fraction of the way through the current rank, e.g. 150 XP between thresholds 100 and 300
 		// gives 0.25; at the last rank both thresholds are equal and the bar shows full.
@@ -56,18 +56,18 @@ public class RanksScreenController : MonoBehaviour
 	/// Reparents the given object itself rather than a copy and sizes the container to 75% of the
 	/// icon's pixel-perfect size, e.g. 128x128 gives 96x96.
 	/// </summary>
-	GameObject SetRankIcon(UnityEngine.Transform container, GameObject prefab)
+	GameObject SetRankIcon(UnityEngine.Transform container, GameObject icon)
 	{
-		prefab.transform.parent = container;
+		icon.transform.parent = container;
 
-		prefab.transform.localPosition = UnityEngine.Vector3.zero;
+		icon.transform.localPosition = UnityEngine.Vector3.zero;
 
 
-		UITexture rankIconTexture = prefab.GetComponent<UITexture>();
+		UITexture rankIconTexture = icon.GetComponent<UITexture>();
 		rankIconTexture.MakePixelPerfect();
 
 		container.GetComponent<UIWidget>().SetDimensions((int)(rankIconTexture.localSize.x * 0.75f), (int)(rankIconTexture.localSize.y * 0.75f));
-		return prefab;
+		return icon;
 	}
 
 

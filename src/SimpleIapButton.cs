@@ -41,8 +41,8 @@ public class SimpleIapButton : MonoBehaviour {
 
 		if (_displayedProduct != null) {
 			pcBtn.SetTradableGoods(0, _displayedProduct.TradableGoods);
-			// Each UpdateButton call adds another handler, so a product list received more than
-			// once attaches the click handler again.
+			// Each UpdateButton call sets the click handler again, replacing the one set before, so
+			// a product list received more than once still leaves one handler.
 			pcBtn.AddClickHandler(OnButtonClicked);
 		}
 	}

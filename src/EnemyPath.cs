@@ -25,8 +25,8 @@ public class EnemyPath : MonoBehaviour
 		{
 			foreach (WayPoint point in _points)
 			{
-				// Each waypoint destroys its command too, so commands shared between paths are
-				// lost for all of them.
+				// Each waypoint asks its command to destroy itself too, which only a cloned command
+				// does, so commands shared between paths stay.
 				point.Destroy();
 			}
 			_points.Clear();

@@ -360,11 +360,11 @@ public class ChallengeBalance : UnityHelpers.MonoSingleton<ChallengeBalance>
 
         if (dontShowDeltaSpecialOffer && !trialWeaponAlreadyOwned) 
         {
-            PopupLoader.PopupDelegate<SpecialOfferPopup> chd = (SpecialOfferPopup specialOffers) =>
+            PopupLoader.PopupDelegate<SpecialOfferPopup> showSpecialOffer = (SpecialOfferPopup specialOffers) =>
             {
                 specialOffers.Show(EquipmentManager.TrialWeapon, UserPreferences.WeaponTrialPromoPercentage, Localization.Get("promotionSpecialPromo"), UserPreferences.WeaponTrialPromoDuration, EquipmentManager.TrialWeaponSkin);
             };
-            PopupLoader.Instance.GetPopup<SpecialOfferPopup>(chd);
+            PopupLoader.Instance.GetPopup<SpecialOfferPopup>(showSpecialOffer);
         }
     }
 
@@ -388,11 +388,11 @@ public class ChallengeBalance : UnityHelpers.MonoSingleton<ChallengeBalance>
 
     private void TryToShowInterstitialAd()
     {
-        PopupLoader.PopupDelegate<AdvertPopup> che = (AdvertPopup advert) =>
+        PopupLoader.PopupDelegate<AdvertPopup> showInterstitial = (AdvertPopup advert) =>
         {
             advert.Show(Adverts.Type.interstitial, "ca-app-pub-XXXXXXXXXXXXXXXX/XXXXXXXXXX", null, null, null, true);
         };
-        PopupLoader.Instance.GetPopup<AdvertPopup>(che);
+        PopupLoader.Instance.GetPopup<AdvertPopup>(showInterstitial);
     }
 
     public void ChallengeTaskFinished()

@@ -66,8 +66,8 @@ public class AnimatedTargetBoard : AbstractTargetBoard
 
 	public override void MakeHit(float damage, Ray ray, Collider collider, Vector3 hitPosition, string shooterID)
 	{
-		float num = 0f;
-		float num2 = 0f;
+		float hitScore = 0f;
+		float timeModification = 0f;
 
 		// Only a shown board takes a hit. Show(false) clears CanShootDown, so each showing scores
 		// once.
@@ -78,24 +78,24 @@ public class AnimatedTargetBoard : AbstractTargetBoard
 			// does not change the timer.
 			if (targetBoardCollider != null)
 			{
-				num = targetBoardCollider.score;
-				num2 = targetBoardCollider.timeModification;
+				hitScore = targetBoardCollider.score;
+				timeModification = targetBoardCollider.timeModification;
 			}
 			takenDown = true;
 			Show(false);
-			if (!Mathf.Approximately(num2, 0f))
+			if (!Mathf.Approximately(timeModification, 0f))
 			{
-				MissionTimer.ActiveInstance.Time += num2;
+				MissionTimer.ActiveInstance.Time += timeModification;
 			}
 			hit = new TargetPracticeHit
 			{
 				hitPosition = hitPositionToLocalRelativeCoords(hitPosition),
-				score = num
+				score = hitScore
 			};
 
 			decalTransforms.Add(UnityHelpers.MonoSingleton<DynamicDecalPool>.instance.ShowDecal(hitPosition, gameObject.transform));
 
-			Evt<float, GameObject, string>.Dispatch("AbstractTargetBoard.TARGET_SHOT", num, base.gameObject, shooterID);
+			Evt<float, GameObject, string>.Dispatch("AbstractTargetBoard.TARGET_SHOT", hitScore, base.gameObject, shooterID);
 		}
 	}
 
@@ -117,17 +117,17 @@ public class AnimatedTargetBoard : AbstractTargetBoard
 			// position.
 			return new Vector2(UnityEngine.Random.Range(0.25f, 0.75f), UnityEngine.Random.Range(0.3f, 0.95f));
 		}
-		Vector3 vector = base.transform.InverseTransformPoint(bottomLeftCorner.position);
-		Vector3 vector2 = base.transform.InverseTransformPoint(topRightCorner.position);
+		Vector3 bottomLeft = base.transform.InverseTransformPoint(bottomLeftCorner.position);
+		Vector3 topRight = base.transform.InverseTransformPoint(topRightCorner.position);
 
-		Vector2 vector3 = base.transform.InverseTransformPoint(hitPosition);
+		Vector2 localHit = base.transform.InverseTransformPoint(hitPosition);
 
-		float y = vector.y;
-		float y2 = vector2.y;
-		float x = vector.x;
-		float x2 = vector2.x;
+		float y = bottomLeft.y;
+		float y2 = topRight.y;
+		float x = bottomLeft.x;
+		float x2 = topRight.x;
 		// Maps the hit to 0 to 1 across the corners. For example, with corners at x = -1 and x =
 		// 1, a hit at x = 0 gives 0.5. InverseLerp clamps hits outside the corners.
-		return new Vector2(Mathf.InverseLerp(x, x2, vector3.x), Mathf.InverseLerp(y, y2, vector3.y));
+		return new Vector2(Mathf.InverseLerp(x, x2, localHit.x), Mathf.InverseLerp(y, y2, localHit.y));
 	}
 }

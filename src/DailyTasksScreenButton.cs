@@ -97,12 +97,12 @@ public class DailyTasksScreenButton : MonoBehaviour
 			// The label leaves one task out of both counts, and the completed count is clamped to
 			// that total. When the two are equal the label is a blank space, which is not an empty
 			// string.
-			int num = instance.CurrentTasks.Count - 1;
-			int num2 = Mathf.Min(instance.TasksCompleted, instance.CurrentTasks.Count - 1);
+			int tasksTotal = instance.CurrentTasks.Count - 1;
+			int tasksDone = Mathf.Min(instance.TasksCompleted, instance.CurrentTasks.Count - 1);
 			progressSprite.fillAmount = tasksCompletedFraction;
-			if (num2 != num)
+			if (tasksDone != tasksTotal)
 			{
-				progressLabel.text = num2 + " / " + num;
+				progressLabel.text = tasksDone + " / " + tasksTotal;
 			}
 			else
 			{
@@ -142,20 +142,20 @@ public class DailyTasksScreenButton : MonoBehaviour
 		DateTime now = DateTime.Now;
 		DateTime dateTime = now.AddDays(1.0);
 		dateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, 0, 0, 0, 0, now.Kind);
-		int num = (int)dateTime.Subtract(now).TotalSeconds;
+		int secondsLeft = (int)dateTime.Subtract(now).TotalSeconds;
 		// Splits the remaining seconds into hours, minutes and seconds. It shows HH:MM while an
 		// hour or more is left, otherwise MM:SS. For example, 3725 seconds gives 1 h, 2 min, 5 s
 		// and shows "01:02".
-		long num2 = num / 60 / 60;
-		long num3 = num / 60 - num2 * 60;
-		long num4 = num - num3 * 60 - num2 * 60 * 60;
-		if (num2 > 0)
+		long hours = secondsLeft / 60 / 60;
+		long minutes = secondsLeft / 60 - hours * 60;
+		long seconds = secondsLeft - minutes * 60 - hours * 60 * 60;
+		if (hours > 0)
 		{
-			timer.text = num2.ToString("00") + ":" + num3.ToString("00");
+			timer.text = hours.ToString("00") + ":" + minutes.ToString("00");
 		}
 		else
 		{
-			timer.text = num3.ToString("00") + ":" + num4.ToString("00");
+			timer.text = minutes.ToString("00") + ":" + seconds.ToString("00");
 		}
 		mainIcon.color = desaturatedColor;
 		mainIcon.material.SetFloat(saturationShaderProperty, 0f);

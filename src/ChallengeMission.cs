@@ -230,10 +230,10 @@ public class ChallengeMission : ScriptableObject
     private const string StarsDataTag = "missionStars_";
     private const string StarsAnimatedTag = "starsAnimated";
 
-    private const int Split1AndSplit = 0x55555555;
+    private const int Split1 = 0x55555555;
     private const int Split2 = 0x33333333;
     private const int Split4 = 0x0F0F0F0F;
-    private const int Times5X5 = 0x01010101;
+    private const int SumOfBytes = 0x01010101;
 
     private int StarsData
     {
@@ -257,11 +257,11 @@ public class ChallengeMission : ScriptableObject
             int data = StarsData;
             // Counts the set bits of StarsData, which is the number of stars held. For 14 (binary
             // 1110) this gives 3.
-            data = data - ((data >> 1) & Split1AndSplit);
+            data = data - ((data >> 1) & Split1);
             data = (data & Split2) + ((data >> 2) & Split2);
             // Multiplying by 0x01010101 adds the four byte counts into the top byte and the shift
             // by 24 reads it out, so the result lies between 0 and 32.
-            return ((data + (data >> 4)) & Split4) * Times5X5 >> 24;
+            return ((data + (data >> 4)) & Split4) * SumOfBytes >> 24;
         }
     }
 

@@ -170,7 +170,7 @@ public class AmbientSoundManager : MonoBehaviour
 
 	private void OnStandardKillAnimStarted()
 	{
-		TweenVolume.Begin(gameMusicSource.gameObject, 0.2f, 0f);
+		TweenVolume.Begin(gameMusicSource.gameObject, killAnimTweenTime, 0f);
 		standardKillAnimMusicSource.enabled = true;
 		standardKillAnimMusicSource.volume = 1f;
 		standardKillAnimMusicSource.Play();
@@ -178,13 +178,13 @@ public class AmbientSoundManager : MonoBehaviour
 		{
 			gameMusicSource.enabled = true;
 			gameMusicSource.Play();
-			gameMusicSource.volume = 1f;
+			gameMusicSource.volume = gameMusicVolume;
 		}));
 	}
 
 	private void OnTargetBoardHitAnimStarted()
 	{
-		TweenVolume.Begin(gameMusicSource.gameObject, 0.2f, 0f);
+		TweenVolume.Begin(gameMusicSource.gameObject, killAnimTweenTime, 0f);
 		standardKillAnimMusicSource.enabled = true;
 		standardKillAnimMusicSource.volume = 1f;
 		standardKillAnimMusicSource.Play();
@@ -193,7 +193,7 @@ public class AmbientSoundManager : MonoBehaviour
 	private void OnEpicKillAnimStarted()
 	{
 		epicKillAnimStarted = true;
-		TweenVolume.Begin(gameMusicSource.gameObject, 0.2f, 0f);
+		TweenVolume.Begin(gameMusicSource.gameObject, epicKillAnimTweenTime, 0f);
 		epicKillAnimMusicSource.enabled = true;
 		epicKillAnimMusicSource.volume = 1f;
 		epicKillAnimMusicSource.Play();
@@ -205,7 +205,7 @@ public class AmbientSoundManager : MonoBehaviour
 			{
 				gameMusicSource.enabled = true;
 				gameMusicSource.Play();
-				gameMusicSource.volume = 1f;
+				gameMusicSource.volume = gameMusicVolume;
 			}
 		}));
 	}
@@ -263,11 +263,11 @@ public class AmbientSoundManager : MonoBehaviour
 	{
 		// The cooldown gate shares terroristShoutTimer with dog barks, so either sound holds off
 		// the other for 2 s.
-		if (allowShouts && terroristShoutTimer < 0f && UnityEngine.Random.value < 0.5f)
+		if (allowShouts && terroristShoutTimer < 0f && UnityEngine.Random.value < terroristShoutChance)
 		{
 			if (terroristShoutIndex < terroristShout.Count)
 			{
-				additionsSource.PlayOneShot(terroristShout[terroristShoutIndex], 0.8f);
+				additionsSource.PlayOneShot(terroristShout[terroristShoutIndex], terroristShoutVolume);
 				terroristShoutIndex++;
 			}
 			else
@@ -276,7 +276,7 @@ public class AmbientSoundManager : MonoBehaviour
 				// start, yet still sets the cooldown.
 				terroristShoutIndex = 0;
 			}
-			terroristShoutTimer = 2f;
+			terroristShoutTimer = terroristShoutCooldown;
 		}
 	}
 
@@ -284,10 +284,10 @@ public class AmbientSoundManager : MonoBehaviour
 	{
 		// Random.value is below 1 almost always, so a bark plays whenever the cooldown and
 		// allowShouts permit.
-		if (allowShouts && terroristShoutTimer < 0f && UnityEngine.Random.value < 1f)
+		if (allowShouts && terroristShoutTimer < 0f && UnityEngine.Random.value < dogBarkChance)
 		{
 			additionsSource.PlayOneShot(dogBark[UnityEngine.Random.Range(0, dogBark.Count)]);
-			terroristShoutTimer = 2f;
+			terroristShoutTimer = terroristShoutCooldown;
 		}
 	}
 

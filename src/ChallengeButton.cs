@@ -84,7 +84,7 @@ public class ChallengeButton : MonoBehaviour
             timerPanel.gameObject.SetActive(true);
 
             trialIcon.color = desaturatedColor;
-            trialIcon.material.SetFloat(saturationShaderProperty, 0);
+            trialIcon.material.SetFloat(saturationShaderProperty, desaturated);
         }
         else
         {
@@ -108,7 +108,7 @@ public class ChallengeButton : MonoBehaviour
                 trialIcon.color = saturatedColor;
             }
 
-            trialIcon.material.SetFloat(saturationShaderProperty, 1f);
+            trialIcon.material.SetFloat(saturationShaderProperty, saturated);
         }
     }
 

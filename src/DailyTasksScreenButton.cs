@@ -115,7 +115,7 @@ public class DailyTasksScreenButton : MonoBehaviour
 			}
 		}
 		mainIcon.color = saturatedColor;
-		mainIcon.material.SetFloat(saturationShaderProperty, 1f);
+		mainIcon.material.SetFloat(saturationShaderProperty, saturated);
 		if (instance.HasUnclaimedTask)
 		{
 			if (_glowingEnabled)
@@ -158,7 +158,7 @@ public class DailyTasksScreenButton : MonoBehaviour
 			timer.text = minutes.ToString("00") + ":" + seconds.ToString("00");
 		}
 		mainIcon.color = desaturatedColor;
-		mainIcon.material.SetFloat(saturationShaderProperty, 0f);
+		mainIcon.material.SetFloat(saturationShaderProperty, desaturated);
 		timerWasVisible = true;
 		timerPanel.gameObject.SetActive(true);
 	}

@@ -34,7 +34,7 @@ public class DailyTasksScreenCard : MonoBehaviour
 		}
 		// Each card gets a random animation speed between 0.8 and 1.5 so the cards don't move in
 		// lockstep.
-		animator.SetFloat(speedAnimHash, Random.Range(0.8f, 1.5f));
+		animator.SetFloat(speedAnimHash, Random.Range(minAnimSpeed, maxAnimSpeed));
 		// The completed flag stays on for claimed cards too, so the animator treats claimed as
 		// completed with the extra claimed flag.
 		animator.SetBool(completedAnimHash, state == State.claimed || state == State.completed);

@@ -40,11 +40,11 @@ public class DeveloperOptions : MonoBehaviour
 	{
 		get
 		{
-			return PlayerPrefs.GetInt("DeveloperOptionsUnlocked") == 1;
+			return PlayerPrefs.GetInt(developerOptionsKey) == 1;
 		}
 		set
 		{
-			PlayerPrefs.SetInt("DeveloperOptionsUnlocked", value ? 1 : 0);
+			PlayerPrefs.SetInt(developerOptionsKey, value ? 1 : 0);
 			PlayerPrefs.Save();
 		}
 	}

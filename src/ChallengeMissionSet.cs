@@ -298,8 +298,7 @@ public class ChallengeMissionSet : ScriptableObject
     {
         get
         {
-            int count = PersistentData.GetInt(MISSION_SURVIVAL_FINISHED_KEY + UniqueKey, 0, PersistentData.StartTrackMode.encrypted);
-            return count;
+            return PersistentData.GetInt(MISSION_SURVIVAL_FINISHED_KEY + UniqueKey, 0, PersistentData.StartTrackMode.encrypted);
         }
     }
 

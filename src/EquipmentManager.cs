@@ -330,8 +330,7 @@ public class EquipmentManager : UnityEngine.MonoBehaviour
             // "weakest" names. It keeps the highest WeaponPower within the tier.
             if (it.consumable || PersistentDataAccessors.ItemIsBought(it))
             {
-                // AllWeapons already holds only WeaponItem, so this cast never yields null here.
-                WeaponItem weapon = it as WeaponItem;
+                WeaponItem weapon = it;
 
                 // The comparison uses WeaponPower while the stored value is weaponBasePower, so
                 // the running maximum and the tested value can differ.
@@ -354,7 +353,7 @@ public class EquipmentManager : UnityEngine.MonoBehaviour
         {
             if (!it.consumable && PersistentDataAccessors.ItemIsBought(it) == false)
             {
-                WeaponItem weapon = it as WeaponItem;
+                WeaponItem weapon = it;
                 if (weapon.tier == tier)
                     return weapon;
             }

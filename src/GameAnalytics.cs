@@ -889,7 +889,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 				"rewardName", GameAnalytics.SOFT_CURRENCY_NAME
 			).AddParam(
 				"rewardProducts",
-				new Product().AddVirtualCurrency(GameAnalytics.SOFT_CURRENCY_NAME, GameAnalytics.instance.GetCurrencyType(GameAnalytics.SOFT_CURRENCY_NAME), (int)Mathf.CeilToInt(reward))
+				new Product().AddVirtualCurrency(GameAnalytics.SOFT_CURRENCY_NAME, GameAnalytics.instance.GetCurrencyType(GameAnalytics.SOFT_CURRENCY_NAME), Mathf.CeilToInt(reward))
 			)
 		);
 		// Skill is scaled by 100 and floored. For example, 0.756 becomes 75.
@@ -1027,7 +1027,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 					"rewardName", GameAnalytics.HARD_CURRENCY_NAME
 				).AddParam(
 					"rewardProducts",
-					new Product().AddVirtualCurrency(GameAnalytics.HARD_CURRENCY_NAME, GameAnalytics.instance.GetCurrencyType(GameAnalytics.HARD_CURRENCY_NAME), (int)Mathf.CeilToInt((float)hardCurrencyBonus))
+					new Product().AddVirtualCurrency(GameAnalytics.HARD_CURRENCY_NAME, GameAnalytics.instance.GetCurrencyType(GameAnalytics.HARD_CURRENCY_NAME), Mathf.CeilToInt(hardCurrencyBonus))
 				)
 			);
 		DDNA.Instance.RecordEvent(ddnaEvent);
@@ -1042,8 +1042,8 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 	/// </summary>
 	private void OnBonus(string bonusName, int softCurrency = 0, int hardCurrency = 0) {
 		Product rewardProducts = new Product();
-		rewardProducts.AddVirtualCurrency(GameAnalytics.HARD_CURRENCY_NAME, GameAnalytics.instance.GetCurrencyType(GameAnalytics.HARD_CURRENCY_NAME), (int)Mathf.CeilToInt((float)hardCurrency));
-		rewardProducts.AddVirtualCurrency(GameAnalytics.SOFT_CURRENCY_NAME, GameAnalytics.instance.GetCurrencyType(GameAnalytics.SOFT_CURRENCY_NAME), (int)Mathf.CeilToInt((float)softCurrency));
+		rewardProducts.AddVirtualCurrency(GameAnalytics.HARD_CURRENCY_NAME, GameAnalytics.instance.GetCurrencyType(GameAnalytics.HARD_CURRENCY_NAME), Mathf.CeilToInt((float)hardCurrency));
+		rewardProducts.AddVirtualCurrency(GameAnalytics.SOFT_CURRENCY_NAME, GameAnalytics.instance.GetCurrencyType(GameAnalytics.SOFT_CURRENCY_NAME), Mathf.CeilToInt((float)softCurrency));
 		
 		GameEvent ddnaEvent = new GameEvent("bonus");
 		SetBasicParams(ddnaEvent);
@@ -1255,7 +1255,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 	
 	private void OnFacebookShare(string rewardName, int eaglesForShare) {
 		Product rewardProducts = new Product();
-		rewardProducts.AddVirtualCurrency(GameAnalytics.HARD_CURRENCY_NAME, GameAnalytics.instance.GetCurrencyType(GameAnalytics.HARD_CURRENCY_NAME), (int)Mathf.CeilToInt((float)eaglesForShare));
+		rewardProducts.AddVirtualCurrency(GameAnalytics.HARD_CURRENCY_NAME, GameAnalytics.instance.GetCurrencyType(GameAnalytics.HARD_CURRENCY_NAME), Mathf.CeilToInt((float)eaglesForShare));
 		
 		GameEvent ddnaEvent = new GameEvent("socialReward");
 		SetBasicParams(ddnaEvent);
@@ -1861,12 +1861,12 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 				}
 				// The discounted price is truncated to an int. For example, 999 at 50 gives 499.
 				promoPrice = (int)(thisGear.Price * (promoPercentage / 100f));
-				if (thisGear.CurrencyTypeIsSoft && (int)promoPrice > softCurrency) {
+				if (thisGear.CurrencyTypeIsSoft && promoPrice > softCurrency) {
 					if (isAnyCurrency || isCurrencySoft) {
 						softCurrencyAffordableGears.Add(thisGear);
 					}
 				}
-				if (!thisGear.CurrencyTypeIsSoft && (int)promoPrice > hardCurrency) {
+				if (!thisGear.CurrencyTypeIsSoft && promoPrice > hardCurrency) {
 					if (isAnyCurrency || !isCurrencySoft) {
 						hardCurrencyAffordableGears.Add(thisGear);
 					}
@@ -1902,12 +1902,12 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 					continue;
 				}
 				promoPrice = (int)(thisGear.Price * (promoPercentage / 100f));
-				if (thisGear.CurrencyTypeIsSoft && (int)promoPrice <= softCurrency) {
+				if (thisGear.CurrencyTypeIsSoft && promoPrice <= softCurrency) {
 					if (isAnyCurrency || isCurrencySoft) {
 						softCurrencyAffordableGears.Add(thisGear);
 					}
 				}
-				if (!thisGear.CurrencyTypeIsSoft && (int)promoPrice <= hardCurrency) {
+				if (!thisGear.CurrencyTypeIsSoft && promoPrice <= hardCurrency) {
 					if (isAnyCurrency || !isCurrencySoft) {
 						hardCurrencyAffordableGears.Add(thisGear);
 					}

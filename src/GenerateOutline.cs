@@ -7,7 +7,7 @@ public class GenerateOutline : MonoBehaviour {
     // Use this for initialization
     void Start()
     {
-        GameObject devrimClone = Instantiate(this.gameObject, transform.position, transform.rotation) as GameObject;
+        GameObject devrimClone = Instantiate(this.gameObject, transform.position, transform.rotation);
 
         // Removed from the clone so the copy does not make an outline of its own.
         Destroy(devrimClone.GetComponent<GenerateOutline>());

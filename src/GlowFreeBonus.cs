@@ -16,7 +16,7 @@ public class GlowFreeBonus : MonoBehaviour {
     {
         try
         {
-            widget = glowSprite.GetComponent<UIWidget>() as UIWidget;
+            widget = glowSprite.GetComponent<UIWidget>();
         }
         catch (System.Exception e)
         {

@@ -201,7 +201,7 @@ public partial class MissionSuccessPopup : AbstractPopup
 		int xpNextRank = ranks.GetXpForRankIndex(rank + 1);
 		// This is the fraction of the current rank already filled. For example, thresholds of 100
 		// and 200 with 150 XP give 0.5.
-		float procent = (float)((float)UserPreferences.XpCount - (float)xpCurrentRank) / (float)((float)xpNextRank - (float)xpCurrentRank);
+		float procent = ((float)UserPreferences.XpCount - (float)xpCurrentRank) / ((float)xpNextRank - (float)xpCurrentRank);
 		experienceView.InitializeView(rank, UserPreferences.XpCount, xpNextRank, procent);
 	}
 
@@ -362,10 +362,10 @@ public partial class MissionSuccessPopup : AbstractPopup
 		int expAtNextRank = ranksDef.GetXpForRankIndex(currentRank + 1);
 		// This is the bar fill before the gain, within the current rank. For example, rank
 		// thresholds of 100 and 200 with 150 XP give 0.5.
-		float progressBarFrom = (float)((float)expBeforeAdd - (float)expAtCurrentRank) / (float)((float)expAtNextRank - (float)expAtCurrentRank);
+		float progressBarFrom = ((float)expBeforeAdd - (float)expAtCurrentRank) / ((float)expAtNextRank - (float)expAtCurrentRank);
 		// This can exceed 1 when the gain crosses into the next rank. For example, 150 + 80 = 230
 		// gives 1.3.
-		float progressBarTo = (float)((float)expAfterAdd - (float)expAtCurrentRank) / (float)((float)expAtNextRank - (float)expAtCurrentRank);
+		float progressBarTo = ((float)expAfterAdd - (float)expAtCurrentRank) / ((float)expAtNextRank - (float)expAtCurrentRank);
 		// A rank-up is detected by rank index, not by XP passing expAtNextRank, so gains that skip
 		// several ranks still count.
 		bool isRankup = newRank > currentRank;

@@ -175,7 +175,7 @@ public class MultiplayerTestUi : MonoBehaviour
     {
         // Clones the template bullet and gives it the template's parent and scale so it draws in
         // the same UI space.
-        Transform testBulletTransform = (GameObject.Instantiate(bullet) as GameObject).GetComponent<MultiplayerTestBullet>().transform;
+        Transform testBulletTransform = GameObject.Instantiate(bullet).GetComponent<MultiplayerTestBullet>().transform;
         testBulletTransform.parent = bullet.transform.parent;
         testBulletTransform.localScale = bullet.transform.localScale;
         testBulletTransform.position = origin;

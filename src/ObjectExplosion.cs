@@ -56,7 +56,7 @@ public class ObjectExplosion : MonoBehaviour {
                 particleEmitter.emit = false;
                 // Each legacy emitter is copied and reparented to the barrel root at its origin;
                 // these copies are not touched by the later loops.
-                emittersCopy.Add((GameObject)UnityEngine.Object.Instantiate(particleEmitter.gameObject));
+                emittersCopy.Add(UnityEngine.Object.Instantiate(particleEmitter.gameObject));
             }
             
         }

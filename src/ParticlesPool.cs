@@ -39,7 +39,7 @@ public class ParticlesPool : MonoSingleton<ParticlesPool> {
         //MetalSparks
         for (int i = 0; i < 10; i++)
         {
-            GameObject particles = GameObject.Instantiate(metalSparkParticlesPrefab) as GameObject;
+            GameObject particles = GameObject.Instantiate(metalSparkParticlesPrefab);
             Transform particlesTransform = particles.transform;
             particlesTransform.parent = ParticlesPoolRoot;
 
@@ -53,7 +53,7 @@ public class ParticlesPool : MonoSingleton<ParticlesPool> {
         //MetalSparksAround
         for (int i = 0; i < 5; i++)
         {
-            GameObject particles = GameObject.Instantiate(metalSparkAroundPrefab) as GameObject;
+            GameObject particles = GameObject.Instantiate(metalSparkAroundPrefab);
             Transform particlesTransform = particles.transform;
             particlesTransform.parent = ParticlesPoolRoot;
 
@@ -66,7 +66,7 @@ public class ParticlesPool : MonoSingleton<ParticlesPool> {
         //WhiteSmoke
         for (int i = 0; i < 10; i++)
         {
-            GameObject particles = GameObject.Instantiate(whiteSmokeParticlesPrefab) as GameObject;
+            GameObject particles = GameObject.Instantiate(whiteSmokeParticlesPrefab);
             Transform particlesTransform = particles.transform;
             particlesTransform.parent = ParticlesPoolRoot;
 
@@ -79,7 +79,7 @@ public class ParticlesPool : MonoSingleton<ParticlesPool> {
         //WoodenSpark
         for (int i = 0; i < 10; i++)
         {
-            GameObject particles = GameObject.Instantiate(woodenSparkParticlesPrefab) as GameObject;
+            GameObject particles = GameObject.Instantiate(woodenSparkParticlesPrefab);
             Transform particlesTransform = particles.transform;
             particlesTransform.parent = ParticlesPoolRoot;
 

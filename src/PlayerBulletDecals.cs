@@ -59,7 +59,7 @@ public class PlayerBulletDecals : MonoBehaviour
     {
         // Awake returns early without a DS_Decals, leaving the mesh and cutter null, so later
         // bullets would fail.
-        GameObject decalGO = (GameObject)Instantiate(decalsPrefab);
+        GameObject decalGO = Instantiate(decalsPrefab);
 
         m_Decals = decalGO.GetComponentInChildren<DS_Decals>();
 

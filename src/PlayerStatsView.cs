@@ -156,7 +156,7 @@ public class PlayerStatsView : MonoBehaviour
         Vector3 position = detailedStatView.transform.localPosition + Vector3.right*spaceBetweenDetailedViews*this.detailedIndex;
         this.detailedIndex++;
 
-        GameObject clone = (GameObject)Instantiate(detailedStatView.gameObject);
+        GameObject clone = Instantiate(detailedStatView.gameObject);
         // Setting parent keeps the world pose, so local position and scale are reassigned
         // afterwards.
         clone.transform.parent = this.detailedStatView.transform.parent;
@@ -171,7 +171,7 @@ public class PlayerStatsView : MonoBehaviour
         Vector3 position = simpleStatViewLeft.transform.localPosition + Vector3.down*spaceBetweenStatViews*this.leftIndex;
         this.leftIndex++;
 
-        GameObject clone = (GameObject)Instantiate(simpleStatViewLeft.gameObject);
+        GameObject clone = Instantiate(simpleStatViewLeft.gameObject);
         clone.transform.parent = this.simpleStatViewRight.transform.parent;
         clone.transform.localPosition = position;
         clone.transform.localScale = Vector3.one;
@@ -183,7 +183,7 @@ public class PlayerStatsView : MonoBehaviour
         Vector3 position = simpleStatViewRight.transform.localPosition + Vector3.down*spaceBetweenStatViews * this.rightIndex;
         this.rightIndex++;
     
-        GameObject clone = (GameObject)Instantiate(simpleStatViewRight.gameObject);
+        GameObject clone = Instantiate(simpleStatViewRight.gameObject);
         clone.transform.parent = this.simpleStatViewRight.transform.parent;
         clone.transform.localPosition = position;
         clone.transform.localScale = Vector3.one;

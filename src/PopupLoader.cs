@@ -213,7 +213,7 @@ public class PopupLoader : MonoBehaviour {
 			if (popupPrefab != null) {
 				//We instantiate the prefab and save its reference
 				//so we can then return a reference to it in the OnGetHandler delegate
-				GameObject instance = (GameObject)GameObject.Instantiate(popupPrefab,
+				GameObject instance = GameObject.Instantiate(popupPrefab,
 					Vector3.zero,
 					Quaternion.identity);
 

@@ -1300,7 +1300,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 		}
 		if (productInfo.TradableGoods.Goods.SoftCurrency > 0) {
 			// Currency amounts are rounded to the nearest integer here, while the virtual-goods
-			// path at 713 truncates instead.
+			// path in OnUserBoughtTradableGoods truncates instead.
 			productsReceieved.AddVirtualCurrency(SOFT_CURRENCY_NAME, GetCurrencyType(SOFT_CURRENCY_NAME), Mathf.RoundToInt(productInfo.TradableGoods.Goods.SoftCurrency));
 		}
 		if (productInfo.TradableGoods.Goods.HardCurrency > 0) {
@@ -2225,7 +2225,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 		string rrprefix = string.Join(string.Empty, new string[] { missionType.ToLower(), "Reward" });
 		string aprefix = string.Join(string.Empty, new string[] { worldName, missionType, "AimingTime" });
 		string aaprefix = string.Join(string.Empty, new string[] { missionType.ToLower(), "AimingTime" });
-		// Key indices are 1-based and list indices are 0-based, hence the i + 1 at 2010. Going
+		// Key indices are 1-based and list indices are 0-based, hence the i + 1 below. Going
 		// backwards changes nothing, because each mission is handled on its own.
 		for (int i = missions.Count - 1; i > -1; i--) {
 			// -1 means no key was found. Only positive values are applied below, so a remote 0 or
@@ -2266,7 +2266,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 			mission = missions[i];
 			ChallengeMission.Type prevType = mission.missionType;
 			// Only the "Challenge" pass changes the type, and only for survival missions. The
-			// original type is kept in prevType and put back at 2056, so after this loop every
+			// original type is kept in prevType and put back below, so after this loop every
 			// mission has the same type it had before.
 			if (missionType == "Challenge" && mission.missionType == ChallengeMission.Type.survival) { //for debug work with DDNA we have to change challenge missions type into weaponTrial because 1) Challenge mission Type doesn't exist and 2) it works in all the same way
 				mission.missionType = ChallengeMission.Type.weaponTrial;
@@ -2285,7 +2285,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 				// 1.5.
 				mission.SetAimingTimeFactor(aimingTimeFactor / 100f);
 			}
-			// Restores the type that was swapped at 2041. Without this, every survival mission
+			// Restores the type that was swapped above. Without this, every survival mission
 			// touched by the "Challenge" pass would stay a weaponTrial mission for the rest of the
 			// session.
 			if (prevType != mission.missionType) {

@@ -6,9 +6,9 @@ public class GyroscopeEnabledButton : MonoBehaviour
 	{
 		// Both Find calls require those exact object names in the scene; a missing object throws
 		// here.
-		GameObject gameObject = GameObject.Find("GyroscopeEnabled");
-		gameObject.SetActive(false);
-		CameraController component = GameObject.Find("Camera - Main").GetComponent<CameraController>();
-		component.ForceCompass();
+		GameObject gyroscopeEnabled = GameObject.Find("GyroscopeEnabled");
+		gyroscopeEnabled.SetActive(false);
+		CameraController cameraController = GameObject.Find("Camera - Main").GetComponent<CameraController>();
+		cameraController.ForceCompass();
 	}
 }

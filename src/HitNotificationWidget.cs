@@ -56,20 +56,20 @@ public class HitNotificationWidget : MonoBehaviour
 			DDebug.LogError("Invalid duration value. Value must be a value greater than 0.", LogTags.defaultTag);
 		}
 		// SetCamera must run before Start, since the camera is read here without a check.
-		Transform transform = this._camera.transform;
+		Transform cameraTransform = this._camera.transform;
 		// Direction to the hit source in camera space, divided by screen size and flattened so
 		// only its on-screen direction remains.
-		Vector3 vector = transform.InverseTransformDirection(this.hitSourcePosition - transform.position);
-		Vector2 vector2 = UnityEngine.Random.insideUnitCircle * this.positionRandomRange;
-		vector.x /= (float)Screen.width;
-		vector.y /= (float)Screen.height;
+		Vector3 direction = cameraTransform.InverseTransformDirection(this.hitSourcePosition - cameraTransform.position);
+		Vector2 randomOffset = UnityEngine.Random.insideUnitCircle * this.positionRandomRange;
+		direction.x /= (float)Screen.width;
+		direction.y /= (float)Screen.height;
 		// Only the vertical part of the random offset is applied.
-		vector.y += vector2.y / (float)Screen.height;
-		vector.z = 0f;
-		vector = vector.normalized;
-		Vector2 vector3 = new Vector2((vector.x + 1f) * 0.5f, (vector.y + 1f) * 0.5f);
-		this.positionOnScreen = new Vector3(vector3.x * (float)Screen.width, vector3.y * (float)Screen.height, 0f);
-		base.transform.localPosition = new Vector3((vector3.x - 0.5f) * (float)Screen.width, (vector3.y - 0.5f) * (float)Screen.height, 0f);
+		direction.y += randomOffset.y / (float)Screen.height;
+		direction.z = 0f;
+		direction = direction.normalized;
+		Vector2 viewportPosition = new Vector2((direction.x + 1f) * 0.5f, (direction.y + 1f) * 0.5f);
+		this.positionOnScreen = new Vector3(viewportPosition.x * (float)Screen.width, viewportPosition.y * (float)Screen.height, 0f);
+		base.transform.localPosition = new Vector3((viewportPosition.x - 0.5f) * (float)Screen.width, (viewportPosition.y - 0.5f) * (float)Screen.height, 0f);
 		Quaternion rotation = default(Quaternion);
 		// Random tilt between 0 and rotationRandomRange degrees.
 		rotation.eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * this.rotationRandomRange);

@@ -184,10 +184,10 @@ public class ProjectileHitResolver : MonoBehaviour, IProjectileHitResolver
 			{
 				PlayMetalSound(GetHitVolume(_shotDistance.magnitude));
 			}
-			ObjectExplosion component2 = hitObject.GetComponentInChildren<ObjectExplosion>();
-			if ((bool)component2)
+			ObjectExplosion explosion = hitObject.GetComponentInChildren<ObjectExplosion>();
+			if ((bool)explosion)
 			{
-				component2.StartExplosion();
+				explosion.StartExplosion();
 			}
 		}
 		else if (_hitObjectTag == "TargetMetalBoard")
@@ -206,9 +206,9 @@ public class ProjectileHitResolver : MonoBehaviour, IProjectileHitResolver
 
 			// GetComponent is not null-checked here, so every object tagged as a target board must
 			// carry an AbstractTargetBoard.
-			AbstractTargetBoard component3 = hitObject.GetComponent<AbstractTargetBoard>();
+			AbstractTargetBoard targetBoard = hitObject.GetComponent<AbstractTargetBoard>();
 
-			component3.MakeHit(damage, projectilePath, hitInfo.collider, _hitPosition, shooterID);
+			targetBoard.MakeHit(damage, projectilePath, hitInfo.collider, _hitPosition, shooterID);
 		}
 		else if (_hitObjectTag == "TargetWoodenBoard")
 		{
@@ -223,9 +223,9 @@ public class ProjectileHitResolver : MonoBehaviour, IProjectileHitResolver
 				TriggerWoodenSmokeParticles(_hitPosition);
 			}
 
-			AbstractTargetBoard component4 = hitObject.GetComponent<AbstractTargetBoard>();
+			AbstractTargetBoard targetBoard = hitObject.GetComponent<AbstractTargetBoard>();
 
-			component4.MakeHit(damage, projectilePath, hitInfo.collider, _hitPosition, shooterID);
+			targetBoard.MakeHit(damage, projectilePath, hitInfo.collider, _hitPosition, shooterID);
 		}
 		else
 		{

@@ -416,8 +416,7 @@ public class EquipmentManager : UnityEngine.MonoBehaviour
         int index = GetPrimaryWeaponIndex();
         if (index < 0)
             return null;
-        var weapon = AllWeapons[index];
-        return weapon;
+        return AllWeapons[index];
     }
 
 
@@ -585,8 +584,7 @@ public class EquipmentManager : UnityEngine.MonoBehaviour
     public WeaponItem GetSecondaryWeapon()
     {
         int index = GetSecondaryWeaponIndex();
-        var weapon = AllWeapons[index];
-        return weapon;
+        return AllWeapons[index];
     }
 
 

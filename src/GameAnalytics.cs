@@ -2394,8 +2394,7 @@ public class GameAnalytics : MonoSingleton<GameAnalytics> {
 	/// Sensitivity is sent as a whole percentage. For example, 0.75 becomes 75.
 	/// </summary>
 	private int GetSwipeSensitivity() {
-		int returns = (int)(UserPreferences.SwipeSensitivity * 100);
-		return returns;
+		return (int)(UserPreferences.SwipeSensitivity * 100);
 	}
 	
 	public enum BundleEvent

@@ -679,8 +679,7 @@ public partial class MissionSuccessPopup : AbstractPopup
 	{
 		if (UnityHelpers.MonoSingleton<ChallengeBalance>.exists && gotHeadshotStar)
 		{
-			int reward = UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.MoneyForFirstStars * UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentSet.rewardForStar;
-			return reward;
+			return UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.MoneyForFirstStars * UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentSet.rewardForStar;
 		}
 		return 0;
 	}
@@ -689,8 +688,7 @@ public partial class MissionSuccessPopup : AbstractPopup
 	{
 		if (UnityHelpers.MonoSingleton<ChallengeBalance>.exists && gotHealthStar)
 		{
-			int reward = UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.MoneyForSecondStars * UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentSet.rewardForStar;
-			return reward;
+			return UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.MoneyForSecondStars * UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentSet.rewardForStar;
 		}
 		return 0;
 	}

@@ -84,8 +84,6 @@ public class OpenDiveController : MonoBehaviour
 
     public static bool IsGyroAvailable()
     {
-        bool isSupported = SystemInfo.supportsGyroscope && isGyroAvailable;
-
-        return isSupported;
+        return SystemInfo.supportsGyroscope && isGyroAvailable;
     }
 }

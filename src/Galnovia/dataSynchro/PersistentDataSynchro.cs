@@ -404,8 +404,7 @@ public class PersistentDataSynchro : MonoSingleton<PersistentDataSynchro> {
         }
         // Server time plus whole seconds elapsed since it was received. For example, 1000 received
         // at 12.0 s gives 1005 at 17.4 s, because Convert.ToInt64 rounds 5.4 to 5.
-        var result = _lastTimestamp + Convert.ToInt64(Time.realtimeSinceStartup - _timeTimestampReceived);
-        return result;
+        return _lastTimestamp + Convert.ToInt64(Time.realtimeSinceStartup - _timeTimestampReceived);
     }
 
     private IEnumerator SaveLocalDataTimestampRepetitively() {

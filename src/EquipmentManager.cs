@@ -321,29 +321,29 @@ public class EquipmentManager : UnityEngine.MonoBehaviour
 
     public GearItem GetWeaponForSpecOpsWithTier(int tier)
     {
-        int weakestPower = 0;
-        GearItem weakest = null;
+        int strongestPower = 0;
+        GearItem strongest = null;
         var allWeapons = AllWeapons;
         foreach (var it in allWeapons)
         {
-            // The first pass looks only at consumable or already bought weapons, despite the
-            // "weakest" names. It keeps the highest WeaponPower within the tier.
+            // The first pass looks only at consumable or already bought weapons. It keeps the
+            // highest WeaponPower within the tier.
             if (it.consumable || PersistentDataAccessors.ItemIsBought(it))
             {
                 WeaponItem weapon = it;
 
                 // The comparison uses WeaponPower while the stored value is weaponBasePower, so
                 // the running maximum and the tested value can differ.
-                if (weapon.tier == tier && weapon.WeaponPower > weakestPower && it.category != GearItem.GearItemCategory.PISTOL)
+                if (weapon.tier == tier && weapon.WeaponPower > strongestPower && it.category != GearItem.GearItemCategory.PISTOL)
                 {
-                    weakestPower = weapon.weaponBasePower;
-                    weakest = weapon;
+                    strongestPower = weapon.weaponBasePower;
+                    strongest = weapon;
                 }
             }
         }
 
-        if (weakest != null)
-            return weakest;
+        if (strongest != null)
+            return strongest;
 
 
         // This is reached only when no owned or consumable non-pistol weapon of the tier exists.

@@ -307,9 +307,9 @@ public class PrefsUpdater : MonoBehaviour
     private void UpdateFrom4To5()
     {
         const string FIRSTUPDATEVERIONKEY = "DailyTaskManager.FirstDay";
-        // Despite the name, this is one day before now, stored in dd-MM-yyyy format.
-        DateTime installedDatePlusOne = DateTime.Now.Subtract(new TimeSpan(1, 0, 0, 0));
-        PersistentData.SetString(FIRSTUPDATEVERIONKEY, installedDatePlusOne.ToString("dd-MM-yyyy"), true);
+        // One day before now, stored in dd-MM-yyyy format.
+        DateTime dayBeforeNow = DateTime.Now.Subtract(new TimeSpan(1, 0, 0, 0));
+        PersistentData.SetString(FIRSTUPDATEVERIONKEY, dayBeforeNow.ToString("dd-MM-yyyy"), true);
     }
 
     private void UpdateFrom5To6()

@@ -310,8 +310,8 @@ public class SkinsUI : MonoBehaviour {
             EquipCurrentSkin();
         });
         // Compares against the wallet matching the skin's currency.
-        var trustmoney = _skin.CurrencyTypeIsSoft ? UserPreferences.SoftCurrency : UserPreferences.HardCurrency;
-        if (currentWeaponPrice <= trustmoney) {
+        var balance = _skin.CurrencyTypeIsSoft ? UserPreferences.SoftCurrency : UserPreferences.HardCurrency;
+        if (currentWeaponPrice <= balance) {
             PopupLoader.Instance.GetPopup<ConfirmationPopup>(popup => {
                 if (isItemPromoted) {
                     SetItemPromoPrice(currentWeaponPrice, _skin);

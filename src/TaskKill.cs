@@ -89,8 +89,8 @@ public class TaskKill : TaskWithAmount
     /// </summary>
     public bool IsLastEnemyToKill(Enemy enemy)
     {
-        int cl = GetAmount();
-        if (cl < increaseAmount - 1)
+        int currentAmount = GetAmount();
+        if (currentAmount < increaseAmount - 1)
         {
             return false;
         }

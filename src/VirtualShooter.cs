@@ -36,16 +36,16 @@ public class VirtualShooter : MonoBehaviour, IVirtualShooter
 			{
 				// The shortfall is capped at 5 and a shortfall of 1 is raised to 2. For example,
 				// recommended 10 with power 7 gives 10 * 0.7^3 * damage ≈ 3.43 * damage.
-				float num = UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.RecommendedWeaponPower - (float)_currWeapon.WeaponPower;
-				if (num > 5f)
+				float shortfall = UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.RecommendedWeaponPower - (float)_currWeapon.WeaponPower;
+				if (shortfall > 5f)
 				{
-					num = 5f;
+					shortfall = 5f;
 				}
-				if (num == 1f)
+				if (shortfall == 1f)
 				{
-					num++;
+					shortfall++;
 				}
-				float num2 = (float)UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.RecommendedWeaponPower * Mathf.Pow(0.7f, num) * DamageMultiplayer;
+				float num2 = (float)UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.RecommendedWeaponPower * Mathf.Pow(0.7f, shortfall) * DamageMultiplayer;
 				return _cachedDamage = num2;
 			}
 			if (_currWeapon.WeaponPower == UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.RecommendedWeaponPower)

@@ -105,8 +105,7 @@ public class SceneProgressBarPreloader : MonoBehaviour
 		// Wait until the asset bundle manifest is done loading, since Initialize() requires this.
 		yield return new WaitUntil(()=>
 		{
-			var valB = true;
-			return BundleDownloadManager.Initialized == valB;
+			return BundleDownloadManager.Initialized;
 		});
 
         // Load bundle

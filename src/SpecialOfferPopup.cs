@@ -146,8 +146,7 @@ public class SpecialOfferPopup : AbstractSingletonPopup<SpecialOfferPopup>
 		_promoDuration = promoDuration;
 		_promoGears = gears;
 
-		int i1 = 0;
-		GearItem gear = _promoGears[i1];
+		GearItem gear = _promoGears[0];
 
 		if(string.IsNullOrEmpty(header))
 		{
@@ -250,8 +249,7 @@ public class SpecialOfferPopup : AbstractSingletonPopup<SpecialOfferPopup>
 		_promoGears = gears;
 		_productToBuy = product;
 		_promoDuration = promoDuration;
-		int i1 = 0;
-		GearItem gear = _promoGears[i1];
+		GearItem gear = _promoGears[0];
 
 		if(string.IsNullOrEmpty(header))
 		{

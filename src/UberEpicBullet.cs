@@ -188,8 +188,7 @@ public class UberEpicBullet : MonoBehaviour
 		LookAt lookAt = attachedCamera.gameObject.AddComponent<LookAt>();
 		lookAt.target = base.transform;
 		cameras = attachedCamera.GetComponentsInChildren<Camera>();
-		Camera[] array = cameras;
-		foreach (Camera obj in array)
+		foreach (Camera obj in cameras)
 		{
 			obj.fieldOfView = 15f;
 			UnityEngine.Object.Destroy(obj.GetComponent<CameraZoomController>());
@@ -354,8 +353,7 @@ public class UberEpicBullet : MonoBehaviour
 					attachedCamera.transform.position += bulletVelocity * Time.unscaledDeltaTime;
 				}
 			}
-			Camera[] array = cameras;
-			foreach (Camera obj in array)
+			foreach (Camera obj in cameras)
 			{
 				if (attachedCamera.transform.parent == base.transform)
 				{

@@ -45,8 +45,7 @@ public class VirtualShooter : MonoBehaviour, IVirtualShooter
 				{
 					shortfall++;
 				}
-				float num2 = (float)UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.RecommendedWeaponPower * Mathf.Pow(0.7f, shortfall) * DamageMultiplayer;
-				return _cachedDamage = num2;
+				return _cachedDamage = (float)UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.RecommendedWeaponPower * Mathf.Pow(0.7f, shortfall) * DamageMultiplayer;
 			}
 			if (_currWeapon.WeaponPower == UnityHelpers.MonoSingleton<ChallengeBalance>.instance.currentMission.RecommendedWeaponPower)
 			{

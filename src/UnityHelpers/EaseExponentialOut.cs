@@ -43,7 +43,7 @@ namespace UnityHelpers
 
         private float CalculateDefaultExponential(float timeRate)
         {
-            return -(float)Mathf.Pow(2, -10 * timeRate / 1f) + 1;
+            return -Mathf.Pow(2, -10 * timeRate / 1f) + 1;
         }
     }
 

@@ -16,7 +16,7 @@ namespace UnityHelpers
         {
             base.Update(timeRate);
             // At 0 this is 1+sin(1.5π)=0, at 1 it is 1+sin(2π)=1.
-            innerAction.Update(1 + (float)Mathf.Sin((1.5f + timeRate * 0.5f) * Mathf.PI));
+            innerAction.Update(1 + Mathf.Sin((1.5f + timeRate * 0.5f) * Mathf.PI));
         }
     }
 

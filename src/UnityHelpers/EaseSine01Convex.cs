@@ -14,7 +14,7 @@ namespace UnityHelpers
         public override void Update(float timeRate)
         {
             base.Update(timeRate);
-            innerAction.Update((float)Mathf.Sin(timeRate * 0.5f * Mathf.PI));
+            innerAction.Update(Mathf.Sin(timeRate * 0.5f * Mathf.PI));
         }
     }
 

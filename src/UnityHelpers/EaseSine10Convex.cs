@@ -16,7 +16,7 @@ namespace UnityHelpers
         {
             base.Update(timeRate);
             // At 0 this is sin(0.5π)=1, at 1 it is sin(π)=0.
-            innerAction.Update((float)Mathf.Sin((0.5f + timeRate * 0.5f) * Mathf.PI));
+            innerAction.Update(Mathf.Sin((0.5f + timeRate * 0.5f) * Mathf.PI));
         }
     }
 

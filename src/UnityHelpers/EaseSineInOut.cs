@@ -15,7 +15,7 @@ namespace UnityHelpers
         public override void Update(float timeRate)
         {
             base.Update(timeRate);
-            innerAction.Update((float)Mathf.Sin(timeRate * Mathf.PI));
+            innerAction.Update(Mathf.Sin(timeRate * Mathf.PI));
         }
     }
 

@@ -321,7 +321,7 @@ public static class UserPreferences
 	{
 		get
 		{
-			return ObscuredPrefs.GetFloat("UserPreferences.PlayerHP", 10f);
+			return ObscuredPrefs.GetFloat("UserPreferences.PlayerHP", defaultPlayerHP);
 		}
 		set
 		{
@@ -333,7 +333,7 @@ public static class UserPreferences
 	{
 		get
 		{
-			return ObscuredPrefs.GetInt("UserPreferences.FacebookShareEaglesAmount", 5);
+			return ObscuredPrefs.GetInt("UserPreferences.FacebookShareEaglesAmount", defaultFacebookShareEagleReward);
 		}
 		set
 		{
@@ -475,7 +475,7 @@ public static class UserPreferences
 			// new value is seen only after the next app start.
 			if (_cachedVideoForEnergyCooldown < 0)
 			{
-				_cachedVideoForEnergyCooldown = ObscuredPrefs.GetInt("UserPreferences.VideoForEnergyCooldown", 90);
+				_cachedVideoForEnergyCooldown = ObscuredPrefs.GetInt("UserPreferences.VideoForEnergyCooldown", defaultVideoForEnergyCooldown);
 			}
 			return _cachedVideoForEnergyCooldown;
 		}

@@ -121,12 +121,6 @@ public class Adverts : UnityHelpers.MonoSingleton<Adverts>
 
 		_interstitialAd = GetInterstitial(adUnitID);
 
-		if (_adDisplayed)
-		{
-			ShowInterstitialFailed("Interstitial ads cant be displayed now. Another ad is currently displayed", _interstitialAd);
-			return;
-		}
-
 		if (!_interstitialAd.IsLoaded())
 		{
 			ShowInterstitialFailed("Failed to show interstitial as its not loaded yet", _interstitialAd);
@@ -385,12 +379,6 @@ public class Adverts : UnityHelpers.MonoSingleton<Adverts>
 			_rewardedEventsAdded = true;
 		}
 		DDebug.Log("==== Show rewarded", LogTags.defaultTag);
-		if (_adDisplayed)
-		{
-			DDebug.Log("==== Show rewarded ad already displayed", LogTags.defaultTag);
-			ShowRewardedFailed("Rewarded ads cant be displayed now. Another ad is currently displayed", _rewardedAd);
-			return;
-		}
 
 		if (Application.internetReachability == NetworkReachability.NotReachable)
 		{

@@ -37,10 +37,10 @@ public class UILabelCopy : MonoBehaviour
 		set
 		{
             CheckLabels();
+			_text = value;
 
 			// Only the active label set gets the new text, so the other keeps its old text until
 			// the setting changes and text is set again.
-			_text = value;
 			bool useSystemFont = Localization.useSystemFont;
 
             //Enable or disable labels depending settings

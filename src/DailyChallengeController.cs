@@ -291,9 +291,9 @@ public static class DailyChallengeController
     const string weaponUpgradeFasterDelivery = "weaponUpgradeFasterDelivery_";
     public static int GetUpgradeDeliveryTimeForWeapon(int upgradeLevel)
     {
-        // These base times are in seconds, from 1 minute up to 50 minutes.
+        // These base times are in seconds, from 1 minute (level 1) up to 50 minutes (level 7).
         int[] baseTimes = { 60 * 1, 60 * 5, 60 * 10, 60 * 20, 60 * 30, 60 * 40, 60 * 50 };
-        upgradeLevel = Mathf.Clamp(upgradeLevel, 0, baseTimes.Length - 1);
+        upgradeLevel = Mathf.Clamp(upgradeLevel, 1, baseTimes.Length);
 
         int result = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt
             (upgradeDeliveryTimeForWeaponKey + upgradeLevel, baseTimes[upgradeLevel - 1]);

@@ -413,7 +413,9 @@ public static class DailyChallengeController
     public static void RemoveOngoingUpgrade(string upgradeName, bool addSuffix = true)
     {
         string localKey = upgradeName;
-        string serverKey = upgradeName;
+        // Without the suffixes added, the name is already the local key, whose server key has
+        // the server suffix in its place.
+        string serverKey = upgradeName.Replace(ongoingUpgradeKeySuffixLocal, ongoingUpgradeKeySuffixServer);
 
         if (addSuffix)
         {

@@ -219,6 +219,41 @@ namespace Game.Tests
             });
         }
 
+        [Fact]
+        public void ADeliveryMadeOnServerTimeLeavesNoDueTimeForTheNextOfItsStat()
+        {
+            Isolated.Run(() =>
+            {
+                // The first accuracy upgrade is delivered while the server time is known (its retry loop stopped).
+                GameRun run = OpenArsenal(8000f, 0f, "HEAVY");
+                Frames.OnMainThread(MonoSingleton<GetTimeStamp>.instance.StopAllCoroutines);
+                FacebookTests.TimeServerAnswers();
+                run.Click("MainButton");
+                run.Wait(1f);
+                Confirm(run);
+                run.Click("PistolSlot");
+                run.Wait(1f);
+                run.Click("MainButton");
+                Assert.True(DailyChallengeController.isSync);
+                run.Wait(75f);
+                WeaponItem m60 = Weapon("m60");
+                Assert.Equal(1, PersistentDataAccessors.IsItemUpgraded(m60, "accuracy"));
+                run.Quit();
+
+                // The next start has no server time: the second one (five minutes) is halved from its own time.
+                run = OpenArsenal(0f, 0f, "HEAVY", run.DataDir);
+                run.Click("Stripe0");
+                run.Click("MainButton");
+                run.Wait(12f);
+                long before = PersistentDataAccessors.TimeUntilUpgradeDelivery(m60, "accuracy");
+                Assert.InRange(before, 280, 300);
+                run.Click("FastDeliveryButton");
+                run.Wait(5f);
+                Assert.InRange(PersistentDataAccessors.TimeUntilUpgradeDelivery(m60, "accuracy"), before / 2 - 2, before / 2 + 1);
+                Assert.Equal(1, PersistentDataAccessors.IsItemUpgraded(m60, "accuracy"));
+            });
+        }
+
         [Theory]
         [InlineData(5f, true)]
         [InlineData(0f, false)]

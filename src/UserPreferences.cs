@@ -556,17 +556,16 @@ public static class UserPreferences
 	{
 		get
 		{
-			// Every read resets the cache to 86400 seconds, one day, so afterwards it returns that
-			// constant rather than the stored value.
+			// The stored timer is loaded once and then cached; unset, it is 86400 seconds, one day.
 			int defaultTime = 86400;
-			_cachedTimeToNextStarBonus = defaultTime;
-			// On the very first read the bonus is marked as used, and the stored timer is loaded
-			// with a default of zero so the first star bonus is ready at once.
+			// On the very first read the bonus is marked as used, and the stored timer is read
+			// with a default of zero so the first star bonus is ready at once. That read is not
+			// cached, so the later ones load it with the one-day default.
 			if (!firstStarBonus)
 			{
 				defaultTime = 0;
-				_cachedTimeToNextStarBonus = -1;
 				firstStarBonus = true;
+				return Galnovia.PersistentData.GetInt("UserPreferences.TimeToNextStarBonus", defaultTime, Galnovia.PersistentData.StartTrackMode.encrypted);
 			}
 			if (_cachedTimeToNextStarBonus < 0)
 			{

@@ -229,6 +229,27 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>A star box wait kept in the profile (an hour here) is the one the box waits once opened.</summary>
+        [Fact]
+        public void TheStarBoxWaitsTheStoredTimeOnceOpened()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = RewardsRun.StartInMenu();
+                PersistentData.SetInt("starsInBox", 20);
+                UserPreferences.TimeToNextStarBonus = 3600;
+                run.Quit();
+
+                run = RewardsRun.StartInMenu(run.DataDir);
+                RewardsRun.Type("wait 0.5", "click StarBonusButton", "wait 0.5");
+                Assert.Equal(0, StarBonusManager.starsInBox);
+                CollectBox(3);
+                RewardsRun.Type("click StarBonusButton", "wait 0.5");
+                Assert.Matches(@"^Bonus available in \[F67B01\](01:00:00|00:59:\d\d)\[-\]$", InfoMessage());
+                run.Quit();
+            });
+        }
+
         /// <summary>The currency bonus an engagement hands out is paid once, in its currency, on confirm.</summary>
         [Theory]
         [InlineData(250, true)]

@@ -656,9 +656,9 @@ namespace Galnovia
 				return false;
 
 			// Replaying goes through the Set methods, which call SaveToCache again while caching
-			// is on. The cache is cleared only after the replay, so those re-added entries are
-			// dropped as well.
-			SetDataImage(_cachedData);
+			// is on, so the replay walks a copy. The cache is cleared only after the replay, so
+			// those re-added entries are dropped as well.
+			SetDataImage(new Dictionary<string, object>(_cachedData));
 			_cachedData.Clear();
 			return true;
 		}

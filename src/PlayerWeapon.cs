@@ -1741,8 +1741,12 @@ public class PlayerWeapon: MonoBehaviour
     
     private bool SwitchTo(int index)
     {
-        // The target is stored before any check, so a queued Switching action uses the latest
-        // request.
+        // Only an equipped weapon is stored as the target, so a queued Switching action or the
+        // switch in progress uses the latest valid request.
+        if (!IsWeaponIndexValid(index))
+        {
+            return false;
+        }
         _switchingToIndex = index;
 
         if (!_switchingEnabled)

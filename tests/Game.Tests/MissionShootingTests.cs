@@ -252,6 +252,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASwitchToAWeaponNotEquippedIsRefusedAndLeavesTheSwitchUnderWayWhole()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = StartMetro(() =>
+                {
+                    PersistentDataAccessors.AddItemFree(EquipmentManager.Instance.GetAllAvailableWeapons().Find(w => w.itemKey == "ak-47"));
+                    PersistentDataAccessors.EquipItemToSlot("pistol", "ak-47");
+                });
+                MissionTouch.Drag(0f, 200f);
+                run.Click(MissionSceneBuilder.SwitchWeaponButton);
+                Assert.False(MissionTouch.Weapon.SwitchTo("m60"));
+                run.Wait(0.5f);
+
+                // The switch under way ends on the ak-47, which fires.
+                Assert.Equal("ak-47", MissionTouch.Weapon.CurrentWeapon.itemKey);
+                int left = MissionTouch.Weapon.CurrentWeaponBulletsLeft;
+                MissionTouch.Press(MissionSceneBuilder.FireButton);
+                MissionTouch.Release(MissionSceneBuilder.FireButton);
+                Assert.Equal(left - 1, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
+            });
+        }
+
+        [Fact]
         public void WithOneWeaponTheSwapButtonChangesNothing()
         {
             Isolated.Run(() =>

@@ -1914,8 +1914,7 @@ public class PlayerWeapon: MonoBehaviour
             {
                 Evt.Dispatch(_megaClipItem.itemKey + "_end");
                 _megaClipItem = null;
-                // The saved count goes back to whatever weapon is current when the boost ends,
-                // which may not be the one it was saved from.
+                // The saved count is the current weapon's: a switch hands each weapon its own.
                 _weaponry.CurrWeaponState.clipBulletsLeft = _previousBulletsLeft;
                 CheckForReloading();
             }
@@ -1927,6 +1926,12 @@ public class PlayerWeapon: MonoBehaviour
         if (_weaponry.CurrWeaponGO != null)
         {
             HideCurrWeapon();
+        }
+
+        // The weapon switched from during a mega clip gets its own saved count back.
+        if (_megaClipItem)
+        {
+            _weaponry.CurrWeaponState.clipBulletsLeft = _previousBulletsLeft;
         }
 
         // If the index is invalid, the old weapon stays hidden and the Switching state is not

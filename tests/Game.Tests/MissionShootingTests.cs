@@ -276,6 +276,42 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AfterAMegaClipUsedAcrossSwitchesEachWeaponHasItsOwnClipBack()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = StartMetro(() =>
+                {
+                    UserPreferences.PlayerHP = 1000f;
+                    PersistentDataAccessors.SetItemAmount("mega_clip", 1);
+                    PersistentDataAccessors.AddItemFree(EquipmentManager.Instance.GetAllAvailableWeapons().Find(w => w.itemKey == "ak-47"));
+                    PersistentDataAccessors.EquipItemToSlot("pistol", "ak-47");
+                });
+                MissionTouch.Drag(0f, 200f);
+                MissionTouch.Press(MissionSceneBuilder.FireButton);
+                MissionTouch.Release(MissionSceneBuilder.FireButton);
+                int firstLeft = MissionTouch.Weapon.CurrentWeaponBulletsLeft;
+
+                // The mega clip on the first weapon, then to the ak-47 and back while it lasts.
+                run.Click("PowerupButton");
+                run.Click("Use_mega_clip");
+                run.Wait(0.5f);
+                for (int i = 0; i < 2; i++)
+                {
+                    run.Click(MissionSceneBuilder.SwitchWeaponButton);
+                    run.Wait(0.5f);
+                }
+                run.Wait(MissionEndScene.Items.megaClip.Duration + 1f);
+                Assert.Equal(firstLeft, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
+
+                run.Click(MissionSceneBuilder.SwitchWeaponButton);
+                run.Wait(0.5f);
+                Assert.Equal("ak-47", MissionTouch.Weapon.CurrentWeapon.itemKey);
+                Assert.Equal(MissionTouch.Weapon.CurrentWeaponClipCapacity, MissionTouch.Weapon.CurrentWeaponBulletsLeft);
+            });
+        }
+
+        [Fact]
         public void WithOneWeaponTheSwapButtonChangesNothing()
         {
             Isolated.Run(() =>

@@ -6,7 +6,7 @@ namespace GameHost
 {
     /// <summary>
     /// Survival in a mission scene loaded for a survival mission: more enemies keep coming
-    /// in the last wave (up to the survival count and beyond), a coin burst where an enemy is hit
+    /// in the last wave (up to the survival count and beyond), a coin burst where an enemy is killed
     /// (SurvivalCoinEmitter) and the HUD's coin counter of the survival task (SurvivalTaskProgress).
     /// </summary>
     public static class SurvivalScene

@@ -25,11 +25,10 @@ public class SurvivalCoinEmitter : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Runs on every hit, so a coin emitter spawns at each hit on an enemy, not only on a
-	/// kill.
+	/// Runs on every hit; a coin emitter spawns only at the hit that kills an enemy.
 	/// </summary>
 	void OnEnemyKilled(WeaponItem weapon, Enemy enemy, bool headshot, bool barrel){
-		if (enemy.type == Enemy.Type.enemy) {
+		if (enemy.type == Enemy.Type.enemy && enemy.currentHp <= 0) {
 				Instantiate (coinEmitterPrefab, enemy.transform.position + offset, Quaternion.identity);
 		}
 	}

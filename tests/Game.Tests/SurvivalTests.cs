@@ -45,7 +45,7 @@ namespace Game.Tests
                 float coins = UserPreferences.SoftCurrency;
                 int survivals = UserPreferences.LifeTimeSurvivals;
 
-                // Three kills: a coin burst at each enemy hit, the HUD counts their coins.
+                // Three kills: a coin burst at each kill, the HUD counts their coins.
                 MissionEndTests.KillEnemies(run, 3, false);
                 Assert.Equal(3, CoinBursts());
                 Assert.Equal((3 * perKill).ToString(), Progress());
@@ -63,7 +63,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EveryHitOnAnEnemyBurstsCoinsButOnlyAKillCountsThem()
+        public void OnlyTheKillingHitOnAnEnemyBurstsCoinsAndCountsThem()
         {
             Isolated.Run(() =>
             {
@@ -75,12 +75,12 @@ namespace Game.Tests
                 EnemyHitHelpers.HitEnemyLogic(enemy, 1f, at, false);
                 run.Wait(0.25f);
                 Assert.True(enemy.alive);
-                Assert.Equal(2, CoinBursts());
+                Assert.Equal(0, CoinBursts());
                 Assert.Equal("0", Progress());
 
                 EnemyHitHelpers.HitEnemyLogic(enemy, 100000f, at, false);
                 run.Wait(0.25f);
-                Assert.Equal(3, CoinBursts());
+                Assert.Equal(1, CoinBursts());
                 Assert.Equal(MissionPlay.Harbor.survivalRewardForKills.ToString(), Progress());
             });
         }

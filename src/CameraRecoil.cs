@@ -154,7 +154,7 @@ public class CameraRecoil : MonoBehaviour
                 normalizedTimer.y = (zoomDuration / RecoilParameters.zoomShakeCycleDuration.y) * Accuracy - Mathf.Floor((zoomDuration / RecoilParameters.zoomShakeCycleDuration.y) * Accuracy);
                 zoomShakeRotationOffset = new Vector2(
                     RecoilParameters.zoomShakeCurveX.Evaluate(normalizedTimer.x) * RecoilParameters.zoomShakeMagnitude / fov,
-                    RecoilParameters.zoomShakeCurveX.Evaluate(normalizedTimer.y) * RecoilParameters.zoomShakeMagnitude / fov)
+                    RecoilParameters.zoomShakeCurveY.Evaluate(normalizedTimer.y) * RecoilParameters.zoomShakeMagnitude / fov)
                     * Accuracy;
                 // Dividing by Accuracy here while multiplying by it above leaves the sway phase
                 // moving at real time.

@@ -451,6 +451,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ZoomedInTheViewSwaysOnEachAxisByThatAxisCurve()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = StartMetro(() =>
+                {
+                    // The uzi's scope sways on the second axis only.
+                    RecoilParameters sway = EquipmentManager.Instance.GetAllAvailableWeapons().Find(w => w.itemKey == "uzi").recoilParameters;
+                    sway.zoomShakeCurveX = new AnimationCurve();
+                    sway.zoomShakeCurveY = new AnimationCurve(new Keyframe(0f, 1f));
+                    sway.zoomShakeCycleDuration = new Vector2(2f, 2f);
+                    sway.zoomShakeMagnitude = 1f;
+                });
+                CameraRecoil recoil = Object.FindObjectOfType<CameraRecoil>();
+
+                MissionTouch.SlideZoom(30f);
+                run.Wait(1f);
+                Assert.True(MissionTouch.Weapon.IsInZoomMode);
+                Assert.Equal(0f, recoil.RotationOffset.x, 3);
+                Assert.True(recoil.RotationOffset.y > 0f);
+            });
+        }
+
+        [Fact]
         public void TheZoomSliderZoomsASteppedScopeUpToItsMaximumAndBackOut()
         {
             Isolated.Run(() =>

@@ -36,7 +36,8 @@ public class EnemyCommandWaitForEnemiesToDie : EnemyCommand
 		base.StartCommand(enemy);
 
 		this.enemy = enemy;
-		enemiesLeft = amount;
+		// Counted from this start: the kill count at which the wait ends.
+		enemiesLeft = ScoreManager.Instance.KillCount + amount;
 	}
 
 	public override float EstimateDuration(Enemy enemy, int pointOffset, float accumulatedDuration)
@@ -48,8 +49,8 @@ public class EnemyCommandWaitForEnemiesToDie : EnemyCommand
 
 	public override void FixedUpdate()
     {
-        // This checks the total kill count, so kills made before this command started also count.
-        if (ScoreManager.Instance.KillCount >= amount)
+        // Only kills made since this command started count.
+        if (ScoreManager.Instance.KillCount >= enemiesLeft)
         {
 			isDone = true;
         }

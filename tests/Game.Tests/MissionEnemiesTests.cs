@@ -74,6 +74,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnEnemyWaitingForKillsCountsOnlyThoseMadeAfterItStartsWaiting()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MissionPlay.Start(1, 0, () => UserPreferences.PlayerHP = 1000f);
+                run.Wait(1f);
+                MissionEndTests.KillEnemies(run, 2, true);
+                WaitFor(run, () => MissionPlay.LivingEnemies().Count == 2, 6f);
+
+                // Two kills made already: one of the second wave waits for one more death.
+                List<Enemy> wave = MissionPlay.LivingEnemies();
+                EnemyCommandWaitForEnemiesToDie wait = ScriptableObject.CreateInstance<EnemyCommandWaitForEnemiesToDie>();
+                wave[0].currentCommand = wait;
+                wait.StartCommand(wave[0]);
+                run.Wait(0.5f);
+                Assert.False(wait.isDone);
+
+                EnemyHitHelpers.HitEnemyLogic(wave[1], 100000f, wave[1].transform.position + wave[1].centerOffset, false);
+                run.Wait(0.25f);
+                Assert.True(wait.isDone);
+            });
+        }
+
+        [Fact]
         public void AKilledEnemysBodySinksBeforeItDisappears()
         {
             Isolated.Run(() =>

@@ -126,7 +126,7 @@ public class SpawnSet : MonoBehaviour {
 	{
 		if (ChallengeBalance.instance.forceGrenadeOrBazooka)
 		{
-			if (name.Contains("WithB&G") || name.Contains("WithBazooka") || name.Contains("WidthGrenade"))
+			if (name.Contains("WithB&G") || name.Contains("WithBazooka") || name.Contains("WithGrenade"))
 			{
 				EnemyShooting shooter = prefab.GetComponent<EnemyShooting>();
 

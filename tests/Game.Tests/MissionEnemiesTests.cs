@@ -98,6 +98,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASetMarkedForGrenadesGivesItsGrenadeThrowerWhileThrowersAreForced()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MissionPlay.Start(1, 0);
+                GameObject soldier = MissionSceneBuilder.SoldierPrefab, thrower = MissionSceneBuilder.SniperPrefab;
+                thrower.GetComponent<EnemyShooting>().grenadeThrower = true;
+                SpawnSet set = new GameObject("SoldiersWithGrenade").AddComponent<SpawnSet>();
+                set.Add(soldier, 100f);
+                set.Add(thrower, 0f);
+
+                // The draw picks the soldier; forced, the set's grenade thrower comes instead.
+                ChallengeBalance.instance.forceGrenadeOrBazooka = true;
+                Assert.Same(thrower, set.RandomObject());
+            });
+        }
+
+        [Fact]
         public void AKilledEnemysBodySinksBeforeItDisappears()
         {
             Isolated.Run(() =>

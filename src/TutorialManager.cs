@@ -297,6 +297,11 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 		stateWaitForMissionEnd.onEnter += () => {
 			currentState = "waitForMissionEnd";
 			DDebug.Log(currentState, LogTags.tutorial);
+			// A barrel can end the fight from enemy selection, whose camera tracking no state
+			// exit stops; the swipe hints end with the fight.
+			StopCoroutine("TrackCameraRotation");
+			StopCoroutine("ShowSwipeTutorial");
+			aimingTutorialCoroutineRunning = false;
 			// Saves the first-mission step as soon as this state is entered.
 			SaveTutorialStep(TutorialState.firstMissionFinished);
 		};

@@ -193,6 +193,47 @@ namespace Game.Tests
             });
         }
 
+        [Fact]
+        public void ABarrelShotRightAfterAKillEndsTheFightsSwipeHints()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = GameRun.Start();
+                run.Wait(20f);
+                run.Click("BriefingOkButton");
+                run.Wait(0.5f);
+                run.Click(TutorialScene.StartButton);
+                run.Wait(0.5f);
+                foreach (float x in new[] { -3f, 3f })
+                {
+                    Enemy enemy = MissionTouch.EnemyAt(x);
+                    MissionTouch.AimAt(MissionTouch.Part(enemy, "Head"));
+                    MissionTouch.FireUntil(run, () => !enemy.alive);
+                    run.Wait(1f);
+                }
+                run.Wait(1f);
+                Assert.Equal("stateKillOneEnemy", MachineState());
+
+                // A kill of the second wave, and the barrel shot before the next enemy is selected.
+                MissionTouch.AimAt(GameObject.Find("Barrel").transform.position);
+                run.Wait(1f);
+                Enemy first = MissionPlay.LivingEnemies()[0];
+                EnemyHitHelpers.HitEnemyLogic(first, 100000f, first.transform.position + first.centerOffset, false);
+                Assert.Equal("stateSelectEnemy", MachineState());
+                MissionTouch.Press(MissionSceneBuilder.FireButton);
+                MissionTouch.Release(MissionSceneBuilder.FireButton);
+                run.Wait(1f / 30f);  // the shot's hit
+                Assert.Equal("waitForMissionEnd", MachineState());
+
+                // The view turned after the fight: no swipe hint comes back.
+                int hints = 0;
+                Evt.Register("TutorialShowAimingTutorialEvent", () => hints++);
+                MissionTouch.Drag(200f, 0f);
+                run.Wait(9f);
+                Assert.Equal(0, hints);
+            });
+        }
+
         /// <summary>
         /// A first start through the tutorial's missions (both finished, the first one's sniper rifle
         /// given), then the menu: the tutorial is not passed yet. The arsenal opens on a category.

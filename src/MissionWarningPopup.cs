@@ -612,7 +612,6 @@ public class MissionWarningPopup : AbstractPopup
         // passed.
         UnityHelpers.Call.Delegate loadChallenge = delegate
         {
-            DailyChallengeController.UseEnergy(mission.energyRequired);
             ChallengeBalance.instance.LoadChallenge(mission, set);
             if (ScoreManager.Instance != null)
             {
@@ -625,8 +624,7 @@ public class MissionWarningPopup : AbstractPopup
             string bundleName = mission.SceneName.ToLower();
 
             // A bundled set whose scene bundle is not cached asks for download confirmation first.
-            // The level is not loaded in that case, even though energy has already been spent
-            // above.
+            // The level is not loaded in that case, and no energy is spent.
             if (!AssetBundleManager.IsBundleCached(bundleName) && set.IsBundled)
             {
                 PopupLoader.PopupDelegate<ConfirmRejectMonit> confirmRejectPopupHandler = delegate(ConfirmRejectMonit confirm)
@@ -643,6 +641,7 @@ public class MissionWarningPopup : AbstractPopup
                 return;
             }
 
+            DailyChallengeController.UseEnergy(mission.energyRequired);
             SceneLoader.Instance.LoadScene(mission.SceneName);
         };
         // With too little energy the not-enough-energy popup opens and nothing is consumed or

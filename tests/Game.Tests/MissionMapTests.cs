@@ -87,6 +87,30 @@ namespace Game.Tests
             });
         }
 
+        [Fact]
+        public void TheWarningsPlayForAMissionNotDownloadedAsksForTheDownloadAndSpendsNoEnergy()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                // The metro world is not shipped and not cached.
+                ChallengeMissionSet metro = Scenes.Data.worlds.missionSets[1];
+                MissionWarningPopup warning = null;
+                Frames.OnMainThread(() => PopupLoader.Instance.GetPopup<MissionWarningPopup>(p => warning = p));
+                run.Wait(0.5f);
+                Frames.OnMainThread(() =>
+                {
+                    warning.mission = metro.missions[0];
+                    warning.set = metro;
+                    warning.PlayMission();
+                });
+                run.Wait(2f);
+                Assert.Equal("DOWNLOAD MISSION", MenuPlay.Text("title"));
+                Assert.Equal("MainMenu", GameRun.ActiveScene);
+                Assert.Equal(8, DailyChallengeController.GetCurrentEnergy());
+            });
+        }
+
         [Theory]
         [InlineData("harbor_primary2", 1, 0, true)]
         [InlineData("harbor_primary2", 2, 0, false)]

@@ -143,6 +143,13 @@ public class PopupLoader : MonoBehaviour {
 			}
 		}
 
+		// An instance already attached to Camera3D raises its depth again, as HidePopup restored it.
+		AbstractPopup existing;
+		if (currentPopups.TryGetValue(popupName, out existing) && existing != null &&
+			existing.Require3DCamera && existing.CameraDepth >= 0f) {
+			Camera3D.depth = existing.CameraDepth;
+		}
+
 		StartPopupLoadingCoroutine(LoadingData.LoadingType.externalRequest, onFound, onFailed);
 	}
 

@@ -146,6 +146,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A3DPopupRaisesTheCameraDepthEachTimeItIsAskedForAndHidingRestoresIt()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = SettingsTests.StartInMenu(open: false);
+                PopupLoader loader = PopupLoader.Instance;
+                float depth = loader.Camera3D.depth;
+                // A popup drawn in front of the 3D camera, at a depth of its own.
+                Assert.False(loader.CurrentPopups.ContainsKey("ConfirmMonit"));
+                ConfirmMonit prefab = Resources.Load<ConfirmMonit>("ConfirmMonit-Prefab");
+                prefab.Require3DCamera = true;
+                prefab.CameraDepth = depth + 5f;
+                for (int i = 0; i < 2; i++)
+                {
+                    Frames.OnMainThread(() => loader.GetPopup<ConfirmMonit>(p => p.Show("NOTE", "text", "OK")));
+                    run.Wait(0.1f);
+                    Assert.Equal(depth + 5f, loader.Camera3D.depth);
+                    Frames.OnMainThread(() => loader.HidePopup<ConfirmMonit>());
+                    run.Wait(0.1f);
+                    Assert.Equal(depth, loader.Camera3D.depth);
+                }
+            });
+        }
+
+        [Fact]
         public void APopupMissingFromTheBundleFailsOncePerRequest()
         {
             Isolated.Run(() =>

@@ -203,17 +203,8 @@ namespace UnityHelpers
 
             isUnderUpdate = false;
 
-            // Removals are applied before additions, so an action added and removed in the same
-            // frame stays registered.
-            if (actionsToRemove.Count > 0)
-            {
-                for (int i = 0; i < actionsToRemove.Count; i++)
-                {
-                    _actionsStore.RemoveAction(actionsToRemove[i]);
-                }
-                actionsToRemove.Clear();
-            }
-
+            // Additions are applied before removals, so an action added and removed in the same
+            // frame is not left registered.
             if (actionsToAdd.Count > 0)
             {
                 for (int i = 0; i < actionsToAdd.Count; i++)
@@ -221,6 +212,15 @@ namespace UnityHelpers
                     _actionsStore.AddAction(actionsToAdd[i]);
                 }
                 actionsToAdd.Clear();
+            }
+
+            if (actionsToRemove.Count > 0)
+            {
+                for (int i = 0; i < actionsToRemove.Count; i++)
+                {
+                    _actionsStore.RemoveAction(actionsToRemove[i]);
+                }
+                actionsToRemove.Clear();
             }
         }
 

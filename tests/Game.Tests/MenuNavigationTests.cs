@@ -106,5 +106,25 @@ namespace Game.Tests
                 Assert.Equal(view, Shown());
             });
         }
+
+        /// <summary>
+        /// The views' fades are actions: one started and aborted within another action's step (a
+        /// Call, as a transition's callback) is gone from the manager after the frame.
+        /// </summary>
+        [Fact]
+        public void AnActionStartedAndAbortedWithinAnotherActionsStepIsNotLeftRunning()
+        {
+            Isolated.Run(() =>
+            {
+                ProfileRun.StartInMenu();
+                DelayTime delay = null;
+                Frames.OnMainThread(() => new Call(() => { delay = new DelayTime(5f); delay.Start(); delay.Abort(); }).Start());
+                Frames.Frame(1f / 30f);
+                bool registered = true;
+                Frames.OnMainThread(() => registered = ActionManager.removeAction(delay));
+                Assert.NotNull(delay);
+                Assert.False(registered);
+            });
+        }
     }
 }

@@ -121,11 +121,10 @@ public class UIGenericInOut : MonoBehaviour
 		});
 
 		currentAction = new Sequence(ease, callback);
-		// An aborted hide, such as by re-enabling, still finishes deactivation and removes the
-		// list entry.
+		// An aborted hide, such as by re-enabling, only removes the list entry; the object is left
+		// active, so the show that aborted it runs.
 		currentAction.onAbort = () =>
 		{
-			gameObject.SetActive(false);
 			UIMap.hiddingObjects.Remove(gameObject);
 		};
 

@@ -126,5 +126,30 @@ namespace Game.Tests
                 Assert.False(registered);
             });
         }
+
+        /// <summary>
+        /// A view with the fade transition that is turned off and on again (its parent view hidden
+        /// and shown at once) while it fades out fades back in and stays shown.
+        /// </summary>
+        [Fact]
+        public void AFadingViewTurnedOffAndOnDuringItsFadeOutFadesBackInAndStaysShown()
+        {
+            Isolated.Run(() =>
+            {
+                ProfileRun.StartInMenu();
+                GameObject view = null;
+                UIGenericInOut inOut = null;
+                Frames.OnMainThread(() => inOut = (view = new GameObject("FadingView")).AddComponent<UIGenericInOut>());
+                Frames.Run(1.5f);
+                Assert.Equal(1f, view.GetComponent<UIWidget>().alpha, 3);
+
+                Frames.OnMainThread(() => inOut.Hide());
+                Frames.Frame(0.05f);
+                Frames.OnMainThread(() => { view.SetActive(false); view.SetActive(true); });
+                Frames.Run(1.5f);
+                Assert.True(view.activeSelf);
+                Assert.Equal(1f, view.GetComponent<UIWidget>().alpha, 3);
+            });
+        }
     }
 }

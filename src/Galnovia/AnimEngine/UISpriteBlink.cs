@@ -43,9 +43,10 @@ namespace Galnovia.AnimEngine
 				if(animCurve != null){
 					tween.animationCurve = animCurve;
 				}
-				tween.onFinished.Clear();
-			    tween.SetOnFinished(OnAnimFinished);
 			}
+			// Set on every play, as Kill clears it from the kept tween.
+			tween.onFinished.Clear();
+			tween.SetOnFinished(OnAnimFinished);
 
 			if(delay > 0){
 				tween.delay = delay;

@@ -250,5 +250,27 @@ namespace Game.Tests
                 }
             });
         }
+
+        /// <summary>
+        /// The warning popup's play button blinks before it launches: a blink killed midway and
+        /// played again still ends, so the mission starts.
+        /// </summary>
+        [Fact]
+        public void APlayBlinkKilledMidwayAndPlayedAgainStillLaunchesTheMission()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                MenuPlay.OpenMission(run, "harbor_primary0");
+                run.Click(MissionMapScene.StartButton);
+                run.Wait(0.5f);
+                run.Click("WarningPlayButton");
+                Galnovia.AnimEngine.UIAnimation blink = Program.FindActive("WarningPlayButton").GetComponent<Galnovia.AnimEngine.UIAnimation>();
+                blink.Kill();
+                blink.Play();
+                run.Wait(3f);
+                Assert.Equal("Harbor", GameRun.ActiveScene);
+            });
+        }
     }
 }

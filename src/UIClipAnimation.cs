@@ -144,8 +144,8 @@ public class UIClipAnimation : UIAnimation
 	}
 
 	/// <summary>
-	/// numLoops is decremented while i also counts up, so fewer than numLoops plays run and the
-	/// field is changed.
+	/// Plays the clip numLoops times back to back, one clip length each, then finishes; the field
+	/// is left as set for later plays.
 	/// </summary>
 	IEnumerator LoopAnimation() {
 		base.Play();
@@ -154,7 +154,6 @@ public class UIClipAnimation : UIAnimation
 			PrepareAniamtion();
 			animationTarget.GetComponent<Animation>().Play(clipToPlay.name);
 			yield return new WaitForSeconds(clipToPlay.length);
-			numLoops --;
 		}
 		
 		OnAnimFinished();

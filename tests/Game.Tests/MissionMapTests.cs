@@ -272,5 +272,32 @@ namespace Game.Tests
                 Assert.Equal("Harbor", GameRun.ActiveScene);
             });
         }
+
+        /// <summary>
+        /// The popups animate by UIClipAnimation: a clip asked to loop four times plays four times
+        /// back to back before it finishes, and as many times when played again.
+        /// </summary>
+        [Fact]
+        public void AClipAnimationAskedForFourLoopsPlaysFourEachTime()
+        {
+            Isolated.Run(() =>
+            {
+                MenuPlay.Start();
+                AnimationClip clip = new AnimationClip { name = "pulse" };
+                clip.SetCurve("", typeof(Transform), "localScale.x", AnimationCurve.Linear(0f, 1f, 0.5f, 1f));
+                UIClipAnimation anim = new GameObject("LoopingPopup").AddComponent<UIClipAnimation>();
+                int finished = 0;
+                anim.OnFinished = () => finished++;
+                anim.SetAnimationParams(clip, null, 0f, 1f, false, 4);
+                for (int play = 1; play <= 2; play++)
+                {
+                    anim.Play();
+                    Frames.Run(1.8f);
+                    Assert.Equal(play - 1, finished);
+                    Frames.Run(0.6f);
+                    Assert.Equal(play, finished);
+                }
+            });
+        }
     }
 }

@@ -1778,11 +1778,6 @@ public class PlayerWeapon: MonoBehaviour
             SetZoomMode(false);
             return true;
         }
-        
-        if (!IsWeaponIndexValid(index))
-        {
-            return false;
-        }
       
         RemoveActionFromQueue(State.Switching);
         InterruptInterruptableStates(State.Switching);

@@ -147,6 +147,19 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Shoots the first wave's two enemies in the head, then waits for the second wave.</summary>
+        private static void KillTheFirstWave(GameRun run)
+        {
+            foreach (float x in new[] { -3f, 3f })
+            {
+                Enemy enemy = MissionTouch.EnemyAt(x);
+                MissionTouch.AimAt(MissionTouch.Part(enemy, "Head"));
+                MissionTouch.FireUntil(run, () => !enemy.alive);
+                run.Wait(1f);
+            }
+            run.Wait(1f);
+        }
+
         private static string MachineState() { return (string)Unity.Get(MonoSingleton<TutorialManager>.instance, "currentState"); }
 
         [Fact]
@@ -161,14 +174,7 @@ namespace Game.Tests
                 run.Click(TutorialScene.StartButton);
                 run.Wait(0.5f);
                 Assert.Equal("stateTapToShoot", MachineState());
-                foreach (float x in new[] { -3f, 3f })
-                {
-                    Enemy enemy = MissionTouch.EnemyAt(x);
-                    MissionTouch.AimAt(MissionTouch.Part(enemy, "Head"));
-                    MissionTouch.FireUntil(run, () => !enemy.alive);
-                    run.Wait(1f);
-                }
-                run.Wait(1f);
+                KillTheFirstWave(run);
 
                 // The second wave's enemy on the scene: a living enemy (tagged "Enemy") is selected,
                 // and killing it is the step; the swipe hint shows.
@@ -204,14 +210,7 @@ namespace Game.Tests
                 run.Wait(0.5f);
                 run.Click(TutorialScene.StartButton);
                 run.Wait(0.5f);
-                foreach (float x in new[] { -3f, 3f })
-                {
-                    Enemy enemy = MissionTouch.EnemyAt(x);
-                    MissionTouch.AimAt(MissionTouch.Part(enemy, "Head"));
-                    MissionTouch.FireUntil(run, () => !enemy.alive);
-                    run.Wait(1f);
-                }
-                run.Wait(1f);
+                KillTheFirstWave(run);
                 Assert.Equal("stateKillOneEnemy", MachineState());
 
                 // A kill of the second wave, and the barrel shot before the next enemy is selected.

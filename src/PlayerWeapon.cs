@@ -2262,6 +2262,9 @@ public class PlayerWeapon: MonoBehaviour
         }
         else
         {
+            // A shot that finds the clip empty or shooting off waits the shot delay as well, so a
+            // held trigger does not fail and play the echo on every frame.
+            _timeLeftToNextShot = _weaponry.CurrWeaponState.shootDelay;
             StopShootingSound();
             CheckForReloading();
         }

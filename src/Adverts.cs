@@ -246,7 +246,8 @@ public class Adverts : UnityHelpers.MonoSingleton<Adverts>
 
 	/// <summary>
 	/// May run on an SDK thread, so user callbacks are queued to the main thread; with no callback
-	/// the state is reset at once.
+	/// the state is reset at once, but only when the failed ad is the one being shown, since a
+	/// reload failing in the background must not clear the display flag that rewarded ads share.
 	/// </summary>
 	private void OnInterstitialFailed(object sender, AdFailedToLoadEventArgs args)
 	{
@@ -257,7 +258,7 @@ public class Adverts : UnityHelpers.MonoSingleton<Adverts>
 		{
 			Loom.QueueOnMainThread(InterstitialFailedMainThread);
 		}
-		else
+		else if (sender == _interstitialAd)
 		{
 			ClearInterstitial();
 		}

@@ -593,7 +593,7 @@ namespace Galnovia
 			{
 				// The type and encryption come from the key's postfix, not from the value's
 				// runtime type. The casts below throw if a value does not match that type, and the
-				// catch then stops the rest of the import.
+				// catch then stops the rest of the import and rethrows, so the caller sees it failed.
 				fullKey = RestoreForbiddenChars(pair.Key);
 				baseKey = AllKeysData.ExtractBaseKeyFrom(fullKey);
 				varType = AllKeysData.GetVarTypeOf(fullKey);
@@ -635,6 +635,7 @@ namespace Galnovia
 			}
 			}catch(System.Exception e){
 				Debug.Log("ERROR SAVING DATA IMAGE: " + e);
+				throw;
 			}
 		}
 

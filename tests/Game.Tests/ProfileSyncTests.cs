@@ -141,6 +141,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APulledImageWithAValueNotOfItsKeysTypeIsReportedAsAFailedRead()
+        {
+            Isolated.Run(() =>
+            {
+                DeviceAPushes(GameRun.NewDataDir()).Quit();
+                GameRun b = ProfileRun.StartInMenu();
+                // The equipped pistol's key holds a string; the cloud now holds a number there.
+                ProfileRun.Do(() => FirebaseDatabase.DefaultInstance.RootReference.Child("profiles")
+                    .Child(FirebaseManager.Instance.UserId).Child("dataimage").Child("pistol_s").SetValueAsync(5));
+                List<PersistentDataSynchro.SynchroResult> results = new List<PersistentDataSynchro.SynchroResult>();
+                ProfileRun.Do(() => MonoSingleton<PersistentDataSynchro>.instance.PullAppDataFromExternalDataStore(results.Add, 15f));
+                b.Wait(20f);
+                Assert.Equal(new[] { PersistentDataSynchro.SynchroResult.failedExternalRead }, results);
+            });
+        }
+
+        [Fact]
         public void ASyncThatShouldPushButHasNoServerTimeAnswersOnceAndTheNextSyncRuns()
         {
             Isolated.Run(() =>

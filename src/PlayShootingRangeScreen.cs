@@ -886,15 +886,14 @@ public class PlayShootingRangeScreen : MonoBehaviour
             FirebaseManager.Instance.Db.SaveDailyMap(mission.id);
             // The extra frame after saving is needed because a save issued in the app's first
             // frame is otherwise not seen by the re-read below; without it the wait can return an
-            // empty id and First finds no mission.
+            // empty id that no mission matches.
             yield return null; //For some reason saving map to database in the first frame of the app will result that the bellow Avaialable mission will not see this mission
             response = "firebase_no_response";
             FirebaseManager.Instance.Db.GetDailyMap((string mapId) => { response = mapId; });
             yield return new WaitWhile(() => { return response == "firebase_no_response"; });
 
-            // First throws when no mission has this id, so the null check below never sees null;
-            // the id read back from the database must match one of availableMissions.
-            ShootingRangeMissionScene shootingRangeMission = availableMissions.First(x => x.id == response);
+            // An id read back that no local mission has falls back to the pick just saved.
+            ShootingRangeMissionScene shootingRangeMission = availableMissions.FirstOrDefault(x => x.id == response) ?? mission;
 
             if (shootingRangeMission != null)
             {
@@ -903,7 +902,7 @@ public class PlayShootingRangeScreen : MonoBehaviour
         }
         else
         {
-            ShootingRangeMissionScene shootingRangeMission = availableMissions.First(x => x.id == response);
+            ShootingRangeMissionScene shootingRangeMission = availableMissions.FirstOrDefault(x => x.id == response) ?? ShootingRangeMapManager.GetDailyMission(FirebaseManager.Instance.Db.GetServerTime(), weeklyMission);
 
             if (shootingRangeMission != null)
             {
@@ -930,7 +929,7 @@ public class PlayShootingRangeScreen : MonoBehaviour
             FirebaseManager.Instance.Db.GetWeeklyMap((string mapId) => { response = mapId; });
             yield return new WaitWhile(() => { return response == "firebase_no_response"; });
 
-            ShootingRangeMissionScene shootingRangeMission = availableMissions.First(x => x.id == response);
+            ShootingRangeMissionScene shootingRangeMission = availableMissions.FirstOrDefault(x => x.id == response) ?? mission;
 
             if (shootingRangeMission != null)
             {
@@ -939,7 +938,7 @@ public class PlayShootingRangeScreen : MonoBehaviour
         }
         else
         {
-            ShootingRangeMissionScene shootingRangeMission = availableMissions.First(x => x.id == response);
+            ShootingRangeMissionScene shootingRangeMission = availableMissions.FirstOrDefault(x => x.id == response) ?? ShootingRangeMapManager.GetWeeklyMission(FirebaseManager.Instance.Db.GetServerTime());
 
             if (shootingRangeMission != null)
             {

@@ -107,6 +107,34 @@ namespace Game.Tests
             });
         }
 
+        [Fact]
+        public void ADayMapNoLocalMissionHasFallsBackToTheManagersPick()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                ServerAnswers();
+                // The db is usable before the screen opens and reads the maps: the day's map stored is one no local mission has.
+                Assert.True(FirebaseManager.Instance.IsSignedIn);
+                Frames.OnMainThread(() => FirebaseManager.Instance.Db.SaveDailyMap("range_not_in_build"));
+                run.Click(ShootingRangeScene.OpenButton);
+                run.Wait(1f);
+                run.Click("connectToFacebookButton");
+                run.Wait(3f);
+                WithTimeServer(run, 0.5f);
+                Assert.False(MenuPlay.Active("initializingPanelEnabler"));  // not left loading
+                run.Click("noInviteButton");
+                run.Wait(1f);
+
+                System.DateTime now = FirebaseManager.Instance.Db.GetServerTime();
+                ShootingRangeMissionScene daily = ShootingRangeMapManager.GetDailyMission(now, ShootingRangeMapManager.GetWeeklyMission(now));
+                Assert.True(MenuPlay.Active("mainPanelEnabler"));
+                Assert.Same(daily, PlayShootingRangeScreen.SelectedMission);
+                Assert.Equal(Localization.Get(daily.id + "Name"), MenuPlay.Text("dailyLevelName"));
+                Assert.Equal("range_not_in_build", Map(true));  // the shared map is left as stored
+            });
+        }
+
         [Theory]
         [InlineData(30f, 0, 5, 25f, false)]   // out of tries, enough eagles: the tries are filled up for the price
         [InlineData(2f, 0, 0, 2f, true)]      // out of tries, too few eagles: the purchase popup, nothing taken

@@ -470,14 +470,14 @@ public static class DailyChallengeController
         string localKey = upgradeName + ongoingUpgradeKeySuffixLocal;
         string serverKey = upgradeName + ongoingUpgradeKeySuffixServer;
 
-        if (!Galnovia.PersistentData.HasKey(serverKey))
+        if (!Galnovia.PersistentData.HasKey(serverKey) || !isSync)
         {
             if (!Galnovia.PersistentData.HasKey(localKey))
             {
                 return;
             }
 
-            // The server key is not present in this branch, so only the local due time is halved.
+            // Without a server key, or while not synced, only the local due time is halved.
             long localRemainingTime = (Galnovia.PersistentData.GetLong(localKey, 0, Galnovia.PersistentData.StartTrackMode.encrypted) - localTime) / 2;
 
             Galnovia.PersistentData.SetLong(localKey, localTime + localRemainingTime, true);

@@ -254,6 +254,37 @@ namespace Game.Tests
             });
         }
 
+        [Fact]
+        public void AFasterDeliveryAfterARestartWithoutServerTimeHalvesTheLocalTimeLeft()
+        {
+            Isolated.Run(() =>
+            {
+                // Started while the server time (days before this machine's clock) is known: its server due time is kept too.
+                GameRun run = OpenArsenal(8000f, 0f, "HEAVY");
+                Frames.OnMainThread(MonoSingleton<GetTimeStamp>.instance.StopAllCoroutines);
+                ShootingRangeTests.ServerAnswers();
+                run.Click("MainButton");
+                run.Wait(1f);
+                Confirm(run);
+                run.Click("PistolSlot");
+                run.Wait(1f);
+                run.Click("MainButton");
+                Assert.True(DailyChallengeController.isSync);
+                run.Quit();
+
+                // The next start, a new process, has no server time: the rewarded video halves the time left on the local clock.
+                ProfileRun.Device(run.DataDir);
+                run = OpenArsenal(0f, 0f, "HEAVY", run.DataDir);
+                run.Click("Stripe0");
+                run.Wait(12f);
+                WeaponItem m60 = Weapon("m60");
+                long before = PersistentDataAccessors.TimeUntilUpgradeDelivery(m60, "accuracy");
+                run.Click("FastDeliveryButton");
+                run.Wait(5f);
+                Assert.InRange(PersistentDataAccessors.TimeUntilUpgradeDelivery(m60, "accuracy"), before / 2 - 2, before / 2 + 1);
+            });
+        }
+
         [Theory]
         [InlineData(5f, true)]
         [InlineData(0f, false)]

@@ -104,6 +104,7 @@ public class ShootingRangeMissionBehaviour : CustomMissionBehaviour {
 
 		if (!_eventsRegistered)
 			RegisterEvents();
+		SendStartEvents();
 
 		//Disable taking damage while waiting for countdown
 		Evt<bool>.Dispatch("PlayerWeapon.DeadlyWeaponsEnabled", false);

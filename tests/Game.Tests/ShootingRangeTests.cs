@@ -298,6 +298,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheRunSendsItsBeginEventsOnceAsItStarts()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = OpenRange();
+                run.Click("playButton");
+                run.Wait(4f);
+                // The scene's run lists one begin event (the host's lists none), counted by a listener.
+                ShootingRangeMissionBehaviour mission = GameObject.Find("ShootingRangeMission").GetComponent<ShootingRangeMissionBehaviour>();
+                mission.sendEventsOnBegin = new System.Collections.Generic.List<string> { "Test.rangeBegun" };
+                int sent = 0;
+                Evt.Register("Test.rangeBegun", () => sent++);
+                ServerAnswers();
+                run.Click("BriefingOkButton");
+                run.Wait(0.5f);
+                Assert.Same(mission, ShootingRangeMissionBehaviour.LastStartedMission);
+                Assert.Equal(1, sent);
+            });
+        }
+
+        [Fact]
         public void TheWeeksStopwatchRunPostsItsTimeToTheWeeklyLeaderboardForAWeeklyTry()
         {
             Isolated.Run(() =>

@@ -86,6 +86,8 @@ public class UIText : MonoBehaviour {
 		}
         
 		set{
+			// _text keeps the unformatted value, so re-applying it reformats from the source.
+			_text = value;
 			if(infinity && infinityObject != null)
 			{
 				// The infinity key shows infinityObject and clears the text; the raw value is
@@ -100,8 +102,6 @@ public class UIText : MonoBehaviour {
 				}
 			}
 
-			// _text keeps the unformatted value, so re-applying it reformats from the source.
-			_text = value;
 			if(autoFormatInt)
 			{
 				string formattedInt = value;

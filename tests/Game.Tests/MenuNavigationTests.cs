@@ -151,5 +151,31 @@ namespace Game.Tests
                 Assert.Equal(1f, view.GetComponent<UIWidget>().alpha, 3);
             });
         }
+
+        /// <summary>
+        /// A text with the infinity symbol set to the infinity key before its Start still shows the
+        /// infinity object, with a blank label, once Start re-applies the text.
+        /// </summary>
+        [Fact]
+        public void ATextSetToTheInfinityKeyBeforeStartKeepsShowingTheInfinityObject()
+        {
+            Isolated.Run(() =>
+            {
+                ProfileRun.StartInMenu();
+                GameObject go = null, infinity = null;
+                Frames.OnMainThread(() =>
+                {
+                    (go = new GameObject("InfinityText")).AddComponent<UILabel>();
+                    UIText text = go.AddComponent<UIText>();
+                    text.infinity = true;
+                    text.infinityObject = infinity = new GameObject("InfinityIcon");
+                    text.infinityKey = "infinity";
+                    text.text = "infinity";
+                });
+                Frames.Frame(1f / 30f);
+                Assert.True(infinity.activeSelf);
+                Assert.Equal("", go.GetComponent<UILabel>().text);
+            });
+        }
     }
 }

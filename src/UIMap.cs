@@ -46,7 +46,7 @@ public class UIMap : MonoSingleton<UIMap>
 
 	public string CurrentViewParent {
 		get {
-			if (current != null)
+			if (current != null && current.parent != null)
 				return current.parent.name;
 
 			return "unknown";

@@ -107,6 +107,19 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>The main screen is a top-level node: the current view's parent reads as unknown.</summary>
+        [Fact]
+        public void ATopLevelViewsParentIsUnknown()
+        {
+            Isolated.Run(() =>
+            {
+                ProfileRun.StartInMenu();
+                UIMap map = MonoSingleton<UIMap>.instance;
+                Assert.Equal("mainScreen", map.CurrentView);
+                Assert.Equal("unknown", map.CurrentViewParent);
+            });
+        }
+
         /// <summary>
         /// The views' fades are actions: one started and aborted within another action's step (a
         /// Call, as a transition's callback) is gone from the manager after the frame.

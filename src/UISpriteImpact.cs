@@ -29,6 +29,8 @@ public class UISpriteImpact : MonoBehaviour
 		if (!started) 
 		{
 			started = true;
+			// Scale is captured once, before any delayed enable zeroes it.
+			originalLocalScale = transform.localScale;
 			sprite = gameObject.FindGameObjectWithComponentInChilds<UISprite>();
 			if (sprite == null) 
 			{
@@ -41,9 +43,6 @@ public class UISpriteImpact : MonoBehaviour
 	void OnEnable()
 	{
 		Start();
-		// Scale is captured before zeroing; a delayed enable that is disabled before Impact keeps
-		// zero as its next original.
-		originalLocalScale = transform.localScale;
         if (onEnable)
         {
             

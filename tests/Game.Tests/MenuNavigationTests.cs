@@ -166,6 +166,32 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// A widget with a delayed impact that is turned off and on again within the delay (its
+        /// scale zeroed meanwhile) slams in to its own scale once the delay and the impact pass.
+        /// </summary>
+        [Fact]
+        public void ADelayedImpactTurnedOffAndOnWithinItsDelayEndsAtItsOwnScale()
+        {
+            Isolated.Run(() =>
+            {
+                ProfileRun.StartInMenu();
+                GameObject go = null;
+                Frames.OnMainThread(() =>
+                {
+                    go = new GameObject("ImpactWidget");
+                    go.SetActive(false);
+                    go.transform.localScale = new Vector3(2f, 2f, 2f);
+                    go.AddComponent<UISpriteImpact>().onEnableDelay = 0.5f;
+                    go.SetActive(true);
+                });
+                Frames.Frame(1f / 30f);
+                Frames.OnMainThread(() => { go.SetActive(false); go.SetActive(true); });
+                Frames.Run(1f);
+                Assert.Equal(2f, go.transform.localScale.x, 3);
+            });
+        }
+
+        /// <summary>
         /// A text with the infinity symbol set to the infinity key before its Start still shows the
         /// infinity object, with a blank label, once Start re-applies the text.
         /// </summary>

@@ -4,7 +4,7 @@ using System.Collections;
 namespace Galnovia.AnimEngine
 {
 	/// <summary>
-	/// Fades the target sprite's alpha from 1 to below 0 over roughly animTime.
+	/// Fades the target sprite's alpha from 1 to 0 over animTime, one step a frame.
 	/// </summary>
 	class UISpriteFade : UIAnimation
 	{
@@ -33,8 +33,8 @@ namespace Galnovia.AnimEngine
 		}
 
 		/// <summary>
-		/// About 100 steps of 0.01 alpha, each waiting animTime / 100; example: 0.2 s gives 2 ms
-		/// per step, limited by frame rate.
+		/// Each frame lowers alpha by that frame's share of animTime; example: 0.2 s at 30 fps gives
+		/// 6 steps of about 0.17. Once alpha would fall below 0, the sprite is left at 0.
 		/// </summary>
 		IEnumerator ChangeAlphaCor()
 		{
@@ -47,9 +47,10 @@ namespace Galnovia.AnimEngine
 					sprite.color.b,
 				    alpha);
 
-				yield return new WaitForSeconds(animTime / 100);
-				alpha -= 0.01f;
+				yield return null;
+				alpha -= Time.deltaTime / animTime;
 			}
+			sprite.color = new Color(sprite.color.r, sprite.color.g, sprite.color.b, 0);
 
 			OnAnimFinished();
 		}

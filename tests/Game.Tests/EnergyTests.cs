@@ -72,6 +72,23 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>
+        /// A spent point fades its slot's icon out over the panel's fade time (0.1 s): by 0.15 s,
+        /// before the slot's impact (0.2 s) swaps in the empty icon, it is gone.
+        /// </summary>
+        [Fact]
+        public void ASpentPointsIconFadesOutWithinTheFadeTime()
+        {
+            Isolated.Run(() =>
+            {
+                GameRun run = MenuPlay.Start();
+                UISprite icon = Program.FindActive("FullIcons").transform.GetChild(0).GetComponent<UISprite>();
+                DailyChallengeController.UseEnergy(1);
+                run.Wait(0.15f);
+                Assert.Equal(0f, icon.alpha);
+            });
+        }
+
         [Theory]
         [InlineData(50f, 8, 10f)]
         [InlineData(40f, 8, 0f)]

@@ -103,10 +103,18 @@ namespace Game.Tests
             });
         }
     
-        /// <summary>A weapon bought and put in the pistol slot, its first upgrade's delivery started (200 coins).</summary>
-        internal static GameRun DeliveryStarted(float coins, float eagles)
+        /// <summary>
+        /// A weapon bought and put in the pistol slot, its first upgrade's delivery started (200 coins);
+        /// with serverAnswers, started while that server time is known (the game's own retry loop stopped).
+        /// </summary>
+        internal static GameRun DeliveryStarted(float coins, float eagles, System.Action serverAnswers = null)
         {
             GameRun run = OpenArsenal(coins, eagles, "HEAVY");
+            if (serverAnswers != null)
+            {
+                Frames.OnMainThread(MonoSingleton<GetTimeStamp>.instance.StopAllCoroutines);
+                serverAnswers();
+            }
             run.Click("MainButton");
             run.Wait(1f);
             Confirm(run);
@@ -224,18 +232,10 @@ namespace Game.Tests
         {
             Isolated.Run(() =>
             {
-                // The first accuracy upgrade is delivered while the server time is known (its retry loop stopped).
-                GameRun run = OpenArsenal(8000f, 0f, "HEAVY");
-                Frames.OnMainThread(MonoSingleton<GetTimeStamp>.instance.StopAllCoroutines);
-                FacebookTests.TimeServerAnswers();
-                run.Click("MainButton");
-                run.Wait(1f);
-                Confirm(run);
-                run.Click("PistolSlot");
-                run.Wait(1f);
-                run.Click("MainButton");
+                // The first accuracy upgrade is delivered while the server time is known.
+                GameRun run = DeliveryStarted(8000f, 0f, FacebookTests.TimeServerAnswers);
                 Assert.True(DailyChallengeController.isSync);
-                run.Wait(75f);
+                run.Wait(74f);
                 WeaponItem m60 = Weapon("m60");
                 Assert.Equal(1, PersistentDataAccessors.IsItemUpgraded(m60, "accuracy"));
                 run.Quit();
@@ -260,15 +260,7 @@ namespace Game.Tests
             Isolated.Run(() =>
             {
                 // Started while the server time (days before this machine's clock) is known: its server due time is kept too.
-                GameRun run = OpenArsenal(8000f, 0f, "HEAVY");
-                Frames.OnMainThread(MonoSingleton<GetTimeStamp>.instance.StopAllCoroutines);
-                ShootingRangeTests.ServerAnswers();
-                run.Click("MainButton");
-                run.Wait(1f);
-                Confirm(run);
-                run.Click("PistolSlot");
-                run.Wait(1f);
-                run.Click("MainButton");
+                GameRun run = DeliveryStarted(8000f, 0f, ShootingRangeTests.ServerAnswers);
                 Assert.True(DailyChallengeController.isSync);
                 run.Quit();
 

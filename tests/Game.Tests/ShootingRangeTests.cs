@@ -16,7 +16,7 @@ namespace Game.Tests
         /// The menu with the time server answered, the range screen opened, signed in through its
         /// own Facebook button and past the invite prompt ("no"): the main panel.
         /// </summary>
-        internal static GameRun OpenRange(float eagles = 0f, int dailyTries = -1)
+        internal static GameRun OpenRange(float eagles = 0f, int dailyTries = -1, System.Action beforeOpening = null)
         {
             GameRun run = MenuPlay.Start(eagles);
             ServerAnswers();
@@ -25,6 +25,7 @@ namespace Game.Tests
                 UserPreferences.ShootingRangeLastDayPlayed = FirebaseManager.Instance.Db.GetServerTime().ToString("yyy-MM-dd");
                 UserPreferences.ShootingRangeTriesLeftDaily = dailyTries;
             }
+            if (beforeOpening != null) Frames.OnMainThread(beforeOpening);
             run.Click(ShootingRangeScene.OpenButton);
             run.Wait(1f);
             run.Click("connectToFacebookButton");
@@ -112,20 +113,9 @@ namespace Game.Tests
         {
             Isolated.Run(() =>
             {
-                GameRun run = MenuPlay.Start();
-                ServerAnswers();
-                // The db is usable before the screen opens and reads the maps: the day's map stored is one no local mission has.
-                Assert.True(FirebaseManager.Instance.IsSignedIn);
-                Frames.OnMainThread(() => FirebaseManager.Instance.Db.SaveDailyMap("range_not_in_build"));
-                run.Click(ShootingRangeScene.OpenButton);
-                run.Wait(1f);
-                run.Click("connectToFacebookButton");
-                run.Wait(3f);
-                WithTimeServer(run, 0.5f);
+                // Before the screen opens and reads the maps, the day's map stored is one no local mission has.
+                OpenRange(beforeOpening: () => FirebaseManager.Instance.Db.SaveDailyMap("range_not_in_build"));
                 Assert.False(MenuPlay.Active("initializingPanelEnabler"));  // not left loading
-                run.Click("noInviteButton");
-                run.Wait(1f);
-
                 System.DateTime now = FirebaseManager.Instance.Db.GetServerTime();
                 ShootingRangeMissionScene daily = ShootingRangeMapManager.GetDailyMission(now, ShootingRangeMapManager.GetWeeklyMission(now));
                 Assert.True(MenuPlay.Active("mainPanelEnabler"));

@@ -147,6 +147,18 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A first start: the briefing's OK, then the tutorial's start, and the first wave comes on.</summary>
+        private static GameRun StartTheFight()
+        {
+            GameRun run = GameRun.Start();
+            run.Wait(20f);
+            run.Click("BriefingOkButton");
+            run.Wait(0.5f);
+            run.Click(TutorialScene.StartButton);
+            run.Wait(0.5f);
+            return run;
+        }
+
         /// <summary>Shoots the first wave's two enemies in the head, then waits for the second wave.</summary>
         private static void KillTheFirstWave(GameRun run)
         {
@@ -167,12 +179,7 @@ namespace Game.Tests
         {
             Isolated.Run(() =>
             {
-                GameRun run = GameRun.Start();
-                run.Wait(20f);
-                run.Click("BriefingOkButton");
-                run.Wait(0.5f);
-                run.Click(TutorialScene.StartButton);
-                run.Wait(0.5f);
+                GameRun run = StartTheFight();
                 Assert.Equal("stateTapToShoot", MachineState());
                 KillTheFirstWave(run);
 
@@ -204,12 +211,7 @@ namespace Game.Tests
         {
             Isolated.Run(() =>
             {
-                GameRun run = GameRun.Start();
-                run.Wait(20f);
-                run.Click("BriefingOkButton");
-                run.Wait(0.5f);
-                run.Click(TutorialScene.StartButton);
-                run.Wait(0.5f);
+                GameRun run = StartTheFight();
                 KillTheFirstWave(run);
                 Assert.Equal("stateKillOneEnemy", MachineState());
 
